@@ -1,0 +1,12 @@
+namespace Aldator.Common.DataStorage
+{
+    public enum RescheduleType
+    {
+        /// <summary>
+        /// NotSet comes first, so an uninitialised RescheduleType reads as NotSet.
+        /// </summary>
+        NotSet,
+        SinglePeriod,
+        MultiplePeriod
+    }
+}

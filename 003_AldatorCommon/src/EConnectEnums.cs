@@ -1,0 +1,19 @@
+namespace Aldator.Common
+{
+	/// <summary>
+	/// The only message type defined is request.
+	/// </summary>
+	public enum  EConnectMessageType
+	{
+		request
+	}
+
+	/// <summary>
+	/// Two authentication levels, in increasing order.
+	/// </summary>
+	public enum EAuthLevel
+	{
+		AuthLevel1,
+		AuthLevel2
+	}
+}

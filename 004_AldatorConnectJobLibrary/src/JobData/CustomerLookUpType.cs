@@ -1,0 +1,13 @@
+namespace Aldator.Connect.JobLibrary.JobData
+{
+    /// <summary>
+    /// name is 0, so an unassigned lookup type is name.
+    /// </summary>
+    public enum CustomerLookUpType
+    {
+        name,
+        postcode,
+        id,
+        address
+    }
+}

@@ -1,0 +1,70 @@
+using Aldator.Common;
+using Aldator.Common.KeyValue;
+using Aldator.Connect.Common.ServerCommunication;
+using Aldator.Connect.JobLibrary.ServerCommunication.DataTypes;
+using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
+using Aldator.Connect.Common;
+
+
+namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests
+{
+    public abstract class UserProtection : ServerCommunicationRequest
+    {
+        public UserProtection(string aCommand1, string aCommand2, string aCommand3)
+            : base("USERPROTECTION", aCommand1, aCommand2, aCommand3)
+        {
+        }
+
+        public class Start : UserProtection
+        {
+            public Start()
+                : base("START", "", "")
+            {
+            }
+        }
+
+        public class OK : UserProtection
+        {
+            public OK()
+                : base("OK", "", "")
+            {
+            }
+        }
+
+        public class Mode : UserProtection
+        {
+            public Mode()
+                : base("MODE", "", "")
+            {
+            }
+        }
+
+        /// <summary>
+        /// The optional argument fills the second command slot and gives the reason for stopping;
+        /// the constructor without it leaves that slot empty.
+        /// </summary>
+        public class Stop : UserProtection
+        {
+            public Stop(string aCommand2)
+                : base("STOP", aCommand2, "")
+            {
+            }
+
+            public Stop()
+                : base("STOP", "", "")
+            {
+            }
+        }
+
+        /// <summary>
+        /// A stop that carries BATTERYLOW as its reason.
+        /// </summary>
+        public class StopBatteryLow : Stop
+        {
+            public StopBatteryLow()
+                : base("BATTERYLOW")
+            {
+            }
+        }
+    }
+}

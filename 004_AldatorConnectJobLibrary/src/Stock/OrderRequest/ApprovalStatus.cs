@@ -1,0 +1,14 @@
+namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
+{
+    /// <summary>
+    /// Approved is 0, so an unassigned status reads as Approved.
+    /// </summary>
+    public enum ApprovalStatus
+    {
+        Approved,
+        AwaitingApproval,
+        NotYetSent,
+        SentButNotAcknowledged,
+        AwaitingSendingToSupplier
+    }
+}

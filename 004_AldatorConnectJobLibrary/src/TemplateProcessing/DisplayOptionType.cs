@@ -1,0 +1,13 @@
+namespace Aldator.Connect.JobLibrary.TemplateProcessing
+{
+    /// <summary>
+    /// Historical is 0 and is therefore the default, not Current.
+    /// </summary>
+    public enum DisplayOptionType
+    {
+        Historical,
+        Added,
+        Removed,
+        Current
+    }
+}

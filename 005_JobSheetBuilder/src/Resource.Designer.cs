@@ -1,0 +1,27 @@
+#pragma warning disable 1591
+
+namespace JobSheetBuilder {
+	
+	
+	/// <summary>Auto-generated class that contains the application's Resource ID values at compile time.</summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
+	public partial class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		public Resource() {
+		}
+		
+		public partial class Attribute {
+			static Attribute() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Attribute() {
+			}
+		}
+	}
+}
+#pragma warning restore 1591
