@@ -5,7 +5,6 @@ using System.Text;
 using JobSheetBuilder.TemplateWrapper;
 using System;
 using System.Net;
-using WorkflowDesigner.Classes;
 
 namespace JobSheetBuilder
 {

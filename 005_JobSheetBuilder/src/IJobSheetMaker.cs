@@ -8,5 +8,6 @@ namespace JobSheetBuilder
     {
         string GetStockUsedValue(MatchedTemplateData data, ElementLocation elementLocation);
         string GetJobHistoryValue(MatchedTemplateData data, ElementLocation elementLocation);
+        string GetStockOrderedValue(MatchedTemplateData data, ElementLocation elementLocation);
     }
 }

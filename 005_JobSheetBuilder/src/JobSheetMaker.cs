@@ -439,7 +439,7 @@ namespace JobSheetBuilder
                     }
                     else if (t == "stockordered")
                     {
-                        innerText = GetStockOrderedValue(data, ElementLocation.FWControl);
+                        innerText = m_jsMaker.GetStockOrderedValue(data, ElementLocation.FWControl);
                     }
                     else if (t == "stockused")
                     {
@@ -2372,7 +2372,7 @@ namespace JobSheetBuilder
                         }
                         else if (mtd.TemplateWrapper.Type == "stockordered")
                         {
-                            sb.Append(GetStockOrderedValue(mtd, elementLocation));
+                            sb.Append(m_jsMaker.GetStockOrderedValue(mtd, elementLocation));
                         }
                         else if (mtd.TemplateWrapper.Type == "stockused")
                         {
@@ -2478,7 +2478,7 @@ namespace JobSheetBuilder
                             }
                             else if (mtd.TemplateWrapper.Type == "stockordered")
                             {
-                                sb.Append(GetStockOrderedValue(mtd, elementLocation));
+                                sb.Append(m_jsMaker.GetStockOrderedValue(mtd, elementLocation));
                             }
                             else if (mtd.TemplateWrapper.Type == "stockused")
                             {

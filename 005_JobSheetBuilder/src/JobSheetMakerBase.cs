@@ -25,6 +25,8 @@ namespace JobSheetBuilder
 
         public abstract string GetJobHistoryValue(MatchedTemplateData data, ElementLocation elementLocation);
 
+        public abstract string GetStockOrderedValue(MatchedTemplateData data, ElementLocation elementLocation);
+
         /// <summary>
         /// Renders one HTML table row per visit, with cells in this order: iteration, dates,
         /// assigned, jobtype (lite only), outcome. The header row must use the same column order.

@@ -321,7 +321,7 @@ namespace JobSheetBuilder
             return builder.ToString();
         }
 
-        private string GetStockOrderedValue(MatchedTemplateData data, ElementLocation elementLocation)
+        public override string GetStockOrderedValue(MatchedTemplateData data, ElementLocation elementLocation)
         {
             List<XElement> items = (from job in data.JobData.Descendants("item")
                                     select job).ToList();

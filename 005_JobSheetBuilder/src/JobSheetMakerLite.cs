@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using JobSheetBuilder.TemplateWrapper;
 using System.Xml.Linq;
-using WorkflowDesigner.Classes;
 
 namespace JobSheetBuilder
 {
@@ -24,6 +23,11 @@ namespace JobSheetBuilder
         /// Stock used is always empty in the lite variant.
         /// </summary>
         public override string GetStockUsedValue(MatchedTemplateData data, ElementLocation elementLocation)
+        {
+            return "";
+        }
+
+        public override string GetStockOrderedValue(MatchedTemplateData data, ElementLocation elementLocation)
         {
             return "";
         }
