@@ -5,7 +5,8 @@ namespace Aldator.Common
 	/// </summary>
 	public enum  EConnectMessageType
 	{
-		request
+		request,
+		Request
 	}
 
 	/// <summary>
@@ -14,6 +15,8 @@ namespace Aldator.Common
 	public enum EAuthLevel
 	{
 		AuthLevel1,
-		AuthLevel2
+		AuthLevel2,
+		NoAuthorization = AuthLevel1,
+		AuthorizationLevel1 = AuthLevel2
 	}
 }

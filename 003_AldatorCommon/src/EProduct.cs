@@ -13,7 +13,10 @@ namespace Aldator.Common
 		Panic,
 		Testing,
 		Android,
-		notSet
+		notSet,
+		ProductConnect = notSet,
+		ProductConnectMobile = Android,
+		ConnectForAndroid = Android
 	}
 
 	/// <summary>

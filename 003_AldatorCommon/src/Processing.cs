@@ -21,6 +21,20 @@ namespace Aldator.Common
         private const string DEFAULT_TITLE = "Processing";
         private static int m_dotCounter = 0;
 
+        /// <summary>
+        /// Setup arguments named for the process that starts the session; like the counts the
+        /// other callers pass, Setup does not use the value.
+        /// </summary>
+        public static class EProcess
+        {
+            public const int LogOut = 3;
+        }
+
+        public static class ECancelType
+        {
+            public const int CancelButton = 3;
+        }
+
         private static string GetTitle()
         {
             if (m_currentTitle == null || m_currentTitle == "")

@@ -13,7 +13,7 @@ namespace Aldator.Common
 	/// Text conversions that fall back to defaults, plus the cached server clock offset and time
 	/// zone.
 	/// </summary>
-	public class TConverting
+	public static class TConverting
 	{
 		public static bool logutc = false;
 		
@@ -247,7 +247,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aText"></param>
         /// <returns></returns>
-        public static float ToFloat(string aText)
+        public static float ToFloat(this string aText)
         {
             return ToFloat(aText, 0);
         }
@@ -288,7 +288,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aText"></param>
         /// <returns></returns>
-        public static double ToDouble(string aText)
+        public static double ToDouble(this string aText)
         {
             return ToDouble(aText, 0);
         }  
@@ -298,7 +298,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aBooleanValue"></param>
         /// <returns></returns>
-        public static bool ToBoolean(string aBooleanValue)
+        public static bool ToBoolean(this string aBooleanValue)
         {
             return ToBoolean(aBooleanValue, false);
         }
@@ -309,7 +309,7 @@ namespace Aldator.Common
         /// <param name="aBooleanValue"></param>
         /// <param name="aDefaultValue"></param>
         /// <returns></returns>
-        public static bool ToBoolean(string aBooleanValue, bool aDefaultValue)
+        public static bool ToBoolean(this string aBooleanValue, bool aDefaultValue)
         {
             bool dummy;
             return ToBoolean(aBooleanValue, aDefaultValue, out dummy);
@@ -467,7 +467,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aText"></param>
         /// <returns></returns>
-        public static DateTime ToDateTime(string aText)
+        public static DateTime ToDateTime(this string aText)
         {
             // The fallback is DateTime.MinValue, which IsValidDateTime treats as invalid.
             return ToDateTime(aText, new DateTime());
@@ -479,7 +479,7 @@ namespace Aldator.Common
         /// <param name="aText"></param>
         /// <param name="aDefault"></param>
         /// <returns></returns>
-        public static DateTime ToDateTime(string aText, DateTime aDefault)
+        public static DateTime ToDateTime(this string aText, DateTime aDefault)
         {
             try
             {
@@ -582,7 +582,7 @@ namespace Aldator.Common
                 , ELogType.ERROR);
         }
 
-        public static Enum EnumParse(string aValue, Enum aDefaultValue, int aAlertCode)
+        public static Enum EnumParse(this string aValue, Enum aDefaultValue, int aAlertCode)
         {
             // The lambda logs the outer aValue, which is the same text passed to the callback.
             return EnumParse(aValue, aDefaultValue, (ex, valueToParse) => EnumParseOnError(ex, aValue, aDefaultValue, aAlertCode));
@@ -673,7 +673,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aText"></param>
         /// <returns></returns>
-        public static int ToInt(string aText)
+        public static int ToInt(this string aText)
         {
             return ToInt(aText, 0);
         }
@@ -690,7 +690,7 @@ namespace Aldator.Common
         /// </summary>
         /// <param name="aText"></param>
         /// <returns></returns>
-        public static int ToInt(string aText, int aDefault)
+        public static int ToInt(this string aText, int aDefault)
         {
             return ToInt(aText, aDefault, ex => { });
         } 

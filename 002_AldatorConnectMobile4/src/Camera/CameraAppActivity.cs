@@ -187,7 +187,7 @@ namespace Aldator.ConnectMobile4.Camera
                         this.SendBroadcast(mediaScanIntent);
 
                         //Get the Camera Scaling...
-                        TSettingsValueCache settings = Aldator.Connect.Common.Settings.GetSettings("OnActivityResult");
+                        Aldator.Connect.Common.Settings settings = Aldator.Connect.Common.Settings.GetSettings("OnActivityResult");
                         // The scaling setting defaults to 4. On beta builds any other value is
                         // forced back to 4.
                         int iScale = settings.GetSettingValueInt("NewCameraScaling", 4);

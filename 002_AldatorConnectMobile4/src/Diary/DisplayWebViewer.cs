@@ -29,7 +29,7 @@ namespace Aldator.ConnectMobile4.Diary
 		/// Opens WebViewer for the job. A null periodDT becomes an empty string; otherwise the date
 		/// uses the current culture's default format.
 		/// </summary>
-		public void Go(int jobId, DateTime? periodDT)
+		public void Go(int jobId, DateTime? periodDT = null)
 		{
 			this.m_periodDT = periodDT;
 

@@ -64,7 +64,7 @@ namespace Aldator.ConnectMobile4.Support
             tabIcon.SetImageResource(iconResource);
         }
 
-        public static void AddBorderToView(View view, Context context)
+        public static void AddBorderToView(this View view, Context context)
         {
             // The lightBorder drawable must come before the colour is set, because
             // SetBackgroundDrawableColour only acts on a GradientDrawable background.
@@ -72,7 +72,7 @@ namespace Aldator.ConnectMobile4.Support
             SetBackgroundDrawableColour(view, Color.ParseColor("#4fa5d5"), context);
         }
 
-        public static void AddBorderToView(View view, Color colour, Context context)
+        public static void AddBorderToView(this View view, Color colour, Context context)
         {
             view.SetBackgroundResource(Aldator.ConnectMobile4.Resource.Drawable.lightBorder);
             SetBackgroundDrawableColour(view, colour, context);
@@ -89,7 +89,7 @@ namespace Aldator.ConnectMobile4.Support
             return result;
         }
 
-        public static void SetBackgroundDrawableColour(View view, Color colour, Context context)
+        public static void SetBackgroundDrawableColour(this View view, Color colour, Context context)
         {
             // The colour is applied only when the background is a GradientDrawable; any other
             // background is left unchanged with no error.
@@ -280,7 +280,7 @@ namespace Aldator.ConnectMobile4.Support
             tPicker.Minute = value.Minute;
         }
 
-        public static ScreenOrientation GetOrientation(Context context)
+        public static ScreenOrientation GetOrientation(this Context context)
         {
             Orientation deviceDefaultOrientation = GetDeviceDefaultOrientation(context);
             // The rotation is relative to the device's natural orientation, so it means nothing
@@ -291,6 +291,15 @@ namespace Aldator.ConnectMobile4.Support
                 return GetOrientationDefaultPortrait(rotation);
 
             return GetOrientationDefaultLandscape(rotation);
+        }
+
+        /// <summary>
+        /// The orientation a job list page runs in once it has loaded: unspecified, so it follows
+        /// the device again after being fixed while loading.
+        /// </summary>
+        public static ScreenOrientation GetScreenOrientationForJobActivityPage()
+        {
+            return ScreenOrientation.Unspecified;
         }
 
         public static ScreenOrientation GetOrientationDefaultPortrait(SurfaceOrientation rotation)
@@ -404,5 +413,17 @@ namespace Aldator.ConnectMobile4.Support
 
         public int Width { get; private set; }
         public int Height { get; private set; }
+    }
+
+    public struct SizeInches
+    {
+        public SizeInches(float width, float height) : this()
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public float Width { get; private set; }
+        public float Height { get; private set; }
     }
 }

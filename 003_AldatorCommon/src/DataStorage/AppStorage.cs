@@ -15,6 +15,7 @@ namespace Aldator.Common.DataStorage
     /// casts the application context to this type, so it must be the app's registered Application
     /// class.
     /// </summary>
+    [Application]
     public class AppStorage : Application
     {
         private const string LAST_GUI_ACTIVITY_DT = "Last.GUI.Activity.DT";
@@ -75,7 +76,20 @@ namespace Aldator.Common.DataStorage
             LowBattery,
             Idle,
             ResetSystemDB,
-            CM2ServerReset
+            CM2ServerReset,
+            Test,
+            SESSION_MANAGEMENT,
+            MANUAL,
+            ResetSystemDatabase = ResetSystemDB,
+            SystemDBCleared = ResetSystemDB,
+            SYS_DB_INVALID = ResetSystemDB,
+            InvalidSystemDatabase = ResetSystemDB,
+            InvalidAccountCodeAtConnectMobile = ResetSystemDB,
+            RESUBMISSION_REQUIRED = ResetSystemDB,
+            COMPLETE_CACHE_RESET = CM2ServerReset,
+            CompleteReset = CM2ServerReset,
+            LogOutMenuItemClicked = CM2ServerReset,
+            USER_CLEARED_DATA = CM2ServerReset
         }
 
         /// <summary>

@@ -4,7 +4,8 @@ namespace Aldator.Common.DataStorage
 {
     public enum BatteryPlugStatus
     {
-        AC, USB, Undefined
+        AC, USB, Undefined,
+        enumBatteryLevelNotNecessaryFound
     }
 
     /// <summary>

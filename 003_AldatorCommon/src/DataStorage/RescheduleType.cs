@@ -7,6 +7,14 @@ namespace Aldator.Common.DataStorage
         /// </summary>
         NotSet,
         SinglePeriod,
-        MultiplePeriod
+        MultiplePeriod,
+        Day,
+        Week,
+        Diary,
+        Job,
+        Reschedule,
+        None = NotSet,
+        MultipleSingleJob = SinglePeriod,
+        AsWhole = MultiplePeriod
     }
 }

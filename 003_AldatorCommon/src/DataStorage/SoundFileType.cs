@@ -5,6 +5,8 @@ namespace Aldator.Common.DataStorage
         /// <summary>
         /// Undefined comes last, so default(SoundFileType) is Protection, not Undefined.
         /// </summary>
-        Protection, Barcode, Undefined
+        Protection, Barcode, Undefined,
+        ProtectionTripAlert = Protection, External = Protection,
+        TripThatBarcodeAudio = Barcode, Internal = Barcode
     }
 }

@@ -24,6 +24,19 @@ namespace Aldator.Connect.JobLibrary.JobData
         /// This is the not set value and I would expect to never be the actual value we use
         /// But it is useful as a default value
         /// </summary>
-        notSet
+        notSet,
+        Mandatory,
+        MandatoryNoSave,
+        Inactive,
+        locked,
+        notAllowed,
+        enforced,
+        ReadAndWrite,
+        ReadAndWriteAndClient,
+        ReadOnly,
+        NoEdit,
+        HandHeldEditModeAlways,
+        HandHeldEditModeIfNecessary,
+        HandHeldEditModeNever
     }
 }

@@ -13,6 +13,13 @@ namespace Aldator.Connect.JobLibrary.JobData {
             return null;
         }
 
+        /// <summary>
+        /// The field of that name, ignoring case, or null.
+        /// </summary>
+        public Field GetFieldWithGivenName(string aName) {
+            return GetByNameNOCase(aName);
+        }
+
         public Field GetByNameNOCase(string aName) {
             foreach (Field vField in this) {
                 // Lowercases with the current culture; a null aName or field Name throws here.

@@ -8,6 +8,14 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         Historical,
         Added,
         Removed,
-        Current
+        Current,
+        Normal,
+        Delete,
+        Swappable,
+        DisplayTextInvisible,
+        DisplayTextYellow,
+        Reqd,
+        ShowNonMandatory,
+        None
     }
 }

@@ -12,6 +12,24 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         TIME,
         BOOLEAN,
         STRING,
-        HYPERLINK
+        HYPERLINK,
+        CheckBox,
+        DateInput,
+        TimeInput,
+        CharacterText,
+        NumericText,
+        DecimalText,
+        NotesText,
+        Double,
+        Numeric,
+        LONG,
+        Character,
+        // Other spellings of the values above.
+        Date = DATE,
+        Time = TIME,
+        Float = FLOAT,
+        Integer = INTEGER,
+        String = STRING,
+        hyperlink = HYPERLINK
     }
 }

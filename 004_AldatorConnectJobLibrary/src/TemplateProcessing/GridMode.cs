@@ -7,6 +7,14 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
     {
         Normal,
         Lookup,
-        All
+        All,
+        Iterative,
+        OnlyChanges,
+        MarkChanges,
+        FixedRows,
+        LookUpGrid,
+        CheckOffGrid,
+        ListGrid,
+        Swap
     }
 }

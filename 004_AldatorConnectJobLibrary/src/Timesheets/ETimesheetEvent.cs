@@ -24,6 +24,12 @@ namespace Aldator.Connect.JobLibrary.Timesheets
         /// New events go after RecorderEnd, which is 13. Inserting one earlier shifts every later
         /// value.
         /// </summary>
-        RecorderEnd
+        RecorderEnd,
+        // Other names of the events above, as some callers write them.
+        OPEN = ApplicationRun,
+        LogOut = ApplicationClosed,
+        StartHomeTravel = HomeStartTravelling,
+        EndHomeTravel = HomeArrived,
+        TravelHomeArrived = HomeArrived
     }
 }

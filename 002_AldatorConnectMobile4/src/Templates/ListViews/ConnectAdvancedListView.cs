@@ -838,7 +838,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             }
         }
 
-        private bool IsValuePresent(FieldSetList fieldSetList, string barcode)
+        private bool IsValuePresent(FieldList fieldSetList, string barcode)
         {
             string data = barcode.ToLower();
 
