@@ -28,6 +28,62 @@ namespace Aldator.Connect.Common
 
         
         private static TAlertBoundaries m_AlertsBoundaries = new TAlertBoundaries();
+
+        /// <summary>
+        /// First of the alert codes given as BASIC_WARNING_ALERT_ID + n (7000 to 7049).
+        /// </summary>
+        public const int BASIC_WARNING_ALERT_ID = 7000;
+
+        // Other names the callers give an alert level.
+        public const AlertLevel PROBLEM = AlertLevel.Error;
+        public const AlertLevel ERR_GENERIC_ERROR = AlertLevel.Error;
+        public const AlertLevel ERR_DATA_ERROR = AlertLevel.Error;
+        public const AlertLevel C_ALERTLEVELERROR = AlertLevel.Error;
+
+        // Kinds of alert the callers name; SendAlert takes them as an Enum.
+        public enum AlertType { Normal }
+        public enum ConnectErrorType { BanParts }
+        public enum ALERT_LEVEL { ALDATOR, ALERT_ERROR }
+        public enum EAlertCategory { MEDIUm, HIGH }
+        public enum AlertSign { ErrorSign }
+        public enum eAlertLevels { Medium, High, Critical }
+        public enum AlertMode { HIGH_COMPLEXITY }
+        public enum AlertCriticality { ErrorCritical }
+        public enum EAlertPriority { Medium, High }
+        public enum Severity { Major, ERROR, WARNING }
+        public enum Priority { Medium }
+        public enum AlertSeverity { Sev2, ExceptionContinue, ExceptionHandled }
+        public enum AlertSendType { ASYNC }
+        public enum ESeverity { Normal }
+
+        /// <summary>
+        /// aAlertKind is any of the enums the callers name the kind or level of an alert with
+        /// (AlertLevel, ELogType, ELogLevel, EAlertType...); only an AlertLevel is kept as the level.
+        /// </summary>
+        public static void SendAlert(int aAlertCode, string aMessage, Exception aException, Enum aAlertKind)
+        {
+            SendAlert(aAlertKind is AlertLevel ? (AlertLevel)aAlertKind : AlertLevel.Lev3, aAlertCode, aMessage, aException);
+        }
+
+        public static void SendAlert(int aAlertCode, string aMessage, Enum aAlertKind)
+        {
+            SendAlert(aAlertKind is AlertLevel ? (AlertLevel)aAlertKind : AlertLevel.Lev3, aAlertCode, aMessage);
+        }
+
+        /// <summary>
+        /// Code of the alerts whose callers give no code of their own.
+        /// </summary>
+        private const int UNCODED_ALERT_ID = 7083;
+
+        public static void SendAlert(string aMessage, Exception aException)
+        {
+            SendAlert(UNCODED_ALERT_ID, aMessage, aException);
+        }
+
+        public static void SendAlert(string aMessage, Exception aException, int aMaxAmount)
+        {
+            SendAlert(UNCODED_ALERT_ID, aMessage, aException, aMaxAmount);
+        }
        
         public static void SendAlert(AlertLevel aAlertLevel, int aAlertCode, string aMessage, Exception aException)
         {
@@ -50,6 +106,11 @@ namespace Aldator.Connect.Common
         public static void SendAlert(int aAlertCode, string aMessage, Exception aException, int aMaxAmount, int aOverflowAmount)
         {
             SendAlert(AlertLevel.Lev3, aAlertCode, aMessage, GetExceptionDescription(aException), aMaxAmount, aOverflowAmount, true);
+        }
+
+        public static void SendAlert(int aAlertCode, string aMessage, Exception aException, AlertLevel aAlertLevel, int aMaxAmount)
+        {
+            SendAlert(aAlertLevel, aAlertCode, aMessage, GetExceptionDescription(aException), aMaxAmount, 0, true);
         }
 
 

@@ -342,7 +342,7 @@ namespace Aldator.Connect.Common
             return result;
         }
 
-        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel)
+        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null)
         {
             System.Data.DataTable result = new System.Data.DataTable();
             bool lockTaken = false;
@@ -364,6 +364,7 @@ namespace Aldator.Connect.Common
                 }
                 using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(aSQL, conn))
                 {
+                    AddParameters(mySqlCommand, aParameters);
                     // SingleResult means that only the first statement's rows are loaded when the
                     // SQL has more than one statement.
                     Mono.Data.Sqlite.SqliteDataReader dataAdapter = mySqlCommand.ExecuteReader(CommandBehavior.SingleResult);
@@ -388,7 +389,7 @@ namespace Aldator.Connect.Common
             return result;
         }
 
-        public static void ExecuteNonQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel)
+        public static void ExecuteNonQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null)
         {
             bool lockTaken = false;
             try
@@ -407,6 +408,7 @@ namespace Aldator.Connect.Common
                 }
                 using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(aSQL, conn))
                 {
+                    AddParameters(mySqlCommand, aParameters);
                     mySqlCommand.ExecuteNonQuery();
                 }
             }
@@ -660,6 +662,25 @@ namespace Aldator.Connect.Common
             return ExecuteQuery(aConnString, aQueryString, true, ELogLevel.EMed);
         }
 
+        /// <summary>
+        /// aParameters holds the values of the SQL's named parameters, keyed like "@jobid".
+        /// </summary>
+        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, Dictionary<string, object> aParameters)
+        {
+            return ExecuteQuery(aConnString, aSQL, true, ELogLevel.EMed, aParameters);
+        }
+
+        private static void AddParameters(Mono.Data.Sqlite.SqliteCommand aCommand, Dictionary<string, object> aParameters)
+        {
+            if (aParameters != null)
+            {
+                foreach (KeyValuePair<string, object> parameter in aParameters)
+                {
+                    aCommand.Parameters.AddWithValue(parameter.Key, parameter.Value);
+                }
+            }
+        }
+
 
         public static object ExecuteScalar(string aConnString, string aQueryString)
         {
@@ -766,6 +787,11 @@ namespace Aldator.Connect.Common
         public static void ExecuteNonQuery(string aConnString, string sSQL)
         {
             ExecuteNonQuery(aConnString, sSQL, true, ELogLevel.EMed);
+        }
+
+        public static void ExecuteNonQuery(string aConnString, string aSQL, Dictionary<string, object> aParameters)
+        {
+            ExecuteNonQuery(aConnString, aSQL, true, ELogLevel.EMed, aParameters);
         }
         
         public static void ExecuteBulk(string aConnString, List<string> aBulkInsert)
@@ -931,7 +957,7 @@ namespace Aldator.Connect.Common
             return TConverting.ToBoolean(LoadStringFromField(aDataRow, aFieldName, ""), aDefaultValue);
         }
 
-        public static string LoadStringFromField(System.Data.DataRow aDataRow, string aFieldName, string aDefaultValue)
+        public static string LoadStringFromField(System.Data.DataRow aDataRow, string aFieldName, string aDefaultValue = "")
         {
             // A DataRow holds DBNull rather than null for SQL NULL, so the default is returned
             // only if the stored value is null itself. DBNull passes through as its ToString, an
@@ -954,7 +980,7 @@ namespace Aldator.Connect.Common
             }
         }
 
-        public static double LoadDoubleFromField(System.Data.DataRow aDataRow, string aFieldName, double aDefaultValue)
+        public static double LoadDoubleFromField(System.Data.DataRow aDataRow, string aFieldName, double aDefaultValue = 0)
         {
             object vo = aDataRow[aFieldName];
             if (vo != null)
@@ -974,7 +1000,7 @@ namespace Aldator.Connect.Common
             }
         }
 
-        public static int LoadIntegerFromField(System.Data.DataRow aDataRow, string aFieldName, int aDefaultValue)
+        public static int LoadIntegerFromField(System.Data.DataRow aDataRow, string aFieldName, int aDefaultValue = 0)
         {
             object vo = aDataRow[aFieldName];
             if (vo != null)

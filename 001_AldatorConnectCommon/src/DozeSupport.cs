@@ -51,7 +51,7 @@ namespace Aldator.Connect.Common
 					return DozeWhitelistStatus.notapplicable;
 				}
 
-				return IsAppOnDozeWhitelist() ? DozeWhitelistStatus.applicable : DozeWhitelistStatus.notapplicable;
+				return IsAppOnDozeWhitelist() ? DozeWhitelistStatus.onwhitelist : DozeWhitelistStatus.notonwhitelist;
 			}
 			catch (System.Exception e)
 			{

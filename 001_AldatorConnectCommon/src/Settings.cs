@@ -6,7 +6,6 @@ using Aldator.Common;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Aldator.Common.Security;
 using System.Threading;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Common.DataStorage;

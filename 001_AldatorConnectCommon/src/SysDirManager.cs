@@ -22,7 +22,7 @@ namespace Aldator.Connect.Common
         /// Returns aDefault when the database file or the sysdir table is missing, when no row
         /// matches, or when the query throws; only the first matching row's value is returned.
         /// </summary>
-        public static string GetSysDirValue(string name, string aDefault)
+        public static string GetSysDirValue(string name, string aDefault = "")
         {
             // Checked before touching SQLite so that a missing file gives the default instead of
             // an exception on startup paths.

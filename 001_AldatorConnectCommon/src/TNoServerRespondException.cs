@@ -1,4 +1,3 @@
-using Aldator.Cells;
 using Aldator.Connect.Common.ServerCommunication;
 
 namespace Aldator.Connect.Common

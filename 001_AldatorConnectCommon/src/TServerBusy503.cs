@@ -1,5 +1,3 @@
-using Aldator.Cells;
-
 namespace Aldator.Connect.Common
 {
     public class TServerBusy503 : TServerException

@@ -13,7 +13,7 @@ namespace Aldator.Connect.Common
 		private const  string SYDIR_CONNECTFILESERVERVERSION_NAME = "connect.fileserver.version";
 		private const  string SYDIR_CONNECTSERVERVERSION_NAME = "connect.server.version";
 
-		public static bool IsFirstServerVersionLessThanSecond(Version version1, Version version2, bool aDefault)
+		public static bool IsFirstServerVersionLessThanSecond(Version version1, Version version2, bool aDefault = false)
 		{
 			if (version1 == null || version2 == null)
 			{

@@ -373,7 +373,7 @@ namespace Aldator.Connect.Common
             AppStorage appStorage = AppStorage.GetAppStorageInstance();
             if (appStorage.SharedPreferencesManager != null)
             {
-                ISharedPreferences settings = appStorage.SharedPreferencesManager;
+                SharedPreferencesManager settings = appStorage.SharedPreferencesManager;
                 ServerPort = settings.GetString("ServerPort", "");
             }
         }

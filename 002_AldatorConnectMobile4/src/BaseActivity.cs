@@ -9,17 +9,14 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Text.Format;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.ConnectMobile4.JobData;
 using Aldator.ConnectMobile4.Support;
 
 using Aldator.ConnectMobile4.StartUpCloseRoutines;
 using Aldator.ConnectMobile4.Panic;
 using Aldator.Common.Permissions;
 using Aldator.ConnectMobile4.JobActivities;
-using Aldator.ConnectMobile4.TaskAssets.TaskAssetViews;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
 
@@ -68,7 +65,7 @@ namespace Aldator.ConnectMobile4
 		public static void RefreshIDs()
 		{
 			AppStorage.GetAppStorageInstance().SpinnerDrawableID = Resource.Drawable.SpinnerBackground;
-			AppStorage.GetAppStorageInstance().SpinnerID = Resource.Id.myspinner;
+			AppStorage.GetAppStorageInstance().SpinnerID = Resource.Layout.control_combobox;
 			AppStorage.GetAppStorageInstance().TemplateEditTextLayoutID = Resource.Layout.template_edit_text;
 			AppStorage.GetAppStorageInstance().TemplateEditTextID = Resource.Id.template_edit_text;
 			AppStorage.GetAppStorageInstance().TemplateButtonLayoutID = Resource.Layout.template_button;

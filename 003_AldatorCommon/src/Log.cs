@@ -68,9 +68,18 @@ namespace Aldator.Common
             set { LogLevel = (ELogLevel)value; }
         }
 
+        /// <summary>
+        /// Makes aLogObj the log; a log cache cleared away with AppStorage.Clear is made anew.
+        /// </summary>
         public static void Init(TBaseLog aLogObj)
         {
-            Cache.LogObj = aLogObj;
+            AppStorage lAppStorage = AppStorage.GetAppStorageInstance();
+            if (lAppStorage.LogCache == null)
+            {
+                lAppStorage.LogCache = new LogCache();
+            }
+
+            lAppStorage.LogCache.LogObj = aLogObj;
         }
 
         public static void WriteLog(string aLogMessage)

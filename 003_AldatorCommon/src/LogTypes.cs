@@ -123,6 +123,7 @@ namespace Aldator.Common
 		lotIO,
 		siteProfilingIssue,
 		templateXMLProblem,
+		// Other spellings of the values above; a value added after these needs its number written.
 		Error = ERROR,
 		error = ERROR,
 		EError = ERROR,

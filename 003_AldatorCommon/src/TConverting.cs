@@ -582,6 +582,14 @@ namespace Aldator.Common
                 , ELogType.ERROR);
         }
 
+        /// <summary>
+        /// A missing or unknown value gives aDefaultValue; a parse failure is written to the log.
+        /// </summary>
+        public static Enum EnumParse(string aValue, Enum aDefaultValue)
+        {
+            return EnumParse(aValue, aDefaultValue, (ex, valueToParse) => Log.WriteErrorLog(ex));
+        }
+
         public static Enum EnumParse(this string aValue, Enum aDefaultValue, int aAlertCode)
         {
             // The lambda logs the outer aValue, which is the same text passed to the callback.

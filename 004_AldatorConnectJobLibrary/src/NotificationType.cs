@@ -14,6 +14,8 @@ namespace Aldator.Connect.JobLibrary
         StockNeedsTransferring,
         OOStockNeedsTransferring,
         TransferredStockToPickUp,
-        NotSet
+        NotSet,
+        FetchStock,
+        None
     }
 }

@@ -94,7 +94,7 @@ namespace Aldator.Connect.JobLibrary
             {
                 // Casts the current context to Activity; a non-activity context would throw here,
                 // inside the catch.
-                Context lContext = (Activity)AppStorage.GetAppStorageInstance().ContextManager.CurrentContext;
+                Context lContext = (Android.App.Activity)AppStorage.GetAppStorageInstance().ContextManager.CurrentContext;
                 Toast.MakeText(lContext, "A problem occurred updating the tasks. Please restart Connect Mobile and try again. If this persists you may need to reset the system database.", ToastLength.Long).Show();
                 // throw e resets the stack trace. The exception reaches Go, which alerts and
                 // returns true.

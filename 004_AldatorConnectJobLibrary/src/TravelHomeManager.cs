@@ -16,6 +16,10 @@ namespace Aldator.Connect.JobLibrary
             StartTravel,
             Arrived,
             Close,
+            closed = StartTravel,
+            travelling = Arrived,
+            arrived = Close,
+            Home = Close
         };
 
         private const string CURRENT_STATE_KEY = "TravelHome_State";
@@ -88,15 +92,19 @@ namespace Aldator.Connect.JobLibrary
         public static TravelHomeState ReadStateFromSysDir()
         {
             string state = SysDirManager.GetSysDirValue(CURRENT_STATE_KEY, "");
-            // The strings must match the enum member names written by SaveStateToSysDir. A missing
-            // or unknown value falls back to StartTravel.
+            // The strings must match the enum member names written by SaveStateToSysDir (each
+            // state has two or three names). A missing or unknown value falls back to StartTravel.
             switch (state)
             {
                 case "StartTravel":
+                case "closed":
                     return TravelHomeState.StartTravel;
                 case "Arrived":
+                case "travelling":
                     return TravelHomeState.Arrived;
                 case "Close":
+                case "arrived":
+                case "Home":
                     return TravelHomeState.Close;
                 default:
                     return TravelHomeState.StartTravel;

@@ -194,7 +194,7 @@ namespace Aldator.Connect.JobLibrary
             return Result;
         }
 
-        public static void DisplayUpgradeWarningIfRequired(Activity activity)
+        public static void DisplayUpgradeWarningIfRequired(Android.App.Activity activity)
         {
             if (IsUpgradeRequestPresent())
             {

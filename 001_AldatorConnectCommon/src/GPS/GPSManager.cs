@@ -146,7 +146,7 @@ namespace Aldator.Connect.Common.GPS
         /// <param name="cutOffSeconds">The gps readings can tak etime. This is dtcurrent - readingdt</param>
         /// <param name="getanyway">this means in the above scenario it defaults to the reading returning the last good reading rather than null</param>
         /// <returns></returns>
-        public static TGPSReading GetCurrentGPSLocation(int cutOffSeconds, bool getanyway)
+        public static TGPSReading GetCurrentGPSLocation(int cutOffSeconds, bool getanyway = false)
         {
             TGPSReading reading = null;
             try

@@ -12,6 +12,7 @@ using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Common.Exceptions;
 using Exception = System.Exception;
+using eAlertLevel = Aldator.Connect.Common.AlertLevel;
 
 namespace Aldator.Connect.Common.ServerCommunication
 {
@@ -293,7 +294,7 @@ namespace Aldator.Connect.Common.ServerCommunication
             return PostMan.SendHTTPGet(aURL);
         }
 
-        public static void SendConnectDocument(ConnectMessage cmRequest, string aDescription, SendPortMode filePortMode)
+        public static void SendConnectDocument(ConnectMessage cmRequest, string aDescription, SendPortMode filePortMode = SendPortMode.Normal)
         {
             AddConnectDocumentToQueue.SendConnectDocument(cmRequest, aDescription, filePortMode);
         }
@@ -848,7 +849,39 @@ namespace Aldator.Connect.Common.ServerCommunication
             ConnectMobileNotSupported,
             IncorrectTrialPassword,
             TrialCompanyNotSetUp,
-            TrialCompanyNoPasswordSetUp
+            TrialCompanyNoPasswordSetUp,
+            // Results the callers tell apart that this client never gets.
+            ValidatedWithDays,
+            ValidatedWithPageLocation,
+            NotUsingInsightCorrectly,
+            NotValidated,
+            UnknownCaller,
+            NotAnAdministrator,
+            NoPageLocationSupplied,
+            NoAdministrator,
+            NoCaller,
+            NoRequestSupplied,
+            ValidationMethodDeprecated,
+            Password,
+            BasicInfoMissing,
+            Syntax,
+            InvalidArgument,
+            PrimitivesMissing,
+            CommandTooLong,
+            XMLOperationFailed,
+            eQUERY,
+            QueryNotFound,
+            AccountIsMissing,
+            // Other names the callers give these results.
+            Validated = UserValidated,
+            EOK = UserValidated,
+            UserPermitted_RegisterForApp = UserValidated,
+            eSERVER_COMMS_FAILED = UnableToConnectServer,
+            ConnectionError = ServerBusy,
+            UserNotFound = UserDoesntExist,
+            CompanyNotFound = CompanyNotSupported,
+            AccountIsUnlicensed = NoAvailableLicenses,
+            UserNotPermitted_RegisterForApp = UserNotLicensedToThisDevice
         }
 
         public static EAdminValidateResult AdminValidateDemo(out string userId)
@@ -1959,7 +1992,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                         serverResponse.ProcessErrors();
                         if (serverResponse.ResponseData != null)
                         {
-                            MobileCommunicationStatusData responseData = serverResponse.ResponseData;
+                            ICommunicationStatusData responseData = serverResponse.ResponseData;
                             if (responseData.ResponseStatus == CommunicationStatus.ClientEncodingError ||
                                 responseData.ResponseStatus == CommunicationStatus.ClientXMLError)
                             {

@@ -7,7 +7,6 @@ using Android.OS;
 using System;
 using System.Xml;
 using Aldator.Common;
-using Aldator.Common.Files;
 using Aldator.Common;
 
 namespace Aldator.Connect.Common.ServerCommunication

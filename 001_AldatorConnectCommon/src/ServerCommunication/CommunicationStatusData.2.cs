@@ -44,7 +44,9 @@ namespace Aldator.Connect.Common.ServerCommunication
         NonConnectMessage = 25,
         ClientEncodingError = 26,
         ClientXMLError = 27,
-        FilePortError = 28     
+        FilePortError = 28,
+        // Another name the callers give this value.
+        StatusOK = Successful
     }
 
 
@@ -60,7 +62,18 @@ namespace Aldator.Connect.Common.ServerCommunication
     public enum SendPortMode
     {
         Normal = 0,
-        FilePort = 1
+        FilePort = 1,
+        // Other names the callers give the two ports; the One Office Stock ones go by the file port.
+        ConnectPort = Normal,
+        DefaultPort = Normal,
+        Default = Normal,
+        LOWPRIORITY = Normal,
+        NOTSET = Normal,
+        LIVE = Normal,
+        DetectAndSearch = Normal,
+        ClearServer = FilePort,
+        SendPort = FilePort,
+        Secure = FilePort
     }
 
     public interface ICommunicationStatusData

@@ -1,6 +1,5 @@
-using Common;
+using Aldator.Common;
 using System;
-using Aldator.Componinetry.Queueing.Message;
 
 namespace Aldator.Connect.Common.ServerCommunication
 {

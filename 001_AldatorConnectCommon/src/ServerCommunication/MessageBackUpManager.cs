@@ -39,7 +39,7 @@ namespace Aldator.Connect.Common.ServerCommunication
             }
             // Same folder and file name as SaveReply and DeleteMessage use, so a later successful
             // send finds and removes the file written here.
-            var backUpDir = TSetupBase.Paths.LogsDir + @"BackUp\";
+            var backUpDir = TSetupBase.Dirs.LogFolder + @"BackUp\";
             string logStr;
             if (responseData.ResponseStatus != CommunicationStatus.Successful)
             {
@@ -92,7 +92,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                 }
                 // One file per message Guid; a second failure for the same Guid overwrites the
                 // earlier backup.
-                var backUpFilePath = backUpDir + responseData.Guid + ".txt";
+                var backUpFilePath = backUpDir + responseData.GUID + ".txt";
                 try
                 {
                     if (responseData.ServerData != null)
@@ -139,7 +139,7 @@ namespace Aldator.Connect.Common.ServerCommunication
             {
                 // A successful reply removes any backup left by an earlier failed attempt for the
                 // same Guid; a failed delete only raises an alert.
-                var backUpFilePath = backUpDir + responseData.Guid + ".txt";
+                var backUpFilePath = backUpDir + responseData.GUID + ".txt";
                 if (File.Exists(backUpFilePath))
                 {
                     Log.WriteLog("No longer neeed to backup message file [" + backUpFilePath + "]",
@@ -159,7 +159,7 @@ namespace Aldator.Connect.Common.ServerCommunication
 
         public static void DeleteMessage(string guid)
         {
-            var backUpFilePath = TSetupBase.Paths.LogsDir + @"BackUp\" + guid + ".txt";
+            var backUpFilePath = TSetupBase.Dirs.LogFolder + @"BackUp\" + guid + ".txt";
             // An empty guid returns early without deleting anything; a null guid is not checked
             // here.
             if (guid == "" || !File.Exists(backUpFilePath))
@@ -179,7 +179,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                 return;
             }
 
-            var backUpDir = TSetupBase.Paths.LogsDir + "BackUp\\";
+            var backUpDir = TSetupBase.Dirs.LogFolder + "BackUp\\";
             if (!Directory.Exists(backUpDir))
             {
                 Directory.CreateDirectory(backUpDir);
@@ -189,9 +189,9 @@ namespace Aldator.Connect.Common.ServerCommunication
                 AlertHandler.SendAlert(5581, "Could not create backup directory [" + backUpDir + "]", null, 2);
                 return;
             }
-            // The name is Reply_<message Guid>_<InternalID>_<BackupGUID>.txt; DeleteReply matches
+            // The name is Reply_<message Guid>_<Id>_<BackupGUID>.txt; DeleteReply matches
             // on the first two parts with a wildcard.
-            var backUpFilePath = backUpDir + "Reply_" + responseData.Guid + "_" + reply.InternalID.ToString() + "_" +
+            var backUpFilePath = backUpDir + "Reply_" + responseData.GUID + "_" + reply.Id.ToString() + "_" +
                                  reply.BackupGUID + ".txt";
             try
             {
@@ -216,7 +216,7 @@ namespace Aldator.Connect.Common.ServerCommunication
 
         public static void DeleteReply(int id, string guid)
         {
-            var backupDir = TSetupBase.Paths.LogsDir + "BackUp\\";
+            var backupDir = TSetupBase.Dirs.LogFolder + "BackUp\\";
             // The pattern "Reply_<guid>_<id>*" also matches longer ids with the same leading
             // digits: id 1 matches files for 12 and 13.
             var backupFiles = Directory.GetFiles(backupDir, "Reply_" + guid + "_" + id + "*.txt", SearchOption.TopDirectoryOnly);

@@ -384,6 +384,9 @@ namespace Aldator.Connect.Common.ServerCommunication
             private int m_id; 
             /// <summary> The number of this reply, starting at 0 </summary>
             public int Id { get { return m_id; } set { m_id = value; } }
+
+            /// <summary> Unique part of the name of this reply's backup file </summary>
+            public string BackupGUID { get; } = Guid.NewGuid().ToString();
             #endregion
             #region 'Constructors'
 

@@ -13,7 +13,8 @@ namespace Aldator.Connect.Common.ServerCommunication
             Idle,
             Triggered,
             Synchronized,
-            NOTSynchronized
+            NOTSynchronized,
+            Synchronizing
         }
         #endregion
         #region 'Events'

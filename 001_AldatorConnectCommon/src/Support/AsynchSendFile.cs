@@ -4,9 +4,8 @@ using System.IO;
 using Android.App;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.Common.DatabaseCore;
 using Aldator.Connect.Common.ServerCommunication;
-using TSetupBase.Database;
+using static Aldator.Connect.Common.TSetupBase;
 
 namespace Aldator.Connect.Common.Support
 {
@@ -96,16 +95,16 @@ namespace Aldator.Connect.Common.Support
                     }
                     // The queueing and alerts below need the system database file. Without it, a
                     // failed file is neither queued nor deleted, and a sent file is kept.
-                    if (File.Exists(SystemDatabase.SystemDatabaseFile))
+                    if (File.Exists(Database.SystemDatabase.SystemDatabaseFile))
                     {
-                        bool wasSystemDBSetup = SystemDatabase.IsSetup;
+                        bool wasSystemDBSetup = Database.SystemDatabase.IsSetup;
                         try
                         {
                             // The setup flag is raised temporarily so the database calls work, and
                             // the finally block restores the original state.
                             if (!wasSystemDBSetup)
                             {
-                                SystemDatabase.IsSetup = true;
+                                Database.SystemDatabase.IsSetup = true;
                             }
                             if (result == "")
                             {
@@ -129,7 +128,7 @@ namespace Aldator.Connect.Common.Support
                         {
                             if (!wasSystemDBSetup)
                             {
-                                SystemDatabase.IsSetup = false;
+                                Database.SystemDatabase.IsSetup = false;
                             }
                         }
                     }

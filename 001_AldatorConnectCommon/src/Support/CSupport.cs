@@ -9,11 +9,8 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using Aldator.Common;
-using Aldator.Common.Files;
 using System.Linq;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Common.ConnectMessage;
-using Aldator.Connect.Common.LogMessages;
 using System.Security;
 using Aldator.Common.DataStorage;
 
@@ -460,7 +457,7 @@ namespace Aldator.Connect.Common.Support
             catch (Exception ex)
             {
                 AlertHandler.SendAlert(5287, "An error occurred when resetting company database " + dbName, ex, 10);
-                Aldator.Common.Log.WriteLog("Unable to reset company database " + dbName + ". The following exception occurred: " + Environment.NewLine + ex.Message, ELogType.SYSTEM);
+                Aldator.Common.Log.WriteLog("Unable to reset company database " + dbName + ". The following exception occurred: " + System.Environment.NewLine + ex.Message, ELogType.SYSTEM);
                 return false;
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
-using TSetupBase;
-using TSetupBase.Database;
+using static Aldator.Connect.Common.TSetupBase;
 using Aldator.Common;
 
 namespace Aldator.Connect.Common.Support
@@ -17,7 +16,7 @@ namespace Aldator.Connect.Common.Support
         {
             // Saved only once the system database is set up; an empty or missing node leaves the
             // stored value unchanged.
-            if (SystemDatabase.IsSetup)
+            if (Database.SystemDatabase.IsSetup)
             {
                 XmlNode node = XMLFuncs.FindNode("latestversion", xMLData);
                 if (node != null && node.InnerText != null && node.InnerText != "")

@@ -11,6 +11,7 @@ namespace Aldator.Connect.Common.UserMessages
         Reply=1,
         ReceivedNew=2,
         ReceivedRead=3,
-        NotSet=4
+        NotSet=4,
+        Private=5
     }
 }

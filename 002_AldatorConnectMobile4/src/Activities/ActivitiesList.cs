@@ -17,7 +17,7 @@ using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.Activity;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Activity;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Activity;
 using Aldator.Connect.JobLibrary.EventsArchive;
 using Aldator.ConnectMobile4.Daily_Records.Events;
 using Aldator.ConnectMobile4.Templates.TemplateForms;

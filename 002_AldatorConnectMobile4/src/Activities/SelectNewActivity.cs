@@ -69,7 +69,7 @@ namespace Aldator.ConnectMobile4.Activities {
                 List<TemplateResults> results = NonJobTemplateForm.SelectedData;
                 var inputData = NonJobTemplateForm.InputData;
 
-                string dateTime = TConverting.GetCurrentDT();
+                System.DateTime dateTime = TConverting.GetCurrentDT();
 
                 ConnectActivity activity = new ConnectActivity(results, m_chosenTemplate, dateTime);
                 ActivitiesManager.SaveToDB(activity);

@@ -21,19 +21,18 @@ using Aldator.ConnectMobile4.JobActivities;
 using Aldator.ConnectMobile4.Activities;
 using System.Collections.Generic;
 using Aldator.ConnectMobile4.Support;
-using Aldator.Common.ApplicationState;
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.AndroidSupport;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Android.Support.V4.Content;
 using Aldator.Common.DataStorage;
 using Aldator.ConnectMobile4.StartUpCloseRoutines;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationReplies;
 using Aldator.Connect.Common.ServerCommunication;
 using System.Threading;
 using Android.Content.PM;
 using System.Linq;
+using Availability = Aldator.Connect.JobLibrary.Availability;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.Diary
 {
@@ -268,7 +267,7 @@ namespace Aldator.ConnectMobile4.Diary
             if(events.Count > 0)
             {
                 var ddm = new DiaryDataManager(m_startOfDay, m_eventsViewWidth);
-                var fixedEvents = ddm.CreateData(events);
+                var fixedEvents = ddm.CreateData(events, false);
 
                 // Feedback is shown even on success. On failure the escalation list is opened and
                 // this activity finishes.

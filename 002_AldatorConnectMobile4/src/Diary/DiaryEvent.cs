@@ -467,7 +467,7 @@ namespace Aldator.ConnectMobile4.Diary
 
             // Jobs that have a job_done message are hidden even if the job record is not yet
             // marked completed.
-            var toRemove = Aldator.Connect.JobLibrary.JobData.JobMessageManager.GetAllMessages().Where(m => m.MessageType == Aldator.Connect.JobLibrary.JobData.JobMessageType.job_done)
+            var toRemove = Aldator.Connect.JobLibrary.JobData.JobMessageManager.GetAllMessages().Where(m => m.MessageType == Aldator.Connect.JobLibrary.JobData.JobMessageType.Done)
                 .Select(j => j.JobID).ToList();
             foreach (var jobDetailPeriod in jobs)
             {

@@ -17,8 +17,6 @@ using Android.Preferences;
 using Android.Content.PM;
 using Android.Locations;
 using Aldator.Common;
-using Aldator.Common.Support_Classes;
-using Aldator.Common.TimeSupport;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
@@ -27,15 +25,14 @@ using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests
 using Aldator.ConnectMobile4.Daily_Records.TravelHome;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Diary.Management;
-using Aldator.ConnectMobile4.JobSheets;
 using Aldator.ConnectMobile4.JobActivities;
 using Aldator.ConnectMobile4.Activities;
-using Aldator.ConnectMobile4.Daily_Records.NotesAndBreaks;
 using Aldator.Connect.JobLibrary;
-using Aldator.Common.TimeCalculations;
 using Aldator.ConnectMobile4.Daily_Records.Events;
 using Log = Aldator.Common.Log;
 using Environment = System.Environment;
+using ReschedulePeriod = Aldator.Common.DataStorage.ReschedulePeriod;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.Diary
 {
@@ -918,7 +915,7 @@ namespace Aldator.ConnectMobile4.Diary
                 switch (item.ItemId)
                 {
                     case Resource.Id.diary_week_recorder:
-                        ExtraTravelEventsManager.ToggleBreakClicked(this);
+                        ExtraTravelEventsManager.ToggleBreakClicked(this, null);
                         break;
 
                     case Resource.Id.diary_week_to_day:

@@ -25,7 +25,7 @@ namespace Aldator.ConnectMobile4.Diary
 		
 		public static int GetEarliestJob()
 		{
-			var doneMessages = Aldator.Connect.JobLibrary.JobData.JobMessageManager.GetAllMessages().Where(m => m.MessageType == Aldator.Connect.JobLibrary.JobData.JobMessageType.job_done)
+			var doneMessages = Aldator.Connect.JobLibrary.JobData.JobMessageManager.GetAllMessages().Where(m => m.MessageType == Aldator.Connect.JobLibrary.JobData.JobMessageType.Done)
 				.Select(j => j.JobID)
 				.ToList();
 			var jobs = Aldator.Connect.JobLibrary.JobData.JobList.JobDetailPeriods;

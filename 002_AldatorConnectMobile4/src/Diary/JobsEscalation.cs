@@ -16,22 +16,16 @@ using Aldator.Common.DataStorage;
 using Aldator.ConnectMobile4.Activities;
 using Aldator.ConnectMobile4.Daily_Records.TravelHome;
 using Aldator.ConnectMobile4.Diary.Management;
-using Aldator.ConnectMobile4.Diary.Management.DataContainer;
+using static Aldator.ConnectMobile4.Diary.Management.DataContainer;
 using Aldator.ConnectMobile4.JobActivities;
 using Aldator.ConnectMobile4.StartUpCloseRoutines;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.DataTrackers.GPS;
-using Aldator.Connect.JobLibrary.DataTrackers.Travel;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.ConnectMobile4.ChatMessaging;
-using Aldator.Connect.JobLibrary.DataTrackers.FormEvents;
-using Aldator.ConnectMobile4.Templating;
-using Aldator.Connect.JobLibrary.TravelHomeData;
 
 namespace Aldator.ConnectMobile4.Diary
 {
@@ -661,7 +655,7 @@ namespace Aldator.ConnectMobile4.Diary
                 if (allMessages != null)
                 {
                     // We remove all the completed jobs.
-                    List<int> completedJobIds = allMessages.Where(m => m.MessageType == JobMessageType.Completed).Select(j => j.JobID).ToList();
+                    List<int> completedJobIds = allMessages.Where(m => m.MessageType == JobMessageType.Done).Select(j => j.JobID).ToList();
 
                     if (completedJobIds.Count > 0)
                     {
@@ -914,13 +908,13 @@ namespace Aldator.ConnectMobile4.Diary
             base.OnResume();
 
             // If we are in reschedule mode, go to the diary view.
-            if (RescheduleData.IsInRescheduleMode)
+            if (DataContainer.RescheduleData.IsInRescheduleMode)
             {
-                if (RescheduleData.Type == RescheduleType.Day)
+                if (DataContainer.RescheduleData.Type == RescheduleType.Day)
                 {
                     ShowDiaryDayActivity();
                 }
-                else if (RescheduleData.Type == RescheduleType.Week)
+                else if (DataContainer.RescheduleData.Type == RescheduleType.Week)
                 {
                     ShowDiaryWeekActivity();
                 }

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 
-using Aldator.Connect.JobLibrary.DocumentPortal;
 
 
 

@@ -5,8 +5,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 
-using Aldator.Connect.JobLibrary.DocumentPortal;
-using Aldator.Connect.JobLibrary.Context;
 
 
 namespace Aldator.ConnectMobile4.DocumentPortal

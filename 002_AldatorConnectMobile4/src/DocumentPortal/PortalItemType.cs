@@ -3,8 +3,6 @@ using Android.App;
 using Android.Widget;
 
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
-using Aldator.Connect.JobLibrary.DocumentPortal;
 using Aldator.ConnectMobile4.Templates.ListViews;
 using Android.Content;
 

@@ -9,7 +9,6 @@ using Android.Content.PM;
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
-using Java.Net;
 using Aldator.ConnectMobile4.Support;
 using System.IO;
 using System.Threading;

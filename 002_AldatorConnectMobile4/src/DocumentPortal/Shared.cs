@@ -9,12 +9,10 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Content;
-using Aldator.ConnectMobile4.Notes;
 using Aldator.Common;
 using Aldator.ConnectMobile4.Support;
 using Java.IO;
 using System.IO;
-using Aldator.Connect.Common.Notes;
 using Aldator.Connect.Common;
 using Android.Preferences;
 

@@ -7,14 +7,10 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Aldator.Common.Conversion;
 using Aldator.Common.DataStorage;
-using Aldator.Common.ErrorHandling;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.ConnectMobile4.Connectivity;
-using Aldator.ConnectMobile4.GlobalVariables;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 
 namespace Aldator.ConnectMobile4.JobActivities
@@ -62,7 +58,7 @@ namespace Aldator.ConnectMobile4.JobActivities
             myTextView.SetText(text, TextView.BufferType.Normal);
 
             // Kept in cache because button_Click fetches the same job data again.
-            ContextJobData conDat = Templates.TemplateForms.JobTemplateForm.DataList.GetDataForGivenJob(m_jobId, true);     //True = Keep it in cache, as the rest of the activity needs it.
+            Templates.JobTemplateFormDataContainer conDat = Templates.TemplateForms.JobTemplateForm.DataList.GetDataForGivenJob(m_jobId, true);     //True = Keep it in cache, as the rest of the activity needs it.
 
             TemplateControl tempCtrl = conDat.LoadedJob.TemplateForm.FindTemplateControl(typeof(TemplateClearAlerts));
             TemplateClearAlerts clearAlerts = null;
@@ -122,7 +118,7 @@ namespace Aldator.ConnectMobile4.JobActivities
         {
 
 
-            ContextJobData conDat = Templates.TemplateForms.JobTemplateForm.DataList.GetDataForGivenJob(m_jobId, true);
+            Templates.JobTemplateFormDataContainer conDat = Templates.TemplateForms.JobTemplateForm.DataList.GetDataForGivenJob(m_jobId, true);
             Job job = conDat.LoadedJob;
 
             TemplateEditText editText = job.GetAlertsEditText();

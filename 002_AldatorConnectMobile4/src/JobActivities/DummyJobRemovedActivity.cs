@@ -7,12 +7,7 @@ using Android.Views;
 using Android.Widget;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.Common.ErrorHandling;
 using Aldator.Connect.Common;
-using Aldator.Connect.Database.INSERT_UPDATE_DELETE;
-using Aldator.ConnectMobile4.Connectivity;
-using Aldator.ConnectMobile4.GlobalVariables;
-using Aldator.ConnectMobile4.UIForms.Dialogs;
 
 namespace Aldator.ConnectMobile4.JobActivities
 {

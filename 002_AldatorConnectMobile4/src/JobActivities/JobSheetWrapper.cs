@@ -134,12 +134,12 @@ namespace Aldator.ConnectMobile4.JobActivities
 					var jobsheetMakerInput = new JobSheetMakerInput(xmlJob, templateWrapperItemList, template, displayJobType, "", 0, null, 0);
 					jobsheetMakerInput.IsHandheldJob = true;
 
-					jobSheetMaker = new JobSheetMaker(extendedJobSheet, CompanyAddressManager.GetCompanyAddress(), xelementCustomer, jobsheetMakerInput, CallingSystem.ExternalHost);
+					jobSheetMaker = new JobSheetMaker(extendedJobSheet, CompanyAddressManager.GetCompanyAddress(), xelementCustomer, new JobSheetMakerInputList { jobsheetMakerInput }, CallingSystem.EnterpriseMobile);
 				}
 				else
 				{
 					var jobsheetMakerInput = new JobSheetMakerInput(xmlJob, templateWrapperItemList, template, displayJobType, jobDetails.JobNumber, 0, NotesManager.GetJobNotesForJobSheet(jobDetails.JobID, jobDetails.ProjectID), 0);
-					jobSheetMaker = new JobSheetMaker(extendedJobSheet, CompanyAddressManager.GetCompanyAddress(), xelementCustomer, jobsheetMakerInput, CallingSystem.ExternalHost);
+					jobSheetMaker = new JobSheetMaker(extendedJobSheet, CompanyAddressManager.GetCompanyAddress(), xelementCustomer, new JobSheetMakerInputList { jobsheetMakerInput }, CallingSystem.EnterpriseMobile);
 					jobSheetMaker.EscalationSetting = GetEscalationSetting(jobDetails);
 				}
 

@@ -11,16 +11,13 @@ using Aldator.Common.DataStorage;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.ConnectMobile4.Templates.ListViews;
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.JobData.ListManagement;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
-using Aldator.Connect.JobLibrary.ServerCommunication.ClientServerComms;
-using Aldator.Connect.JobLibrary.ServerCommunication.ClientServerComms.Factories;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 using Aldator.Connect.Common.GPS;
 using Android.Graphics;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Contexts = Aldator.Common.DataStorage.AppStorageVariables.ContextManager.Contexts;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.JobActivities
 {

@@ -6,14 +6,12 @@ using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Activities;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 using Aldator.Common;
-using Aldator.Common.CoreValues;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Android.Content;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary;
-using Java.Interop;
 using System;
 using System.Data;
 using System.Xml;
@@ -23,9 +21,9 @@ using Aldator.Connect.JobLibrary.TemplateProcessing;
 using System.Text.RegularExpressions;
 using Aldator.ConnectMobile4.JobActivities.History;
 using Aldator.ConnectMobile4.Templates;
-using Aldator.ConnectMobile4.Support.SiteMap;
 using Aldator.Connect.Common.DocumentPortal;
 using Aldator.ConnectMobile4.DocumentPortal;
+using SiteHistory = Aldator.ConnectMobile4.JobActivities.History.SiteHistory;
 
 namespace Aldator.ConnectMobile4.JobActivities
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Android.Bluetooth;
 using Aldator.Common.DataStorage;
 
 namespace Aldator.ConnectMobile4.Panic

@@ -123,7 +123,7 @@ namespace Aldator.ConnectMobile4.Signature
             GetDataFromIntent();
             if (m_jobID != -1)
             {
-                Aldator.ConnectMobile4.Templates.JobTemplateFormDataContainer jtdc = JobTemplateForm.DataList.GetDataForGivenJob(m_jobID, getAsALoadedJob:true);
+                Aldator.ConnectMobile4.Templates.JobTemplateFormDataContainer jtdc = JobTemplateForm.DataList.GetDataForGivenJob(m_jobID, reloadJobObjectIfMissing:true);
                 m_signatureTemplate = TemplateList.GetTemplate(jtdc.LoadedJob.Template).ProcessingFlow.TSignature;
             }
             FindViews();
@@ -177,14 +177,14 @@ namespace Aldator.ConnectMobile4.Signature
         private void FindGetNameViews()
         {
             m_signeeNameTabViews = new SigneeNameTabViews();
-            m_signeeNameTabViews.SigneeNameLinearLayout = FindViewById<LinearLayout>(Resource.GetSignature.SigneeNameTab.SigneeNameLinearLayout);
-            m_signeeNameTabViews.SigneeNameButtonsLinearLayout = FindViewById<LinearLayout>(Resource.GetSignature.SigneeNameTab.signeeNameButtonLinearLayout);
-            m_signeeNameTabViews.RelativeLayout = FindViewById<RelativeLayout>(Resource.GetSignature.SigneeNameTab.rLayoutSigneeNameManualEntry);
-            m_signeeNameTabViews.BackButton = FindViewById<Button>(Resource.GetSignature.SigneeNameTab.btnGetSigneeNameBack);
-            m_signeeNameTabViews.Name2TextView = FindViewById<TextView>(Resource.GetSignature.SigneeNameTab.tViewSuggestedName2);
-            m_signeeNameTabViews.Name1TextView = FindViewById<TextView>(Resource.GetSignature.SigneeNameTab.tViewSuggestedName);
-            m_signeeNameTabViews.FinishButton = FindViewById<Button>(Resource.GetSignature.SigneeNameTab.btnGetSigneeNameFinish);
-            m_signeeNameTabViews.EnteredNameEditText = FindViewById<EditText>(Resource.GetSignature.SigneeNameTab.m_editTextSigneeName);
+            m_signeeNameTabViews.SigneeNameLinearLayout = FindViewById<LinearLayout>(Resource.Id.SigneeNameTab_SigneeNameLinearLayout);
+            m_signeeNameTabViews.SigneeNameButtonsLinearLayout = FindViewById<LinearLayout>(Resource.Id.SigneeNameTab_signeeNameButtonLinearLayout);
+            m_signeeNameTabViews.RelativeLayout = FindViewById<RelativeLayout>(Resource.Id.SigneeNameTab_rLayoutSigneeNameManualEntry);
+            m_signeeNameTabViews.BackButton = FindViewById<Button>(Resource.Id.SigneeNameTab_btnGetSigneeNameBack);
+            m_signeeNameTabViews.Name2TextView = FindViewById<TextView>(Resource.Id.SigneeNameTab_tViewSuggestedName2);
+            m_signeeNameTabViews.Name1TextView = FindViewById<TextView>(Resource.Id.SigneeNameTab_tViewSuggestedName);
+            m_signeeNameTabViews.FinishButton = FindViewById<Button>(Resource.Id.SigneeNameTab_btnGetSigneeNameFinish);
+            m_signeeNameTabViews.EnteredNameEditText = FindViewById<EditText>(Resource.Id.SigneeNameTab_m_editTextSigneeName);
 
             m_signeeNameTabViews.BackButton.Click += new EventHandler(SigneeNameBackButton_Click);
             m_signeeNameTabViews.FinishButton.Click += new EventHandler(SigneeNameFinishButton_Click);
@@ -242,11 +242,11 @@ namespace Aldator.ConnectMobile4.Signature
         private void FindNoSigReasonViews()
         {
             m_noSigReasonTabViews = new NoSigReasonTabViews();
-            m_noSigReasonTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.GetSignature.NoSigReasonTab.MainLayout);
-            m_noSigReasonTabViews.ButtonsLinearLayout = FindViewById<LinearLayout>(Resource.GetSignature.NoSigReasonTab.NoSigReasonButtonsLinearLayout);
-            m_noSigReasonTabViews.Spinner = FindViewById<Spinner>(Resource.GetSignature.NoSigReasonTab.spinnerReasons);
-            m_noSigReasonTabViews.NextButton = (Button)FindViewById(Resource.GetSignature.NoSigReasonTab.NextButton);
-            m_noSigReasonTabViews.BackButton = (Button)FindViewById(Resource.GetSignature.NoSigReasonTab.BackButton);
+            m_noSigReasonTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.Id.NoSigReasonTab_MainLayout);
+            m_noSigReasonTabViews.ButtonsLinearLayout = FindViewById<LinearLayout>(Resource.Id.NoSigReasonTab_NoSigReasonButtonsLinearLayout);
+            m_noSigReasonTabViews.Spinner = FindViewById<Spinner>(Resource.Id.NoSigReasonTab_spinnerReasons);
+            m_noSigReasonTabViews.NextButton = (Button)FindViewById(Resource.Id.NoSigReasonTab_NextButton);
+            m_noSigReasonTabViews.BackButton = (Button)FindViewById(Resource.Id.NoSigReasonTab_BackButton);
 
             m_noSigReasonTabViews.NextButton.Click += new EventHandler(NoSigNextButton_Click);
             m_noSigReasonTabViews.BackButton.Click += new EventHandler(NoSigBackButton_Click);
@@ -291,15 +291,15 @@ namespace Aldator.ConnectMobile4.Signature
         private void FindSignatureViews()
         {
             m_signatureTabViews = new SignatureTabViews();
-            m_signatureTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.GetSignature.SigneeTab.MainLayout);
-            m_signatureTabViews.AdditionalDetailsTextView = (TextView)FindViewById(Resource.GetSignature.SigneeTab.AdditionalDetails);
-            m_signatureTabViews.ClearButton = (Button)FindViewById(Resource.GetSignature.SigneeTab.btnClear);
-            m_signatureTabViews.LockButton = (Button)FindViewById(Resource.GetSignature.SigneeTab.btnLock);
-            m_signatureTabViews.BackButton = (Button)FindViewById(Resource.GetSignature.SigneeTab.btnBack);
-            m_signatureTabViews.NextButton = (Button)FindViewById(Resource.GetSignature.SigneeTab.btnOk);
-            m_signatureTabViews.TAndCsTextView = (TextView)FindViewById(Resource.GetSignature.SigneeTab.TAndCsTextView);
-            m_signatureTabViews.SignatureDataLayout = (LinearLayout)FindViewById(Resource.GetSignature.SigneeTab.LinearLayoutMain);
-            m_signatureTabViews.SignatureButtonsLinearLayout = (LinearLayout)FindViewById(Resource.GetSignature.SigneeTab.SignatureButtonsLinearLayout);
+            m_signatureTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.Id.SigneeTab_MainLayout);
+            m_signatureTabViews.AdditionalDetailsTextView = (TextView)FindViewById(Resource.Id.SigneeTab_AdditionalDetails);
+            m_signatureTabViews.ClearButton = (Button)FindViewById(Resource.Id.SigneeTab_btnClear);
+            m_signatureTabViews.LockButton = (Button)FindViewById(Resource.Id.SigneeTab_btnLock);
+            m_signatureTabViews.BackButton = (Button)FindViewById(Resource.Id.SigneeTab_btnBack);
+            m_signatureTabViews.NextButton = (Button)FindViewById(Resource.Id.SigneeTab_btnOk);
+            m_signatureTabViews.TAndCsTextView = (TextView)FindViewById(Resource.Id.SigneeTab_TAndCsTextView);
+            m_signatureTabViews.SignatureDataLayout = (LinearLayout)FindViewById(Resource.Id.SigneeTab_LinearLayoutMain);
+            m_signatureTabViews.SignatureButtonsLinearLayout = (LinearLayout)FindViewById(Resource.Id.SigneeTab_SignatureButtonsLinearLayout);
 
             m_signatureTabViews.ClearButton.Click += new EventHandler(m_Clear_Click);
             m_signatureTabViews.LockButton.Click += new EventHandler(m_Lock_Click);
@@ -323,11 +323,11 @@ namespace Aldator.ConnectMobile4.Signature
         private void FindTimesViews()
         {
             m_timeTabViews = new TimeTabViews();
-            m_timeTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.GetSignature.TimeTab.MainLayout);
-            m_timeTabViews.LinearLayoutButtons = FindViewById<LinearLayout>(Resource.GetSignature.TimeTab.TimeTabButtonsLinearLayout);
-            m_timeTabViews.TextView = (TextView)FindViewById(Resource.GetSignature.TimeTab.TimeTextView);
-            m_timeTabViews.Spinner = (Spinner)FindViewById(Resource.GetSignature.TimeTab.TimeSpinner);
-            m_timeTabViews.NextButton = (Button)FindViewById(Resource.GetSignature.TimeTab.NextButton);
+            m_timeTabViews.RelativeLayout = (RelativeLayout)FindViewById(Resource.Id.TimeTab_MainLayout);
+            m_timeTabViews.LinearLayoutButtons = FindViewById<LinearLayout>(Resource.Id.TimeTab_TimeTabButtonsLinearLayout);
+            m_timeTabViews.TextView = (TextView)FindViewById(Resource.Id.TimeTab_TimeTextView);
+            m_timeTabViews.Spinner = (Spinner)FindViewById(Resource.Id.TimeTab_TimeSpinner);
+            m_timeTabViews.NextButton = (Button)FindViewById(Resource.Id.TimeTab_NextButton);
             m_timeTabViews.NextButton.Click += new EventHandler(TimeNextButton_Click);
             if (m_signatureTemplate != null)
             {
@@ -391,7 +391,7 @@ namespace Aldator.ConnectMobile4.Signature
         {
             TabHost.TabSpec spec = TabHost.NewTabSpec("Time");
             spec.SetIndicator("Time");
-            spec.SetContent(Resource.GetSignature.TimeTab.MainLayout);
+            spec.SetContent(Resource.Id.TimeTab_MainLayout);
             TabHost.AddTab(spec);
             m_signatureProcess.TimeTakenData.Tab = spec;
             ViewSupport.AddBorderToView(m_timeTabViews.Spinner, this);
@@ -425,7 +425,7 @@ namespace Aldator.ConnectMobile4.Signature
             string tabTitle = "Please sign (" + m_signeeName + ")";
             TabHost.TabSpec spec = TabHost.NewTabSpec("Signature");
             spec.SetIndicator(tabTitle);
-            spec.SetContent(Resource.GetSignature.SigneeTab.MainLayout);
+            spec.SetContent(Resource.Id.SigneeTab_MainLayout);
             TabHost.AddTab(spec);
             m_signatureProcess.SignatureData.Tab = spec;
         }
@@ -434,7 +434,7 @@ namespace Aldator.ConnectMobile4.Signature
         {
             TabHost.TabSpec spec = TabHost.NewTabSpec("NoSigReason");
             spec.SetIndicator("Missing signature");
-            spec.SetContent(Resource.GetSignature.NoSigReasonTab.MainLayout);
+            spec.SetContent(Resource.Id.NoSigReasonTab_MainLayout);
             TabHost.AddTab(spec);
             SetUpViewsToGetNoSigReason();
             m_signatureProcess.NoSignatureData.Tab = spec;
@@ -468,7 +468,7 @@ namespace Aldator.ConnectMobile4.Signature
         {
             TabHost.TabSpec spec = TabHost.NewTabSpec("SigneeName");
             spec.SetIndicator("Name");
-            spec.SetContent(Resource.GetSignature.SigneeNameTab.rLayoutSigneeNameManualEntry);
+            spec.SetContent(Resource.Id.SigneeNameTab_rLayoutSigneeNameManualEntry);
             TabHost.AddTab(spec);
             SetUpViewsToGetSigneeName();
             m_signatureProcess.SigneeData.Tab = spec;

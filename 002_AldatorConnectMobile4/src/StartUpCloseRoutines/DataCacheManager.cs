@@ -11,22 +11,17 @@ using System.Threading;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.AppVariables;
-using Aldator.Connect.Common.Barcode;
 using Aldator.Connect.Common.GPS;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.EventsArchive;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.MasterJobSheet;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using Aldator.Connect.JobLibrary.ServerCommunication;
-using Aldator.Connect.JobLibrary.SignatureEditor;
 using Aldator.Connect.JobLibrary.Timesheets;
 using Aldator.ConnectMobile4.Notifications;
 using Aldator.ConnectMobile4.Panic;
 using Aldator.ConnectMobile4.Support;
-using TTime = Aldator.Common.TTime;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 {

@@ -22,6 +22,7 @@ using Aldator.Connect.JobLibrary.Notes;
 using Aldator.Connect.JobLibrary.TemplateComponents;
 
 using System.Threading;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 {
@@ -278,7 +279,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             if (this.DisplayUpdating)
                 Processing.Update("Setting up stock", Aldator.Common.ELogType.IMPORTANT, true);
 
-            Aldator.Connect.JobLibrary.Stock.StockNotUsed.PartNotUsedList.ResetDBFromServer();
+            Aldator.Connect.JobLibrary.Stock.StockNotUsed.PartNotUsedList.ResetDBFromServer(false);
         }
 
         /// <summary>

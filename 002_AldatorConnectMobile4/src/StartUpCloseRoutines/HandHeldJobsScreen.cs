@@ -18,6 +18,7 @@ using Aldator.ConnectMobile4.JobActivities;
 using Aldator.ConnectMobile4.Diary;
 using Exception = System.Exception;
 using Aldator.ConnectMobile4.Support;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 {

@@ -19,6 +19,7 @@ using Aldator.Connect.Common.ServerCommunication;
 using System.ComponentModel;
 using Aldator.ConnectMobile4.StartUpCloseRoutines;
 using System.IO;
+using Environment = System.Environment;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 {
@@ -690,8 +691,8 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                     var serverIp = "";
                     var serverPort = "";
                     var successful = false;
-                    Aldator.Connect.Common.ServerCommunication.InitialSetUp.ResolveCompanyServer(m_companyId, ref serverIp, 
-                                                                                                    ref serverPort, ref successful);
+                    Aldator.Connect.Common.ServerCommunication.InitialSetUp.ResolveCompanyServer(m_companyId, out serverIp, 
+                                                                                                    out serverPort, out successful);
 
                     ServerAddress = serverIp;
                     ServerPort = serverPort;

@@ -6,7 +6,6 @@ using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.GPS;
-using Aldator.Connect.Common.Registry;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.EventsArchive;

@@ -7,7 +7,6 @@ using Java.Lang;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Exception = System.Exception;
-using Aldator.ConnectMobile.Source.FirebaseServices;
 
 #nullable enable
 
@@ -26,7 +25,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 			try
 			{
 				// Setup basic cache framework
-				DataCacheManager.InitialCacheSetUp(context);
+				DataCacheManager.InitialCacheSetUp(context, true);
 				
               	TConverting.GetCurrentDT();
 				

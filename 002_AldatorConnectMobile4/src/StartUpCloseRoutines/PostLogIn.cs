@@ -1,20 +1,18 @@
 using System;
 using System.Collections.Generic;
 using Aldator.Common;
-using Aldator.Common.CompressionSupport;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.GPS;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.Common.TDatabasesBase;
-using Aldator.Connect.Common.TSetup;
-using Aldator.Connect.Common.TSetupBase;
+using static Aldator.Connect.Common.TDatabasesBase;
+using static Aldator.Connect.Common.TSetupBase;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.EventsArchive;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.JobData.Assets;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
 using Aldator.Connect.JobLibrary.Stock;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.Connect.JobLibrary.Timesheets;
@@ -26,6 +24,7 @@ using System.Data;
 using Aldator.Common.Exceptions;
 using Aldator.Connect.JobLibrary.Notes;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 {
@@ -432,7 +431,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 
                 RemoveOldAttachments();
 
-                CrashDumpManager.RemoveOldProcessedCrashDumps(DAYSOLD: 7);
+                CrashDumpManager.RemoveOldProcessedCrashDumps(noDaysCutOff: 7);
 
                 ReloadAvailabilityAndDiaryNoteCache();
 
@@ -614,7 +613,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                     //Verify the company logo
                     if (!TSetupBase.Files.Verify())
                     {
-                        TSetupBase.Files.GetLogoFile(ref LogoFileName);
+                        TSetupBase.Files.GetLogoFile(out LogoFileName);
 
                         if (TSetupBase.Files.Verify())
                         {
@@ -904,7 +903,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                     if (serverConnected)
                     {
                         ProcessingUpdate("Downloading system database");
-                        if (!TSetupBase.Database.SystemDatabase.CreateSystemDatabase(ref reset, ref responseDataFromKeyFieldRequest, ref responseDataFromDownload, ref downloadEx))
+                        if (!TSetupBase.Database.SystemDatabase.CreateSystemDatabase(out reset, out responseDataFromKeyFieldRequest, out responseDataFromDownload, out downloadEx))
                         {
                             if (attempts <= 3)
                             {

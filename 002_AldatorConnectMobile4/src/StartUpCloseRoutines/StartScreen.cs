@@ -56,6 +56,8 @@ using Aldator.ConnectMobile4.Templates.TemplateForms;
 using Aldator.ConnectMobile4.UserMessages;
 using Aldator.ConnectMobile4.UserProtection;
 using Aldator.ConnectMobile4.UserProtection.LoggingInOut;
+using Environment = System.Environment;
+using Activity = Android.App.Activity;
 
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines

@@ -1,5 +1,3 @@
-using Connect;
-using Aldator.Connect.Comm;
 using Aldator.Connect.Common;
 
 namespace Aldator.ConnectMobile4.StartUpCloseRoutines

@@ -13,7 +13,6 @@ using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
-using Aldator.Connect.JobLibrary.Locations;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.Common.UserMessages;
 using Aldator.Connect.JobLibrary.Stock.Transfer;

@@ -8,10 +8,7 @@ using Android.Graphics;
 using Android.Text.Style;
 using Android.Text;
 using Aldator.Common;
-using Aldator.UserInterface;
-using Aldator.Connect.Common.AlertsAndLogs;
 using Aldator.ConnectMobile4.Support;
-using Aldator.Connect.Common.Sent_Items;
 using Aldator.Connect.Common.Support;
 using Aldator.Connect.Common;
 using Android.Preferences;
@@ -43,7 +40,7 @@ namespace Aldator.ConnectMobile4.Support
         {          
             base.OnCreate(bundle);
 
-            this.RequestedOrientation = Aldator.UserInterface.ViewSupport.GetOrientation(this);
+            this.RequestedOrientation = ViewSupport.GetOrientation(this);
 
             SetContentView(Resource.Layout.User_Comments);
 

@@ -1,5 +1,4 @@
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
 
 
 using Android.App;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.AlertesAndLogs;
 using Aldator.Connect.Common.Support;
 using Aldator.ConnectMobile4.Support;
 

@@ -1,5 +1,4 @@
 using Android.Widget;
-using Aldator.UserInterface;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.App;

@@ -8,14 +8,11 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Aldator.Common.Conversion;
 using Aldator.Common.DataStorage;
-using Aldator.Common.ErrorHandling;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.ConnectMobile4.GlobalVariables;
 
 namespace Aldator.ConnectMobile4.Support
 {

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Aldator.Common.DataStorage;
-using Aldator.Common.ErrorHandling;
-using Aldator.Common.Calculation;
-using Aldator.Common.Testing;
-using Aldator.Common.SQLiteTools;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Common.Conversion;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 
 

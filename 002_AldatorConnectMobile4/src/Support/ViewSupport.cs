@@ -19,6 +19,8 @@ using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.UserProtection;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
+using Log = Aldator.Common.Log;
+using Orientation = Android.Content.Res.Orientation;
 
 namespace Aldator.ConnectMobile4.Support
 {

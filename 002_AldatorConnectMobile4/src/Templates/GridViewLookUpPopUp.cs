@@ -9,12 +9,8 @@ using System.Collections.Generic;
 using Android.Graphics.Drawables;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Common;
-using static Aldator.Connect.JobLibrary.JobData.Coordinate;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using static Aldator.Connect.JobLibrary.JobData.GridViewData.GridViewDataRow;
-using static Aldator.Connect.JobLibrary.JobData.Link;
-using static Aldator.Connect.JobLibrary.JobData.JobFlagListItem;
 
 namespace Aldator.ConnectMobile4.Templates
 {

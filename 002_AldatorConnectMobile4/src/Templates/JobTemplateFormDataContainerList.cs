@@ -2,27 +2,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.Common.ClockFuncs;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Android.Widget;
-using static Aldator.Connect.JobLibrary.JobData.Coordinate;
 using Aldator.Connect.Common;
 using Android.App;
 using Android.Views;
 using static Aldator.ConnectMobile4.Support.ViewSupport;
-using static Aldator.Connect.JobLibrary.JobData.GridViewData.GridViewDataRow;
-using static Aldator.Connect.JobLibrary.JobData.GridViewData;
-using static Aldator.Connect.JobLibrary.JobData.Link;
-using static Aldator.Connect.JobLibrary.JobData.JobFlagListItem;
-using static Aldator.Connect.JobLibrary.JobSpecification;
 using static Aldator.Common.VIEWFuncs;
 using static Aldator.Connect.JobLibrary.TemplateProcessing.TemplateForm;
-using static Aldator.Common.Clock;
 using Android.Graphics;
-using static Aldator.Connect.JobLibrary.JobData.AddOn;
-using static Aldator.Connect.JobLibrary.TemplateProcessing.TemplateControls;
 using static Aldator.Common.TConverting;
 
 namespace Aldator.ConnectMobile4.Templates

@@ -11,14 +11,13 @@ using Android.Views;
 using Android.Widget;
 
 using Aldator.Common;
-using Aldator.Common.Threading;
-using Aldator.Common.Threading.WorkForm;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.UserMessages;
 using Aldator.Connect.JobLibrary.ServerCommunication;
 using Aldator.ConnectMobile4.Support;
 
 using Aldator.ConnectMobile4.Notifications;
+using ServerCommunicationRequests = Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 
 namespace Aldator.ConnectMobile4.UserMessages
 {

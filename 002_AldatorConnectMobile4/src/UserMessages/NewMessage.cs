@@ -16,7 +16,6 @@ using static Android.Widget.AdapterView;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Common;
-using Aldator.ConnectMobile4.Assignments;
 
 namespace Aldator.ConnectMobile4.UserMessages
 {

@@ -17,7 +17,6 @@ namespace Aldator.ConnectMobile4.UserProtection
 	using Aldator.Connect.Common.UserProtection.Messages;
 	using Notifications;
 	using Aldator.Connect.Common.ServerCommunication;
-	using Aldator.Connect.Common.ServerCommunication.Http;
 
 	/// <summary>
 	/// Full-screen check shown when a protection alarm fires; it stays open until the worker

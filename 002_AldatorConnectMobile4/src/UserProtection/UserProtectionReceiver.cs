@@ -2,7 +2,6 @@ using System;
 using Android.OS;
 using Android.Support.V4.App;
 using Aldator.ConnectMobile4.Support;
-using Aldator.Connect.Common.Http;
 
 namespace Aldator.ConnectMobile4.UserProtection
 {

@@ -10,6 +10,16 @@ namespace Aldator.Connect.JobLibrary.EventsArchive
 		INTERNAL, // this is a pre arrange of something, an arrangement etc
 		ACTIVITY,
 		TRAVELHOME,
-		RECORDER
+		RECORDER,
+		ArrivedAtHome,
+		ConnectLoginLogout,
+		Error,
+		ErrorRecovered,
+		Information,
+		PauseTimer,
+		SENT,
+		Warning,
+		WarningRecovered,
+		misc
 	}
 }

@@ -379,7 +379,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 XmlElement sigControlsNode = doc.CreateElement("signaturecontrols");
                 foreach (Attachment s in signatures)
                 {
-                    JobSheetBuilder.Signature sigData = JobLibrary.TemplateProcessing.TemplateSignature.GetSignatureFromAttachment(s);
+                    Signature sigData = JobLibrary.TemplateProcessing.TemplateSignature.GetSignatureFromAttachment(s);
                     sigData.FileName = s.FileName;
                     // Setting the bitmap to null before SaveXML leaves the XML with the file name
                     // and not the bitmap.

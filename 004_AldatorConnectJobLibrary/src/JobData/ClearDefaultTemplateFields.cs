@@ -63,7 +63,7 @@ namespace Aldator.Connect.JobLibrary.JobData
             m_cache.Add(jobType, res);
         }
 
-        public static void ResetTemplateFieldsForJobs(List<ClearDefaultTemplateFieldsInput> inputData, Action<string> update)
+        public static void ResetTemplateFieldsForJobs(List<ClearDefaultTemplateFieldsInput> inputData, Action<string> update = null)
         {
             try
             {

@@ -5,7 +5,7 @@ using Aldator.Common.DataStorage;
 using Aldator.Connect.JobLibrary.EventsArchive;
 using Aldator.Connect.JobLibrary.Timesheets;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 
 namespace Aldator.Connect.JobLibrary.JobData
 {

@@ -8,6 +8,10 @@ namespace Aldator.Connect.JobLibrary.JobData
         name,
         postcode,
         id,
-        address
+        address,
+        SearchByName_Organisation = name,
+        SearchByPostCode = postcode,
+        SearchByCustomerID = id,
+        SearchByFirstLineOfAddress = address
     }
 }

@@ -6,7 +6,7 @@ using System.Xml;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 
 namespace Aldator.Connect.JobLibrary.JobData
 {

@@ -16,7 +16,7 @@ using Aldator.Connect.JobLibrary.JobData.Outcome;
 using Aldator.Connect.JobLibrary.Notes;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using Aldator.Connect.JobLibrary.ServerCommunication;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Aldator.Connect.JobLibrary.TemplateComponents;

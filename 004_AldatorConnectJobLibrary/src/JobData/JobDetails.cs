@@ -297,10 +297,12 @@ namespace Aldator.Connect.JobLibrary.JobData
         {
             if (aNewJob || !JobList.JobExists(JobID))
             {
+                Dictionary<string, object> idParameter = new Dictionary<string, object>();
+                idParameter.Add("@id", JobID);
+                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
+                    "DELETE FROM jobs WHERE id = @id", idParameter);
                 Dictionary<string, object> parameters = GetSummaryParameters();
                 parameters.Add("@jobxml", aJobXML);
-                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
-                    "DELETE FROM jobs WHERE id = @id", parameters);
                 DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
                     "INSERT INTO jobs (id, jobxml, displayid, jobtype, displayjobtype, title, description, complete, updated, flag, telephone, processorder, updateddt, customdata, appointments) " +
                     "VALUES (@id, @jobxml, @displayid, @jobtype, @displayjobtype, @title, @description, @complete, @updated, @flag, @telephone, @processorder, @updateddt, @customdata, @appointments)",
@@ -364,7 +366,7 @@ namespace Aldator.Connect.JobLibrary.JobData
             parameters.Add("@flag", m_Flag);
             parameters.Add("@telephone", Telephone);
             parameters.Add("@processorder", ProcessOrder);
-            parameters.Add("@updateddt", m_UpdatedDT == default(DateTime) ? null : m_UpdatedDT.ToString("yyyy-MM-dd HH:mm:ss"));
+            parameters.Add("@updateddt", m_UpdatedDT == default(DateTime) ? (object)DBNull.Value : m_UpdatedDT.ToString("yyyy-MM-dd HH:mm:ss"));
             parameters.Add("@customdata", m_CustomData);
             parameters.Add("@appointments", Appointments.SaveToXMLString());
             return parameters;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.TSetupBase;
+using static Aldator.Connect.Common.TSetupBase;
 
 namespace Aldator.Connect.JobLibrary.JobData
 {

@@ -7,14 +7,11 @@ using System.Xml;
 using System.Data;
 using System.Threading;
 using Aldator.Common;
-using Aldator.Common.BaseObjects;
-using Aldator.Common.SharedPrefs;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.ServerCommunication;
 using Aldator.Connect.JobLibrary.JobData.JobAlerts;
-using Aldator.Connect.JobLibrary.JobData.JobDetailsLocation;
 using Aldator.Connect.JobLibrary.Notes;
 
 namespace Aldator.Connect.JobLibrary.JobData
@@ -201,7 +198,7 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static void DeleteHHCreatedJobsFromDatabase()
         {
             string lSQL = "SELECT id,updateddt from jobs where id <= 0";
-            DataTable lDataTable = DatabaseSQLite.ExecuteQuery(Setup.Database.SystemDatabase.ConnectionString, lSQL);
+            DataTable lDataTable = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, lSQL);
 
             if (lDataTable.Rows.Count > 0)
             {
@@ -258,9 +255,9 @@ namespace Aldator.Connect.JobLibrary.JobData
         /// </summary>
         public static void DeleteJobFromDatabase(int aJobID, bool reloadJobCache)
         {
-            DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, string.Format("delete from jobs where id = {0}", aJobID), true, ELogLevel.DEBUG);
-            DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, string.Format("delete from jobperiods where jobid = {0}", aJobID));
-            DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, string.Format("delete from jobalerts where jobid = {0}", aJobID));
+            DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, string.Format("delete from jobs where id = {0}", aJobID), true, ELogLevel.DEBUG);
+            DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, string.Format("delete from jobperiods where jobid = {0}", aJobID));
+            DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, string.Format("delete from jobalerts where jobid = {0}", aJobID));
 
             // Must run for every deleted id so the current-job pointer never refers to a job that
             // no longer exists.
@@ -300,7 +297,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 var lOldJobAlerts = new JobAlertList();
                 if (JobAlerts != null)
                     lOldJobAlerts.AddRange(JobAlerts);
-                DataTable lJobTable = DatabaseSQLite.ExecuteQuery(Setup.Database.SystemDatabase.ConnectionString, string.Format("select id, displayid, jobtype, displayjobtype, title, description, backcolour, printeddt, completeddt, complete, printed, cardedcount, flag, updated, telephone, processorder, updateddt, changed, customdata, appointments, jobxml from jobs"), true, ELogLevel.DEBUG);
+                DataTable lJobTable = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, string.Format("select id, displayid, jobtype, displayjobtype, title, description, backcolour, printeddt, completeddt, complete, printed, cardedcount, flag, updated, telephone, processorder, updateddt, changed, customdata, appointments, jobxml from jobs"), true, ELogLevel.DEBUG);
                 var jobPeriods = JobData.JobDetails.OpenAllJobPeriods();
                 var jobAlerts = JobData.JobDetails.OpenAllAlerts();
 
@@ -546,7 +543,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 // Only the jobs table is cleared by this statement. Periods are dropped from
                 // memory in DoClearJobDetailsLists, and alerts are cleared through
                 // JobAlerts.ClearDatabase below.
-                DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, "delete from jobs", true, ELogLevel.DEBUG);
+                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, "delete from jobs", true, ELogLevel.DEBUG);
                 
                 NotificationReceiver.DoProcessJobRemovedNotificationAllJobs();
 
@@ -566,19 +563,19 @@ namespace Aldator.Connect.JobLibrary.JobData
                 JobAlerts.Clear();
 
                 Processing.Update("Getting " + JobNameManager.PluralName.ToLower() + " from server", ELogType.MANAGEMENT);
-                new ServerCommunicationRequests.Jobs.Reset().SendMessage(
+                new ServerCommunication.ServerCommunicationRequests.Jobs.Reset().SendMessage(
                     "Resetting " + JobNameManager.PluralName.ToLower(),
                     Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.ESendingMode.ASAP, SendPortMode.NOTSET
                     );
 
                 Processing.Update("Initializing diary notes", ELogType.MANAGEMENT);
-                new ServerCommunicationRequests.Admin.Diarynotes.Initialise().SendMessage(
+                new ServerCommunication.ServerCommunicationRequests.Admin.Diarynotes.Initialise().SendMessage(
                     "Initializing Diary Notes",
                     Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.ESendingMode.ASAP, SendPortMode.NOTSET
                     );
 
                 Processing.Update("Initializing availability", ELogType.MANAGEMENT);
-                new ServerCommunicationRequests.Admin.Availability.Initialise().SendMessage(
+                new ServerCommunication.ServerCommunicationRequests.Admin.Availability.Initialise().SendMessage(
                     "Initializing Availability",
                     Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.ESendingMode.ASAP, SendPortMode.NOTSET
                     );
@@ -598,7 +595,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                     Processing.Update("Getting attachments", ELogType.MANAGEMENT);
                     // Queued after the reset, so attachments are requested for every job now
                     // stored, not only for new ones.
-                    var lTable = DatabaseSQLite.ExecuteQuery(Setup.Database.SystemDatabase.ConnectionString, "SELECT id FROM jobs");
+                    var lTable = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, "SELECT id FROM jobs");
                     var jobIDs = new List<int>();
                     foreach (DataRow dataRow in lTable.Rows)
                         jobIDs.Add(TConverting.ToInt(dataRow[0].ToString()));
@@ -622,7 +619,7 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static int JobsInDatabaseCount()
         {
             string lQuery = "SELECT COUNT(*) from jobs";
-            return DatabaseSQLite.ExecuteScalarInt(Setup.Database.SystemDatabase.ConnectionString, lQuery, true, ELogLevel.DEBUG);
+            return DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, lQuery, true, ELogLevel.DEBUG);
         }
 
         public static Job GetJobFromDatabase(int aJobID)
@@ -636,21 +633,21 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static bool IsJobInDatabase(int jobId)
         {
             var query = "select count(*) from jobs where id = " + DatabaseSQLite.Sanitize(jobId);
-            var result = DatabaseSQLite.ExecuteQuery(Setup.Database.SystemDatabase.ConnectionString, query);
+            var result = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, query);
             return TConverting.ToInt(result.Rows[0][0].ToString()) > 0;
         }
 
         public static bool IsJobOfGivenTypeInDatabase(string templateName)
         {
             var query = "select count(*) from jobs where jobtype = '" + DatabaseSQLite.Sanitize(templateName) + "'";
-            var result = DatabaseSQLite.ExecuteQuery(Setup.Database.SystemDatabase.ConnectionString, query);
+            var result = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, query);
             return TConverting.ToInt(result.Rows[0][0].ToString()) > 0;
         }
 
         public static string GetJobXMLDataFromDatabase(int aJobID)
         {
             string lSql = string.Format("select jobxml from jobs where id = {0}", aJobID);
-            string lResult = DatabaseSQLite.ExecuteScalarString(Setup.Database.SystemDatabase.ConnectionString, lSql, false, ELogLevel.WARN);
+            string lResult = DatabaseSQLite.ExecuteScalarString(TSetupBase.Database.SystemDatabase.ConnectionString, lSql, false, ELogLevel.WARN);
 
             // An empty XML is accepted only for jobs listed as unassigned. Any other job with
             // empty XML raises error 2035. Callers that parse the result must still cope with an
@@ -786,7 +783,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 ==
                 true
                 ) return;
-            var request = new ServerCommunicationRequests.Admin.JobList();
+            var request = new ServerCommunication.ServerCommunicationRequests.Admin.JobList();
             request.SendMessage(
                 "Confirming jobs", 
                 false
@@ -796,7 +793,7 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static void UpdateJobHTMLSheet(int aJobID, string aJobHTMLSheet)
         {
             string lSQL = "UPDATE jobs SET jobhtml='" + DatabaseSQLite.Sanitize(aJobHTMLSheet) + "' WHERE id='" + DatabaseSQLite.Sanitize(aJobID.ToString()) + "'";
-            DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, lSQL);
+            DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, lSQL);
         }
 
         /// <summary>
@@ -809,17 +806,17 @@ namespace Aldator.Connect.JobLibrary.JobData
             try
             {
                 string lSQL = string.Format("select id from jobs where id = {0}", aJobID);
-                if (DatabaseSQLite.ExecuteScalarInt(Setup.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.WARN) == 0)
+                if (DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.WARN) == 0)
                 {
                     Log.WriteLog("SaveXMLToDatabase: insert into jobs (" + aJobID.ToString() + ")", ELogType.DEBUG);
                     lSQL = string.Format("insert into jobs (id, jobxml) values ({0}, '{1}')", aJobID, DatabaseSQLite.Sanitize(doc.DocumentElement.OuterXml));
-                    DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.INFO);
+                    DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.INFO);
                 }
                 else
                 {
                     Log.WriteLog("SaveXMLToDatabase: update jobs (" + aJobID.ToString() + ")", ELogType.DEBUG);
                     lSQL = string.Format("update jobs set jobxml = '{1}',changed='{2}' where id = {0}", aJobID, DatabaseSQLite.Sanitize(doc.DocumentElement.OuterXml), TConverting.GetCurrentDT().ToString("yyyy-MM-dd HH:mm:ss"));
-                    DatabaseSQLite.ExecuteNonQuery(Setup.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.INFO);
+                    DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, lSQL, true, ELogLevel.INFO);
                 }
 
                 // to help find out the cause of blank job xml in database
@@ -841,7 +838,7 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static bool JobExists(int aJobID)
         {
             string lSql = string.Format("select COUNT(*) from jobs where id = {0}", aJobID);
-            return DatabaseSQLite.ExecuteScalarInt(Setup.Database.SystemDatabase.ConnectionString, lSql, true, ELogLevel.INFO) >= 1;
+            return DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, lSql, true, ELogLevel.INFO) >= 1;
 
         }
 

@@ -7,11 +7,10 @@ using System.Xml;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.JobData.Notifications;
 using Aldator.Connect.JobLibrary.Notes;
 using Aldator.Connect.JobLibrary.ServerCommunication;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 
 #endregion

@@ -160,7 +160,7 @@ namespace Aldator.Connect.JobLibrary.JobData
             {
                 // On failure the alert is raised and whatever children were already appended are
                 // still returned, so the element may be partly filled.
-                AlertHandler.SendAlert(4480, "Error saving signature", ex, Common.EAlertSeverity.ERROR);
+                AlertHandler.SendAlert(4480, "Error saving signature", ex, EAlertSeverity.ERROR);
             }
 
             return elementSignature;

@@ -63,7 +63,7 @@ namespace Aldator.Connect.JobLibrary.JobData {
       node = XMLFuncs.FindNodeNonRecursive("description", visitNode);
       retVal.Description = node.InnerText.Replace("Â", "");
 
-      XmlNodeList iterationNodes = XMLFuncs.FindNodesNonRecursive("iteration", visitNode);
+      List<XmlNode> iterationNodes = XMLFuncs.FindNodesNonRecursive("iteration", visitNode);
       foreach (XmlNode n in iterationNodes) {
         retVal.Iterations.Add(SiteIteration.LoadFromXML(n));
       }
@@ -153,7 +153,7 @@ namespace Aldator.Connect.JobLibrary.JobData {
       retVal.ProjectType = node.InnerText;
 
       XmlNode projectNode = XMLFuncs.FindNodeNonRecursive("projectvisits", visitNode);
-      XmlNodeList projectVisits = XMLFuncs.FindNodesNonRecursive("visit", projectNode);
+      List<XmlNode> projectVisits = XMLFuncs.FindNodesNonRecursive("visit", projectNode);
       foreach (XmlNode n in projectVisits) {
         // Each project entry goes back through LoadFromXML, so nested projects are read the same
         // way.

@@ -46,9 +46,10 @@ namespace Aldator.Connect.JobLibrary.JobData
         }
 
         /// <summary>
-        /// Null when the list has no name, as no element can carry it.
+        /// Null when the list has no name, as no element can carry it. When the job is done, the
+        /// rows marked Delete (replaced by a swapped copy) are left out.
         /// </summary>
-        public XmlElement SaveXML(XmlDocument aXmlDoc)
+        public XmlElement SaveXML(XmlDocument aXmlDoc, bool aJobDone = false)
         {
             if (Name == null || Name == "")
                 return null;
@@ -59,6 +60,8 @@ namespace Aldator.Connect.JobLibrary.JobData
             eList.AppendChild(eItems);
             foreach (TemplateControlDataListItem item in this)
             {
+                if (aJobDone && item.AndroidStatus == DisplayOptionType.Delete)
+                    continue;
                 eItems.AppendChild(item.SaveXML(aXmlDoc));
             }
             return eList;

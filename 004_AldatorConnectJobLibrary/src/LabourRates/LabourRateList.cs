@@ -8,7 +8,7 @@ namespace Aldator.Connect.JobLibrary.LabourRates
     /// <summary>
     /// List of labour rates
     /// </summary>
-    internal class LabourRateList :
+    public class LabourRateList :
         List<LabourRate>
     {
 

@@ -9,7 +9,7 @@ using System.Text;
 using Aldator.Connect.Common.ServerCommunication;
 using System.Data;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 using JobSheetBuilder;
 
 namespace Aldator.Connect.JobLibrary.Notes
@@ -377,7 +377,7 @@ namespace Aldator.Connect.JobLibrary.Notes
             string enteredby = TSetupBase.User.UserID;
             string customerID = "0";
             // The customer ID is "0" when the job or its property cannot be found.
-            Job job = JobList.GetJobFromDatabase(jobId);
+            JobData.Job job = JobList.GetJobFromDatabase(jobId);
             if (job != null && job.Property != null)
             {
                 customerID = job.Property.CustomerID;

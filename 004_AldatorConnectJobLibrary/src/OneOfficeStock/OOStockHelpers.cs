@@ -14,7 +14,7 @@ using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Database;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Database;
 using Aldator.Connect.JobLibrary.Stock.Products;
 using OOStockInitRequest = Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.OOStock.Data.Init;
 using OOStockUsedRequest = Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.OOStock.Used;
@@ -23,6 +23,8 @@ using OOStockReceiptRequest = Aldator.Connect.JobLibrary.ServerCommunication.Ser
 
 namespace Aldator.Connect.JobLibrary.OneOfficeStock
 {
+    using Activity = Android.App.Activity;
+
     public static class OOStockHelpers
     {
         private const string DATA_SETUP = "oostock.data.setup";
@@ -420,7 +422,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
                 {
                     if (msg != "")
                     {
-                        msg += Environment.NewLine;
+                        msg += System.Environment.NewLine;
                     }
 
                     msg = msg + "Stock Update: You will have stock orders " + ParseListForDisplay(awaitingDelivery) +

@@ -4,7 +4,6 @@ using System.Text;
 using System.Data;
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.App;
 using Aldator.Connect.JobLibrary.Stock.Products;
 using System.Linq;
 using Aldator.Connect.JobLibrary.OneOfficeStock;

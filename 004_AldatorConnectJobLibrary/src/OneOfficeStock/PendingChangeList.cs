@@ -5,7 +5,6 @@ using System.Xml;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using System.Data;
-using Aldator.Connect.Common.App;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 using Aldator.Connect.Common.ServerCommunication;
 using System.Linq;

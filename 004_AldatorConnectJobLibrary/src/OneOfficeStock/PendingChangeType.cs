@@ -9,6 +9,9 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
         AwaitingWOSend,
         AwaitingWOReturn,
         ServerReturn,
-        ReceiptRequest
+        ReceiptRequest,
+        SpecialOrder,
+        Order,
+        WriteOffRequest
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
 
 /////////////////////////////////////
 /// Connect Scandit License Manager

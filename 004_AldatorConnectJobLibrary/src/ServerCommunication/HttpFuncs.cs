@@ -4,15 +4,11 @@ using System.Data;
 using System.Xml;
 
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.Delivery;
-using Aldator.Connect.Common.Devices.CollectionOrders;
-using Aldator.Connect.Common.Jobs;
-using Aldator.Connect.Common.QuickScan;
+using Aldator.Connect.Common.GPS.Internal;
 using Aldator.Common;
-using Aldator.Connect.JobLibrary.Receiving;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 
 namespace Aldator.Connect.JobLibrary.ServerCommunication
 {

@@ -2,11 +2,9 @@ using Aldator.Connect.JobLibrary;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.GPS.Internal;
-using Aldator.Connect.Common.Jobs;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.LoginOut;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 
 namespace Aldator.Connect.JobLibrary.ServerCommunication
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Aldator.Observation;
 using Aldator.Common;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

@@ -8,6 +8,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         OutsideOfAJob,
         TravellingInAJob,
         ArrivedAtAJob,
-        NotApplicable
+        NotApplicable,
+        JOB,
+        RecordingBreak
     }
 }

@@ -38,7 +38,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 		{
 			// A date is written only when the dialog was not closed with Back.
 			if (TemplateDatePickerDialog.OnBackPressedVal == false)
-				Text = e.Date.ToString(ConnectCommon.Common.Info.CommonStrings.DateFormatLong);
+				Text = e.Date.ToString("dd/MM/yyyy");
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using Aldator.Common;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.JobData.TravelEvent;
+using static Aldator.Connect.JobLibrary.JobData.TravelEvent;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.JobData.TravelEvent;
+using static Aldator.Connect.JobLibrary.JobData.TravelEvent;
 using Aldator.Connect.JobLibrary.Timesheets;
 using System;
 using System.Collections.Generic;
@@ -230,7 +230,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
             try
             {
                 int jobId = CurrentJobManager.GetCurrentJobID();
-                if (!TemplateProcessing.Template.DoesTemplateIncludeTravelEvents(JobData.JobDetails.GetJobDetails(jobId).JobType))
+                if (!Template.DoesTemplateIncludeTravelEvents(JobData.JobDetails.GetJobDetails(jobId).JobType))
                 {
                     return true;
                 }

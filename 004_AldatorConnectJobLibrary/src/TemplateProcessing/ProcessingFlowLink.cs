@@ -20,7 +20,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 		public static ProcessingFlowLink LoadFromXML(XmlElement eListViewProperty, TemplateListView parent)
         {
 			ProcessingFlowLink pf = new ProcessingFlowLink(parent);
-			XmlNodeList nodes = XMLFuncs.FindNodesNonRecursive(EXmlNodeText.item, eListViewProperty);
+			List<XmlNode> nodes = XMLFuncs.FindNodesNonRecursive(EXmlNodeText.item, eListViewProperty);
 			foreach (XmlNode node in nodes)
             {
 				pf.Items.Add(ProcessingFlowLinkItem.LoadFromXML(node, pf));

@@ -3,7 +3,6 @@ using System.Xml;
 
 using Aldator.Common;
 using Aldator.Common.Exceptions;
-using Aldator.Connect.Common.GlobalFunctions;
 
 
 

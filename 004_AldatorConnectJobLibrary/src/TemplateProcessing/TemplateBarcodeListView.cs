@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.Observation;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {

@@ -7,13 +7,10 @@ using Aldator.Common;
 using Aldator.Common.Exceptions;
 
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.GlobalFunctions;
-using Aldator.Common.Actions;
 
 
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.TemplateProcessing.FormBuilder;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {

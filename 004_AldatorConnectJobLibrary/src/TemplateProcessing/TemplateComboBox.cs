@@ -13,7 +13,6 @@ using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.Connect.JobLibrary.Upload;
 using TSetup = Aldator.Connect.Common.TSetupBase;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

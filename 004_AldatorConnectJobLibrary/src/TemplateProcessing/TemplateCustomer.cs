@@ -5,9 +5,7 @@ using System.Xml;
 
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.GlobalFunctions;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.JobExchange;
 using Aldator.Connect.JobLibrary.JobData;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

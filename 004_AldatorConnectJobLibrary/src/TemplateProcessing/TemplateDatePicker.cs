@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.Common.Android;
 using Aldator.Connect.JobLibrary.JobData;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

@@ -6,8 +6,6 @@ using System.Xml;
 
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.GlobalFunctions;
-using Aldator.Connect.JobLibrary.JobExchange;
 using Aldator.Connect.JobLibrary.JobData;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

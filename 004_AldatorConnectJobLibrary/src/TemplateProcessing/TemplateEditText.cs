@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Common;
 using Aldator.Connect.Common;
 using Aldator.Common;
 using Aldator.Connect.Common.Support;
@@ -21,20 +20,17 @@ using Android.Runtime;
 using Android.Text;
 using Android.Text.Method;
 using Android.Graphics;
-using Android.Support.V4.Hardware.Fingerprint;
-using Android.Hardware.Fingerprints;
 using Android.Preferences;
 using Android.Content.PM;
-using Android.Net.Sip;
 
-using Aldator.Common.Log;
-using Aldator.Common.RC;
+using Log = Aldator.Common.Log;
 using Aldator.Common.DataStorage;
-using Aldator.Common.Database;
 
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {
+    using Activity = Android.App.Activity;
+
     public class TemplateEditText : TemplateControl
     {
         public int TextChangedEventHandlerIndex { get; set; } = -1;
@@ -998,7 +994,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                         }
 
                         if (j<maxVal-1)
-                            val.Append(Environment.NewLine);
+                            val.Append(System.Environment.NewLine);
                     }
 
                     string valAsString = val.ToString();

@@ -18,15 +18,15 @@ using Android.Content.PM;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.JobData.Outcome;
 using Aldator.Common;
-using Connect.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
-using Aldator.Common.Enums;
 using Aldator.Connect.JobLibrary.Stock;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {
+    using Activity = Android.App.Activity;
+
 	public class TemplateForm
 	{
 		bool m_ignoreValidation = false;
@@ -227,7 +227,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         /// form-load queries. The header pass must come first, because it fills
         /// GlobalXMLCollectionData, which the processing flow and attachments tab read.
         /// </summary>
-        public void LoadXml(XmlDocument xDoc, Context context, bool useAttachmentsTab, bool isForDisplay)
+        public void LoadXml(XmlDocument xDoc, Context context, bool useAttachmentsTab, bool isForDisplay = false)
 		{
 			m_context = context;
 			AssignXmlNodesToControls(xDoc.DocumentElement.ChildNodes);

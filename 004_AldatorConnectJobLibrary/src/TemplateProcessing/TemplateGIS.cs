@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using Aldator.Common;
-using Aldator.Common.Actions;
 
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

@@ -5,7 +5,6 @@ using System.Xml;
 using Android.Content;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData.Outcome;
-using Aldator.Observation;
 using Aldator.Common;
 using Android.Widget;
 

@@ -154,7 +154,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                         break;
                     default:
                         string fault = "Unknown XMLNode [" + node.Name + "] in TemplatePage";
-                        Log.WriteLog(fault, Common.ELogType.eFault);
+                        Log.WriteLog(fault, ELogType.eFault);
                         // Unknown elements raise an alert only in beta builds; other builds just
                         // log the fault.
                         if (TSetupBase.GeneralInfo.IsBetaVersion)

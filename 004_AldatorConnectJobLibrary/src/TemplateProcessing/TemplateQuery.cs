@@ -4,12 +4,10 @@ using System.Xml;
 using System.Data;
 
 using Aldator.Common;
-using Aldator.Common.Actions;
 using Aldator.Common.Exceptions;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.GlobalFunctions;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.Common.TDatabasesBase;
+using static Aldator.Connect.Common.TDatabasesBase;
 using Aldator.Connect.JobLibrary.JobData;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing

@@ -1,4 +1,3 @@
-using Aldator.Connect.JobLibrary.JobExchange;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {

@@ -12,7 +12,6 @@ using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructures.TaskSurveyControl;
 using System.Runtime.CompilerServices;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructures.Queries;
 
 namespace Aldator.Connect.JobLibrary.TemplateProcessing
 {

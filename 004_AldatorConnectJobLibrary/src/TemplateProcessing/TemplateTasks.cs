@@ -202,7 +202,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                             break;
                         default:
                             string fault = "Unknown XMLNode [" + node.Name + "] in TemplateTasks";
-                            Log.WriteLog(fault, Common.ELogType.eFault);
+                            Log.WriteLog(fault, ELogType.eFault);
                             if (TSetupBase.GeneralInfo.IsBetaVersion)
                             {
                                 AlertHandler.SendAlert(Common.EAlarms.OCTemplateProcessingError, fault);

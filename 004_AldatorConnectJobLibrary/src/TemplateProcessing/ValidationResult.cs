@@ -59,7 +59,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         /// Stays null unless an outcome is attached; OutcomePromptRequired is a separate flag and
         /// is not derived from this.
         /// </summary>
-        private Outcome.OutcomeData m_outCome= null;
+        private JobData.Outcome.OutcomeData m_outCome= null;
     }
 
     

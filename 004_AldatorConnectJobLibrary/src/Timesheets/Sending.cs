@@ -1,5 +1,5 @@
 using System.Xml;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Timesheet;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Timesheet;
 using Aldator.Connect.Common.ServerCommunication;
 
 namespace Aldator.Connect.JobLibrary.Timesheets

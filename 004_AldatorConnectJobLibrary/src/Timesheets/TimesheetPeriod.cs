@@ -7,7 +7,7 @@ using Aldator.Common.DataStorage;
 using System.Xml;
 using Aldator.Connect.JobLibrary.EventsArchive;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Timesheet;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Timesheet;
 
 namespace Aldator.Connect.JobLibrary.Timesheets
 {

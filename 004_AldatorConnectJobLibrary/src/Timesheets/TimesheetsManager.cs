@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.Common;
@@ -20,7 +21,8 @@ namespace Aldator.Connect.JobLibrary.Timesheets
         private const string SYSDIR_DTLASTPROCESSED_NAME = "timesheets.dtlastprocessed";
 
         /// <summary>
-        /// Loads the labour rates the timesheet periods are costed with.
+        /// Brings the labour rates the timesheet periods are costed with from the server into the
+        /// labourrates table, then loads them.
         /// </summary>
         public static void Initialize(bool aDoLogIn)
         {
@@ -28,6 +30,12 @@ namespace Aldator.Connect.JobLibrary.Timesheets
             {
                 if (!TimesheetSettings.UseTimesheets)
                     return;
+
+                DataTable serverRates = DBQuery.GetTableFromTheServer("SELECT id, analysisa, analysisb, analysisc, description, standardtype, mode, updateddt FROM labourrates", "connect", "Labour rates");
+                if (serverRates != null && serverRates.Rows.Count > 0)
+                {
+                    LabourRateList.LoadLabourRatesFromDataTable(serverRates).SaveToSystemDatabase();
+                }
 
                 LabourRateList rates = LabourRateList.LabourRates;
                 Log.WriteLog("Timesheets initialised (" + (aDoLogIn ? "log in" : "restart") + "), [" + rates.Count + "] labour rates", ELogType.Info);

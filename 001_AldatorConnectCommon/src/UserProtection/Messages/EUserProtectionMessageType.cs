@@ -12,6 +12,8 @@ namespace Aldator.Connect.Common.UserProtection.Messages
         STOP = 1,
         STOP_BATTERY_LOW = 2,
         MODE = 3,
-        OK = 4
+        OK = 4,
+        // The user's "I'm OK" that ends an alert.
+        StopAlert = OK
     }
 }

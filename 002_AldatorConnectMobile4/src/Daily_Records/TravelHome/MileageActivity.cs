@@ -8,7 +8,6 @@ using Android.Widget;
 using System.Collections.Generic;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.ConnectMobile4.Support;
-using Aldator.Connect.MobileForAndroid.ConnectMobileForAndroid.Sheetless_Visit_Capture;
 using Aldator.Connect.JobLibrary;
 using Aldator.Common;
 

@@ -16,8 +16,6 @@ using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.Connect.JobLibrary.Timesheets;
 using static Aldator.Connect.JobLibrary.TravelHomeManager;
-using Aldator.Connect.MobileForAndroid.ConnectMobileForAndroid.CurrentJob;
-using Aldator.ConnectMobile4.Daily_Records.AddVisit;
 using Aldator.ConnectMobile4.Support;
 
 namespace Aldator.ConnectMobile4.Daily_Records.TravelHome
@@ -132,7 +130,7 @@ namespace Aldator.ConnectMobile4.Daily_Records.TravelHome
 
 				//is it still remembered as 'travelling' but they didn't close the shift last night?
 				if (m_state == TravelHomeState.travelling) {
-					DateTime dt = TravelHomeManager.ReadStartedTravellingDTFromSysDir ();
+					DateTime dt = TravelHomeManager.ReadStartedTravellingDTFromSysDir (new DateTime ());
 					if (dt.Date != TConverting.GetCurrentDT ().Date) {
 						m_state = TravelHomeState.closed;
 					}

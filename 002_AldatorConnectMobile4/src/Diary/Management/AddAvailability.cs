@@ -8,7 +8,7 @@ using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.ServerCommunication;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Availability;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Availability;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Messaging;
 
 namespace Aldator.ConnectMobile4.Diary.Management

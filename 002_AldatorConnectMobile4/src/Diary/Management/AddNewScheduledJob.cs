@@ -13,9 +13,7 @@ using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary;
 using System.Threading;
-using Aldator.Connect.JobLibrary.DB;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationDetails;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.ConnectMobile4.JobActivities.Customer;
 using Aldator.ConnectMobile4.Support;
@@ -92,7 +90,7 @@ namespace Aldator.ConnectMobile4.Diary.Management
     private bool DoesTemplateContainCustomerControl()
     {
       string tempName = GetSelectedTemplate();
-      TemplateForm tForm = new TemplateForm(null, true);
+      TemplateForm tForm = new TemplateForm(null, true, null);
       XmlDocument tempXML = TemplateList.GetTemplateXMLFromDatabase(tempName);
       tForm.LoadXml(tempXML, this, false, false);
       return tForm.FindTemplateControl(typeof(TemplateCustomer)) != null;

@@ -11,7 +11,7 @@ using Aldator.ConnectMobile4.Support;
 using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 namespace Aldator.ConnectMobile4.Diary.Management
 {
     /// <summary>

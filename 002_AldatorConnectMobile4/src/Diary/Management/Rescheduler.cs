@@ -6,8 +6,7 @@ using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job.JobHolder;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 
 namespace Aldator.ConnectMobile4.Diary.Management
 {
@@ -72,7 +71,7 @@ namespace Aldator.ConnectMobile4.Diary.Management
 
                 // When the message is sent but the reply is not OK, neither success nor an error
                 // is recorded, so the caller gets null feedback with false and shows nothing.
-                ServerResponseData data = new Reschedule(m_jobID.ToString(), m_data).SendMessage("Rescheduling job", sendGetPostJobRequest: true);
+                ServerResponseData data = new Reschedule(m_jobID.ToString(), m_data).SendMessage("Rescheduling job", aNow: true);
 
                 if ( data.WasMessageSentSuccessfully() )
                 {

@@ -8,8 +8,6 @@ using Android.Graphics;
 
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.JobData.Assets;
-using Aldator.Connect.JobLibrary.JobManager;
-using Aldator.Connect.JobLibrary.XSD;
 using Aldator.Connect.Common;
 
 namespace Aldator.ConnectMobile4.JobActivities.Assets

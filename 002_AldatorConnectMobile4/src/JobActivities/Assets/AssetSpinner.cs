@@ -5,12 +5,8 @@ using Android.Graphics;
 using Android.Views;
 using Android.App;
 using Android.Text;
-using Aldator.ConnectMobile4.Templates.VisitEnd;
-using Aldator.ConnectMobile4.Templates.ActivitiesTemplate;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.JobData.ControlTemplates;
 using Android.Views.InputMethods;
-using Aldator.Connect.JobLibrary.AssetsList;
 using Android.Content;
 using Android.Util;
 

@@ -171,7 +171,7 @@ namespace Aldator.ConnectMobile4.JobActivities.Assets
                 }
                 else
                 {
-                    m_templateForm.Validate(shouldSave: false);
+                    m_templateForm.Validate(showMessage: false);
                 }
             }
         }

@@ -15,7 +15,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Aldator.Connect.Common;
-using Aldator.ConnectMobile.Support;
 
 namespace Aldator.ConnectMobile4.JobActivities.Assets
 {

@@ -16,7 +16,6 @@ using Android.Content.PM;
 using Android.Content;
 using Aldator.ConnectMobile4.Support;
 using Android.Preferences;
-using Aldator.ConnectMobile4.Settings;
 
 namespace Aldator.ConnectMobile4.JobActivities.Customer
 {

@@ -15,14 +15,8 @@ using Android.Text;
 using Android.Views.InputMethods;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.ConnectMobile4.Config.ApplicationConfig.Data;
-using Aldator.ConnectMobile4.JobActivities.Job.Photo;
-using Aldator.ConnectMobile4.JobActivities.Job;
-using Aldator.ConnectMobile4.HomeActivities;
-using Aldator.ConnectMobile4.JobActivities.Camera;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.Customer;
 
 namespace Aldator.ConnectMobile4.JobActivities.Customer
 {

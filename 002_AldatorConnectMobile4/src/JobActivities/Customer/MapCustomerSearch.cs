@@ -8,8 +8,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.ConnectMobile4.Main;
-using Aldator.ConnectMobile4.Support.Support;
 using Android.Gms.Maps;
 using Java.Util;
 using Android.Gms.Maps.Model;

@@ -12,7 +12,7 @@ using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Job;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
@@ -202,7 +202,7 @@ namespace Aldator.ConnectMobile4.JobActivities.History
             Job job = JobTemplateForm.DataList.GetDataForGivenJob(m_jobID).LoadedJob;
             // Replaces any earlier history completely; the flag records that the server has been
             // asked, even when no visits came back.
-            job.SiteHistory = SiteHistory.LoadFromXML(dataNode);
+            job.SiteHistory = Aldator.Connect.JobLibrary.JobData.SiteHistory.LoadFromXML(dataNode);
             job.SiteHistory.HasServerBeenQueried = true;
             job.SaveJobToDatabase();
         }

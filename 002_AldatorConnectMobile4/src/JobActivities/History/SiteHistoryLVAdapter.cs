@@ -7,7 +7,6 @@ using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.JobData.CustomerProperties;
 
 namespace Aldator.ConnectMobile4.JobActivities.History
 {

@@ -12,7 +12,6 @@ using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.Notes;
 using Aldator.ConnectMobile4.Support;
-using Aldator.ConnectMobile4.Support.Support;
 
 namespace Aldator.ConnectMobile4.JobActivities.Notes
 {

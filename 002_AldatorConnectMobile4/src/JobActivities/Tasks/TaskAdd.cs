@@ -18,6 +18,7 @@ using Aldator.Connect.JobLibrary.JobData;
 using System.Collections.Generic;
 using Aldator.ConnectMobile4.JobActivities;
 using Aldator.Connect.JobLibrary.TemplateComponents;
+using Environment = System.Environment;
 
 namespace Aldator.ConnectMobile4.JobActivities.Tasks
 {

@@ -9,7 +9,6 @@ using Android.Widget;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using static Android.Widget.AdapterView;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.OOStock.ReturnStock;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Common;

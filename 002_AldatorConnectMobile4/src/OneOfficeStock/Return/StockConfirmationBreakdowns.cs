@@ -14,7 +14,6 @@ using Aldator.Common;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using Aldator.Connect.Common;
-using com.google.zxing.datamatrix.encoder;
 using Aldator.ConnectMobile4.Support;
 
 

@@ -11,7 +11,6 @@ using Android.Widget;
 using Android.Graphics;
 using System.ComponentModel;
 using Aldator.Common;
-using Aldator.ConnectMobile4.ActivityClasses.Connect;
 
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using Aldator.Connect.JobLibrary;

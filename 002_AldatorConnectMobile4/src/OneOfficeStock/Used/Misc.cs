@@ -16,6 +16,8 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Used
     public enum OOStockUsedMode
     {
         UsedInJob,
-        RequestReturn
+        RequestReturn,
+        // Stock used on a job goes to the office as a special order; the screen names the mode so.
+        SpecialOrder = UsedInJob
     }
 }

@@ -8,7 +8,6 @@ using Android.Widget;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.ConnectMobile4;
-using Aldator.ConnectMobile4.Generic;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 using Aldator.Connect.Common.ServerCommunication;
 using System.Linq;
@@ -17,12 +16,12 @@ using Aldator.Connect.JobLibrary.OneOfficeStock;
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using Aldator.ConnectMobile4.AppStartup.Core;
 using Aldator.Common.DataStorage;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Stock.PartsLookUp;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Android.Content.PM;
+using Activity = Android.App.Activity;
 
 namespace Aldator.ConnectMobile4.OneOfficeStock.Used
 {

@@ -10,7 +10,6 @@ using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.Common;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.Common;
-using Aldator.ConnectMobile4.Generic;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.OneOfficeStock;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;

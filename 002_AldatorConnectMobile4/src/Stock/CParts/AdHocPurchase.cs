@@ -12,37 +12,16 @@ using Android.Widget;
 
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.Common.DataStorage.Templates;
-using Aldator.Common.DataStorage.Templates.Certifications;
-using Aldator.Common.DataStorage.Templates.Values;
-using Aldator.Common.Location;
 using Aldator.Common.Permissions;
-using Aldator.Common.Phone;
-using Aldator.Connect.AccessorySoftwareConnect;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.DataSending;
-using Aldator.Connect.Common.DataSending.Templates;
-using Aldator.Connect.Common.Notes;
-using Aldator.Connect.Common.Product;
-using Aldator.Connect.Common.Settings;
-using Aldator.Connect.Common.Values;
-using Aldator.Connect.Common.Values.Standard;
+using static Aldator.Connect.Common.Settings;
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Images;
 using Aldator.Connect.JobLibrary.Notes;
-using Aldator.Connect.JobLibrary.RelatedJobs;
-using Aldator.Connect.JobLibrary.Requirements;
-using Aldator.Connect.JobLibrary.Spares;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.Connect.JobLibrary.Values;
 using Aldator.ConnectMobile4.Camera;
-using Aldator.ConnectMobile4.Controls;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Templates;
-using Aldator.ConnectMobile4.Templates.Certifications;
-using Aldator.ConnectMobile4.Templates.Values;
-using Aldator.ConnectMobile4.Values;
 
 namespace Aldator.ConnectMobile4.Stock.CParts
 {

@@ -6,30 +6,20 @@ using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;
-using Android.Text.Format;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 
 using Aldator.Common;
 using Aldator.Common.DataStorage;
-using Aldator.Connect.AccessorySoftwareConnect;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.DataSending;
-using Aldator.Connect.Common.Notes;
-using Aldator.Connect.Common.Settings;
-using Aldator.Connect.Common.Values;
+using static Aldator.Connect.Common.Settings;
 using Aldator.Connect.JobLibrary;
 using Aldator.Connect.JobLibrary.Notes;
-using Aldator.Connect.JobLibrary.Spares;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.Connect.JobLibrary.Values;
-using Aldator.Common.Values;
-using Aldator.ConnectMobile4.Controls;
 using Aldator.ConnectMobile4.Templates;
 using Aldator.ConnectMobile4.Support;
-using Aldator.ConnectMobile4.AccessorySoftwareConnect;
 
 namespace Aldator.ConnectMobile4.Stock.CParts
 {

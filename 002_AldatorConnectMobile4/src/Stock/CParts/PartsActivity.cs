@@ -11,14 +11,12 @@ using System.Xml;
 using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.Database;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.File.CBN;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Aldator.Connect.JobLibrary.Stock.Products;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
@@ -1270,7 +1268,7 @@ namespace Aldator.ConnectMobile4.Stock.CParts
                     //We've got a job number, we'll need to update the relevant fields
                     myPartInProgress.JobData.JobID = m_jobId;
                     myPartInProgress.JobData.JobNo = m_jobNo;
-                    myPartInProgress.JobData.JobTitle = Job.GetJobTitle(m_jobId);
+                    myPartInProgress.JobData.JobTitle = Aldator.Connect.JobLibrary.JobData.Job.GetJobTitle(m_jobId);
 
                     myPartInProgress.LoadScheduledDT();
                 }

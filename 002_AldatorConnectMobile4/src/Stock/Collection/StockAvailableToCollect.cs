@@ -11,14 +11,15 @@ using Android.Views;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
 using Aldator.Connect.JobLibrary.Stock.StockPickUp;
 using Aldator.ConnectMobile4.Support;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
 using Android.Content;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Android.Graphics;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.Stock.Products;
+using ServerCommunicationRequests = Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 
 namespace Aldator.ConnectMobile4.Stock.Collection
 {
@@ -700,7 +701,7 @@ namespace Aldator.ConnectMobile4.Stock.Collection
         void ReloadListAdapter(bool selectAll)
         {
             // A fresh adapter drops all highlights. The select-all flag is not reset here.
-            m_listAdapter = new StockCollectionListAdapter(this, m_parts, m_depotItems);
+            m_listAdapter = new StockCollectionListAdapter(this, m_parts, m_depotItems, false);
             m_listAdapter.PosHighlighted = new List<int>();
 
             if (selectAll)

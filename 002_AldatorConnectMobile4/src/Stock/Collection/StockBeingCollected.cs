@@ -15,6 +15,7 @@ using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Common;
 using Aldator.Connect.Common;
+using Environment = System.Environment;
 
 namespace Aldator.ConnectMobile4.Stock.Collection
 {

@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Widget;
 using Android.Views;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
-using Aldator.ConnectMobile4.Stock.OutReturns;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Common;
 using Android.Text;
@@ -15,7 +14,7 @@ using Aldator.Connect.Common;
 using Android.Graphics;
 using Android.Views.InputMethods;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.NotUsed;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.NotUsed;
 using Aldator.Connect.Common.ServerCommunication;
 
 namespace Aldator.ConnectMobile4.Stock.NotUsed

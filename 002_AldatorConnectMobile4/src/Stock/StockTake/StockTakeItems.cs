@@ -416,7 +416,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             MenuInflater inflator = new MenuInflater(this);
-            inflator.Inflate(Resource.Layout.StockTakeMenu, menu);
+            inflator.Inflate(Resource.Menu.StockTakeMenu, menu);
 
             return base.OnCreateOptionsMenu(menu);
         }

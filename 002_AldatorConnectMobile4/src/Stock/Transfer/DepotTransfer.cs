@@ -12,7 +12,7 @@ using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.JobLibrary.Stock.Products;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
 
 
 

@@ -21,6 +21,7 @@ using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.JobLibrary.Stock;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Aldator.Connect.JobLibrary.Stock.Transfer;
+using StringBuilder = System.Text.StringBuilder;
 
 
 namespace Aldator.ConnectMobile4.Stock.Transfer

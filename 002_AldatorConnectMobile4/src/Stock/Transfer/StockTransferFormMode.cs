@@ -1,8 +1,6 @@
 using System.Runtime;
 
-using Aldator.Connect.JobLibrary.Communications;
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.Stock;
 
@@ -15,5 +13,5 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
     /// <summary>
     /// PickUp is 0 and therefore the default for an unset form mode.
     /// </summary>
-    public enum StockTransferFormMode { PickUp, Transfer };
+    public enum StockTransferFormMode { PickUp, Transfer, PickUpAfterTransfer = PickUp };
 }

@@ -25,7 +25,6 @@ using Android.Net;
 using Android.Database;
 using System.IO;
 using Aldator.ConnectMobile4.Multimedia;
-using Android.Net.Wifi;
 using Android.Provider;
 
 namespace Aldator.ConnectMobile4.Templates.ListViews

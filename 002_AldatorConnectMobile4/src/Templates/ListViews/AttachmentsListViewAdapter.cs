@@ -14,8 +14,6 @@ using Aldator;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.App;
-using Aldator.Connect.App.AppData;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 using Aldator.ConnectMobile4.Support;
 

@@ -18,7 +18,6 @@ using Aldator.Common.DataStorage;
 using Aldator.Common;
 using Aldator.ConnectMobile4.Templates.ResultsProcessors;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
-using Aldator.Common.Interfaces;
 using Aldator.Connect.JobLibrary;
 
 namespace Aldator.ConnectMobile4.Templates.ListViews

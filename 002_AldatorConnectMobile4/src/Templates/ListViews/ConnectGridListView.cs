@@ -14,7 +14,6 @@ using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Templates.ResultsProcessors;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
-using Aldator.ConnectMobile4.Templates.TemplateControls;
 using Aldator.Connect.Common;
 using Aldator.ConnectMobile4.Camera;
 using Android.Graphics;
@@ -36,6 +35,9 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
     [Activity(Label = "ConnectGridListView")]
     public class ConnectGridListView : BaseActivity, ITemplateComboBoxRespondable, IGridViewPopUpRespondable
     {
+        // Request codes of the screens this list opens for a result (41 is the barcode scan, as in the other forms).
+        private enum Request { Barcode = IntConstants.TEST_BARCODE_CODE }
+
         /// <summary>
         /// Children are stored flat, row by row. The first ColumnCount children are the header (a
         /// blank cell plus one header per visible control). Each data row that follows has a select
@@ -2372,7 +2374,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
             var templateEditText = tForm.FindTemplateControls(typeof(TemplateEditText)).Cast<TemplateEditText>().ToList().SingleOrDefault(t => t.TextChangedEventHandlerIndex == index);
 
-            tForm.PopulateTriggeredControls(templateEditText, editText.Text, false, true);
+            tForm.PopulateTriggeredControls(templateEditText, editText.Text, false, true, null);
             var feedback = ((TemplateControl)templateEditText).ValidateControl();
             if (feedback != null && feedback != "")
             {

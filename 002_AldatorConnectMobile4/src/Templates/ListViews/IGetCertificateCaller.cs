@@ -1,6 +1,4 @@
-using Aldator.Connect.JobLibrary.Context;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.Tasks;
 using Aldator.ConnectMobile4.Support;
 
 using Android.Content;

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using System;
-using Aldator.ConnectMobile4.Template;
 using Aldator.ConnectMobile4.Support;
 using Android.Text;
 using Aldator.Connect.JobLibrary.TemplateProcessing;

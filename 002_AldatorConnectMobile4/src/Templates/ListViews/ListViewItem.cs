@@ -3,7 +3,6 @@ using Android.Views;
 using Android.Content;
 using Android.Widget;
 using Android.Graphics;
-using Aldator.ConnectMobile4.Template;
 using Aldator.Connect.Common;
 using Aldator.Common;
 

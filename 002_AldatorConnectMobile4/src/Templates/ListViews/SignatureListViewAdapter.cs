@@ -189,7 +189,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             Bitmap bitmap = null;
             if (signature.Data != null && signature.Data.BitmapSignature != null)
             {
-                bitmap = VIEWFuncs.GetThumbnailByWidth(signature.Data.BitmapSignature, m_thumbnailWidth);
+                bitmap = VIEWFuncs.GetThumbnailByWidth(BitmapFactory.DecodeByteArray(signature.Data.BitmapSignature, 0, signature.Data.BitmapSignature.Length), m_thumbnailWidth);
             }
 
             return bitmap;

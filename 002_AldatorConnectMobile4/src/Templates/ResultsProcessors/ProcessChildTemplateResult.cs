@@ -6,7 +6,6 @@ using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.ConnectMobile4.Databases;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 using Aldator.ConnectMobile4.Templates.ListViews;
 using Aldator.Connect.Common;

@@ -646,6 +646,24 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 
 		}
 
+		/// <summary>
+		/// Lays out the attachment views when the attachments control is on the given page. ""
+		/// means all pages, and "<job name> Data" is the first page (the job data tab).
+		/// </summary>
+		protected void LayoutAttachmentViews(TemplateForm tForm, string pageName)
+		{
+			if (tForm == null)
+			{
+				return;
+			}
+
+			TemplateControl control = tForm.FindTemplateControl(typeof(TemplateAttachmentsListView));
+			if ((control != null) && ((pageName == "") || (pageName == control.ParentPage.Text) || ((control.ParentPage.IsFirstPage) && (pageName == JobNameManager.SingularName + " Data"))))
+			{
+				LayoutAttachmentViews(tForm);
+			}
+		}
+
 		private void LayoutAttachmentLayout(LinearLayout lLayout, ImageView imageView)
 		{
 			if (AndroidSystemFuncs.IsActivityDisposed(this))
@@ -728,6 +746,24 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 				EditText textView = (EditText)view;
 				string parentItemName = editText.Name;
 				textView.Text = BaseTemplateForm.GetAttachmentsEditTextCount(m_templateFormType, m_jobId, parentItemName, m_attachments, m_templateName);
+			}
+		}
+
+		/// <summary>
+		/// Shows the number of files attached through the attachments button in its edit text.
+		/// </summary>
+		private void SetAttachmentsButtonEditText()
+		{
+			TemplateForm tForm = GetTemplateForm();
+			if (tForm == null)
+			{
+				return;
+			}
+
+			LinearLayout attachmentLinearLayout = tForm.GetAttachmentsLLayout();
+			if ((attachmentLinearLayout != null) && (attachmentLinearLayout.GetChildAt(0) is EditText))
+			{
+				((EditText)attachmentLinearLayout.GetChildAt(0)).Text = BaseTemplateForm.GetAttachmentsEditTextCount(m_templateFormType, m_jobId, "attachmentsButton", m_attachments, m_templateName);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using Android.App;
 
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
 using Aldator.Connect.JobLibrary.JobData;
 
 using Aldator.ConnectMobile4.Support;

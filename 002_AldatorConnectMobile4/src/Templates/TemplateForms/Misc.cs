@@ -2,7 +2,6 @@ using Android.Views;
 using Android.Widget;
 
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
 using Aldator.Connect.JobLibrary.JobData;
 
 

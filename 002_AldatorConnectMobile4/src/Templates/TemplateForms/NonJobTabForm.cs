@@ -117,7 +117,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
             }
             catch (Exception e)
             {
-                AlertHandler.SendAlert(6332, "A problem occurred in OnDestroy in NonJobTabForm", e, AlertType.eWork);
+                AlertHandler.SendAlert(6332, "A problem occurred in OnDestroy in NonJobTabForm", e, Aldator.Connect.JobLibrary.AlertType.eWork);
             }
         }
 

@@ -16,10 +16,8 @@ using Aldator.Common.DataStorage;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.JobLibrary.JobData;
 using System.Linq;
-using Aldator.ConnectMobile4.Entities;
 using Aldator.ConnectMobile4.JobActivities.Assets;
 using Aldator.ConnectMobile4.Templates.ListViews;
-using Consts = Aldator.ConnectMobile4.Support.Consts;
 using System.Data;
 
 namespace Aldator.ConnectMobile4.Templates.TemplateForms

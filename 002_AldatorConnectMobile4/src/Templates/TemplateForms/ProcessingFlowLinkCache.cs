@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.Connect.JobLibrary.TransactionData;
 using Aldator.Common;
 
 namespace Aldator.ConnectMobile4.Templates.TemplateForms
@@ -156,9 +155,9 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 
                 if (!found)
                 {
-                    // Returns the SEND item of the first daily list view, in control order, with
-                    // no row for today. Single throws unless there is exactly one SEND item.
-                    return listView.ProcessingFlowLinkData.Items.Single(p => p.FlowType == ProcessingFlowLinkType.SEND);
+                    // Returns the Daily item of the first daily list view, in control order, with
+                    // no row for today. Single throws unless there is exactly one Daily item.
+                    return listView.ProcessingFlowLinkData.Items.Single(p => p.FlowType == ProcessingFlowLinkType.Daily);
                 }
             }
 

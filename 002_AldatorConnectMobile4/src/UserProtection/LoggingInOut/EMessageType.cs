@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Aldator.Connect.JobLibrary.Context;
 
 namespace Aldator.ConnectMobile4.UserProtection.LoggingInOut
 {

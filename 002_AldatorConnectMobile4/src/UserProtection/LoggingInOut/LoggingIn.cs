@@ -4,12 +4,9 @@ using System.ComponentModel;
 using System.Linq;
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.Common.Http;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.Common.ServerCommunication.Http;
 using Aldator.Connect.Common.UserProtection;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
-using Aldator.ConnectMobile4.Common;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.UserProtection;
 

@@ -10,6 +10,8 @@ namespace Aldator.Connect.JobLibrary.JobData.Assets
     {
         UnChanged,
         Changed,
-        Retired
+        Retired,
+        Active,
+        REJECTED
     }
 }

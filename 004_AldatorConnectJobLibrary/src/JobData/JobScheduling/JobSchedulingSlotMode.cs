@@ -6,6 +6,10 @@ namespace Aldator.Connect.JobLibrary.JobData.JobScheduling
     public enum JobSchedulingSlotMode
     {
         TwoSlots,
-        FourSlots
+        FourSlots,
+        Half,
+        Max,
+        Min,
+        MinPlusNoCallOuts
     }
 }

@@ -1,4 +1,3 @@
-using ConnectCommon.Classes;
 using System.Collections.Generic;
 using System.Xml;
 using Aldator.Common;

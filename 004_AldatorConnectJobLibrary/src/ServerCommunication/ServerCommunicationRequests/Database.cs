@@ -77,7 +77,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                             DatabaseSQLite.Sanitize(databaseFileID),
                             DatabaseSQLite.Sanitize(databaseName));
 
-                        DatabaseSQLite.ExecuteNonQuery(TSetup.Database.SystemDatabase.ConnectionString, commandstring);
+                        DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, commandstring);
                     }
                 }
             }
@@ -87,7 +87,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                 try
                 {
                     string commandString = "DELETE FROM companydbs WHERE dbname = '" + DatabaseSQLite.Sanitize(databaseName) + "';";
-                    DatabaseSQLite.ExecuteNonQuery(TSetup.Database.SystemDatabase.ConnectionString, commandString);
+                    DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, commandString);
                 }
                 catch (Exception ex)
                 {
@@ -107,7 +107,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                     DatabaseSQLite.Sanitize(aFileID),
                     DatabaseSQLite.Sanitize(aDBName));
 
-                return DatabaseSQLite.ExecuteScalarInt(TSetup.Database.SystemDatabase.ConnectionString, commandString) > 0;
+                return DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, commandString) > 0;
             }
         }
 

@@ -2,10 +2,8 @@ using System;
 using System.Text.RegularExpressions;
 
 using Aldator.Common;
-using Aldator.Common.KeyValue;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.Common.ServerCommunication.DataTypes;
 
 namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests
 {

@@ -7,6 +7,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
     {
         Later,
         Now,
-        ASAP
+        ASAP,
+        Immediate = Now
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using Aldator.Common;
-using Aldator.Common.AlertHandling;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.GPS;

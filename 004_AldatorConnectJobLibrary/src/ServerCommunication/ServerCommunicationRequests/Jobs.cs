@@ -1,5 +1,4 @@
 using System;
-using Aldator.Common.AlertHandling;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Aldator.Common;
 using Aldator.Common.Exceptions;
-using Aldator.Common.Security;
 using Aldator.Connect.Common;
 using Aldator.Connect.Common.ServerCommunication;
 
@@ -219,7 +218,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
 			}
 		}
 
-        public ServerResponseData SendMessage(string aProcessingDescription, bool aNow)
+        public ServerResponseData SendMessage(string aProcessingDescription, bool aNow = false)
         {
             return SendMessage(aProcessingDescription, aNow, false);
         }
@@ -228,7 +227,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
         /// touched. With aNow true it is sent only when DetectFilePort reports a port change, and
         /// otherwise the method returns null without sending anything.
         /// </summary>
-        public ServerResponseData SendMessageViaFilePort(string aProcessingDescription, bool aNow)
+        public ServerResponseData SendMessageViaFilePort(string aProcessingDescription, bool aNow = false)
         {
             ServerResponseData reply = null;
             string filePort;

@@ -1,4 +1,3 @@
-using ConnectCommon.Classes;
 using System;
 using System.Linq;
 using System.Xml;

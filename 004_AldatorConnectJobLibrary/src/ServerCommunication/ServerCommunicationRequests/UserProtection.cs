@@ -1,7 +1,5 @@
 using Aldator.Common;
-using Aldator.Common.KeyValue;
 using Aldator.Connect.Common.ServerCommunication;
-using Aldator.Connect.JobLibrary.ServerCommunication.DataTypes;
 using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests;
 using Aldator.Connect.Common;
 

@@ -9,6 +9,14 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         AwaitingApproval,
         NotYetSent,
         SentButNotAcknowledged,
-        AwaitingSendingToSupplier
+        AwaitingSendingToSupplier,
+        NoRequired,
+        DataConfirmationRequired,
+        Denied,
+        NeedsApproval,
+        NotProcessed,
+        SentToServer,
+        WaitingForClientToSend,
+        WaitingForServerToSend
     }
 }

@@ -7,7 +7,6 @@ using Aldator.Common;
 using Aldator.Connect.Common;
 using System.Data;
 using Aldator.Connect.JobLibrary.JobData;
-using Aldator.Connect.JobLibrary.JobPeriods;
 using System.Xml.Serialization;
 
 namespace Aldator.Connect.JobLibrary.Stock.OrderRequest

@@ -10,8 +10,8 @@ using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
 using Aldator.Connect.JobLibrary.ServerCommunication;
 using System.Linq;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Order;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
 
 namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
 {

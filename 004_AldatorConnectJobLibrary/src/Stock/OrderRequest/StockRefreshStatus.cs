@@ -12,6 +12,7 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         ToReturn,
         ToUse,
         Used,
-        Completed
+        Completed,
+        NotSet
     }
 }

@@ -45,10 +45,10 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("@id", ID);
-            parameters.Add("@description", Description);
-            parameters.Add("@locationtype", LocationType);
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
                 "DELETE FROM stocklocations WHERE id = @id", parameters);
+            parameters.Add("@description", Description);
+            parameters.Add("@locationtype", LocationType);
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
                 "INSERT INTO stocklocations (id, description, locationtype) VALUES (@id, @description, @locationtype)", parameters);
         }

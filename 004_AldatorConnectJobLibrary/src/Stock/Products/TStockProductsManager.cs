@@ -8,8 +8,7 @@ using System.Text;
 using System.Threading;
 using Aldator.Common;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
-using Aldator.Connect.JobLibrary.Stock.JobPart;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
 
 namespace Aldator.Connect.JobLibrary.Stock.Products
 {

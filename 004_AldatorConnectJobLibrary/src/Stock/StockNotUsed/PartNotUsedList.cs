@@ -12,8 +12,8 @@ using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.Stock;
 using Aldator.Connect.JobLibrary.Stock.Products;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.NotUsed;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.NotUsed;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.NTSDData;
 using Aldator.Connect.JobLibrary.Stock.Transfer;
 
 namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
@@ -420,14 +420,13 @@ namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
                 int attempts = 5;
                 int count = 0;
                 bool wasSentSuccesfully = false;
-                // Each loop pass calls SendMessage with true. A NoResponse status is treated as
-                // the success condition that ends the loop. After five passes without it, the
-                // message is queued below instead.
+                // Each loop pass calls SendMessage with true. A Successful status ends the loop.
+                // After five passes without it, the message is queued below instead.
                 while (count < attempts)
                 {
                     count++;
-                    JobManagerReturnMessage m = re.SendMessage("Resetting Stock Not Used", true);
-                    if (m.ResponseData.ResponseStatus == CommunicationStatus.NoResponse)
+                    ServerResponseData m = re.SendMessage("Resetting Stock Not Used", true);
+                    if (m.ResponseData.ResponseStatus == CommunicationStatus.Successful)
                     {
                         wasSentSuccesfully = true;
                         break;
@@ -440,7 +439,7 @@ namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
                     Log.WriteLog("Sending stock.notused.reset in queue, could not send succesfully after 5 attempts", ELogType.LOG_ERROR);
                     if (showMessageIfPutInQueue)
                     { 
-                        Common.MessageBox.Show("Unable to reset stocknotused now. It will be done automatically later.", "Could not reset now");
+                        MessageBox.Show("Unable to reset stocknotused now. It will be done automatically later.", "Could not reset now");
                     }
                     // Passing false queues the message for later delivery rather than sending it
                     // now.
@@ -813,7 +812,7 @@ namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
         {
             for (int i = this.Count - 1; i >= 0; i--)
             {
-                if (this[i].OtherData.Outcome.ToLower() == PartUnusedOutcome.AwaitingReturn.ToLower())
+                if (this[i].OtherData.Outcome.ToLower() == PartNotUsedOtherData.RETURN_OUTCOME.ToLower())
                 {
                     this.RemoveAt(i);
                 }
@@ -824,7 +823,7 @@ namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
         {           
             for (int i = this.Count - 1; i >= 0; i--)
             {
-                if (this[i].OtherData.Outcome.ToLower() != PartUnusedOutcome.AwaitingReturn.ToLower())
+                if (this[i].OtherData.Outcome.ToLower() != PartNotUsedOtherData.RETURN_OUTCOME.ToLower())
                 {
                     this.RemoveAt(i);
                 }

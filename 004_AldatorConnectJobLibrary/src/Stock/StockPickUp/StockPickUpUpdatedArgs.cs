@@ -1,7 +1,5 @@
 using System;
-using Aldator.Connect.JobLibrary.Stock.Orderables;
 using Aldator.Connect.JobLibrary.Stock.OrderRequest;
-using SQLite;
 using Aldator.Connect.Common;
 
 namespace Aldator.Connect.JobLibrary.Stock.StockPickUp

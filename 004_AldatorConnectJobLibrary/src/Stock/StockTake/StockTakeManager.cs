@@ -4,7 +4,7 @@ using System.Threading;
 
 using Aldator.Common;
 using Aldator.Connect.Common;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.StockTake;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.StockTake;
 
 namespace Aldator.Connect.JobLibrary.Stock.StockTake
 {

@@ -6,6 +6,9 @@ namespace Aldator.Connect.JobLibrary.Stock.StockTake
     public enum StockTakeMode
     {
         Count,
-        Check
+        Check,
+        STOCK_TAKE_COUNT = Count,
+        STOCK_CHECK = Check,
+        CheckStockTake = Check
     }
 }

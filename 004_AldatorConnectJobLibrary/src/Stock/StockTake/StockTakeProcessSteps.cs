@@ -7,6 +7,9 @@ namespace Aldator.Connect.JobLibrary.Stock.StockTake
     {
         NODATA,
         LOCATIONS,
-        ITEMS
+        ITEMS,
+        NoDataOnDevice = NODATA,
+        ChooseLocationStage = LOCATIONS,
+        ProcessLocationStage = ITEMS
     }
 }

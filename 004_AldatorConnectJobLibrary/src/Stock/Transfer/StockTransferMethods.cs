@@ -8,10 +8,8 @@ using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.JobLibrary.Stock.Products;
 using System.Data;
 using Aldator.Connect.JobLibrary.Stock.StockNotUsed;
-using Aldator.Connect.JobLibrary.Stock.Locations;
 using Aldator.Connect.JobLibrary.ServerCommunication;
-using Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
-using Aldator.Connect.JobLibrary.Stock.Enums;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.Transfer;
 
 namespace Aldator.Connect.JobLibrary.Stock.Transfer
 {

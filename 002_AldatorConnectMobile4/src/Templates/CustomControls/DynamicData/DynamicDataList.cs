@@ -21,7 +21,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.DynamicData
             // control.
             m_jobId = Intent.GetIntExtra("jobid", 0);
 
-            JobTemplateForm templateForm = JobTemplateForm.DataList.GetDataForGivenJob(m_jobId).TemplateForm;
+            TemplateForm templateForm = JobTemplateForm.DataList.GetDataForGivenJob(m_jobId).TemplateForm;
             templateForm.FindTemplateControl(typeof(TemplateDynamicData));
         }
     }

@@ -11,6 +11,7 @@ using Aldator.Connect.Common.UserMessages;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Aldator.ConnectMobile4.Support;
+using Environment = System.Environment;
 
 namespace Aldator.ConnectMobile4.Templates.CustomControls.RunningLateControl
 {
@@ -48,7 +49,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.RunningLateControl
             catch (Exception e)
             {
                 // On a setup failure the activity stays open and only shows a message.
-                AlertHandler.SendAlert(6303, "A problem occurred setting up the running late control", e, AlertType.eWork);
+                AlertHandler.SendAlert(6303, "A problem occurred setting up the running late control", e, Aldator.Connect.JobLibrary.AlertType.eWork);
                 Toast.MakeText(this, "A problem occurred displaying this form. Please contact support.", ToastLength.Long).Show();
             }
         }
@@ -139,7 +140,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.RunningLateControl
             }
             catch (Exception ex)
             {
-                AlertHandler.SendAlert(6302, "A problem occurred sending a running late message", ex, AlertType.eWork);
+                AlertHandler.SendAlert(6302, "A problem occurred sending a running late message", ex, Aldator.Connect.JobLibrary.AlertType.eWork);
                 Toast.MakeText(this, "A problem occurred sending this message. Please contact support.", ToastLength.Long).Show();
             }
         }

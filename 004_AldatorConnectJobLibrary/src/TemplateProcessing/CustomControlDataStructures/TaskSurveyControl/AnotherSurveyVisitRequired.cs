@@ -7,6 +7,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructu
     {
         NotSet,
         Yes,
-        No
+        No,
+        notset = NotSet,
+        Unknown = NotSet
     }
 }

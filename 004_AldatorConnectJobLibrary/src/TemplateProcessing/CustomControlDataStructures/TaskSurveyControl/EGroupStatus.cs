@@ -24,6 +24,9 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructu
         /// If the user tries to edit the interface will block them, and no data from 
         /// the spreadsheet part will be sent to the server.
         /// </summary>
-        completed
+        completed,
+        HasErrors,
+        Completed = completed,
+        Complete = completed
     }
 }

@@ -32,12 +32,12 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 
 			// The context must be a ListActivity, or this cast throws. The layout is inflated into
 			// this view, so the lookups below search this row's own children.
-			View	view		= ((ListActivity) context).LayoutInflater.Inflate(Mobile4.Droid.Resource.Layout.TaskMenu_Survey, this, true);
+			View	view		= ((ListActivity) context).LayoutInflater.Inflate(Resource.Layout.TaskMenu_Survey, this, true);
 
-			var	txtTaskTitle	= view.FindViewById <TextView>(Mobile4.Droid.Resource.Id.txt_taskTitle);
-			var	txtTaskCount	= view.FindViewById <TextView>(Mobile4.Droid.Resource.Id.txt_taskCount);
-			var img_taskIcon	= view.FindViewById <ImageView>(Mobile4.Droid.Resource.Id.img_taskIcon);
-			m_innerLLayout	= view.FindViewById <LinearLayout>(Mobile4.Droid.Resource.Id.taskMenu_survey_innerLLayout);
+			var	txtTaskTitle	= view.FindViewById <TextView>(Resource.Id.txt_taskTitle);
+			var	txtTaskCount	= view.FindViewById <TextView>(Resource.Id.txt_taskCount);
+			var img_taskIcon	= view.FindViewById <ImageView>(Resource.Id.img_taskIcon);
+			m_innerLLayout	= view.FindViewById <LinearLayout>(Resource.Id.taskMenu_survey_innerLLayout);
 		
 			txtTaskTitle.SetText (m_taskGroup.GroupName, TextView.BufferType.Normal);
 
@@ -55,12 +55,12 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 			// A group with errors shows the red exclamation icon. Every other status shows the
 			// forward arrow.
 			if (taskGroup.GroupStatus == EGroupStatus.HasErrors)
-				img_taskIcon.SetImageDrawable(ContextCompat.GetDrawable (context, Mobile4.Droid.Resource.Drawable.exclamationiconred));
+				img_taskIcon.SetImageDrawable(ContextCompat.GetDrawable (context, Resource.Drawable.exclamationiconred));
 			else
-				img_taskIcon.SetImageDrawable(ContextCompat.GetDrawable (context, Mobile4.Droid.Resource.Drawable.ic_keyboard_arrow_right_black_18dp));
+				img_taskIcon.SetImageDrawable(ContextCompat.GetDrawable (context, Resource.Drawable.ic_keyboard_arrow_right_black_18dp));
 
 			//move actionbar line down
-			m_topLayout = view.FindViewById <LinearLayout>(Mobile4.Droid.Resource.Id.taskMenu_topLayout);
+			m_topLayout = view.FindViewById <LinearLayout>(Resource.Id.taskMenu_topLayout);
 			// The separator is added to the end of the top layout, so it appears under the group's
 			// existing content.
 			m_topLayout.AddView (Aldator.Common.VIEWFuncs.GetSeperator (context, Color.Black));

@@ -5,8 +5,6 @@ using Android.Widget;
 using Android.Views;
 
 using Aldator.Connect.JobLibrary;
-using Aldator.Connect.JobLibrary.Context;
-using Aldator.Connect.JobLibrary.Tasks;
 using Aldator.ConnectMobile4.Support;
 using Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.TaskSurveyRoomEdit;
 

@@ -3,7 +3,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using Aldator.Connect.JobLibrary.Tasks;
 
 
 namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.TaskSurveyRoomEdit

@@ -1,0 +1,79 @@
+// Stand-in for Android: the phone's broadcasts. Receivers registered at run time get the intents
+// sent for their actions on the UI thread; the phone's own state (battery, network) is kept as
+// sticky broadcasts that a new receiver gets at once, as on Android.
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+
+namespace Android.Host
+{
+    public static class Broadcasts
+    {
+        public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
+        public const string ActionConnectivityChange = "android.net.conn.CONNECTIVITY_CHANGE";
+
+        private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> s_receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
+        private static readonly Dictionary<string, Intent> s_sticky = new Dictionary<string, Intent>();
+
+        static Broadcasts()
+        {
+            // The phone stands on its charger, fully charged, on a working Wi-Fi network.
+            var battery = new Intent(ActionBatteryChanged);
+            battery.PutExtra("level", 100);
+            battery.PutExtra("scale", 100);
+            battery.PutExtra("plugged", (int)Android.OS.BatteryPlugged.Ac);
+            s_sticky[ActionBatteryChanged] = battery;
+            s_sticky[ActionConnectivityChange] = new Intent(ActionConnectivityChange);
+        }
+
+        internal static Intent Register(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (s_receivers)
+            {
+                s_receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
+            }
+            Intent sticky = null;
+            lock (s_sticky)
+            {
+                foreach (string action in filter.Actions)
+                {
+                    if (s_sticky.TryGetValue(action, out sticky))
+                    {
+                        break;
+                    }
+                }
+            }
+            if (sticky != null && receiver != null)
+            {
+                var copy = new Intent(sticky);
+                Phone.Post(() => receiver.OnReceive(Phone.Application, copy));
+            }
+            return sticky == null ? null : new Intent(sticky);
+        }
+
+        internal static void Unregister(BroadcastReceiver receiver)
+        {
+            lock (s_receivers)
+            {
+                if (s_receivers.RemoveAll(r => r.Key == receiver) == 0)
+                {
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+                }
+            }
+        }
+
+        internal static void Send(Context from, Intent intent)
+        {
+            List<BroadcastReceiver> targets;
+            lock (s_receivers)
+            {
+                targets = s_receivers.Where(r => r.Value.Actions.Contains(intent.Action)).Select(r => r.Key).ToList();
+            }
+            foreach (BroadcastReceiver receiver in targets)
+            {
+                var copy = new Intent(intent);
+                Phone.Post(() => receiver.OnReceive(Phone.Application, copy));
+            }
+        }
+    }
+}

@@ -1,0 +1,462 @@
+// Stand-in for the back-office server's stock handling: stock takes, part orders for jobs,
+// transfers between van and depot, parts not used, and One Office Stock (levels file, stock
+// used, returns, receipts, write-offs and transfers between users). Quantities are kept per
+// stock location in stock.xml, so a later request sees the change.
+using System;
+using System.Globalization;
+using System.Xml;
+
+namespace Aldator.ServerStandIn
+{
+    public partial class TRequestProcessor
+    {
+        private void RegisterStock()
+        {
+            Register("stock|stocktake|check|", StockTakeCheck);
+            Register("stock|stocktake|accept|", StockTakeAccept);
+            Register("stock|stocktake|submit|", StockTakeSubmit);
+            Register("stock|order|new|", StockOrderNew);
+            Register("stock|order|collected|", StockOrderCollected);
+            Register("stock|order|cancel|", StockOrderCancel);
+            Register("stock|notused|allocated|", c => RecordAndAcknowledge(c, "stocknotused"));
+            Register("stock|notused|reset|", c => RecordAndAcknowledge(c, "stocknotused"));
+            Register("stock|notused|setoutcome|", c => RecordAndAcknowledge(c, "stocknotused"));
+            Register("stock|transfer|depotdropoff|", c => StockTransfer(c, "itemtotransfer", true));
+            Register("stock|transfer|depotcollect|", c => StockTransfer(c, "itemscollected", false));
+            Register("stock|transfer|depotcollection|", c => RecordAndAcknowledge(c, "stocktransfer"));
+            Register("stock|transfer|depotreservation|", c => RecordAndAcknowledge(c, "stocktransfer"));
+            Register("stock|transfer|depotcancel|", c => RecordAndAcknowledge(c, "stocktransfer"));
+            Register("stock|transfer|dropoff|", c => RecordAndAcknowledge(c, "stocktransfer"));
+            Register("stock|transfer|pickup|", c => RecordAndAcknowledge(c, "stocktransfer"));
+        }
+
+        private void RegisterOOStock()
+        {
+            Register("database|file|custom|oostock", DatabaseFileCustomOOStock);
+            Register("oostock|used||", c => OOStockChange(c, -1));
+            Register("oostock|data|init|", c => { });
+            Register("oostock|return|request|", c => { });
+            Register("oostock|receipt|request|", c => { });
+            Register("oostock|return|confirm|", c => OOStockChange(c, -1));
+            Register("oostock|receipt|confirm|", c => OOStockChange(c, 1));
+            Register("oostock|writeoff|request|", c => RecordAndAcknowledge(c, "oostockwriteoff"));
+            Register("oostock|writeoff|confirm|", c => OOStockChange(c, -1));
+            Register("oostock|availability|request|", OOStockAvailabilityRequest);
+            Register("oostock|availability|transfer|", c => RecordAndAcknowledge(c, "oostocktransfer"));
+            Register("oostock|availability|donate|", OOStockDonate);
+            Register("oostock|availability|abort|", OOStockAbort);
+            Register("oostock|availability|received|", OOStockReceived);
+        }
+
+        #region Levels
+
+        private string LocationOf(XmlElement aUser)
+        {
+            return aUser.GetAttribute("stocklocation");
+        }
+
+        private XmlElement Level(string aLocation, string aCode)
+        {
+            XmlElement levels = Child(m_store.Stock, "levels");
+            foreach (XmlElement level in levels.SelectNodes("level"))
+            {
+                if (level.GetAttribute("location") == aLocation && level.GetAttribute("code") == aCode)
+                {
+                    return level;
+                }
+            }
+            XmlElement newLevel = m_store.Stock.OwnerDocument.CreateElement("level");
+            newLevel.SetAttribute("location", aLocation);
+            newLevel.SetAttribute("code", aCode);
+            newLevel.SetAttribute("qty", "0");
+            levels.AppendChild(newLevel);
+            return newLevel;
+        }
+
+        private double LevelQty(string aLocation, string aCode)
+        {
+            foreach (XmlElement level in m_store.Stock.SelectNodes("levels/level"))
+            {
+                if (level.GetAttribute("location") == aLocation && level.GetAttribute("code") == aCode)
+                {
+                    return Qty(level.GetAttribute("qty"));
+                }
+            }
+            return 0;
+        }
+
+        private static double Qty(string aText)
+        {
+            double value;
+            return double.TryParse(aText, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        private void AddToLevel(string aLocation, string aCode, double aQty)
+        {
+            if (aLocation == "" || aCode == "")
+            {
+                return;
+            }
+            XmlElement level = Level(aLocation, aCode);
+            level.SetAttribute("qty", (Qty(level.GetAttribute("qty")) + aQty).ToString(CultureInfo.InvariantCulture));
+            level.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+        }
+
+        private void MoveStock(string aFrom, string aTo, string aCode, double aQty)
+        {
+            AddToLevel(aFrom, aCode, -aQty);
+            AddToLevel(aTo, aCode, aQty);
+        }
+
+        private string DepotLocation
+        {
+            get
+            {
+                XmlElement depot = (XmlElement)m_store.Stock.SelectSingleNode("locations/location[@locationtype='Depot']");
+                return depot == null ? "" : depot.GetAttribute("id");
+            }
+        }
+
+        #endregion
+
+        #region Stock takes
+
+        /// <summary>
+        /// STOCK|STOCKTAKE|CHECK: the locations of the user with a stock take waiting.
+        /// </summary>
+        private void StockTakeCheck(TRequestContext aContext)
+        {
+            XmlElement items = aContext.Reply.Add(null, "items", null);
+            foreach (XmlElement stockTake in m_store.Stock.SelectNodes("stocktakes/stocktake[@status='open']"))
+            {
+                if (stockTake.GetAttribute("location") == LocationOf(aContext.User))
+                {
+                    aContext.Reply.Add(aContext.Reply.Add(items, "item", null), "location", stockTake.GetAttribute("location"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// STOCK|STOCKTAKE|ACCEPT, &lt;location&gt;: the stock take's items with the quantities the
+        /// server holds, or mode "unavailable" when none is waiting there.
+        /// </summary>
+        private void StockTakeAccept(TRequestContext aContext)
+        {
+            string location = aContext.Request.DataValue("location", "");
+            XmlElement stockTake = null;
+            foreach (XmlElement candidate in m_store.Stock.SelectNodes("stocktakes/stocktake"))
+            {
+                if (candidate.GetAttribute("location") == location && candidate.GetAttribute("status") != "submitted")
+                {
+                    stockTake = candidate;
+                }
+            }
+            if (stockTake == null || location != LocationOf(aContext.User))
+            {
+                aContext.Reply.Add(null, "mode", "unavailable");
+                return;
+            }
+            stockTake.SetAttribute("status", "accepted");
+            stockTake.SetAttribute("accepteddt", TConnectReply.FormatDT(DateTime.Now));
+            aContext.Reply.Add(null, "mode", Attr(stockTake, "mode", "count"));
+            aContext.Reply.Add(null, "stocktakeid", stockTake.GetAttribute("id"));
+            aContext.Reply.Add(null, "location", location);
+            foreach (XmlElement product in m_store.Stock.SelectNodes("products/product"))
+            {
+                XmlElement item = aContext.Reply.Add(null, "item", null);
+                aContext.Reply.Add(item, "code", product.GetAttribute("code"));
+                aContext.Reply.Add(item, "description", product.GetAttribute("description"));
+                aContext.Reply.Add(item, "supplier", product.GetAttribute("supplier"));
+                aContext.Reply.Add(item, "systemqty", LevelQty(location, product.GetAttribute("code")).ToString(CultureInfo.InvariantCulture));
+            }
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// STOCK|STOCKTAKE|SUBMIT: the counted quantities become the location's levels.
+        /// </summary>
+        private void StockTakeSubmit(TRequestContext aContext)
+        {
+            XmlElement sent = aContext.Request.Data == null ? null : (XmlElement)aContext.Request.Data.SelectSingleNode("stocktake");
+            if (sent == null)
+            {
+                aContext.Reply.NotOK(TRespondCode.COULD_NOT_RECORD_DATA, "No stock take");
+                return;
+            }
+            string location = sent.GetAttribute("stocklocation");
+            XmlElement stockTake = (XmlElement)m_store.Stock.SelectSingleNode("stocktakes/stocktake[@id='" + sent.GetAttribute("stocktakeid").Replace("'", "") + "']");
+            if (stockTake == null || stockTake.GetAttribute("location") != location)
+            {
+                aContext.Reply.NotOK(TRespondCode.COULD_NOT_RECORD_DATA, "No stock take " + sent.GetAttribute("stocktakeid") + " at " + location);
+                return;
+            }
+            foreach (XmlElement item in aContext.Request.Data.SelectNodes("items/item"))
+            {
+                XmlElement level = Level(location, item.SelectSingleNode("code").InnerText);
+                level.SetAttribute("qty", Qty(item.SelectSingleNode("qty").InnerText).ToString(CultureInfo.InvariantCulture));
+                level.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+            }
+            stockTake.SetAttribute("status", "submitted");
+            stockTake.SetAttribute("submitteddt", TConnectReply.FormatDT(DateTime.Now));
+            stockTake.SetAttribute("submittedby", aContext.UserID);
+            m_store.Record("stocktake", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        #endregion
+
+        #region Orders
+
+        /// <summary>
+        /// STOCK|ORDER|NEW, jobid: each order line gets an order number and line number.
+        /// </summary>
+        private void StockOrderNew(TRequestContext aContext)
+        {
+            XmlElement orders = Child(m_store.Stock, "orders");
+            string orderNo = m_store.NextID(m_store.Stock, "nextorderno", 5001).ToString();
+            int lineNo = 0;
+            foreach (XmlElement line in aContext.Request.Data.SelectNodes("orderstock/orderline"))
+            {
+                lineNo++;
+                XmlElement order = m_store.Stock.OwnerDocument.CreateElement("orderline");
+                order.SetAttribute("orderno", orderNo);
+                order.SetAttribute("lineno", lineNo.ToString());
+                order.SetAttribute("lineid", line.SelectSingleNode("lineid").InnerText);
+                order.SetAttribute("code", line.SelectSingleNode("code").InnerText);
+                order.SetAttribute("qty", line.SelectSingleNode("quantity").InnerText);
+                order.SetAttribute("jobid", aContext.Request.JobID);
+                order.SetAttribute("user", aContext.UserID);
+                order.SetAttribute("status", "ordered");
+                order.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+                orders.AppendChild(order);
+
+                XmlElement reply = aContext.Reply.Add(null, "orderline", null);
+                aContext.Reply.Add(reply, "lineid", order.GetAttribute("lineid"));
+                aContext.Reply.Add(reply, "orderno", orderNo);
+                aContext.Reply.Add(reply, "lineno", lineNo.ToString());
+            }
+            m_store.Save("stock");
+        }
+
+        private XmlElement OrderLine(string aOrderNo, string aLineNo)
+        {
+            return (XmlElement)m_store.Stock.SelectSingleNode("orders/orderline[@orderno='" + aOrderNo.Replace("'", "") +
+                                                              "' and @lineno='" + aLineNo.Replace("'", "") + "']");
+        }
+
+        /// <summary>
+        /// STOCK|ORDER|COLLECTED: collected quantities move from the depot to the user's van.
+        /// </summary>
+        private void StockOrderCollected(TRequestContext aContext)
+        {
+            foreach (XmlElement stockOrder in aContext.Request.Data.SelectNodes("stockcollected/stockorder"))
+            {
+                string orderNo = stockOrder.SelectSingleNode("orderno").InnerText;
+                foreach (XmlElement line in stockOrder.SelectNodes("lines/line"))
+                {
+                    XmlElement order = OrderLine(orderNo, line.SelectSingleNode("lineno").InnerText);
+                    if (order == null)
+                    {
+                        continue;
+                    }
+                    double qty = Qty(line.SelectSingleNode("collectedquantity").InnerText);
+                    order.SetAttribute("collectedqty", (Qty(order.GetAttribute("collectedqty")) + qty).ToString(CultureInfo.InvariantCulture));
+                    order.SetAttribute("status", "collected");
+                    order.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+                    MoveStock(DepotLocation, LocationOf(aContext.User), order.GetAttribute("code"), qty);
+                }
+            }
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// STOCK|ORDER|CANCEL: the cancelled quantities are taken off the order lines.
+        /// </summary>
+        private void StockOrderCancel(TRequestContext aContext)
+        {
+            foreach (XmlElement cancel in aContext.Request.Data.SelectNodes("cancelorder"))
+            {
+                XmlNode orderNoNode = cancel.SelectSingleNode("orderno");
+                foreach (XmlElement line in cancel.SelectNodes("lines/line"))
+                {
+                    XmlElement order = orderNoNode == null ? null : OrderLine(orderNoNode.InnerText, line.SelectSingleNode("lineno").InnerText);
+                    if (order == null)
+                    {
+                        foreach (XmlElement candidate in m_store.Stock.SelectNodes("orders/orderline[@user='" + aContext.UserID + "']"))
+                        {
+                            if (candidate.GetAttribute("lineno") == line.SelectSingleNode("lineno").InnerText)
+                            {
+                                order = candidate;
+                            }
+                        }
+                    }
+                    if (order != null)
+                    {
+                        order.SetAttribute("cancelledqty", (Qty(order.GetAttribute("cancelledqty")) + Qty(line.SelectSingleNode("qty").InnerText)).ToString(CultureInfo.InvariantCulture));
+                        order.SetAttribute("status", "cancelled");
+                        order.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+                    }
+                }
+            }
+            m_store.Record("stockcancel", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        #endregion
+
+        #region Transfers
+
+        /// <summary>
+        /// A van / depot transfer naming code and qty: to the depot (drop-off) or from it.
+        /// </summary>
+        private void StockTransfer(TRequestContext aContext, string aItemName, bool aToDepot)
+        {
+            foreach (XmlElement item in aContext.Request.Data.SelectNodes(aItemName))
+            {
+                XmlNode code = item.SelectSingleNode("code");
+                XmlNode qty = item.SelectSingleNode("qty");
+                XmlNode depot = item.SelectSingleNode("depot");
+                string depotID = depot != null && depot.InnerText != "" ? depot.InnerText : DepotLocation;
+                if (code != null && qty != null)
+                {
+                    if (aToDepot)
+                    {
+                        MoveStock(LocationOf(aContext.User), depotID, code.InnerText, Qty(qty.InnerText));
+                    }
+                    else
+                    {
+                        MoveStock(depotID, LocationOf(aContext.User), code.InnerText, Qty(qty.InnerText));
+                    }
+                }
+            }
+            m_store.Record("stocktransfer", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        #endregion
+
+        #region One Office Stock
+
+        /// <summary>
+        /// DATABASE|FILE|CUSTOM|OOSTOCK: oostock.db with the levels at the user's location.
+        /// </summary>
+        private void DatabaseFileCustomOOStock(TRequestContext aContext)
+        {
+            byte[] database = TDatabaseFiles.BuildOOStockDatabase(m_store, aContext.User);
+            int fileID = m_store.AddFile("oostock.db", database, "oostock", aContext.UserID, "", "One Office Stock levels", false);
+            aContext.Reply.Add(null, "database", null).SetAttribute("file", fileID.ToString());
+        }
+
+        /// <summary>
+        /// One Office Stock lines (items/item with code and qty) change the user's levels by
+        /// aSign times the quantity.
+        /// </summary>
+        private void OOStockChange(TRequestContext aContext, int aSign)
+        {
+            if (aContext.Request.Data != null)
+            {
+                foreach (XmlElement item in aContext.Request.Data.SelectNodes("items/item"))
+                {
+                    XmlNode code = item.SelectSingleNode("code");
+                    XmlNode qty = item.SelectSingleNode("qty");
+                    if (code != null && qty != null)
+                    {
+                        AddToLevel(LocationOf(aContext.User), code.InnerText, aSign * Qty(qty.InnerText));
+                    }
+                }
+            }
+            m_store.Record("oostock", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// OOSTOCK|AVAILABILITY|REQUEST, code and qty: the other users who hold the item.
+        /// </summary>
+        private void OOStockAvailabilityRequest(TRequestContext aContext)
+        {
+            m_store.Record("oostockrequest", aContext.Request, aContext.Request.Data);
+            string code = aContext.Request.DataValue("code", "");
+            XmlElement users = aContext.Reply.Add(null, "users", null);
+            foreach (XmlElement user in m_store.Users.SelectNodes("user"))
+            {
+                double held = LevelQty(LocationOf(user), code);
+                if (user == aContext.User || held <= 0)
+                {
+                    continue;
+                }
+                XmlElement item = aContext.Reply.Add(users, "user", null);
+                aContext.Reply.Add(item, "userid", user.GetAttribute("id"));
+                aContext.Reply.Add(item, "code", code);
+                aContext.Reply.Add(item, "availableqty", held.ToString(CultureInfo.InvariantCulture));
+                aContext.Reply.Add(item, "distance", "0");
+            }
+        }
+
+        /// <summary>
+        /// OOSTOCK|AVAILABILITY|DONATE: offers stock to another user; the reply names the
+        /// transfer and how long the offer stands.
+        /// </summary>
+        private void OOStockDonate(TRequestContext aContext)
+        {
+            string recipient = aContext.Request.DataValue("userid", "");
+            if (m_store.GetUser(recipient) == null)
+            {
+                aContext.Reply.NotOK(TRespondCode.THERE_IS_NO_USER, "There is no user " + recipient);
+                return;
+            }
+            XmlElement transfers = Child(m_store.Stock, "transfers");
+            XmlElement transfer = m_store.Stock.OwnerDocument.CreateElement("transfer");
+            transfer.SetAttribute("id", m_store.NextID(m_store.Stock, "nexttransferid", 1).ToString());
+            transfer.SetAttribute("donor", aContext.UserID);
+            transfer.SetAttribute("recipient", recipient.ToLower());
+            transfer.SetAttribute("code", aContext.Request.DataValue("code", ""));
+            transfer.SetAttribute("qty", aContext.Request.DataValue("qty", "0"));
+            transfer.SetAttribute("status", "offered");
+            transfer.SetAttribute("dt", TConnectReply.FormatDT(DateTime.Now));
+            transfers.AppendChild(transfer);
+            m_store.Save("stock");
+            aContext.Reply.Add(null, "id", transfer.GetAttribute("id"));
+            aContext.Reply.Add(null, "timeout", "300");
+        }
+
+        private XmlElement Transfer(string aID)
+        {
+            return (XmlElement)m_store.Stock.SelectSingleNode("transfers/transfer[@id='" + aID.Replace("'", "") + "']");
+        }
+
+        /// <summary>
+        /// OOSTOCK|AVAILABILITY|ABORT: the donor withdraws the offer.
+        /// </summary>
+        private void OOStockAbort(TRequestContext aContext)
+        {
+            XmlElement transfer = Transfer(aContext.Request.DataValue("id", ""));
+            if (transfer == null || transfer.GetAttribute("status") != "offered")
+            {
+                aContext.Reply.NotOK(TRespondCode.COULD_NOT_RECORD_DATA, "No open transfer " + aContext.Request.DataValue("id", ""));
+                return;
+            }
+            transfer.SetAttribute("status", "aborted");
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// OOSTOCK|AVAILABILITY|RECEIVED: the recipient has the stock; it moves between the vans.
+        /// </summary>
+        private void OOStockReceived(TRequestContext aContext)
+        {
+            XmlElement transfer = Transfer(aContext.Request.DataValue("id", ""));
+            if (transfer == null || transfer.GetAttribute("status") != "offered")
+            {
+                aContext.Reply.NotOK(TRespondCode.COULD_NOT_RECORD_DATA, "No open transfer " + aContext.Request.DataValue("id", ""));
+                return;
+            }
+            XmlElement donor = m_store.GetUser(transfer.GetAttribute("donor"));
+            MoveStock(donor == null ? "" : LocationOf(donor), LocationOf(aContext.User), transfer.GetAttribute("code"), Qty(transfer.GetAttribute("qty")));
+            transfer.SetAttribute("status", "received");
+            transfer.SetAttribute("receiveddt", TConnectReply.FormatDT(DateTime.Now));
+            m_store.Save("stock");
+        }
+
+        #endregion
+    }
+}
