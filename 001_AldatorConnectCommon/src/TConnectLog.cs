@@ -204,7 +204,7 @@ namespace Aldator.Connect.Common
                     {
                         // The zip is written into the log root, not into the day folder, so
                         // deleting the day folder afterwards leaves the zips in place.
-                        string lNewFileName = TSetupBase.Dirs.LogFolder + @"\" + Path.GetFileName(aFileName) + ZIPPED_EXTENSION;
+                        string lNewFileName = TSetupBase.Dirs.LogFolder + TDirectoriesBase.FileSep + Path.GetFileName(aFileName) + ZIPPED_EXTENSION;
 
                         TCompressing.Zip(aFileName, lNewFileName);
 

@@ -56,7 +56,7 @@ namespace Device
             switch (command)
             {
                 case "tap":
-                    return OnView(words, 2, view => Input.Tap(view));
+                    return OnView(new[] { command, line.Substring(command.Length).Trim() }, 2, view => Input.Tap(view));
                 case "type":
                     {
                         string[] parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);

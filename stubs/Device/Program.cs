@@ -44,7 +44,10 @@ namespace Device
                     settle = int.Parse(args[i + 1]);
                 }
             }
-            return Run(appPath, args[1], settle);
+            int code = Run(appPath, args[1], settle);
+            // The app's own threads (a GPS looper, timers) would keep the process alive.
+            Environment.Exit(code);
+            return code;
         }
 
         /// <summary>The app's references (Mono.Android among them) load from the app's folder.</summary>

@@ -39,7 +39,7 @@ namespace Aldator.Connect.Common.ServerCommunication
             }
             // Same folder and file name as SaveReply and DeleteMessage use, so a later successful
             // send finds and removes the file written here.
-            var backUpDir = TSetupBase.Dirs.LogFolder + @"BackUp\";
+            var backUpDir = TSetupBase.Dirs.LogFolder + "/BackUp/";
             string logStr;
             if (responseData.ResponseStatus != CommunicationStatus.Successful)
             {
@@ -159,7 +159,7 @@ namespace Aldator.Connect.Common.ServerCommunication
 
         public static void DeleteMessage(string guid)
         {
-            var backUpFilePath = TSetupBase.Dirs.LogFolder + @"BackUp\" + guid + ".txt";
+            var backUpFilePath = TSetupBase.Dirs.LogFolder + "/BackUp/" + guid + ".txt";
             // An empty guid returns early without deleting anything; a null guid is not checked
             // here.
             if (guid == "" || !File.Exists(backUpFilePath))
@@ -179,7 +179,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                 return;
             }
 
-            var backUpDir = TSetupBase.Dirs.LogFolder + "BackUp\\";
+            var backUpDir = TSetupBase.Dirs.LogFolder + "/BackUp/";
             if (!Directory.Exists(backUpDir))
             {
                 Directory.CreateDirectory(backUpDir);
@@ -216,7 +216,7 @@ namespace Aldator.Connect.Common.ServerCommunication
 
         public static void DeleteReply(int id, string guid)
         {
-            var backupDir = TSetupBase.Dirs.LogFolder + "BackUp\\";
+            var backupDir = TSetupBase.Dirs.LogFolder + "/BackUp/";
             // The pattern "Reply_<guid>_<id>*" also matches longer ids with the same leading
             // digits: id 1 matches files for 12 and 13.
             var backupFiles = Directory.GetFiles(backupDir, "Reply_" + guid + "_" + id + "*.txt", SearchOption.TopDirectoryOnly);

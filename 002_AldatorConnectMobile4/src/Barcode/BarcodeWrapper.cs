@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Android.Graphics;
 
 using ZXing;
-using ZXing.Mobile;
 
 
 using Aldator.Connect.Common;

@@ -60,7 +60,7 @@ namespace Aldator.ConnectMobile4.Camera
             var qrcodes = detections.DetectedItems;
             if (qrcodes.Size() != 0)
             {
-                string barcodeResult = ((Barcode)qrcodes.ValueAt(0)).DisplayValue;
+                string barcodeResult = ((Android.Gms.Vision.Barcodes.Barcode)qrcodes.ValueAt(0)).DisplayValue;
 
                 Bundle bundle = new Bundle();
                 bundle.PutString("barcode", barcodeResult);

@@ -285,7 +285,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             catch (Exception err)
             {
-                Aldator.Connect.Common.AlertHandler.SendAlert(6660, "A problem occurred displaying the log out reason", err, Connect.Common.AlertHandler.AlertLevel.Medium);
+                Aldator.Connect.Common.AlertHandler.SendAlert(6660, "A problem occurred displaying the log out reason", err, Connect.Common.AlertLevel.Medium);
             }
         }
 
@@ -381,7 +381,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             catch (Exception err)
             {
-                Aldator.Connect.Common.AlertHandler.SendAlert(5933, "A problem occurred checking whether log in is needed", err, Connect.Common.AlertHandler.AlertLevel.Medium);
+                Aldator.Connect.Common.AlertHandler.SendAlert(5933, "A problem occurred checking whether log in is needed", err, Connect.Common.AlertLevel.Medium);
 
                 retVal = true;
             }
@@ -457,7 +457,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             catch (Exception e)
             {
-                Aldator.Connect.Common.AlertHandler.SendAlert(6517, "A problem occurred in LogInActivity.OnCreateOptionsMenu", e, Connect.Common.AlertHandler.AlertLevel.Medium);
+                Aldator.Connect.Common.AlertHandler.SendAlert(6517, "A problem occurred in LogInActivity.OnCreateOptionsMenu", e, Connect.Common.AlertLevel.Medium);
             }
 
             return base.OnCreateOptionsMenu(menu);
@@ -616,7 +616,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             catch (Exception e)
             {
-                Aldator.Connect.Common.AlertHandler.SendAlert(6330, "A problem occurred checking for old logos", e, Connect.Common.AlertHandler.AlertLevel.Medium);
+                Aldator.Connect.Common.AlertHandler.SendAlert(6330, "A problem occurred checking for old logos", e, Connect.Common.AlertLevel.Medium);
             }        
         }
 
@@ -849,7 +849,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             catch (Exception err)
             {
-                Connect.Common.AlertHandler.SendAlert(5947, "A problem occurred in PostLogInFinished", err, Connect.Common.AlertHandler.AlertLevel.Medium);
+                Connect.Common.AlertHandler.SendAlert(5947, "A problem occurred in PostLogInFinished", err, Connect.Common.AlertLevel.Medium);
 
                 m_logInInProgress = false;
             }

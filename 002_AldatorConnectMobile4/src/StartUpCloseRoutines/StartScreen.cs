@@ -273,7 +273,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 
             // The doze panel shows only while the app is not whitelisted from battery
             // optimisation.
-            if (DozeSupport.GetWhiteListStatus() == DozeWhitelistStatus.isNotWhitelisted)
+            if (DozeSupport.GetWhiteListStatus() == DozeWhitelistStatus.notonwhitelist)
             {
                 panels.Add(new StartPanel("System setting change required", Resource.Drawable.greenappiconround, doze_Click, "doze"));
             }
@@ -555,7 +555,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
         {
             // Only user written messages are counted; the type name comes from the enum, so
             // renaming the enum member changes the query.
-            string query = "SELECT COUNT(*) FROM messages WHERE messagetype = '" + Aldator.Connect.Common.UserMessages.EMessageType.UserWritten.ToString() + "'";
+            string query = "SELECT COUNT(*) FROM messages WHERE messagetype = '" + Aldator.Connect.Common.UserMessages.EMessageType.ReceivedNew.ToString() + "'";
             return DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, query);
         }
 

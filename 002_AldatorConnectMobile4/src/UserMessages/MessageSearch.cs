@@ -102,7 +102,7 @@ namespace Aldator.ConnectMobile4.UserMessages
                 extras.PutString("guid", guidString);
             }
             else { 
-                extras.PutString("messageId", receivedMessage.ID.ToString());
+                extras.PutString("messageId", receivedMessage.MessageID.ToString());
                 extras.PutString("guid", "");
             }
 

@@ -315,7 +315,7 @@ namespace Aldator.ConnectMobile4.UserMessages
                 Bundle messageId = new Bundle();
                 // The database ID is sent as text and the guid as an empty string. The reading
                 // screen has to accept the same keys.
-                messageId.PutString("messageId", message.ID.ToString());
+                messageId.PutString("messageId", message.MessageID.ToString());
                 messageId.PutString("guid", "");
                 intent.PutExtras(messageId);
                 intent.SetClass(this, typeof(ReadMessage));

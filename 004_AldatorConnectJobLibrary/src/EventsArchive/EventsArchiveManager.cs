@@ -13,7 +13,7 @@ namespace Aldator.Connect.JobLibrary.EventsArchive
 		/// When dt is omitted the current time from TConverting.GetCurrentDT is used; the item is
 		/// saved before it is returned.
 		/// </summary>
-		public static EventsArchiveItem AddItem(EventsArchiveEventType eventType, string aEvent, string description, string extraData, DateTime? dt = null)
+		public static EventsArchiveItem AddItem(EventsArchiveEventType eventType, string aEvent, string description = "", string extraData = "", DateTime? dt = null)
 		{
 			
 			DateTime dt2 = (dt.HasValue == true) ? dt.Value : TConverting.GetCurrentDT();

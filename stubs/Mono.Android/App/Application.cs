@@ -8,12 +8,15 @@ namespace Android.App
 {
     public class Application : ContextWrapper
     {
+        /// <summary>The application context is this object from its construction on, as on Android.</summary>
         public Application()
         {
+            Android.Host.Phone.Attach(this);
         }
 
         protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            Android.Host.Phone.Attach(this);
         }
 
         /// <summary>The application context of the running app.</summary>

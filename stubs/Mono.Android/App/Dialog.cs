@@ -205,6 +205,6 @@ namespace Android.Content
             Which = which;
         }
 
-        public int Which { get; private set; }
+        internal int Which { get; private set; }
     }
 }

@@ -96,7 +96,21 @@ namespace Android.Host
                     return null;
                 }
             }
-            view.PerformClick();
+            // A touch on a view that takes no clicks goes to the parent that does (a list row's
+            // view to its list).
+            for (View target = view; target != null; target = target.ParentGroup)
+            {
+                var list = target.ParentGroup as AdapterView;
+                if (target.HasClickHandler || target is CompoundButton || target is Spinner || (list == null && target.ParentGroup == null))
+                {
+                    target.PerformClick();
+                    return null;
+                }
+                if (list != null && !(list is AbsSpinner))
+                {
+                    return Pick(list, list.IndexOfChild(target));
+                }
+            }
             return null;
         }
 

@@ -40,6 +40,15 @@ namespace Android.Host
 
         public static Application Application { get; private set; }
 
+        /// <summary>The app's Application object, made by the phone before the launcher activity.</summary>
+        internal static void Attach(Application application)
+        {
+            if (Application == null)
+            {
+                Application = application;
+            }
+        }
+
         /// <summary>Starts the phone's UI thread, the Application and the app's launcher activity.</summary>
         public static void Start(string appAssemblyPath, string dataFolder)
         {
@@ -68,10 +77,24 @@ namespace Android.Host
 
             RunOnUiThread(() =>
             {
-                Type appType = FindApplicationClass(applicationClass);
-                Application = appType == null ? new Application() : (Application)Activator.CreateInstance(appType, true);
-                Application.PerformCreate();
-                StartLauncher();
+                try
+                {
+                    Type appType = FindApplicationClass(applicationClass);
+                    if (appType == null)
+                    {
+                        new Application();
+                    }
+                    else
+                    {
+                        Activator.CreateInstance(appType, true);
+                    }
+                    Application.PerformCreate();
+                    StartLauncher();
+                }
+                catch (Exception e)
+                {
+                    UncaughtException(e);
+                }
             });
         }
 
@@ -120,32 +143,51 @@ namespace Android.Host
             return name == "" ? null : name;
         }
 
-        /// <summary>The app's assemblies: the app and the assemblies beside it that it references.</summary>
+        /// <summary>The app's assemblies: the app and the assemblies beside it (its parts).</summary>
         internal static IEnumerable<Assembly> AppAssemblies()
         {
-            var seen = new Dictionary<string, Assembly>();
-            var pending = new Queue<Assembly>();
-            pending.Enqueue(AppAssembly);
-            while (pending.Count > 0)
+            yield return AppAssembly;
+            foreach (string file in Directory.GetFiles(AppFolder, "*.dll").OrderBy(f => f))
             {
-                Assembly assembly = pending.Dequeue();
-                if (seen.ContainsKey(assembly.FullName))
+                AssemblyName name;
+                try
+                {
+                    name = AssemblyName.GetAssemblyName(file);
+                }
+                catch (BadImageFormatException)
                 {
                     continue;
                 }
-                seen[assembly.FullName] = assembly;
-                foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
+                if (name.Name == AppAssembly.GetName().Name || name.Name == typeof(Phone).Assembly.GetName().Name)
                 {
-                    if (File.Exists(Path.Combine(AppFolder, reference.Name + ".dll")) && reference.Name != "Mono.Android")
-                    {
-                        pending.Enqueue(Assembly.Load(reference));
-                    }
+                    continue;
                 }
+                Assembly assembly;
+                try
+                {
+                    assembly = Assembly.Load(name);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                yield return assembly;
             }
-            return seen.Values;
         }
 
-        internal static IEnumerable<Type> AppTypes()
+        private static List<Type> s_appTypes;
+
+        /// <summary>The classes of the app's assemblies (read once).</summary>
+        internal static List<Type> AppTypes()
+        {
+            if (s_appTypes == null)
+            {
+                s_appTypes = ReadAppTypes().ToList();
+            }
+            return s_appTypes;
+        }
+
+        private static IEnumerable<Type> ReadAppTypes()
         {
             foreach (Assembly assembly in AppAssemblies())
             {

@@ -17,7 +17,7 @@ namespace Android.Host
 
         internal static void Load(Assembly app)
         {
-            Type resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.DeclaringType == null
+            Type resource = Phone.AppTypes().FirstOrDefault(t => t.Assembly == app && t.Name == "Resource" && t.DeclaringType == null
                 && t.GetNestedType("Id") != null);
             if (resource != null)
             {

@@ -262,7 +262,7 @@ namespace Android.Views
         }
 
         /// <summary>A long press: raises LongClick, else opens the context menu registered for the view.</summary>
-        public virtual bool PerformLongClick()
+        internal virtual bool PerformLongClick()
         {
             EventHandler<LongClickEventArgs> longClick = LongClick;
             if (longClick != null)
@@ -312,7 +312,7 @@ namespace Android.Views
         }
 
         /// <summary>A touch: the touch listener first, then OnTouchEvent.</summary>
-        public bool DispatchTouchEvent(MotionEvent e)
+        internal bool DispatchTouchEvent(MotionEvent e)
         {
             if (m_touchListener != null && Enabled && m_touchListener.OnTouch(this, e))
             {

@@ -123,7 +123,7 @@ namespace Android.Widget
         }
 
         /// <summary>A tap on a row: ItemClick (or the list activity's handler).</summary>
-        public bool PerformItemClick(View view, int position, long id)
+        internal bool PerformItemClick(View view, int position, long id)
         {
             EventHandler<ItemClickEventArgs> click = ItemClick;
             if (click != null)
@@ -498,7 +498,7 @@ namespace Android.Widget
             return removed;
         }
 
-        public bool IsGroupExpanded(int groupPosition)
+        internal bool IsGroupExpanded(int groupPosition)
         {
             return m_expanded.Contains(groupPosition);
         }

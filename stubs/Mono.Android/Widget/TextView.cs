@@ -44,7 +44,7 @@ namespace Android.Widget
             set { SetText(new Java.Lang.String(value), BufferType.Normal); }
         }
 
-        public ICharSequence TextFormatted
+        internal ICharSequence TextFormatted
         {
             get { return m_text; }
             set { SetText(value, BufferType.Normal); }

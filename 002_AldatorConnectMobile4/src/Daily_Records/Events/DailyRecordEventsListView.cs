@@ -21,6 +21,8 @@ namespace Aldator.ConnectMobile4.Daily_Records.Events
     [Activity(Label = "Daily Record")]
     public class DailyRecordEventsListView : BaseListActivity
     {
+        private const int ADD_PERIOD_REQUEST = 1;
+
         private DateTime m_day;
         private TimesheetPeriodList m_periods;
 
@@ -36,16 +38,7 @@ namespace Aldator.ConnectMobile4.Daily_Records.Events
                 Title = "Daily Record " + m_day.Day.ToString() + " " + GetShortenedMonth(m_day.Month) + " " + m_day.Year.ToString();
 
                 m_periods = GetPeriodsForDay(m_day);
-
-                List<string> lines = new List<string>();
-                foreach (TimesheetPeriod period in m_periods)
-                {
-                    lines.Add(period.DtStart.ToString("HH:mm") + " - " + period.DtEnd.ToString("HH:mm") + "  " +
-                        (period.Labour == null ? "" : period.Labour.Description) + "  " + period.Reference + "  " + FormatTimeSpan(period.Entered));
-                }
-                lines.Add("Total " + FormatTimeSpan(m_periods.GetTotalEntered()));
-
-                ListAdapter = new ArrayAdapter<string>(this, Resource.Layout.support_spinner_item, lines);
+                ShowPeriods();
             }
             catch (Exception ex)
             {
@@ -53,6 +46,19 @@ namespace Aldator.ConnectMobile4.Daily_Records.Events
                 Toast.MakeText(this, "A problem occurred showing the daily record. Please contact support.", ToastLength.Long).Show();
                 Finish();
             }
+        }
+
+        private void ShowPeriods()
+        {
+            List<string> lines = new List<string>();
+            foreach (TimesheetPeriod period in m_periods)
+            {
+                lines.Add(period.DtStart.ToString("HH:mm") + " - " + period.DtEnd.ToString("HH:mm") + "  " +
+                    (period.Labour == null ? "" : period.Labour.Description) + "  " + period.Reference + "  " + FormatTimeSpan(period.Entered));
+            }
+            lines.Add("Total " + FormatTimeSpan(m_periods.GetTotalEntered()));
+
+            ListAdapter = new ArrayAdapter<string>(this, Resource.Layout.support_spinner_item, lines);
         }
 
         /// <summary>
@@ -138,12 +144,21 @@ namespace Aldator.ConnectMobile4.Daily_Records.Events
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
+            menu.Add("Add Period");
             menu.Add("Send").SetShowAsAction(ShowAsAction.Always);
             return base.OnCreateOptionsMenu(menu);
         }
 
         public override bool OnMenuItemSelected(int featureId, IMenuItem item)
         {
+            if (item.TitleFormatted.ToString() == "Add Period")
+            {
+                Intent intent = new Intent();
+                intent.SetClass(this, typeof(AddPeriod.AddPeriod));
+                StartActivityForResult(intent, ADD_PERIOD_REQUEST);
+                return true;
+            }
+
             if (item.TitleFormatted.ToString() == "Send")
             {
                 string error;
@@ -159,6 +174,40 @@ namespace Aldator.ConnectMobile4.Daily_Records.Events
             }
 
             return base.OnMenuItemSelected(featureId, item);
+        }
+
+        /// <summary>
+        /// AddPeriod returns the rate id, the description, the start (HH:mm on this day) and the
+        /// length (H:MM) of a period the user worked but no event recorded.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+
+            if (requestCode != ADD_PERIOD_REQUEST || resultCode != Result.Ok || data == null)
+            {
+                return;
+            }
+
+            try
+            {
+                string[] length = data.GetStringExtra("length").Split(':');
+
+                TimesheetPeriod period = new TimesheetPeriod();
+                period.IsUserAdded = true;
+                period.Labour = LabourRate.LoadFromDatabase(data.GetIntExtra("rateid", -1));
+                period.Reference = data.GetStringExtra("description");
+                period.DtStart = m_day.Date + TimeSpan.ParseExact(data.GetStringExtra("periodStart"), "hh\\:mm", CultureInfo.InvariantCulture);
+                period.DtEnd = period.DtStart + new TimeSpan(TConverting.ToInt(length[0]), TConverting.ToInt(length[1]), 0);
+                period.CalculateEnteredValue();
+
+                m_periods.Insert(m_periods.GetInsertionPoint(period), period);
+                ShowPeriods();
+            }
+            catch (Exception ex)
+            {
+                AlertHandler.SendAlert(7300, "A problem occurred adding a period to the daily record", ex, 3);
+            }
         }
 
         private void UserChoseToSend(object sender, DialogClickEventArgs e)

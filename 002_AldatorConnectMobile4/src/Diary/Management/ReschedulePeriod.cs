@@ -244,7 +244,7 @@ namespace Aldator.ConnectMobile4.Diary.Management
 			}
 			catch ( System.Exception ex )
 			{
-				AlertHandler.SendAlert(6734, "A problem occurred laying out the reschedule period controls.", ex, AlertHandler.AlertLevel.ERROR);
+				AlertHandler.SendAlert(6734, "A problem occurred laying out the reschedule period controls.", ex, AlertLevel.ERROR);
 			}
 			finally
 			{

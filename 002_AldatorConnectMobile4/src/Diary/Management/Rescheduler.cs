@@ -99,7 +99,7 @@ namespace Aldator.ConnectMobile4.Diary.Management
             {
                 // Exceptions are alerted but not added to the feedback, so the user sees no
                 // message for them.
-                AlertHandler.SendAlert(6735, "A problem occurred in ReschedulePeriod", ex, AlertHandler.AlertLevel.ERROR);
+                AlertHandler.SendAlert(6735, "A problem occurred in ReschedulePeriod", ex, AlertLevel.ERROR);
             }
             finally
             {

@@ -17,6 +17,7 @@ using Aldator.Common;
 using System.Threading;
 using System.Linq;
 using Android.Graphics;
+using Android.Runtime;
 using Aldator.ConnectMobile4.Support;
 
 namespace Aldator.ConnectMobile4.JobActivities.Customer

@@ -145,7 +145,7 @@ namespace Aldator.ConnectMobile4.JobActivities.History
                 {
                     ConnectMessage replyData = response.GetConnectReplyMatchingSentCommandList();
 
-                    if(replyData.CHeader.ResultType == ConnectMessageHeader.EResultType.Successful)
+                    if(replyData.CHeader.ResultType == ConnectMessageHeader.EResultType.ok)
                     {
                         SaveData(replyData.CData.XMLData);
 

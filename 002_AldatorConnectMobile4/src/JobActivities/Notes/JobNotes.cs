@@ -7,6 +7,7 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Android.Runtime;
 using Aldator.Common;
 using Aldator.Connect.Common;
 using Aldator.Connect.JobLibrary.JobData;

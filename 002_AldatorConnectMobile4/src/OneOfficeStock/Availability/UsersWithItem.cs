@@ -132,7 +132,7 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Availability
                     ServerResponseData.ServerResponseItem item = response.GetServerResponseMatchingSentCommandList();
                     // A message that was sent but did not report success gets a support message,
                     // which is kept apart from the "could not communicate" case.
-                    if (item.ReturnedData.CHeader.ResultType == ConnectMessageHeader.EResultType.RT_Success)
+                    if (item.ReturnedData.CHeader.ResultType == ConnectMessageHeader.EResultType.ok)
                     {
                         m_userData = OOUserStockLevels.LoadFromXML(item.ReturnedData.CData.XMLData);
                         // An empty result leaves the previous list on screen, because

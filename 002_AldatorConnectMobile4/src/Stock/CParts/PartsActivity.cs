@@ -1305,11 +1305,11 @@ namespace Aldator.ConnectMobile4.Stock.CParts
                     // into the used quantity for other parts.
                     if (m_editPart.OtherData.IsSpecialOrder == true)
                     {
-                        m_editPart.Quantities.QtyToOrder = myTempOrder.Quantity;
+                        m_editPart.Quantities.QtyToOrder = (float)myTempOrder.Quantity;
                     }
                     else
                     {
-                        m_editPart.Quantities.QtyUsed = myTempOrder.Quantity;
+                        m_editPart.Quantities.QtyUsed = (float)myTempOrder.Quantity;
                     }
 
 

@@ -193,7 +193,7 @@ namespace Aldator.ConnectMobile4.Stock.PartsLookUp
 				Toast.MakeText(this, "A problem occurred loading this screen. Please contact support",
 					ToastLength.Long).Show();
 				AlertHandler.SendAlert(6952, "A problem occurred in PartLookUp.OnCreate", theException,
-					(uint) AlertHandler.Severity.ERROR);
+					(int) AlertHandler.Severity.ERROR);
 				Finish();
 			}
 		}
@@ -236,7 +236,7 @@ namespace Aldator.ConnectMobile4.Stock.PartsLookUp
 			catch (System.Exception theException)
 			{
 				AlertHandler.SendAlert(6599, "A problem occurred in PartLookUp.OnCreateOptionsMenu", theException,
-					(uint) AlertHandler.Severity.ERROR);
+					(int) AlertHandler.Severity.ERROR);
 				return false;
 			}
 		}
@@ -573,7 +573,7 @@ namespace Aldator.ConnectMobile4.Stock.PartsLookUp
 			}
 			catch (System.Exception theException)
 			{
-				AlertHandler.SendAlert(6129, "Unable to find stock template for user " + TSetupBase.User.UserID, theException, (uint)AlertHandler.Severity.WARNING);
+				AlertHandler.SendAlert(6129, "Unable to find stock template for user " + TSetupBase.User.UserID, theException, (int)AlertHandler.Severity.WARNING);
 			}
 		}
 	}

@@ -282,7 +282,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             }
             catch (Exception ex)
             {
-                AlertHandler.SendAlert(6456, "A problem occurred deleting redundant signatures.", ex, AlertHandler.AlertLevel.Error);
+                AlertHandler.SendAlert(6456, "A problem occurred deleting redundant signatures.", ex, AlertLevel.Error);
             }
         }
         // Adds the information to the row parent layout.

@@ -36,7 +36,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 {
                     // A failure is only reported, so the intent is still started with a null data
                     // URI.
-                    AlertHandler.SendAlert(6369, "A problem occurred loading the supported extensions.", ex, AlertHandler.AlertLevel.Error);
+                    AlertHandler.SendAlert(6369, "A problem occurred loading the supported extensions.", ex, AlertLevel.Error);
                 }
             }
             else

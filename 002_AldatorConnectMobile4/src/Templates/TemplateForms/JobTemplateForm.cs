@@ -215,6 +215,8 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                 {
                     Job job = new Job();
                     job.LoadDataFromDataBase(m_jobId);
+                    // The form checks the job's customer, assets and tasks through its loaded job.
+                    job.TemplateForm.LoadedJob = job;
                     data.LoadedJob = job;
                     data.LinearLayoutsInstance = null;
                 }

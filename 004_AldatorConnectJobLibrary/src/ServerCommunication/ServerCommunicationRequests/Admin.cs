@@ -7,6 +7,7 @@ using Aldator.Connect.Common;
 using Aldator.Connect.Common.GPS.Internal;
 using Aldator.Connect.Common.ServerCommunication;
 using Aldator.Connect.Common.Support;
+using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.JobData.Assets;
 using Aldator.Connect.JobLibrary.Stock.Products;
 
@@ -216,6 +217,30 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                 catch (Exception ex)
                 {
                     AlertHandler.SendAlert(7123, "A problem occurred downloading the custom file [" + cclResponse.Reference + "]", ex, 2);
+                }
+            }
+        }
+
+        public abstract class Customer : Admin
+        {
+            protected Customer(string aCommand2, string aCommand3) : base("CUSTOMER", aCommand2, aCommand3) { }
+
+            //-Send|ADMIN|CUSTOMER|NEW|  (a customer added on the device, under its temporary id)
+            public class New : Customer
+            {
+                private CustomerProperty m_Property;
+
+                public New() : base("NEW", "") { }
+
+                public New(CustomerProperty aProperty) : this()
+                {
+                    m_Property = aProperty;
+                }
+
+                public override void CreateMessageData(XmlDocument aXMLDoc, XmlNode aDataNode)
+                {
+                    base.CreateMessageData(aXMLDoc, aDataNode);
+                    aDataNode.AppendChild(m_Property.SaveXML(aXMLDoc, "customer"));
                 }
             }
         }

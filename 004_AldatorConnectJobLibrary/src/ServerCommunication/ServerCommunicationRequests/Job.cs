@@ -494,6 +494,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
 			public class ResetTravel : Close
 			{
 				private Aldator.Connect.JobLibrary.JobData.Outcome.OutcomeData Outcome { get; set; }
+				public ResetTravel() : base("RESETTRAVEL", "") { }
 				public ResetTravel(Aldator.Connect.JobLibrary.JobData.Outcome.OutcomeData aOutcomeData, string aJobId, TGPSReading aGPSReading) : base("RESETTRAVEL", "")
 				{
 					JobID = aJobId;
@@ -503,8 +504,8 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
 				public override void CreateMessageData(XmlDocument aXMLDoc, XmlNode aDataNode)
 				{
 					base.CreateMessageData(aXMLDoc, aDataNode);
-					// Outcome must be set; the only constructor assigns it, but a null value would
-					// throw here.
+					// Outcome must be set; the full constructor assigns it (the parameterless one
+					// only answers replies), and a null value would throw here.
 					aDataNode.AppendChild(Outcome.SaveXML(aXMLDoc));
 				}
 			}
@@ -569,6 +570,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
 				/// Starts as the invalid date until the constructor sets the real start time.
 				/// </summary>
 				private DateTime m_startDT = TConverting.GetInvalidDateTime();
+				public Add() : base("ADD", "") { }
 				public Add(string jobId, DateTime startDT) : base("ADD", "")
 				{
 					JobID = jobId;

@@ -277,7 +277,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
              if (currGroup == null)
                 return;
 
-             ICharSequence menuItemName;
+             Java.Lang.ICharSequence menuItemName;
              menuItemName = new Java.Lang.String("Edit");
              menu.Add(0, 1, 0, menuItemName);
 
