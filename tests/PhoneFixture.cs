@@ -13,14 +13,17 @@ namespace Aldator.Tests
     /// Starts the phone stand-in once for the test run, as the device does for the app (the class
     /// marked [Application], AppStorage, becomes the application context, with its own data
     /// folder), then runs the start-up steps the app's DataCacheManager.InitialCacheSetUp runs
-    /// (caches, general info, set-up objects, folders, the log).
+    /// (caches, general info, set-up objects, folders, the log). No screen is open, so the
+    /// current context is the application itself.
     /// </summary>
-    public sealed class PhoneFixture
+    public sealed class PhoneFixture : IDisposable
     {
+        private readonly string m_dataFolder;
+
         public PhoneFixture()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "aldator-tests-" + Guid.NewGuid().ToString("N"));
-            Android.Host.Phone.Start(typeof(AppStorage).Assembly.Location, DataFolder);
+            m_dataFolder = Path.Combine(Path.GetTempPath(), "aldator-tests-" + Guid.NewGuid().ToString("N"));
+            Android.Host.Phone.Start(typeof(AppStorage).Assembly.Location, m_dataFolder);
             Android.Host.Phone.WaitUntilIdle(50, 5000);
 
             AppStorage appStorage = AppStorage.GetAppStorageInstance();
@@ -35,7 +38,7 @@ namespace Aldator.Tests
 
             // The user the device was set up for (J1), and the system database it downloads at
             // log-in (J2): the server's file for that user, then the tables the app makes itself.
-            Server = TStore.Open(Path.Combine(DataFolder, "server"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "serverdata"));
+            Server = TStore.Open(Path.Combine(m_dataFolder, "server"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "serverdata"));
             appStorage.SharedPreferencesManager.PutString("UserID", USER_ID);
             appStorage.SharedPreferencesManager.PutString("CompanyID", Server.CompanyID);
             TSetupBase.User = TSharedPrefSetupBase.GetUserFromRegistry();
@@ -52,7 +55,11 @@ namespace Aldator.Tests
         /// <summary>The server stand-in's store the system database was built from.</summary>
         public TStore Server { get; private set; }
 
-        public string DataFolder { get; private set; }
+        public void Dispose()
+        {
+            DatabaseSQLite.DisconnectFromDBs();
+            Directory.Delete(m_dataFolder, true);
+        }
     }
 
     [CollectionDefinition("Phone")]

@@ -607,7 +607,7 @@ namespace Aldator.Connect.Common
                                                      Exceptions.GetFullExceptionStackTrace(ex),
                                                      lInformation);
 
-                String lLine = String.Format("<l t=\"{0}\" dt=\"{1}\">{2}</l>", GetLogTypeID(ELogType.lt_Exception), TConverting.GetCurrentDT().ToString(Log.LogTimeFormat), lExceptionText);
+                String lLine = String.Format("<l t=\"{0}\" dt=\"{1}\">{2}</l>", GetLogTypeID(ELogType.lt_Exception), TConverting.GetCurrentDT().ToString(Log.LogTimeFormat), System.Security.SecurityElement.Escape(lExceptionText));
 
                 AddLineLog(lLine);
             }

@@ -167,9 +167,9 @@ namespace JobSheetBuilder
 
 								//add data
 								returnHTML.Append("<td style = \"" + extendedJobSheet.Textsize + "; font-family: Verdana; padding: 5px; border: solid #aaa 1px; background-color: #FFFFFF; border: solid #aaa 1px\">");
-								// The value is HTML-encoded here, but the label and page name are
-								// written raw.
-								returnHTML.Append(WebUtility.HtmlEncode(item.JobData.Value));
+								// The value is HTML-encoded here, keeping the <br> line breaks
+								// SanitiseTextBoxData put in; the label and page name are written raw.
+								returnHTML.Append(WebUtility.HtmlEncode(item.JobData.Value).Replace("&lt;br&gt;", "<br>"));
 								returnHTML.Append("</td ></tr>");
 							}
 						}

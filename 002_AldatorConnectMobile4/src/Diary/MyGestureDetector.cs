@@ -175,9 +175,9 @@ namespace Aldator.ConnectMobile4.Diary
 			if (m_dtLastClick == default(DateTime))
 			{
 				Android.Util.Log.Debug("G7", "m_dtLastClick force set");
-				// On the first call the last click is put exactly the threshold back (1 ms minus
-				// threshold plus the tick elapsed), so the very first click is accepted.
-				m_dtLastClick = dtNow.AddMilliseconds(1- msThreshold);
+				// On the first call the last click is put exactly the threshold back, so the very
+				// first click is accepted.
+				m_dtLastClick = dtNow.AddMilliseconds(-msThreshold);
 			}
 
 			int msFromLastClick = (int)(dtNow - m_dtLastClick).TotalMilliseconds;

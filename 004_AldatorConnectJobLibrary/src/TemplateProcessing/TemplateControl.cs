@@ -33,7 +33,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         private Aldator.Connect.JobLibrary.JobData.EHandHeldEditMode m_handHeldEditMode = JobLibrary.JobData.EHandHeldEditMode.notSet;
         private string m_displayOnJobSheet = "normal";
         bool m_hasUserModifiedData = true;
-        string m_cSourceQuery;
+        string m_cSourceQuery = "";
         TemplatePage m_parentPage;
         XmlNode m_templateNode;
         string m_labelTextJobSheet;

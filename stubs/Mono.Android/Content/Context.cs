@@ -22,7 +22,7 @@ namespace Android.Content
         public const string SensorService = "sensor";
         public const string TelephonyService = "phone";
         public const string VibratorService = "vibrator";
-        public const string WindowService = "window";
+        internal const string WindowService = "window";
 
         protected Context()
         {

@@ -104,7 +104,7 @@ namespace Android.Graphics
 
         public sealed class Join : Java.Lang.Object
         {
-            public static readonly Join Miter = new Join();
+            internal static readonly Join Miter = new Join();
             public static readonly Join Round = new Join();
 
             private Join()

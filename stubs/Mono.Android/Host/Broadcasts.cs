@@ -9,8 +9,8 @@ namespace Android.Host
 {
     public static class Broadcasts
     {
-        public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
-        public const string ActionConnectivityChange = "android.net.conn.CONNECTIVITY_CHANGE";
+        internal const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
+        internal const string ActionConnectivityChange = "android.net.conn.CONNECTIVITY_CHANGE";
 
         private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> s_receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
         private static readonly Dictionary<string, Intent> s_sticky = new Dictionary<string, Intent>();

@@ -36,7 +36,7 @@ namespace Android.Host
                 {
                     return found;
                 }
-                found = Shown(root).OfType<TextView>().FirstOrDefault(v => v.Text == nameOrText);
+                found = Shown(root).OfType<TextView>().FirstOrDefault(v => v.Text == nameOrText || v.Text == nameOrText.Replace("\\n", "\n"));
                 if (found != null)
                 {
                     return found;

@@ -22,21 +22,21 @@ namespace Android.Host
         private static readonly StringBuilder s_systemLog = new StringBuilder();
 
         /// <summary>The app's data folder: Android's /data/data/&lt;package&gt;, with the SD card below it.</summary>
-        public static string DataFolder { get; private set; }
+        internal static string DataFolder { get; private set; }
 
-        public static string ExternalStorage
+        internal static string ExternalStorage
         {
             get { return DataFolder + "/sdcard"; }
         }
 
         /// <summary>The folder holding the app assembly, its resources and assets.</summary>
-        public static string AppFolder { get; private set; }
+        internal static string AppFolder { get; private set; }
 
-        public static Assembly AppAssembly { get; private set; }
+        internal static Assembly AppAssembly { get; private set; }
 
         public static string PackageName { get; private set; }
 
-        public static string AppLabel { get; private set; }
+        internal static string AppLabel { get; private set; }
 
         public static Application Application { get; private set; }
 

@@ -57,7 +57,7 @@ namespace Android.Host
         }
 
         /// <summary>The value of a named resource: exact spelling first, then any case.</summary>
-        public static int Find(string kind, string name)
+        internal static int Find(string kind, string name)
         {
             Dictionary<string, int> names;
             if (!s_byName.TryGetValue(kind, out names))
@@ -80,7 +80,7 @@ namespace Android.Host
         }
 
         /// <summary>The name the code gives an id (its first spelling), or null.</summary>
-        public static string NameOf(int value)
+        internal static string NameOf(int value)
         {
             List<string> list;
             return s_byValue.TryGetValue(value, out list) ? list[0] : null;

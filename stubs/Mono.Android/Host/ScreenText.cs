@@ -10,7 +10,7 @@ namespace Android.Host
     public static class ScreenText
     {
         /// <summary>The texts a view shows, joined (a list row, a spinner's selection).</summary>
-        public static string Of(View view)
+        internal static string Of(View view)
         {
             var texts = new List<string>();
             Collect(view, texts);

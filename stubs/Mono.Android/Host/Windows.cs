@@ -152,6 +152,11 @@ namespace Android.Host
                 {
                     return "no row " + answer;
                 }
+                var listAdapter = m_spinner.Adapter as IListAdapter;
+                if (listAdapter != null && !listAdapter.IsEnabled(row))
+                {
+                    return "row " + row + " is disabled";
+                }
                 Remove(this);
                 m_spinner.SetSelection(row);
                 return null;

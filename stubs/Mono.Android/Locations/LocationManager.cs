@@ -10,7 +10,6 @@ namespace Android.Locations
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
 
         private static readonly object s_lock = new object();
         private static Location s_fix;

@@ -143,9 +143,9 @@ namespace Android.Text
 
         public int Start { get; private set; }
 
-        public int BeforeCount { get; private set; }
+        internal int BeforeCount { get; private set; }
 
-        public int AfterCount { get; private set; }
+        internal int AfterCount { get; private set; }
     }
 
     public class AfterTextChangedEventArgs : EventArgs
@@ -155,7 +155,7 @@ namespace Android.Text
             Editable = editable;
         }
 
-        public IEditable Editable { get; private set; }
+        internal IEditable Editable { get; private set; }
     }
 
     public class TextPaint : Android.Graphics.Paint

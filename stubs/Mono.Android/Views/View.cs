@@ -16,7 +16,6 @@ namespace Android.Views
     {
         private readonly Context m_context;
         private readonly Dictionary<int, Java.Lang.Object> m_keyedTags = new Dictionary<int, Java.Lang.Object>();
-        private IOnClickListener m_clickListener;
         private IOnTouchListener m_touchListener;
         private ViewGroup.LayoutParams m_layoutParams;
         internal Android.App.Activity ContextMenuActivity;
@@ -201,11 +200,6 @@ namespace Android.Views
             m_touchListener = l;
         }
 
-        public void SetOnClickListener(IOnClickListener l)
-        {
-            m_clickListener = l;
-        }
-
         public void Invalidate()
         {
         }
@@ -244,18 +238,13 @@ namespace Android.Views
             location[1] = y;
         }
 
-        /// <summary>A tap: raises Click (or the click listener); false when nothing listens.</summary>
+        /// <summary>A tap: raises Click; false when nothing listens.</summary>
         public virtual bool PerformClick()
         {
             EventHandler click = Click;
             if (click != null)
             {
                 click(this, EventArgs.Empty);
-                return true;
-            }
-            if (m_clickListener != null)
-            {
-                m_clickListener.OnClick(this);
                 return true;
             }
             return false;
@@ -288,7 +277,7 @@ namespace Android.Views
 
         internal bool HasClickHandler
         {
-            get { return Click != null || m_clickListener != null; }
+            get { return Click != null; }
         }
 
         /// <summary>Gives or takes the focus, raising FocusChange.</summary>

@@ -83,7 +83,7 @@ namespace Android.Widget
             {
             }
 
-            public float Weight { get; set; }
+            internal float Weight { get; set; }
 
             public GravityFlags Gravity { get; set; }
         }

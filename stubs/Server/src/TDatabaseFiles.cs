@@ -33,7 +33,10 @@ namespace Aldator.ServerStandIn
             "CREATE TABLE users (id VARCHAR(16), updateddt DATETIME, fullName VARCHAR(64), external CHAR(1), Internal CHAR(1), password VARCHAR(128), userGroup VARCHAR(64), userGroupid VARCHAR(16), stocktemplate VARCHAR(50))",
             "CREATE TABLE usersskillsets (id VARCHAR(16), userid VARCHAR(16), name VARCHAR(64), primaryss CHAR(1))",
             "CREATE TABLE sharedsysdir (syskey VARCHAR(255), sysval VARCHAR(255), sysdescr VARCHAR(255))",
-            "CREATE TABLE databaseversions (version INT, updateddt DATETIME, description VARCHAR(255))"
+            "CREATE TABLE databaseversions (version INT, updateddt DATETIME, description VARCHAR(255))",
+            "CREATE TABLE assettemplates (template VARCHAR(64), assettype VARCHAR(64), assetsubtype VARCHAR(64), xml TEXT, active CHAR(1) DEFAULT 'Y')",
+            "CREATE TABLE assettypes (id INT, assettype VARCHAR(64), assetsubtype VARCHAR(64), make VARCHAR(64), model VARCHAR(64), category VARCHAR(64), subcategory VARCHAR(64), updateddt DATETIME)",
+            "CREATE TABLE contracts (contract VARCHAR(16), variationcontrol VARCHAR(1), variationlimit REAL, variationlimitadjustment REAL)"
         };
 
         /// <summary>
@@ -49,20 +52,22 @@ namespace Aldator.ServerStandIn
             "CREATE TABLE assettypes (id INT, assettype VARCHAR(64), assetsubtype VARCHAR(64), make VARCHAR(64), model VARCHAR(64), category VARCHAR(64), subcategory VARCHAR(64), updateddt DATETIME)",
             "CREATE TABLE contracts (contract VARCHAR(16), variationcontrol VARCHAR(1), variationlimit REAL, variationlimitadjustment REAL)",
             "CREATE TABLE customers (customerid VARCHAR(20), initials VARCHAR(8), surname VARCHAR(64), organisation VARCHAR(64), property VARCHAR(32), street VARCHAR(64), locality VARCHAR(64), town VARCHAR(64), county VARCHAR(64), postcode VARCHAR(12), telephone VARCHAR(20), worktelephone VARCHAR(20), mobile VARCHAR(20), fax VARCHAR(20), email VARCHAR(64), gps VARCHAR(64))",
-            "CREATE TABLE users (id VARCHAR(16), fullname VARCHAR(64), usergroup VARCHAR(64), stocktemplate VARCHAR(50))"
+            "CREATE TABLE users (id VARCHAR(16), fullname VARCHAR(64), usergroup VARCHAR(64), stocktemplate VARCHAR(50))",
+            "CREATE TABLE labourrates (id INT, analysisa VARCHAR(32), analysisb VARCHAR(32), analysisc VARCHAR(32), description VARCHAR(32), standardtype VARCHAR(12), mode CHAR(1), updateddt DATETIME)"
         };
 
         #region The system database
 
         /// <summary>
-        /// Builds system.db for a user from the store and returns the file's bytes.
+        /// Builds system.db for a user from the store and returns the file's bytes; aSentSettings
+        /// are the setting groups the app sent with its request (its master settings), or null.
         /// </summary>
-        public static byte[] BuildSystemDatabase(TStore aStore, XmlElement aUser)
+        public static byte[] BuildSystemDatabase(TStore aStore, XmlElement aUser, XmlNodeList aSentSettings = null)
         {
-            return Build(BuildSystemTables(aStore, aUser));
+            return Build(BuildSystemTables(aStore, aUser, aSentSettings));
         }
 
-        private static Action<SqliteConnection> BuildSystemTables(TStore aStore, XmlElement aUser)
+        private static Action<SqliteConnection> BuildSystemTables(TStore aStore, XmlElement aUser, XmlNodeList aSentSettings)
         {
             return connection =>
             {
@@ -99,31 +104,35 @@ namespace Aldator.ServerStandIn
                     }
                 }
 
-                foreach (XmlElement group in aStore.Company.SelectNodes("settings/group"))
+                // The company's settings, then each setting the app sent that the company does
+                // not set (by name), with the value the app sent.
+                HashSet<string> companySettings = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                InsertSettings(connection, aStore.Company.SelectNodes("settings/group"), companySettings, now);
+                if (aSentSettings != null)
                 {
-                    foreach (XmlNode node in group.ChildNodes)
-                    {
-                        XmlElement setting = node as XmlElement;
-                        if (setting == null)
-                        {
-                            continue;
-                        }
-                        Insert(connection, "settings", new Dictionary<string, object>
-                        {
-                            { "groupname", group.GetAttribute("name") },
-                            { "settingname", setting.Name },
-                            { "settingvalue", setting.InnerText },
-                            { "settingtype", Attr(setting, "type", "String") },
-                            { "internal", Attr(setting, "internal", "N") },
-                            { "locked", Attr(setting, "locked", "N") },
-                            { "updateddt", DBDate(Attr(setting, "updateddt", ""), now) },
-                            { "obsolete", Attr(setting, "obsolete", "N") }
-                        });
-                    }
+                    InsertSettings(connection, aSentSettings, companySettings, now);
                 }
 
                 foreach (XmlElement template in aStore.Templates.SelectNodes("template"))
                 {
+                    if (IsAssetTemplate(template))
+                    {
+                        // An asset template goes to assettemplates: its type and subtype in their
+                        // own columns, the rest as its xml.
+                        XmlElement asset = (XmlElement)template.CloneNode(true);
+                        string assetType = RemoveChild(asset, "assettype");
+                        string assetSubType = RemoveChild(asset, "assetsubtype");
+                        XmlNode active = asset.SelectSingleNode("active");
+                        Insert(connection, "assettemplates", new Dictionary<string, object>
+                        {
+                            { "template", asset.SelectSingleNode("name").InnerText },
+                            { "assettype", assetType },
+                            { "assetsubtype", assetSubType },
+                            { "xml", asset.OuterXml },
+                            { "active", active == null ? "Y" : active.InnerText }
+                        });
+                        continue;
+                    }
                     XmlElement copy = (XmlElement)template.CloneNode(true);
                     string extendedJS = "";
                     XmlNode js = copy.SelectSingleNode("extendedjs") ?? copy.SelectSingleNode("extendedjobsheet");
@@ -153,6 +162,16 @@ namespace Aldator.ServerStandIn
                 foreach (XmlElement task in aStore.Company.SelectNodes("tasks/task"))
                 {
                     InsertAttributes(connection, "tasks", task);
+                }
+
+                foreach (XmlElement assetType in aStore.Company.SelectNodes("assettypes/assettype"))
+                {
+                    InsertAttributes(connection, "assettypes", assetType);
+                }
+
+                foreach (XmlElement contract in aStore.Company.SelectNodes("contracts/contract"))
+                {
+                    InsertAttributes(connection, "contracts", contract);
                 }
 
                 foreach (XmlElement type in aStore.Company.SelectNodes("availabilitytypes/type"))
@@ -232,6 +251,53 @@ namespace Aldator.ServerStandIn
                     { "description", "Built by the Connect server for " + userID }
                 });
             };
+        }
+
+        /// <summary>
+        /// Inserts the settings of the given groups whose names are not in aDone yet and adds
+        /// their names to it.
+        /// </summary>
+        private static void InsertSettings(SqliteConnection aConnection, XmlNodeList aGroups, HashSet<string> aDone, string aNow)
+        {
+            foreach (XmlElement group in aGroups)
+            {
+                foreach (XmlNode node in group.ChildNodes)
+                {
+                    XmlElement setting = node as XmlElement;
+                    if (setting == null || !aDone.Add(setting.Name))
+                    {
+                        continue;
+                    }
+                    Insert(aConnection, "settings", new Dictionary<string, object>
+                    {
+                        { "groupname", group.GetAttribute("name") },
+                        { "settingname", setting.Name },
+                        { "settingvalue", setting.InnerText },
+                        { "settingtype", Attr(setting, "type", "String") },
+                        { "internal", Attr(setting, "internal", "N") },
+                        { "locked", Attr(setting, "locked", "N") },
+                        { "updateddt", DBDate(Attr(setting, "updateddt", ""), aNow) },
+                        { "obsolete", Attr(setting, "obsolete", "N") }
+                    });
+                }
+            }
+        }
+
+        public static bool IsAssetTemplate(XmlElement aTemplate)
+        {
+            XmlNode type = aTemplate.SelectSingleNode("templatetype");
+            return type != null && type.InnerText.ToLower() == "asset";
+        }
+
+        private static string RemoveChild(XmlElement aParent, string aName)
+        {
+            XmlNode child = aParent.SelectSingleNode(aName);
+            if (child == null)
+            {
+                return "";
+            }
+            aParent.RemoveChild(child);
+            return child.InnerText;
         }
 
         #endregion
@@ -336,6 +402,10 @@ namespace Aldator.ServerStandIn
             foreach (XmlElement customer in aStore.Company.SelectNodes("customers/customer"))
             {
                 InsertAttributes(aConnection, "customers", customer);
+            }
+            foreach (XmlElement rate in aStore.Company.SelectNodes("labourrates/rate"))
+            {
+                InsertAttributes(aConnection, "labourrates", rate);
             }
             foreach (XmlElement user in aStore.Users.SelectNodes("user"))
             {

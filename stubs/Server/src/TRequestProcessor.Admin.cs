@@ -50,9 +50,9 @@ namespace Aldator.ServerStandIn
         }
 
         /// <summary>
-        /// DATABASE|FILE|SYSTEM, reference = schema version: the master settings the app sends
-        /// are added to the company's, then system.db is built for the user and kept as a file;
-        /// the result text is its id.
+        /// DATABASE|FILE|SYSTEM, reference = schema version: system.db is built for the user, its
+        /// settings from the company's plus the master settings the app sends, and kept as a
+        /// file; the result text is its id.
         /// </summary>
         private void DatabaseFileSystem(TRequestContext aContext)
         {
@@ -64,11 +64,8 @@ namespace Aldator.ServerStandIn
                 aContext.Reply.Display = true;
                 return;
             }
-            if (aContext.Request.Data != null)
-            {
-                MergeSettings(aContext.Request.Data.SelectNodes(".//group"));
-            }
-            byte[] database = TDatabaseFiles.BuildSystemDatabase(m_store, aContext.User);
+            XmlNodeList sentSettings = aContext.Request.Data == null ? null : aContext.Request.Data.SelectNodes(".//group");
+            byte[] database = TDatabaseFiles.BuildSystemDatabase(m_store, aContext.User, sentSettings);
             int fileID = m_store.AddFile("system.db", database, "systemdb", aContext.UserID, "", "System database", false);
             // The new database holds the user's messages and no jobs: the device's record follows.
             aContext.Device.RemoveAll();
@@ -114,62 +111,13 @@ namespace Aldator.ServerStandIn
         }
 
         /// <summary>
-        /// ADMIN|SETTINGS|UPDATES: settings the device holds that the company lacks are added.
+        /// ADMIN|SETTINGS|UPDATES: the settings the device added (its master settings the system
+        /// database lacked) are kept under received.xml; the company's settings stay as set.
         /// </summary>
         private void AdminSettingsUpdates(TRequestContext aContext)
         {
-            int added = aContext.Request.Data == null ? 0 : MergeSettings(aContext.Request.Data.SelectNodes(".//group"));
-            aContext.Reply.Result = added + " settings added";
-        }
-
-        /// <summary>
-        /// Adds each setting of the given groups that the company does not have yet (by name);
-        /// the company's own values are kept.
-        /// </summary>
-        private int MergeSettings(XmlNodeList aGroups)
-        {
-            XmlElement settings = Child(m_store.Company, "settings");
-            HashSet<string> known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (XmlElement group in settings.SelectNodes("group"))
-            {
-                foreach (XmlNode setting in group.ChildNodes)
-                {
-                    if (setting is XmlElement)
-                    {
-                        known.Add(setting.Name);
-                    }
-                }
-            }
-            int added = 0;
-            foreach (XmlElement group in aGroups)
-            {
-                string groupName = group.GetAttribute("name");
-                XmlElement storeGroup = (XmlElement)settings.SelectSingleNode("group[@name='" + groupName.Replace("'", "") + "']");
-                foreach (XmlNode node in group.ChildNodes)
-                {
-                    XmlElement setting = node as XmlElement;
-                    if (setting == null || known.Contains(setting.Name))
-                    {
-                        continue;
-                    }
-                    if (storeGroup == null)
-                    {
-                        storeGroup = m_store.Company.OwnerDocument.CreateElement("group");
-                        storeGroup.SetAttribute("name", groupName);
-                        settings.AppendChild(storeGroup);
-                    }
-                    XmlElement copy = (XmlElement)m_store.Company.OwnerDocument.ImportNode(setting, true);
-                    copy.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
-                    storeGroup.AppendChild(copy);
-                    known.Add(setting.Name);
-                    added++;
-                }
-            }
-            if (added > 0)
-            {
-                m_store.Save("company");
-            }
-            return added;
+            XmlElement record = m_store.Record("settingsupdate", aContext.Request, aContext.Request.Data);
+            aContext.Reply.Result = record.SelectNodes(".//group/*").Count + " settings received";
         }
 
         /// <summary>
@@ -180,7 +128,10 @@ namespace Aldator.ServerStandIn
             XmlElement templates = aContext.Reply.Add(null, "templates", null);
             foreach (XmlElement template in m_store.Templates.SelectNodes("template"))
             {
-                aContext.Reply.Copy(templates, template);
+                if (!TDatabaseFiles.IsAssetTemplate(template))
+                {
+                    aContext.Reply.Copy(templates, template);
+                }
             }
         }
 

@@ -127,6 +127,7 @@ namespace Aldator.ServerStandIn
                 Log(request.UserID, request.FullCommand + (request.JobID != "" ? " job " + request.JobID : "") +
                     (request.Reference != "" ? " ref " + request.Reference : ""),
                     context.Reply.ResultType + (context.Reply.Code != "" ? " " + context.Reply.Code : "") +
+                    (context.Reply.ResultType != "ok" ? " (" + context.Reply.Result + ")" : "") +
                     (context.Pushes.Count > 0 ? " + " + context.Pushes.Count + " pushed" : ""));
                 return THttpAnswer.Xml(body);
             }

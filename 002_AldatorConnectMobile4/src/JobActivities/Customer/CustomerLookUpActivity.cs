@@ -17,6 +17,7 @@ using Aldator.Common;
 using Aldator.Common.DataStorage;
 using Aldator.ConnectMobile4.Support;
 using Aldator.Connect.Common;
+using static Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Admin.Customer;
 
 namespace Aldator.ConnectMobile4.JobActivities.Customer
 {

@@ -202,10 +202,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                         job.Template = m_templateName;
                         job.IsChildJob = m_childJob;
 
-                        ScreenOrientation orientation = ViewSupport.GetOrientation(this);
-                        bool isPortrait = orientation == ScreenOrientation.Portrait || orientation == ScreenOrientation.ReversePortrait;
-                        job.TemplateForm = new TemplateForm(job, isPortrait, null);
-                        job.TemplateForm.LoadXml(TemplateList.GetTemplateXMLFromDatabase(m_templateName), this, true, false);
+                        job.TemplateForm = LoadDisplayTemplateForm(job);
 
                         data.LoadedJob = job;
                         data.LinearLayoutsInstance = null;
@@ -214,6 +211,8 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                 else
                 {
                     Job job = new Job();
+                    // The job fills the form it already holds, so its fields get input views.
+                    job.TemplateForm = LoadDisplayTemplateForm(job);
                     job.LoadDataFromDataBase(m_jobId);
                     // The form checks the job's customer, assets and tasks through its loaded job.
                     job.TemplateForm.LoadedJob = job;
@@ -226,6 +225,19 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
             {
                 data.LinearLayoutsInstance = data.TemplateForm.GetLinearLayout();
             }
+        }
+
+        /// <summary>
+        /// The job's template form with its input views (a job read in the background holds one
+        /// without them).
+        /// </summary>
+        private TemplateForm LoadDisplayTemplateForm(Job job)
+        {
+            ScreenOrientation orientation = ViewSupport.GetOrientation(this);
+            bool isPortrait = orientation == ScreenOrientation.Portrait || orientation == ScreenOrientation.ReversePortrait;
+            TemplateForm tForm = new TemplateForm(job, isPortrait, null);
+            tForm.LoadXml(TemplateList.GetTemplateXMLFromDatabase(m_templateName), this, true, true);
+            return tForm;
         }
 
         private void FormLoaded()

@@ -1,0 +1,81 @@
+using System.Xml.Linq;
+using JobSheetBuilder;
+using JobSheetBuilder.TemplateWrapper;
+using Xunit;
+
+namespace Aldator.Tests
+{
+    /// <summary>Rules of 005_JobSheetBuilder: the job sheet HTML (J11 "Job Sheet" tab, J37).</summary>
+    public class JobSheetBuilderTests
+    {
+        private const string JOB = "<job><jobid>1001</jobid><template>Service</template><jobtitle>Annual boiler service</jobtitle>"
+            + "<periods><period><scheduleddt>2024-03-05T09:00:00</scheduleddt><duration>60</duration></period></periods>"
+            + "<jobdata><workdone type=\"textbox\">Valve and seal\nreplaced</workdone><result type=\"combobox\">Passed</result>"
+            + "<meter type=\"textbox\">1234</meter><notshown type=\"textbox\">internal</notshown>"
+            + "<customer type=\"customer\"><surname>Smith</surname><street>12 Park Road</street></customer></jobdata></job>";
+
+        // Built as the app's JobSheetWrapper builds it: one wrapper item per template control,
+        // with its page, job sheet visibility, label and order.
+        private static string CreateJobSheet(string aExtendedJobSheet)
+        {
+            XElement job = XElement.Parse(JOB);
+            var items = new TemplateWrapperItemList();
+            items.PageNames = new System.Collections.Generic.List<string> { "Service" };
+            items.Add(new TemplateWrapperItem("textbox", "workdone", "Service", "fullwidth", "Work done", 2, null, null, null, null, null) { TemplateText = "" });
+            items.Add(new TemplateWrapperItem("combobox", "result", "Service", "normal", "Result", 1, null, null, null, null, null) { TemplateText = "" });
+            items.Add(new TemplateWrapperItem("textbox", "meter", "Service", "header", "Meter reading", 3, null, null, null, null, null) { TemplateText = "" });
+            items.Add(new TemplateWrapperItem("textbox", "notshown", "Service", "jsnone", "Internal", 4, null, null, null, null, null) { TemplateText = "" });
+            items.Add(new TemplateWrapperItem("customer", "customer", "Service", "normal", "Customer", 0, null, null, null, null, null) { TemplateText = "" });
+            var extended = new ExtendedJobSheet();
+            extended.LoadXML(XElement.Parse(aExtendedJobSheet));
+            var input = new JobSheetMakerInput(job, items, "Service", "Service visit", "ACM-1001", 0, null, 0);
+            var maker = new JobSheetMaker(extended, "1 Office Street", job.Element("jobdata").Element("customer"),
+                new JobSheetMakerInputList { input }, CallingSystem.EnterpriseMobile);
+            return maker.CreateJobSheet();
+        }
+
+        // The sheet is one HTML document: company address, customer, date of work, then the job's
+        // filled-in controls in sheet order with their labels; a control marked jsnone is left off.
+        [Fact]
+        public void JobSheetShowsTheFilledInJob()
+        {
+            string html = CreateJobSheet("<extendedjs/>");
+
+            Assert.StartsWith("<!DOCTYPE HTML", html);
+            Assert.EndsWith("</body></html>", html);
+            Assert.Contains("1 Office Street", html);
+            Assert.Contains("Smith", html);
+            Assert.Contains("12 Park Road", html);
+            Assert.Contains("05/03/2024", html);
+            Assert.Contains("Meter reading", html);
+            Assert.Contains("1234", html);
+            Assert.Contains("Valve and seal<br>replaced", html);
+            Assert.True(html.IndexOf("Passed") < html.IndexOf("Valve and seal"), "normal (order 1) before fullwidth (order 2)");
+            Assert.DoesNotContain("internal", html);
+            Assert.DoesNotContain("Internal", html);
+        }
+
+        // With page sections on, each template page is one block headed by its name, holding a
+        // label/value row per control.
+        [Fact]
+        public void JobSheetGroupsControlsByPage()
+        {
+            string html = CreateJobSheet("<extendedjs><displaypagesections>Y</displaypagesections></extendedjs>");
+
+            Assert.Contains("<h2>Service</h2>", html);
+            Assert.Contains("<b>Result</b></td>", html);
+            Assert.Contains(">Passed</td >", html);
+            Assert.Contains("<b>Meter reading</b></td>", html);
+        }
+
+        // A multi-line text keeps its line break on a sheet with page sections too.
+        [Fact]
+        public void PageSectionsKeepLineBreaks()
+        {
+            string html = CreateJobSheet("<extendedjs><displaypagesections>Y</displaypagesections></extendedjs>");
+
+            Assert.DoesNotContain("&lt;br&gt;", html);
+            Assert.Contains("Valve and seal<br>replaced", html);
+        }
+    }
+}
