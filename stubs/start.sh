@@ -11,4 +11,6 @@ mono "$top/stubs/Server/bin/Debug/AldatorServer.exe" --port 19876 --data "$data/
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 sleep 1
+# The phone trusts the server's document-library certificate, as a user-installed certificate.
+mkdir -p "$data/phone/system/cacerts" && cp "$data/server/portal.cer" "$data/phone/system/cacerts/"
 mono "$top/stubs/Device/bin/Debug/Device.exe" "$top/002_AldatorConnectMobile4/bin/Debug/AldatorConnectMobileForAndroid.dll" "$data/phone"

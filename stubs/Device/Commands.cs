@@ -64,9 +64,20 @@ namespace Device
                         return OnView(parts, 2, view => Input.Type(view, text));
                     }
                 case "pick":
-                    return OnView(words, 3, view => Input.Pick(view, int.Parse(words[2])));
+                    {
+                        // The row is the last word; the view (id name or text) may hold spaces.
+                        int cut = line.TrimEnd().LastIndexOf(' ');
+                        string target = cut > command.Length ? line.Substring(command.Length, cut - command.Length).Trim() : "";
+                        return OnView(new[] { command, target, line.Substring(cut + 1).Trim() }, 3, view => Input.Pick(view, int.Parse(line.Substring(cut + 1).Trim())));
+                    }
                 case "longtap":
-                    return OnView(words, 2, view => Input.LongTap(view, words.Length > 2 ? int.Parse(words[2]) : (int?)null));
+                    {
+                        // A second word X,Y is a point on the view (view coordinates), else a row.
+                        string[] point = words.Length > 2 ? words[2].Split(',') : new string[0];
+                        return OnView(words, 2, view => point.Length == 2
+                            ? Input.LongTap(view, null, Tuple.Create(float.Parse(point[0], CultureInfo.InvariantCulture), float.Parse(point[1], CultureInfo.InvariantCulture)))
+                            : Input.LongTap(view, words.Length > 2 ? int.Parse(words[2]) : (int?)null));
+                    }
                 case "menu":
                     return OnUi(() => words.Length > 1 ? Menus.Select(line.Substring(line.IndexOf(' ') + 1).Trim())
                         : Menus.OpenOptionsMenu() ? null : "no menu");

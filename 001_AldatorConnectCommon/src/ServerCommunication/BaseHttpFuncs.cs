@@ -2491,7 +2491,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                  "values ('{0}', '{1}', '{2}', '{3}', '{4}')",
                  DatabaseSQLite.Sanitize(aFileLocation),
                  DatabaseSQLite.Sanitize(aFileType),
-                 isFileCompressed,
+                 isFileCompressed ? "Y" : "N",
                  DatabaseSQLite.Sanitize(aQueryString),
                  DatabaseSQLite.Sanitize(aDescription));
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, sSQL);

@@ -139,6 +139,11 @@ namespace Aldator.ConnectMobile4.JobActivities
                 {
                     Log.WriteLog("Could not load job [" + jobID.ToString() + "] as it is not on the device", ELogType.Job);
                     Toast.MakeText(callingActivity, "The data for this " + JobNameManager.SingularName.ToLower() + " is not present on your device", ToastLength.Long).Show();
+                    // The viewer has no sheet to show for a job that is not there.
+                    if (callingActivity is WebViewer)
+                    {
+                        callingActivity.Finish();
+                    }
                     return false;
                 }
 

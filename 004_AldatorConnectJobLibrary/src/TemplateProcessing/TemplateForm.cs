@@ -120,7 +120,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 		/// </summary>
 		public Button AllocateButton(Context context)
 		{
-			return ((Activity)context).GetSystemService(
+			// Any context inflates (the application's too, when jobs arrive with no activity shown).
+			return context.GetSystemService(
 				Context.LayoutInflaterService).JavaCast<LayoutInflater>()
 				.Inflate(AppStorage.GetAppStorageInstance().TemplateButtonLayoutID,
 						null).FindViewById<Button>(AppStorage.GetAppStorageInstance().TemplateButtonID);

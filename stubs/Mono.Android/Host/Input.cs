@@ -29,9 +29,20 @@ namespace Android.Host
             {
                 id = ResourceTable.Find("AndroidId", nameOrText);
             }
+            // A view whose id the code set itself is printed as #id.
+            if (id == 0 && nameOrText.StartsWith("#") && !int.TryParse(nameOrText.Substring(1), out id))
+            {
+                id = 0;
+            }
             foreach (View root in roots)
             {
                 View found = id == 0 ? null : Shown(root).FirstOrDefault(v => v.Id == id);
+                if (found != null)
+                {
+                    return found;
+                }
+                // A spinner shows the text of its selected row.
+                found = Shown(root).OfType<AbsSpinner>().FirstOrDefault(s => ScreenText.Of(s.SelectedView) == nameOrText);
                 if (found != null)
                 {
                     return found;
@@ -138,6 +149,28 @@ namespace Android.Host
         /// <summary>A finger drawn over the view through the points given (view coordinates).</summary>
         public static string Draw(View view, List<System.Tuple<float, float>> points)
         {
+            // As on Android, the finger touches the innermost view under its first point.
+            float dx = 0;
+            float dy = 0;
+            for (var group = view as ViewGroup; group != null && points.Count > 0; group = view as ViewGroup)
+            {
+                float x = points[0].Item1 - dx + group.ScrollX;
+                float y = points[0].Item2 - dy + group.ScrollY;
+                View child = group.Children.LastOrDefault(c => c.Visibility == ViewStates.Visible
+                    && x >= c.Left && x < c.Left + c.Width && y >= c.Top && y < c.Top + c.Height);
+                if (child == null)
+                {
+                    break;
+                }
+                dx += child.Left - group.ScrollX;
+                dy += child.Top - group.ScrollY;
+                view = child;
+            }
+            return Stroke(view, points.Select(p => System.Tuple.Create(p.Item1 - dx, p.Item2 - dy)).ToList());
+        }
+
+        private static string Stroke(View view, List<System.Tuple<float, float>> points)
+        {
             string problem = Usable(view);
             if (problem != null || points.Count == 0)
             {
@@ -171,7 +204,7 @@ namespace Android.Host
             {
                 points.Add(System.Tuple.Create(x + dx * 60 * step, y + dy * 60 * step));
             }
-            return Draw(view, points);
+            return Stroke(view, points);
         }
 
         /// <summary>Typing: the view gets the focus and its text is replaced.</summary>
@@ -275,7 +308,7 @@ namespace Android.Host
         }
 
         /// <summary>A long press on a view, or on a row of a list.</summary>
-        public static string LongTap(View view, int? row)
+        public static string LongTap(View view, int? row, System.Tuple<float, float> point = null)
         {
             string problem = Usable(view);
             if (problem != null)
@@ -286,9 +319,10 @@ namespace Android.Host
             {
                 if (view.HandlesTouches)
                 {
-                    // The finger stays down for 600 ms: a gesture detector sees a long press.
-                    float x = view.Width / 2f;
-                    float y = view.Height / 2f;
+                    // The finger stays down for 600 ms: a gesture detector sees a long press
+                    // (on the middle of the view, or on the point given).
+                    float x = point == null ? view.Width / 2f : point.Item1;
+                    float y = point == null ? view.Height / 2f : point.Item2;
                     Touch(view, MotionEventActions.Down, x, y, null);
                     Android.OS.Looper.MainLooper.Enqueue(() => Touch(view, MotionEventActions.Up, x, y, null), 600, null);
                     return null;

@@ -58,6 +58,7 @@ namespace Android.Host
             Directory.CreateDirectory(DataFolder);
             Directory.CreateDirectory(ExternalStorage);
             Directory.CreateDirectory(DataFolder + "/system");
+            Certificates.Install();
             PackageName = AppAssembly.GetName().Name.ToLowerInvariant();
             AppLabel = AppAssembly.GetName().Name;
             string applicationClass = ReadManifest();

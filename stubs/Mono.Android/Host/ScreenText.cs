@@ -109,6 +109,16 @@ namespace Android.Host
             }
         }
 
+        /// <summary>The text a web page shows: its tags, styles and scripts dropped, white space run together.</summary>
+        private static string PageText(string html)
+        {
+            string text = System.Text.RegularExpressions.Regex.Replace(html, "<(style|script)[^>]*>.*?</\\1>", " ",
+                System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", " ");
+            text = System.Net.WebUtility.HtmlDecode(text);
+            return System.Text.RegularExpressions.Regex.Replace(text, "\\s+", " ").Trim();
+        }
+
         /// <summary>One view's line, or null for an unnamed container (its children are shown in its place).</summary>
         private static string Line(View view, string name)
         {
@@ -135,6 +145,11 @@ namespace Android.Host
                 states.Add("tab " + tabs.CurrentTab + (tabs.CurrentTabTag == null ? "" : " '" + tabs.CurrentTabTag + "'"));
             }
             string state = states.Count == 0 ? "" : " [" + string.Join(", ", states) + "]";
+            var web = view as Android.Webkit.WebView;
+            if (web != null && !string.IsNullOrEmpty(web.Html))
+            {
+                return (name ?? "-") + ": " + kind + " '" + PageText(web.Html) + "'" + state;
+            }
             var text = view as TextView;
             if (text != null)
             {

@@ -24,7 +24,8 @@ namespace Android.Widget
         public void SetImageResource(int resId)
         {
             ImageResource = resId;
-            Drawable = Android.Content.Res.Resources.Instance.GetDrawable(resId);
+            // 0 clears the image, as on Android.
+            Drawable = resId == 0 ? null : Android.Content.Res.Resources.Instance.GetDrawable(resId);
         }
 
         public void SetImageBitmap(Bitmap bm)

@@ -157,6 +157,27 @@ namespace Android.Widget
             Gravity = gravity;
         }
 
+        /// <summary>A child placed Below a sibling starts under it; others at the top.</summary>
+        internal override int ChildTop(View child)
+        {
+            View anchor = Anchor(child, LayoutRules.Below);
+            return anchor == null ? base.ChildTop(child) : anchor.Top + anchor.Height + Margin(child, false);
+        }
+
+        /// <summary>A child placed RightOf a sibling starts after it; others at the left.</summary>
+        internal override int ChildLeft(View child)
+        {
+            View anchor = Anchor(child, LayoutRules.RightOf);
+            return anchor == null ? base.ChildLeft(child) : anchor.Left + anchor.Width + Margin(child, true);
+        }
+
+        private View Anchor(View child, LayoutRules rule)
+        {
+            var parameters = child.LayoutParameters as LayoutParams;
+            int id;
+            return parameters != null && parameters.Rules.TryGetValue(rule, out id) ? Children.FirstOrDefault(c => c.Id == id && c != child) : null;
+        }
+
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             internal readonly Dictionary<LayoutRules, int> Rules = new Dictionary<LayoutRules, int>();

@@ -1,6 +1,7 @@
 // Stand-in for the back-office (Connect) server the app talks to: a console program that
-// listens on 127.0.0.1 on the given port (messages, files, status) and on the port above it
-// (the "file server" port the app probes), answering from the store in the given data folder.
+// listens on 127.0.0.1 on the given port (messages, files, status), on the port above it
+// (the "file server" port the app probes) and, over https, on the port two above it (the
+// document library), answering from the store in the given data folder.
 //
 //   mono AldatorServer.exe [--port 19876] [--data DATAFOLDER] [--sample SAMPLEFOLDER]
 using System;
@@ -31,11 +32,12 @@ namespace Aldator.ServerStandIn
             }
 
             TStore store = TStore.Open(Path.GetFullPath(dataFolder), sampleFolder);
+            store.PortalAddress = "127.0.0.1:" + (port + 2);
             TRequestProcessor processor = new TRequestProcessor(store, port);
-            THttpServer server = new THttpServer(processor, port);
+            THttpServer server = new THttpServer(processor, port, TCertificate.LoadOrCreate(store.Folder));
             server.Start();
             Console.WriteLine("Connect server stand-in for company [" + store.CompanyID + "] listening on http://127.0.0.1:" + port +
-                              "/ (file port " + (port + 1) + "), store " + store.Folder);
+                              "/ (file port " + (port + 1) + ", document library https://" + store.PortalAddress + "/), store " + store.Folder);
 
             ManualResetEvent stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -30,7 +30,7 @@ namespace Aldator.ServerStandIn
             "CREATE TABLE settings (groupname VARCHAR(64), settingname VARCHAR(64), settingvalue TEXT, settingtype VARCHAR(16), internal CHAR(1) DEFAULT 'N', locked CHAR(1) DEFAULT 'N', updateddt DATETIME, obsolete CHAR(1) DEFAULT 'N')",
             "CREATE TABLE tasks (contract VARCHAR(16), code VARCHAR(16), description VARCHAR(255), uom VARCHAR(16), skillset VARCHAR(32), smv INT, labour REAL, material REAL, priority INT, meta TEXT, altdescription VARCHAR(255), contractor VARCHAR(32), custom TEXT, custval1 REAL, custval2 REAL, custval3 REAL, updateddt DATETIME, validfrom DATETIME NULL, validto DATETIME NULL, tasktype VARCHAR(16) NOT NULL DEFAULT 'SOR', vatcode VARCHAR(1), expensecode VARCHAR(16), price REAL)",
             "CREATE TABLE templates (templatename VARCHAR(64), templatexml TEXT, extendedjs TEXT)",
-            "CREATE TABLE users (id VARCHAR(16), updateddt DATETIME, fullName VARCHAR(64), external CHAR(1), Internal CHAR(1), password VARCHAR(128), userGroup VARCHAR(64), userGroupid VARCHAR(16), stocktemplate VARCHAR(50))",
+            "CREATE TABLE users (id VARCHAR(16), updateddt DATETIME, fullName VARCHAR(64), external CHAR(1), Internal CHAR(1), password VARCHAR(128), userGroup VARCHAR(64), userGroupid VARCHAR(16), stocktemplate VARCHAR(50), mobile VARCHAR(20))",
             "CREATE TABLE usersskillsets (id VARCHAR(16), userid VARCHAR(16), name VARCHAR(64), primaryss CHAR(1))",
             "CREATE TABLE sharedsysdir (syskey VARCHAR(255), sysval VARCHAR(255), sysdescr VARCHAR(255))",
             "CREATE TABLE databaseversions (version INT, updateddt DATETIME, description VARCHAR(255))",
@@ -90,7 +90,8 @@ namespace Aldator.ServerStandIn
                         { "password", user.GetAttribute("passwordhash") },
                         { "userGroup", user.GetAttribute("usergroup") },
                         { "userGroupid", user.GetAttribute("usergroupid") },
-                        { "stocktemplate", user.GetAttribute("stocktemplate") }
+                        { "stocktemplate", user.GetAttribute("stocktemplate") },
+                        { "mobile", user.GetAttribute("mobile") }
                     });
                     foreach (XmlElement skillSet in user.SelectNodes("skillset"))
                     {
@@ -108,6 +109,18 @@ namespace Aldator.ServerStandIn
                 // not set (by name), with the value the app sent.
                 HashSet<string> companySettings = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 InsertSettings(connection, aStore.Company.SelectNodes("settings/group"), companySettings, now);
+                if (aStore.PortalAddress != null && companySettings.Add("PortalURL"))
+                {
+                    // Unless the company names another, the document library is this server's.
+                    Insert(connection, "settings", new Dictionary<string, object>
+                    {
+                        { "groupname", "DocumentLibrary" },
+                        { "settingname", "PortalURL" },
+                        { "settingvalue", aStore.PortalAddress },
+                        { "settingtype", "String" },
+                        { "updateddt", now }
+                    });
+                }
                 if (aSentSettings != null)
                 {
                     InsertSettings(connection, aSentSettings, companySettings, now);

@@ -1,11 +1,13 @@
 // Stand-in for the back-office server's HTTP front: routes /request, /sendfile, /file,
 // /status, /PANIC, /getserveraddress, /datetime and the document-library handlers to the
 // request processor, and sends every answer with Content-Length and X-Connect-ServerTime
-// (the app counts a reply without that header as not coming from a Connect server).
+// (the app counts a reply without that header as not coming from a Connect server). The
+// document library is also served over https on the port two above the message port.
 using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 
@@ -15,35 +17,41 @@ namespace Aldator.ServerStandIn
     {
         private readonly TRequestProcessor m_processor;
         private readonly HttpListener m_listener = new HttpListener();
-        private Thread m_thread;
+        private readonly HttpListener m_secureListener;
 
-        public THttpServer(TRequestProcessor aProcessor, int aPort)
+        public THttpServer(TRequestProcessor aProcessor, int aPort, X509Certificate2 aCertificate)
         {
             m_processor = aProcessor;
             m_listener.Prefixes.Add("http://127.0.0.1:" + aPort + "/");
             m_listener.Prefixes.Add("http://127.0.0.1:" + (aPort + 1) + "/");
+            m_secureListener = Mono.Security.Interface.MonoTlsProviderFactory.CreateHttpListener(aCertificate);
+            m_secureListener.Prefixes.Add("https://127.0.0.1:" + (aPort + 2) + "/");
         }
 
         public void Start()
         {
-            m_listener.Start();
-            m_thread = new Thread(Listen) { IsBackground = true };
-            m_thread.Start();
+            foreach (HttpListener listener in new[] { m_listener, m_secureListener })
+            {
+                listener.Start();
+                HttpListener started = listener;
+                new Thread(() => Listen(started)) { IsBackground = true }.Start();
+            }
         }
 
         public void Stop()
         {
             m_listener.Stop();
+            m_secureListener.Stop();
         }
 
-        private void Listen()
+        private void Listen(HttpListener aListener)
         {
-            while (m_listener.IsListening)
+            while (aListener.IsListening)
             {
                 HttpListenerContext context;
                 try
                 {
-                    context = m_listener.GetContext();
+                    context = aListener.GetContext();
                 }
                 catch (Exception)
                 {

@@ -180,7 +180,7 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// ADMIN|SYNCHRONISE: keeps the GPS readings and pushes what the device is missing: new
-        /// and changed jobs, jobs no longer the user's, messages and stock changes.
+        /// and changed jobs, jobs no longer the user's, messages and changed stock order lines.
         /// </summary>
         private void AdminSynchronise(TRequestContext aContext)
         {
@@ -196,6 +196,7 @@ namespace Aldator.ServerStandIn
             }
             PushJobChanges(aContext, null);
             PushMessages(aContext);
+            PushStockOrderLines(aContext);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for the back-office server's data operations: a DATAOPERATION|QUERY runs the app's
-// SELECT on the back-office tables (built from the store) and a DATAOPERATION|CUSTOMER look-up
-// searches the company's customers.
+// SELECT on the back-office tables (built from the store), a DATAOPERATION|CUSTOMER look-up
+// searches the company's customers and ADMIN|CUSTOMER|NEW adds one.
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -16,6 +16,38 @@ namespace Aldator.ServerStandIn
             Register("dataoperation|customer|organisation|", c => CustomerLookUp(c, "organisation"));
             Register("dataoperation|customer|customerid|", c => CustomerLookUp(c, "customerid"));
             Register("dataoperation|customer|street|", c => CustomerLookUp(c, "street"));
+            Register("admin|customer|new|", AdminCustomerNew);
+        }
+
+        /// <summary>
+        /// ADMIN|CUSTOMER|NEW: a customer added on the device (under its temporary id) joins the
+        /// company's customers under a new id, which is the result text.
+        /// </summary>
+        private void AdminCustomerNew(TRequestContext aContext)
+        {
+            XmlNode sent = aContext.Request.Data == null ? null : aContext.Request.Data.SelectSingleNode("customer");
+            if (sent == null)
+            {
+                aContext.Reply.NotOK(TRespondCode.COULD_NOT_RECORD_DATA, "ADMIN|CUSTOMER|NEW carries no customer");
+                return;
+            }
+            XmlElement customers = Child(m_store.Company, "customers");
+            XmlElement customer = m_store.Company.OwnerDocument.CreateElement("customer");
+            string id = "C" + m_store.NextID(customers, "nextid", 200);
+            customer.SetAttribute("customerid", id);
+            foreach (XmlNode field in sent.ChildNodes)
+            {
+                if (field is XmlElement && field.Name != "customerid" && field.Name != "gps")
+                {
+                    customer.SetAttribute(field.Name, field.InnerText);
+                }
+            }
+            XmlNode deviceID = sent.SelectSingleNode("customerid");
+            customer.SetAttribute("deviceid", deviceID == null ? "" : deviceID.InnerText);
+            customer.SetAttribute("addedby", aContext.UserID);
+            customers.AppendChild(customer);
+            m_store.Save("company");
+            aContext.Reply.Result = id;
         }
 
         /// <summary>

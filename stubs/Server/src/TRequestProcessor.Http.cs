@@ -216,7 +216,7 @@ namespace Aldator.ServerStandIn
                             XmlElement item = doc.CreateElement("directory");
                             AddText(doc, item, "id", directory.GetAttribute("id"));
                             AddText(doc, item, "displayname", directory.GetAttribute("displayname"));
-                            AddText(doc, item, "parentid", Attr(directory, "parentid", "0"));
+                            AddText(doc, item, "parentid", Attr(directory, "parentid", "-1"));
                             AddText(doc, item, "deleted", Attr(directory, "deleted", "false"));
                             directories.AppendChild(item);
                         }

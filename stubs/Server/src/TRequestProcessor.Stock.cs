@@ -34,13 +34,13 @@ namespace Aldator.ServerStandIn
         {
             Register("database|file|custom|oostock", DatabaseFileCustomOOStock);
             Register("oostock|used||", c => OOStockChange(c, -1));
-            Register("oostock|data|init|", c => { });
-            Register("oostock|return|request|", c => { });
-            Register("oostock|receipt|request|", c => { });
-            Register("oostock|return|confirm|", c => OOStockChange(c, -1));
-            Register("oostock|receipt|confirm|", c => OOStockChange(c, 1));
-            Register("oostock|writeoff|request|", c => RecordAndAcknowledge(c, "oostockwriteoff"));
-            Register("oostock|writeoff|confirm|", c => OOStockChange(c, -1));
+            Register("oostock|data|init|", OOStockDataInit);
+            Register("oostock|return|request|", c => AddOOStockLines(c, "return", "returns"));
+            Register("oostock|receipt|request|", c => AddOOStockLines(c, "receipt", "receipts"));
+            Register("oostock|return|confirm|", c => { OOStockConfirmLines(c, "return"); OOStockChange(c, -1); });
+            Register("oostock|receipt|confirm|", c => { OOStockConfirmLines(c, "receipt"); OOStockChange(c, 1); });
+            Register("oostock|writeoff|request|", OOStockWriteOffRequest);
+            Register("oostock|writeoff|confirm|", c => { OOStockConfirmLines(c, "writeoff"); OOStockChange(c, -1); });
             Register("oostock|availability|request|", OOStockAvailabilityRequest);
             Register("oostock|availability|transfer|", c => RecordAndAcknowledge(c, "oostocktransfer"));
             Register("oostock|availability|donate|", OOStockDonate);
@@ -238,6 +238,56 @@ namespace Aldator.ServerStandIn
             m_store.Save("stock");
         }
 
+        /// <summary>
+        /// Pushes a STOCK|ORDERLINESSUMMARY|REFRESH part with the user's order lines changed since
+        /// the device last had them (the device's "stocksync" time).
+        /// </summary>
+        private void PushStockOrderLines(TRequestContext aContext)
+        {
+            string since = aContext.Device.GetAttribute("stocksync");
+            string latest = since;
+            TConnectReply refresh = TConnectReply.Push("STOCK", "ORDERLINESSUMMARY", "REFRESH", "", "", "");
+            XmlElement items = refresh.Add(null, "items", null);
+            foreach (XmlElement order in m_store.Stock.SelectNodes("orders/orderline"))
+            {
+                string updated = order.GetAttribute("updateddt");
+                if (!string.Equals(order.GetAttribute("user"), aContext.UserID, StringComparison.OrdinalIgnoreCase) ||
+                    string.CompareOrdinal(updated, since) <= 0)
+                {
+                    continue;
+                }
+                if (string.CompareOrdinal(updated, latest) > 0)
+                {
+                    latest = updated;
+                }
+                XmlElement product = (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + order.GetAttribute("code").Replace("'", "") + "']");
+                XmlElement item = refresh.Add(items, "item", null);
+                item.SetAttribute("updateddt", updated);
+                refresh.Add(item, "orderno", order.GetAttribute("orderno"));
+                refresh.Add(item, "jobid", order.GetAttribute("jobid"));
+                refresh.Add(item, "lineno", order.GetAttribute("lineno"));
+                refresh.Add(item, "product", order.GetAttribute("code"));
+                refresh.Add(item, "description", product == null ? "" : product.GetAttribute("description"));
+                refresh.Add(item, "unitcode", product == null ? "" : product.GetAttribute("unitcode"));
+                refresh.Add(item, "supplier", product == null ? "" : product.GetAttribute("supplier"));
+                refresh.Add(item, "supplierref", product == null ? "" : product.GetAttribute("supplierref"));
+                refresh.Add(item, "orderedqty", order.GetAttribute("qty"));
+                refresh.Add(item, "cancelledqty", Attr(order, "cancelledqty", "0"));
+                refresh.Add(item, "collectedqty", Attr(order, "collectedqty", "0"));
+                refresh.Add(item, "usedqty", Attr(order, "usedqty", "0"));
+                double cost = product == null ? 0 : Qty(product.GetAttribute("cost"));
+                refresh.Add(item, "unitcost", cost.ToString(CultureInfo.InvariantCulture));
+                refresh.Add(item, "linecost", (cost * Qty(order.GetAttribute("qty"))).ToString(CultureInfo.InvariantCulture));
+                refresh.Add(item, "collectionref", order.GetAttribute("collectionref"));
+                refresh.Add(item, "clientlineid", order.GetAttribute("lineid"));
+            }
+            if (items.HasChildNodes)
+            {
+                aContext.Pushes.Add(refresh);
+                aContext.Device.SetAttribute("stocksync", latest);
+            }
+        }
+
         private XmlElement OrderLine(string aOrderNo, string aLineNo)
         {
             return (XmlElement)m_store.Stock.SelectSingleNode("orders/orderline[@orderno='" + aOrderNo.Replace("'", "") +
@@ -345,6 +395,116 @@ namespace Aldator.ServerStandIn
             byte[] database = TDatabaseFiles.BuildOOStockDatabase(m_store, aContext.User);
             int fileID = m_store.AddFile("oostock.db", database, "oostock", aContext.UserID, "", "One Office Stock levels", false);
             aContext.Reply.Add(null, "database", null).SetAttribute("file", fileID.ToString());
+        }
+
+        /// <summary>
+        /// OOSTOCK|DATA|INIT: the receipts and returns the office has set up for the user and the
+        /// user has not confirmed yet.
+        /// </summary>
+        private void OOStockDataInit(TRequestContext aContext)
+        {
+            AddOOStockLines(aContext, "receipt", "receipts");
+            AddOOStockLines(aContext, "return", "serverreturns");
+            AddHHReturns(aContext, m_store.Stock.SelectNodes("oostock/writeoff/product[not(@confirmed='Y')]"));
+        }
+
+        /// <summary>
+        /// OOSTOCK|WRITEOFF|REQUEST: the stock the user asks to send back becomes a write-off of
+        /// stock.xml's oostock; the reply gives each line its id and line number (hhreturns), which
+        /// the user confirms once the stock has gone back.
+        /// </summary>
+        private void OOStockWriteOffRequest(TRequestContext aContext)
+        {
+            XmlElement oostock = Child(m_store.Stock, "oostock");
+            XmlElement writeOff = m_store.Stock.OwnerDocument.CreateElement("writeoff");
+            writeOff.SetAttribute("id", m_store.NextID(oostock, "nextid", 100).ToString());
+            writeOff.SetAttribute("user", aContext.UserID);
+            writeOff.SetAttribute("dt", TConnectReply.FormatDT(DateTime.Now));
+            int lineNo = 0;
+            foreach (XmlElement item in aContext.Request.Data.SelectNodes("items/item"))
+            {
+                XmlElement line = m_store.Stock.OwnerDocument.CreateElement("product");
+                line.SetAttribute("lineno", (++lineNo).ToString());
+                line.SetAttribute("code", item.SelectSingleNode("code").InnerText);
+                line.SetAttribute("qty", item.SelectSingleNode("qty").InnerText);
+                writeOff.AppendChild(line);
+            }
+            oostock.AppendChild(writeOff);
+            m_store.Save("stock");
+            AddHHReturns(aContext, writeOff.SelectNodes("product"));
+        }
+
+        /// <summary>
+        /// hhreturns: one return (code, qty, lineno, id) per write-off line given, for the user's.
+        /// </summary>
+        private void AddHHReturns(TRequestContext aContext, XmlNodeList aLines)
+        {
+            XmlElement returns = aContext.Reply.Add(null, "hhreturns", null);
+            foreach (XmlElement line in aLines)
+            {
+                XmlElement writeOff = (XmlElement)line.ParentNode;
+                if (!string.Equals(writeOff.GetAttribute("user"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                XmlElement item = aContext.Reply.Add(returns, "return", null);
+                aContext.Reply.Add(item, "code", line.GetAttribute("code"));
+                aContext.Reply.Add(item, "qty", line.GetAttribute("qty"));
+                aContext.Reply.Add(item, "lineno", line.GetAttribute("lineno"));
+                aContext.Reply.Add(item, "id", writeOff.GetAttribute("id"));
+            }
+        }
+
+        /// <summary>
+        /// Adds under aParentName each open receipt or return (aKind) of stock.xml's oostock for
+        /// the user, with its product lines not confirmed yet.
+        /// </summary>
+        private void AddOOStockLines(TRequestContext aContext, string aKind, string aParentName)
+        {
+            XmlElement parent = aContext.Reply.Add(null, aParentName, null);
+            foreach (XmlElement order in m_store.Stock.SelectNodes("oostock/" + aKind))
+            {
+                if (!string.Equals(order.GetAttribute("user"), aContext.UserID, StringComparison.OrdinalIgnoreCase) ||
+                    order.SelectNodes("product[not(@confirmed='Y')]").Count == 0)
+                {
+                    continue;
+                }
+                XmlElement item = aContext.Reply.Add(parent, aKind, null);
+                aContext.Reply.Add(item, "id", order.GetAttribute("id"));
+                aContext.Reply.Add(item, "ooref", order.GetAttribute("ooref"));
+                XmlElement products = aContext.Reply.Add(item, "products", null);
+                foreach (XmlElement line in order.SelectNodes("product[not(@confirmed='Y')]"))
+                {
+                    XmlElement product = aContext.Reply.Add(products, "product", null);
+                    aContext.Reply.Add(product, "lineno", line.GetAttribute("lineno"));
+                    aContext.Reply.Add(product, "code", line.GetAttribute("code"));
+                    aContext.Reply.Add(product, "qty", line.GetAttribute("qty"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// RECEIPT|CONFIRM, RETURN|CONFIRM and WRITEOFF|CONFIRM: each item names the line (id,
+        /// lineno) the user has received or sent back; the line is marked confirmed.
+        /// </summary>
+        private void OOStockConfirmLines(TRequestContext aContext, string aKind)
+        {
+            if (aContext.Request.Data == null)
+            {
+                return;
+            }
+            foreach (XmlElement item in aContext.Request.Data.SelectNodes("items/item"))
+            {
+                string id = item.SelectSingleNode("id") == null ? "" : item.SelectSingleNode("id").InnerText;
+                string lineNo = item.SelectSingleNode("lineno") == null ? "" : item.SelectSingleNode("lineno").InnerText;
+                foreach (XmlElement line in m_store.Stock.SelectNodes("oostock/" + aKind + "/product"))
+                {
+                    if (((XmlElement)line.ParentNode).GetAttribute("id") == id && line.GetAttribute("lineno") == lineNo)
+                    {
+                        line.SetAttribute("confirmed", "Y");
+                    }
+                }
+            }
         }
 
         /// <summary>

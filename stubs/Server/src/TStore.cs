@@ -1,6 +1,6 @@
 // Stand-in for the back-office server's own database: the store of one company (users, jobs,
-// templates, settings, messages, stock) kept as XML files in the data folder the server is
-// given, plus what the app has sent (received.xml), what each device holds (devices.xml) and
+// templates, settings, messages, stock, diaries) kept as XML files in the data folder the server
+// is given, plus what the app has sent (received.xml), what each device holds (devices.xml) and
 // the files it serves or was sent (files.xml and files/).
 using System;
 using System.Collections.Generic;
@@ -16,8 +16,8 @@ namespace Aldator.ServerStandIn
         /// <summary>
         /// The files copied from the sample at the first start; the others are made empty.
         /// </summary>
-        private static readonly string[] SAMPLE_FILES = { "company", "users", "jobs", "templates", "messages", "stock" };
-        private static readonly string[] RUNTIME_FILES = { "received", "devices", "files", "diary" };
+        private static readonly string[] SAMPLE_FILES = { "company", "users", "jobs", "templates", "messages", "stock", "diary" };
+        private static readonly string[] RUNTIME_FILES = { "received", "devices", "files" };
 
         private readonly string m_folder;
         private readonly Dictionary<string, XmlDocument> m_docs = new Dictionary<string, XmlDocument>();
@@ -38,6 +38,12 @@ namespace Aldator.ServerStandIn
         public XmlElement Diary { get { return Doc("diary").DocumentElement; } }
 
         public string CompanyID { get { return Company.GetAttribute("id"); } }
+
+        /// <summary>
+        /// host:port of this server's document library, the PortalURL setting's value unless the
+        /// company sets another.
+        /// </summary>
+        public string PortalAddress;
 
         private TStore(string aFolder)
         {
@@ -130,7 +136,8 @@ namespace Aldator.ServerStandIn
         }
 
         /// <summary>
-        /// Copies the sample files; "today+N" dates become the day N days from now and each
+        /// Copies the sample files; "today+N" ("today-N") dates become the day N days from (before)
+        /// now and each
         /// plain user password becomes the app's own hash of it.
         /// </summary>
         private void SeedFromSample(string aSampleFolder)
@@ -139,7 +146,7 @@ namespace Aldator.ServerStandIn
             foreach (string name in SAMPLE_FILES)
             {
                 string text = File.ReadAllText(Path.Combine(aSampleFolder, name + ".xml"));
-                text = Regex.Replace(text, @"today\+(\d+)", m =>
+                text = Regex.Replace(text, @"today([+-]\d+)", m =>
                     DateTime.Now.Date.AddDays(int.Parse(m.Groups[1].Value)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(text);

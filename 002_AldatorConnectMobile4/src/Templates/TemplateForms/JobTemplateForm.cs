@@ -384,6 +384,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                 RelativeLayout rl = GetPageLayout(linearLayoutAndTitles[i].LLayout, newWidth);
                 if (i == 0)
                 {
+                    m_textAdjustLLayout = linearLayoutAndTitles[i].LLayout;
                     AddContentView(rl, new ViewGroup.LayoutParams(-1, -1));
                 }
                 else
@@ -725,6 +726,9 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                     case StringConstants.FINISH_VISIT:
                         step = ProcessingFlowLinkType.FinishDay;
                         break;
+                    case "Site History":
+                        m_webViewerObj.GoToHistoryTab();
+                        return;
                     default:
                         Log.WriteLog("The job template form has no action for the menu item [" + menuTitle + "]", ELogType.Job);
                         return;

@@ -34,8 +34,10 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
         public string ReplenType { get { return m_ReplenType; } set { m_ReplenType = value; } }
         public DateTime UpdatedDT { get; set; }
         public string StockTemplates { get { return m_StockTemplates; } set { m_StockTemplates = value; } }
-        public DateTime ValidFrom { get; set; }
-        public DateTime ValidTo { get; set; }
+        /// <summary>Null when the product has no start/end date (stored as NULL, which the
+        /// order look-up's "validfrom is null" tests for).</summary>
+        public DateTime? ValidFrom { get; set; }
+        public DateTime? ValidTo { get; set; }
         /// <summary>
         /// "-REMOVE-" marks a discontinued product to take out of the table.
         /// </summary>
@@ -54,9 +56,23 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
             ReplenType = DatabaseSQLite.GetFieldValue(aRow, "replentype", "");
             UpdatedDT = TConverting.ToDateTime(DatabaseSQLite.GetFieldValue(aRow, "updateddt", ""), default(DateTime));
             StockTemplates = DatabaseSQLite.GetFieldValue(aRow, "stocktemplates", "");
-            ValidFrom = TConverting.ToDateTime(GetOptionalField(aRow, "validfrom"), default(DateTime));
-            ValidTo = TConverting.ToDateTime(GetOptionalField(aRow, "validto"), default(DateTime));
+            ValidFrom = ToOptionalDate(GetOptionalField(aRow, "validfrom"));
+            ValidTo = ToOptionalDate(GetOptionalField(aRow, "validto"));
             AlternativeProduct = GetOptionalField(aRow, "alternativeproduct");
+        }
+
+        private static DateTime? ToOptionalDate(string aText)
+        {
+            if (string.IsNullOrWhiteSpace(aText))
+                return null;
+            DateTime dt = TConverting.ToDateTime(aText, default(DateTime));
+            return dt == default(DateTime) ? (DateTime?)null : dt;
+        }
+
+        /// <summary>The date quoted for SQL, or the bare NULL.</summary>
+        private static string SqlOptionalDate(DateTime? aDate)
+        {
+            return aDate.HasValue ? "'" + DatabaseSQLite.Sanitize(aDate.Value) + "'" : "NULL";
         }
 
         private static string GetOptionalField(DataRow aRow, string aFieldName)
@@ -85,8 +101,8 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
                     case "replentype": ReplenType = node.InnerText; break;
                     case "updateddt": UpdatedDT = TConverting.ToDateTime(node.InnerText, default(DateTime)); break;
                     case "stocktemplates": StockTemplates = node.InnerText; break;
-                    case "validfrom": ValidFrom = TConverting.ToDateTime(node.InnerText, default(DateTime)); break;
-                    case "validto": ValidTo = TConverting.ToDateTime(node.InnerText, default(DateTime)); break;
+                    case "validfrom": ValidFrom = ToOptionalDate(node.InnerText); break;
+                    case "validto": ValidTo = ToOptionalDate(node.InnerText); break;
                     case "alternativeproduct": AlternativeProduct = node.InnerText; break;
                 }
             }
@@ -122,8 +138,8 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
                    "replentype = '" + DatabaseSQLite.Sanitize(ReplenType) + "', " +
                    "updateddt = '" + DatabaseSQLite.Sanitize(UpdatedDT) + "', " +
                    "stocktemplates = '" + DatabaseSQLite.Sanitize(StockTemplates) + "', " +
-                   "validfrom = '" + DatabaseSQLite.Sanitize(ValidFrom) + "', " +
-                   "validto = '" + DatabaseSQLite.Sanitize(ValidTo) + "', " +
+                   "validfrom = " + SqlOptionalDate(ValidFrom) + ", " +
+                   "validto = " + SqlOptionalDate(ValidTo) + ", " +
                    "alternativeproduct = '" + DatabaseSQLite.Sanitize(AlternativeProduct) + "' " +
                    "WHERE code = '" + DatabaseSQLite.Sanitize(Code) + "'";
         }
@@ -142,8 +158,8 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
                    "'" + DatabaseSQLite.Sanitize(ReplenType) + "', " +
                    "'" + DatabaseSQLite.Sanitize(UpdatedDT) + "', " +
                    "'" + DatabaseSQLite.Sanitize(StockTemplates) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(ValidFrom) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(ValidTo) + "', " +
+                   SqlOptionalDate(ValidFrom) + ", " +
+                   SqlOptionalDate(ValidTo) + ", " +
                    "'" + DatabaseSQLite.Sanitize(AlternativeProduct) + "')";
         }
     }

@@ -1,0 +1,51 @@
+using System;
+using Xunit;
+
+namespace Aldator.Tests.Jobs
+{
+    /// <summary>
+    /// The program as a user meets it, shared by the job tests: the server stand-in and the device
+    /// with the app, set up for alice (company acme) and logged in once, so that each test starts
+    /// from the home screen (StartScreen) and goes back to it (Phone.Home()).
+    /// </summary>
+    public sealed class DeviceFixture : IDisposable
+    {
+        public const string USER_ID = "alice";
+
+        public DeviceFixture()
+        {
+            Server = new ServerProcess();
+            try
+            {
+                Phone = new PhoneSession(Server);
+                FirstHomeScreen = Phone.SetUpAndLogIn(USER_ID);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public ServerProcess Server { get; private set; }
+
+        public PhoneSession Phone { get; private set; }
+
+        /// <summary>The home screen the first log-in ended on.</summary>
+        public string FirstHomeScreen { get; private set; }
+
+        public void Dispose()
+        {
+            if (Phone != null)
+            {
+                Phone.Dispose();
+            }
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Device")]
+    public class DeviceCollection : ICollectionFixture<DeviceFixture>
+    {
+    }
+}
