@@ -100,7 +100,7 @@ namespace Device
                         return null;
                     }
                 case "notification":
-                    return OnUi(() => Notifications.Tap(int.Parse(words[1])));
+                    return OnUi(() => words.Length > 2 && words[2] == "dismiss" ? Notifications.Dismiss(int.Parse(words[1])) : Notifications.Tap(int.Parse(words[1])));
                 case "draw":
                     {
                         string[] parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -118,6 +118,17 @@ namespace Device
                         string barcode = line.Substring(command.Length).Trim();
                         return OnUi(() => CameraSource.See(barcode) ? null : "the camera is off");
                     }
+                case "battery":
+                    {
+                        string[] parts = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                        var plugged = parts.Length > 2 && parts[2] == "ac" ? Android.OS.BatteryPlugged.Ac
+                            : parts.Length > 2 && parts[2] == "usb" ? Android.OS.BatteryPlugged.Usb : (Android.OS.BatteryPlugged)0;
+                        Broadcasts.SetBattery(int.Parse(parts[1]), plugged);
+                        return null;
+                    }
+                case "power":
+                    Broadcasts.PressPowerButton();
+                    return null;
                 case "launch":
                     ActivityStack.Launch();
                     return null;

@@ -5,8 +5,9 @@
 //   mono Device.exe <app assembly> <data folder> [--settle MS]
 //
 // Commands: tap ID | type ID TEXT | pick ID ROW | longtap ID [ROW] | menu [ITEM] | dialog ANSWER |
-// back | screen | wait MS | quit, and for the phone's hardware: gps LAT LON | shake | scan TEXT |
-// draw ID X,Y X,Y... | swipe ID left|right|up|down | notification N (tap it) | launch (app icon).
+// back | screen | wait MS | quit, and for the phone's hardware: gps LAT LON | shake | power (the power button) | scan TEXT |
+// draw ID X,Y X,Y... | swipe ID left|right|up|down | notification N [dismiss] (tap it, or swipe it
+// away) | launch (app icon).
 // ID is a view's id name (as the app's Resource.Id names it) or the text it shows; rows, tabs and
 // menu items are numbered from 0 as printed. A dialog is answered with a button (its text or
 // positive/negative/neutral), a row number, a date, a time, or for another app a file path.

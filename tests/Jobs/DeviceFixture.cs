@@ -4,7 +4,7 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// The program as a user meets it, shared by the job tests: the server stand-in and the device
+    /// The program as a user meets it, one for each class of job tests: the server stand-in and the device
     /// with the app, set up for alice (company acme) and logged in once, so that each test starts
     /// from the home screen (StartScreen) and goes back to it (Phone.Home()).
     /// </summary>
@@ -19,6 +19,9 @@ namespace Aldator.Tests.Jobs
             {
                 Phone = new PhoneSession(Server);
                 FirstHomeScreen = Phone.SetUpAndLogIn(USER_ID);
+                // The start-up sync reaches the server and ends before the tests begin.
+                Server.WaitForLog(USER_ID + " admin|synchronise", 0, 60);
+                Phone.WaitUntilSynced();
             }
             catch
             {
@@ -42,10 +45,5 @@ namespace Aldator.Tests.Jobs
             }
             Server.Dispose();
         }
-    }
-
-    [CollectionDefinition("Device")]
-    public class DeviceCollection : ICollectionFixture<DeviceFixture>
-    {
     }
 }

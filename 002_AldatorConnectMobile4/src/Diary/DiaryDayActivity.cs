@@ -1629,7 +1629,7 @@ namespace Aldator.ConnectMobile4.Diary
                 Processing.Update("Querying server");
 
                 var request = new Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Availability.Modify(m_availabilityToDelete);
-                ServerResponseData reply = request.SendMessage("Adding availability");
+                ServerResponseData reply = request.SendMessage("Adding availability", true);
 
                 if (reply.WasMessageSentSuccessfully())
                 {

@@ -69,6 +69,10 @@ namespace Aldator.ConnectMobile4.Notifications
                         JobRemovedNotification.ShowJobRemovedNotification((List<JobDetails>)args.Data);
                         break;
 
+                    case NotificationType.Message:
+                        MessagesNotification.ShowNewMessagesNotification((System.Xml.XmlElement)args.Data);
+                        break;
+
                     case NotificationType.Stock:
                         // No data means there is nothing left to tell the user about.
                         if (args.Data == null)
@@ -140,9 +144,10 @@ namespace Aldator.ConnectMobile4.Notifications
         /// <summary>
         /// Shows every stored message of the type in one notification under the given id, or takes
         /// the notification down when none is left. Tapping or dismissing it opens the given
-        /// activity, which clears the stored messages.
+        /// activity, which clears the stored messages; when an activity to open is given, tapping
+        /// opens that one instead, and the clearing activity gets the clearing type as "nottype".
         /// </summary>
-        internal static void ShowStoredMessages(NotificationType type, int notificationId, string title, string heading, Type clearingActivity)
+        internal static void ShowStoredMessages(NotificationType type, int notificationId, string title, string heading, Type clearingActivity, Type openedActivity = null, string clearingType = null)
         {
             List<NotificationTableRow> messages = NotificationsTableManager.GetNotifications(type);
             if (messages.Count == 0)
@@ -160,7 +165,13 @@ namespace Aldator.ConnectMobile4.Notifications
             string text = sb.ToString();
 
             Context context = AppStorage.GetAppStorageInstance().ContextManager.CurrentContext;
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, new Intent(context, clearingActivity), PendingIntentFlags.CancelCurrent);
+            Intent clearingIntent = new Intent(context, clearingActivity);
+            if (clearingType != null)
+            {
+                clearingIntent.PutExtra("nottype", clearingType);
+            }
+            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, clearingIntent, PendingIntentFlags.CancelCurrent);
+            PendingIntent contentIntent = openedActivity == null ? pendingIntent : PendingIntent.GetActivity(context, 0, new Intent(context, openedActivity), PendingIntentFlags.CancelCurrent);
             string channelId = NOTIFICATION_CHANNEL_NAME + "_" + notificationId.ToString();
             NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
 
@@ -181,7 +192,7 @@ namespace Aldator.ConnectMobile4.Notifications
                 .SetDefaults((int)(NotificationDefaults.Sound | NotificationDefaults.Vibrate))
                 .SetAutoCancel(true)
                 .SetDeleteIntent(pendingIntent)
-                .SetContentIntent(pendingIntent);
+                .SetContentIntent(contentIntent);
 
             notificationManager.Notify(notificationId, builder.Build());
         }

@@ -89,7 +89,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                     Processing.Setup(3, true, true, null);
 
                 //Send the NTSD log in
-                if (TSetupBase.IsNewStockAndDataTransferEnabled() && DoLogIn)
+                if (TSetupBase.IsNewStockAndDataTransferEnabled() && (DoLogIn || UserManuallyResetData))
                 {
                     // With the new stock and data transfer on, this one request fetches all data,
                     // so Sync is forced on to push it through afterwards.

@@ -160,7 +160,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                     return;
                 }
 
-                Aldator.ConnectMobile4.JobActivities.SelectNewJob.CreateHHJob(template, this);
+                Aldator.ConnectMobile4.JobActivities.SelectNewJob.CreateHHJob(template, this, -1, true);
             }
             catch (Exception ex)
             {

@@ -39,6 +39,13 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
                 // Only ServerReturn and ReceiptRequest store ExtraInfo in the "id_lineno_ooref"
                 // form that this constructor parses.
                 newChange.ServerReturnExtraInfo = newChange.ChangeType == PendingChangeType.ServerReturn || newChange.ChangeType == PendingChangeType.ReceiptRequest ? new ServerReturnExtraInfo(newChange.ExtraInfo) : null;
+                // A write-off return ("lineno_id") is listed with the server's returns, which are
+                // grouped by their reference: its reference is its write-off id.
+                if (newChange.ChangeType == PendingChangeType.AwaitingWOReturn && newChange.ExtraInfo != "")
+                {
+                    WriteOffExtraInfo writeOff = new WriteOffExtraInfo(newChange.ExtraInfo);
+                    newChange.ServerReturnExtraInfo = new ServerReturnExtraInfo(writeOff.ID.ToString(), writeOff.LineNo, writeOff.ID);
+                }
                 newChange.UseAndMisuse = TConverting.ToBoolean(row["misuse"].ToString(), false);
                 newChange.UsedForResource = row["usedforresource"].ToString();
             

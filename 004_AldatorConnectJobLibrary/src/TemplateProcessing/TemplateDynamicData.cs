@@ -21,7 +21,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
         private string m_buttonText;
         private Android.Content.Context m_context;
-        private Dictionary<string, TemplateControlDataList> m_dataListCollection;
+        // Empty until LoadJobXML reads the job's data, so a job that held none still saves.
+        private Dictionary<string, TemplateControlDataList> m_dataListCollection = new Dictionary<string, TemplateControlDataList>();
         #endregion
 
         public Android.Widget.Button DynamicDataButton
@@ -149,7 +150,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
         /// <summary>
         /// Writes one element named after the control with type="custom", holding a "data" node.
-        /// Each list item becomes a child "data" node with one node per field.
+        /// Each list item becomes a child "item" node (template="name") with one node per field,
+        /// as LoadJobXML reads them back.
         /// </summary>
         public override void SaveJobXML(ref XmlElement eJobData, XmlDocument xDoc, bool jobDone = false)
         {
@@ -162,14 +164,12 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
             XmlNode aDataNode           = XMLFuncs.AddNode( eCustom, xDoc, "data", "");
 
-            // Throws a null reference if LoadJobXML was never called and the collection was not
-            // set another way.
             foreach (string aTemplateName in DataListCollection.Keys)
             {
                 foreach (TemplateControlDataListItem aTemplateItem in DataListCollection[aTemplateName])
                 {
-                    XmlNode aTemplateItemNode = XMLFuncs.AddNode(aDataNode, xDoc, "data", "");
-                    XMLFuncs.WriteAttribute(xDoc, "template", aTemplateName);
+                    XmlNode aTemplateItemNode = XMLFuncs.AddNode(aDataNode, xDoc, "item", "");
+                    XMLFuncs.WriteAttribute(xDoc, aTemplateItemNode, "template", aTemplateName);
 
                     foreach (Aldator.Connect.JobLibrary.JobData.Field aField in aTemplateItem.Detail)
                     {

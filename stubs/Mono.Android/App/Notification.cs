@@ -152,5 +152,24 @@ namespace Android.Host
             }
             return null;
         }
+
+        /// <summary>A swipe that dismisses a notification: it goes away and its delete intent is sent.</summary>
+        public static string Dismiss(int id)
+        {
+            Android.App.Notification notification;
+            lock (s_shown)
+            {
+                if (!s_shown.TryGetValue(id, out notification))
+                {
+                    return "no notification " + id;
+                }
+                s_shown.Remove(id);
+            }
+            if (notification.DeleteIntent != null)
+            {
+                notification.DeleteIntent.Send();
+            }
+            return null;
+        }
     }
 }

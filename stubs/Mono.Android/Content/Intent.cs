@@ -192,10 +192,10 @@ namespace Android.Content
             return m_extras == null ? defaultValue : m_extras.Get(name, defaultValue);
         }
 
-        /// <summary>The app's own activity the intent names; the phone holds no other apps.</summary>
+        /// <summary>The app's own activity the intent names, else the other app that answers it (as QueryIntentActivities finds one).</summary>
         public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm)
         {
-            return Component == null ? null : new ComponentName(Android.Host.Phone.PackageName, Component.FullName);
+            return Component == null ? new ComponentName("android", Action ?? "") : new ComponentName(Android.Host.Phone.PackageName, Component.FullName);
         }
 
         internal IParcelable GetParcelableExtra(string name)

@@ -26,6 +26,29 @@ namespace Android.Host
             s_sticky[ActionConnectivityChange] = new Intent(ActionConnectivityChange);
         }
 
+        /// <summary>The battery changes (the device's `battery LEVEL [ac|usb|unplugged]`): the sticky broadcast is updated and sent.</summary>
+        public static void SetBattery(int level, Android.OS.BatteryPlugged plugged)
+        {
+            var battery = new Intent(ActionBatteryChanged);
+            battery.PutExtra("level", level);
+            battery.PutExtra("scale", 100);
+            battery.PutExtra("plugged", (int)plugged);
+            lock (s_sticky)
+            {
+                s_sticky[ActionBatteryChanged] = battery;
+            }
+            Send(Phone.Application, battery);
+        }
+
+        private static bool s_screenOn = true;
+
+        /// <summary>The power button is pressed (the device's `power`): the screen goes off, or on again, and says so.</summary>
+        public static void PressPowerButton()
+        {
+            s_screenOn = !s_screenOn;
+            Send(Phone.Application, new Intent(s_screenOn ? Intent.ActionScreenOn : Intent.ActionScreenOff));
+        }
+
         internal static Intent Register(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (s_receivers)

@@ -53,7 +53,7 @@ namespace Android.Host
             s_current[host] = child.Activity;
             if (host.LifeState == Activity.State.Resumed)
             {
-                Resume(child.Activity);
+                Resume(host);
             }
             return child.Activity.Window.DetachContent();
         }

@@ -40,9 +40,18 @@ namespace Android.Host
             Return(Result.Canceled, null);
         }
 
-        /// <summary>Answers the other app with a file.</summary>
+        /// <summary>Answers the other app with a file, or the system's battery optimisation request with Allow or Deny.</summary>
         public static string Answer(string path)
         {
+            if (s_intent.Action == "android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS")
+            {
+                if (path == "Allow")
+                {
+                    Android.OS.PowerManager.AllowUnrestricted(s_intent.Data.ToString().Substring("package:".Length));
+                }
+                Return(path == "Allow" ? Result.Ok : Result.Canceled, null);
+                return null;
+            }
             if (!File.Exists(path))
             {
                 return "no file " + path;

@@ -11,7 +11,7 @@ namespace Android.Host
 {
     public static class Input
     {
-        /// <summary>The view on screen with this id name (app or Android id) or, failing that, this text.</summary>
+        /// <summary>The view on screen with this id name (app or Android id) or, failing that, this text (or image, or kind).</summary>
         public static View Find(string nameOrText)
         {
             var roots = new List<View>();
@@ -23,6 +23,14 @@ namespace Android.Host
             if (!Windows.AnyShown && ActivityStack.Top != null)
             {
                 roots.Add(ActivityStack.Top.Window.DecorView);
+            }
+            // "name[N]" is the Nth such view on the screen, counting from 0 (views may share an id or text).
+            int skip = 0;
+            var numbered = System.Text.RegularExpressions.Regex.Match(nameOrText, @"^(.+)\[(\d+)\]$");
+            if (numbered.Success)
+            {
+                nameOrText = numbered.Groups[1].Value;
+                skip = int.Parse(numbered.Groups[2].Value);
             }
             int id = ResourceTable.Find("Id", nameOrText);
             if (id == 0)
@@ -36,18 +44,30 @@ namespace Android.Host
             }
             foreach (View root in roots)
             {
-                View found = id == 0 ? null : Shown(root).FirstOrDefault(v => v.Id == id);
+                View found = id == 0 ? null : Shown(root).Where(v => v.Id == id).Skip(skip).FirstOrDefault();
                 if (found != null)
                 {
                     return found;
                 }
                 // A spinner shows the text of its selected row.
-                found = Shown(root).OfType<AbsSpinner>().FirstOrDefault(s => ScreenText.Of(s.SelectedView) == nameOrText);
+                found = Shown(root).OfType<AbsSpinner>().Where(s => ScreenText.Of(s.SelectedView) == nameOrText).Skip(skip).FirstOrDefault();
                 if (found != null)
                 {
                     return found;
                 }
-                found = Shown(root).OfType<TextView>().FirstOrDefault(v => v.Text == nameOrText || v.Text == nameOrText.Replace("\\n", "\n"));
+                found = Shown(root).OfType<TextView>().Where(v => v.Text == nameOrText || v.Text == nameOrText.Replace("\\n", "\n")).Skip(skip).FirstOrDefault();
+                if (found != null)
+                {
+                    return found;
+                }
+                // An image without an id is known by the name of the picture it shows.
+                found = Shown(root).OfType<ImageView>().Where(v => v.ImageResource != 0 && ResourceTable.NameOf(v.ImageResource) == nameOrText).Skip(skip).FirstOrDefault();
+                if (found != null)
+                {
+                    return found;
+                }
+                // Failing all that, a view by its kind as the screen prints it (EditText, Spinner...).
+                found = Shown(root).Where(v => v.GetType().Name == nameOrText).Skip(skip).FirstOrDefault();
                 if (found != null)
                 {
                     return found;

@@ -20,7 +20,19 @@ namespace Android.OS
 
         public bool IsIgnoringBatteryOptimizations(string packageName)
         {
-            return false;
+            return File.Exists(WhitelistFile) && Array.IndexOf(File.ReadAllLines(WhitelistFile), packageName) >= 0;
+        }
+
+        /// <summary>The packages the user let run unrestricted by battery optimisation (Android keeps them in /data/system).</summary>
+        private static string WhitelistFile
+        {
+            get { return Android.Host.Phone.DataFolder + "/system/deviceidle_whitelist"; }
+        }
+
+        /// <summary>The user answered Allow to the system's request to ignore battery optimisations.</summary>
+        internal static void AllowUnrestricted(string packageName)
+        {
+            File.AppendAllText(WhitelistFile, packageName + "\n");
         }
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)

@@ -225,9 +225,10 @@ namespace Android.Widget
         {
         }
 
-        public int ColumnCount { get; set; }
+        // As on Android, the counts are UNDEFINED (Integer.MIN_VALUE) until set.
+        public int ColumnCount { get; set; } = int.MinValue;
 
-        public int RowCount { get; set; }
+        public int RowCount { get; set; } = int.MinValue;
 
         public bool UseDefaultMargins { get; set; }
 

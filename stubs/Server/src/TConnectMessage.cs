@@ -126,6 +126,11 @@ namespace Aldator.ServerStandIn
     {
         public const string SERVER_NAME = "connect server";
 
+        /// <summary>
+        /// The sender name of replies given on the file-server port.
+        /// </summary>
+        public const string FILE_SERVER_NAME = "connect file server";
+
         public static string ServerVersion = "1.1.5.40";
 
         public XmlDocument Doc = new XmlDocument();
@@ -136,6 +141,7 @@ namespace Aldator.ServerStandIn
         public string Result = "";
         public XmlElement Data;
         public string MessageID = "";
+        public string SenderName = SERVER_NAME;
 
         private TConnectReply()
         {
@@ -235,7 +241,7 @@ namespace Aldator.ServerStandIn
             XmlElement sender = Doc.CreateElement("sender");
             sender.SetAttribute("version", ServerVersion);
             XmlElement senderUser = Doc.CreateElement("userid");
-            senderUser.InnerText = SERVER_NAME;
+            senderUser.InnerText = SenderName;
             sender.AppendChild(senderUser);
             header.AppendChild(sender);
             header.AppendChild(CommandList);

@@ -315,6 +315,39 @@ namespace Aldator.ServerStandIn
 
         #endregion
 
+        #region Company databases
+
+        /// <summary>
+        /// A company database: each &lt;table name columns="a,b"&gt; of the store's &lt;db&gt; becomes a
+        /// table of text columns holding its &lt;row a="" b=""/&gt; rows.
+        /// </summary>
+        public static byte[] BuildCompanyDatabase(XmlElement aDB)
+        {
+            return Build(connection =>
+            {
+                foreach (XmlElement table in aDB.SelectNodes("table"))
+                {
+                    List<string> columns = new List<string>();
+                    foreach (string column in table.GetAttribute("columns").Split(','))
+                    {
+                        columns.Add(column.Trim());
+                    }
+                    Execute(connection, "CREATE TABLE " + table.GetAttribute("name") + " (" + string.Join(" TEXT, ", columns) + " TEXT)", null);
+                    foreach (XmlElement row in table.SelectNodes("row"))
+                    {
+                        Dictionary<string, object> values = new Dictionary<string, object>();
+                        foreach (string column in columns)
+                        {
+                            values[column] = row.GetAttribute(column);
+                        }
+                        Insert(connection, table.GetAttribute("name"), values);
+                    }
+                }
+            });
+        }
+
+        #endregion
+
         #region One Office Stock
 
         /// <summary>

@@ -18,10 +18,12 @@ namespace Aldator.ServerStandIn
         private readonly TRequestProcessor m_processor;
         private readonly HttpListener m_listener = new HttpListener();
         private readonly HttpListener m_secureListener;
+        private readonly int m_port;
 
         public THttpServer(TRequestProcessor aProcessor, int aPort, X509Certificate2 aCertificate)
         {
             m_processor = aProcessor;
+            m_port = aPort;
             m_listener.Prefixes.Add("http://127.0.0.1:" + aPort + "/");
             m_listener.Prefixes.Add("http://127.0.0.1:" + (aPort + 1) + "/");
             m_secureListener = Mono.Security.Interface.MonoTlsProviderFactory.CreateHttpListener(aCertificate);
@@ -73,7 +75,7 @@ namespace Aldator.ServerStandIn
                 switch (path)
                 {
                     case "/request":
-                        answer = m_processor.ProcessMessage(body);
+                        answer = m_processor.ProcessMessage(body, request.Url.Port == m_port + 1);
                         break;
                     case "/sendfile":
                         answer = m_processor.ReceiveFile(query, body);

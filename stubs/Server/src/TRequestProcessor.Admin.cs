@@ -67,11 +67,14 @@ namespace Aldator.ServerStandIn
             XmlNodeList sentSettings = aContext.Request.Data == null ? null : aContext.Request.Data.SelectNodes(".//group");
             byte[] database = TDatabaseFiles.BuildSystemDatabase(m_store, aContext.User, sentSettings);
             int fileID = m_store.AddFile("system.db", database, "systemdb", aContext.UserID, "", "System database", false);
-            // The new database holds the user's messages and no jobs: the device's record follows.
+            // The new database holds the user's messages and diary and no jobs: the device's record
+            // follows.
             aContext.Device.RemoveAll();
             aContext.Device.SetAttribute("user", aContext.UserID.ToLower());
             aContext.Device.SetAttribute("hhid", aContext.Request.HHID);
             aContext.Device.SetAttribute("systemdb", fileID.ToString());
+            aContext.Device.SetAttribute("availabilitysync", LatestDiaryChange("availability", aContext.UserID));
+            aContext.Device.SetAttribute("diarynotessync", LatestDiaryChange("diarynote", aContext.UserID));
             foreach (XmlElement message in m_store.Messages.SelectNodes("message"))
             {
                 if (string.Equals(message.GetAttribute("to"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
@@ -83,7 +86,8 @@ namespace Aldator.ServerStandIn
         }
 
         /// <summary>
-        /// DATABASE|FILE|CUSTOM|ALL: the company databases the store lists (name and file id).
+        /// DATABASE|FILE|CUSTOM|ALL: the company databases the store describes (name and the id
+        /// of the file built from its tables; the same id while the description is unchanged).
         /// </summary>
         private void DatabaseFileCustomAll(TRequestContext aContext)
         {
@@ -92,8 +96,33 @@ namespace Aldator.ServerStandIn
             {
                 XmlElement item = aContext.Reply.Add(dbs, "db", null);
                 item.SetAttribute("name", db.GetAttribute("name"));
-                item.SetAttribute("file", db.GetAttribute("file"));
+                item.SetAttribute("file", CompanyDatabaseFile(db));
             }
+        }
+
+        /// <summary>
+        /// The id of the file holding a company database, built from its description in the store
+        /// unless a file was built from the same description before.
+        /// </summary>
+        private string CompanyDatabaseFile(XmlElement aDB)
+        {
+            string signature;
+            using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
+            {
+                signature = Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(aDB.OuterXml)));
+            }
+            foreach (XmlElement file in m_store.Files.SelectNodes("file[@kind='companydb']"))
+            {
+                if (file.GetAttribute("signature") == signature)
+                {
+                    return file.GetAttribute("id");
+                }
+            }
+            int fileID = m_store.AddFile(aDB.GetAttribute("name") + ".db", TDatabaseFiles.BuildCompanyDatabase(aDB), "companydb", "", "",
+                "Company database " + aDB.GetAttribute("name"), false);
+            m_store.GetFile(fileID.ToString()).SetAttribute("signature", signature);
+            m_store.Save("files");
+            return fileID.ToString();
         }
 
         /// <summary>
@@ -180,7 +209,8 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// ADMIN|SYNCHRONISE: keeps the GPS readings and pushes what the device is missing: new
-        /// and changed jobs, jobs no longer the user's, messages and changed stock order lines.
+        /// and changed jobs, jobs no longer the user's, messages, changed stock order lines and a
+        /// changed diary (availability, diary notes).
         /// </summary>
         private void AdminSynchronise(TRequestContext aContext)
         {
@@ -197,6 +227,7 @@ namespace Aldator.ServerStandIn
             PushJobChanges(aContext, null);
             PushMessages(aContext);
             PushStockOrderLines(aContext);
+            PushDiaryChanges(aContext);
         }
 
         /// <summary>
@@ -218,10 +249,14 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// ADMIN|NTSDDATA|ALL: the data that is not time sensitive, each part as the rows of the
-        /// query the app would otherwise run.
+        /// query the app would otherwise run (stock locations: the user's van and the depots, the
+        /// "Stores" locations). The device starts over, so all the user's stock order lines are
+        /// pushed again.
         /// </summary>
         private void AdminNTSDDataAll(TRequestContext aContext)
         {
+            aContext.Device.RemoveAttribute("stocksync");
+            PushStockOrderLines(aContext);
             string user = aContext.UserID.Replace("'", "''");
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "companyaddress", null),
                 "SELECT sysval FROM sysdir WHERE syskey = 'company.postaladdress'");
@@ -232,7 +267,7 @@ namespace Aldator.ServerStandIn
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "stockproducts", null),
                 "SELECT * FROM products ORDER BY updateddt");
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "stocklocations", null),
-                "SELECT id, locationtype, description FROM stocklocations WHERE assigneduser = '" + user + "'");
+                "SELECT id, locationtype, description FROM stocklocations WHERE assigneduser = '" + user + "' OR lower(locationtype) = 'stores'");
         }
 
         /// <summary>
@@ -256,17 +291,23 @@ namespace Aldator.ServerStandIn
         /// </summary>
         private void AdminDiaryNotesInitialise(TRequestContext aContext)
         {
-            XmlElement items = aContext.Reply.Add(aContext.Reply.Add(null, "diarynotes", null), "items", null);
-            foreach (XmlElement note in m_store.Diary.SelectNodes("diarynote[@user='" + aContext.UserID.ToLower() + "']"))
+            AddDiaryNotes(aContext.Reply, aContext.UserID);
+            aContext.Device.SetAttribute("diarynotessync", LatestDiaryChange("diarynote", aContext.UserID));
+        }
+
+        private void AddDiaryNotes(TConnectReply aReply, string aUserID)
+        {
+            XmlElement items = aReply.Add(aReply.Add(null, "diarynotes", null), "items", null);
+            foreach (XmlElement note in m_store.Diary.SelectNodes("diarynote[@user='" + aUserID.ToLower() + "']"))
             {
-                XmlElement item = aContext.Reply.Add(items, "item", null);
+                XmlElement item = aReply.Add(items, "item", null);
                 item.SetAttribute("updateddt", note.GetAttribute("updateddt"));
-                aContext.Reply.Add(item, "id", note.GetAttribute("id"));
-                aContext.Reply.Add(item, "diarydate", note.GetAttribute("diarydate"));
-                aContext.Reply.Add(item, "updateduser", note.GetAttribute("updateduser"));
-                aContext.Reply.Add(item, "note", note.InnerText);
-                aContext.Reply.Add(item, "duration", note.GetAttribute("duration"));
-                aContext.Reply.Add(item, "deleted", Attr(note, "deleted", "N"));
+                aReply.Add(item, "id", note.GetAttribute("id"));
+                aReply.Add(item, "diarydate", note.GetAttribute("diarydate"));
+                aReply.Add(item, "updateduser", note.GetAttribute("updateduser"));
+                aReply.Add(item, "note", note.InnerText);
+                aReply.Add(item, "duration", note.GetAttribute("duration"));
+                aReply.Add(item, "deleted", Attr(note, "deleted", "N"));
             }
         }
 
@@ -275,24 +316,74 @@ namespace Aldator.ServerStandIn
         /// </summary>
         private void AdminAvailabilityInitialise(TRequestContext aContext)
         {
-            XmlElement availability = aContext.Reply.Add(null, "availability", null);
-            XmlElement items = aContext.Reply.Add(availability, "items", null);
-            foreach (XmlElement period in m_store.Diary.SelectNodes("availability[@user='" + aContext.UserID.ToLower() + "']"))
+            AddAvailability(aContext.Reply, aContext.UserID);
+            aContext.Device.SetAttribute("availabilitysync", LatestDiaryChange("availability", aContext.UserID));
+        }
+
+        private void AddAvailability(TConnectReply aReply, string aUserID)
+        {
+            XmlElement availability = aReply.Add(null, "availability", null);
+            XmlElement items = aReply.Add(availability, "items", null);
+            foreach (XmlElement period in m_store.Diary.SelectNodes("availability[@user='" + aUserID.ToLower() + "']"))
             {
-                XmlElement item = aContext.Reply.Add(items, "item", null);
+                XmlElement item = aReply.Add(items, "item", null);
                 item.SetAttribute("updateddt", period.GetAttribute("updateddt"));
                 foreach (string name in new[] { "id", "fromdt", "todt", "type", "deleted", "weekday" })
                 {
-                    aContext.Reply.Add(item, name, period.GetAttribute(name));
+                    aReply.Add(item, name, period.GetAttribute(name));
                 }
             }
-            XmlElement types = aContext.Reply.Add(availability, "types", null);
+            XmlElement types = aReply.Add(availability, "types", null);
             foreach (XmlElement type in m_store.Company.SelectNodes("availabilitytypes/type"))
             {
-                XmlElement item = aContext.Reply.Add(types, "type", null);
-                aContext.Reply.Add(item, "id", type.GetAttribute("id"));
-                aContext.Reply.Add(item, "name", type.GetAttribute("name"));
-                aContext.Reply.Add(item, "colour", type.GetAttribute("colour"));
+                // The id as an attribute, the colour as RRGGBB (AvailabilityType.LoadXML).
+                XmlElement item = aReply.Add(types, "type", null);
+                item.SetAttribute("id", type.GetAttribute("id"));
+                aReply.Add(item, "name", type.GetAttribute("name"));
+                int colour;
+                int.TryParse(type.GetAttribute("colour"), out colour);
+                aReply.Add(item, "colour", (colour & 0xFFFFFF).ToString("X6"));
+            }
+        }
+
+        /// <summary>
+        /// The latest updateddt of the user's diary entries of one kind (availability or
+        /// diarynote), "" when there are none.
+        /// </summary>
+        private string LatestDiaryChange(string aKind, string aUserID)
+        {
+            string latest = "";
+            foreach (XmlElement item in m_store.Diary.SelectNodes(aKind + "[@user='" + aUserID.ToLower() + "']"))
+            {
+                if (string.CompareOrdinal(item.GetAttribute("updateddt"), latest) > 0)
+                {
+                    latest = item.GetAttribute("updateddt");
+                }
+            }
+            return latest;
+        }
+
+        /// <summary>
+        /// Pushes ADMIN|AVAILABILITY|INITIALISE and ADMIN|DIARYNOTES|INITIALISE parts (as their
+        /// replies) when the user's availability or diary notes changed since the device had them.
+        /// </summary>
+        private void PushDiaryChanges(TRequestContext aContext)
+        {
+            string latest = LatestDiaryChange("availability", aContext.UserID);
+            if (string.CompareOrdinal(latest, aContext.Device.GetAttribute("availabilitysync")) > 0)
+            {
+                TConnectReply part = TConnectReply.Push("ADMIN", "AVAILABILITY", "INITIALISE", "", "", "");
+                AddAvailability(part, aContext.UserID);
+                aContext.Pushes.Add(part);
+                aContext.Device.SetAttribute("availabilitysync", latest);
+            }
+            latest = LatestDiaryChange("diarynote", aContext.UserID);
+            if (string.CompareOrdinal(latest, aContext.Device.GetAttribute("diarynotessync")) > 0)
+            {
+                TConnectReply part = TConnectReply.Push("ADMIN", "DIARYNOTES", "INITIALISE", "", "", "");
+                AddDiaryNotes(part, aContext.UserID);
+                aContext.Pushes.Add(part);
+                aContext.Device.SetAttribute("diarynotessync", latest);
             }
         }
     }

@@ -169,6 +169,15 @@ namespace Aldator.ServerStandIn
             XmlElement device = aContext.Device;
             if (aHeld != null)
             {
+                // A job the device made is listed under its temporary id.
+                for (int i = 0; i < aHeld.Count; i++)
+                {
+                    XmlElement handheld = aHeld[i].StartsWith("TMP", StringComparison.OrdinalIgnoreCase) ? FindHandheldJob(aContext, aHeld[i]) : null;
+                    if (handheld != null)
+                    {
+                        aHeld[i] = handheld.GetAttribute("jobid");
+                    }
+                }
                 foreach (XmlElement held in device.SelectNodes("job").Cast<XmlElement>().ToList())
                 {
                     if (!aHeld.Contains(held.GetAttribute("id")))
@@ -228,7 +237,8 @@ namespace Aldator.ServerStandIn
         /// </summary>
         private XmlElement UsersJob(TRequestContext aContext)
         {
-            XmlElement entry = m_store.GetJobEntry(aContext.Request.JobID.Trim());
+            string jobID = aContext.Request.JobID.Trim();
+            XmlElement entry = jobID.StartsWith("TMP", StringComparison.OrdinalIgnoreCase) ? HandheldJob(aContext, jobID) : m_store.GetJobEntry(jobID);
             if (entry == null)
             {
                 aContext.Reply.NotOK(TRespondCode.JOB_DOES_NOT_EXIST, "Job " + aContext.Request.JobID + " does not exist");
@@ -240,6 +250,54 @@ namespace Aldator.ServerStandIn
                 return null;
             }
             return entry;
+        }
+
+        /// <summary>
+        /// A job made on the sending device, known by its temporary id (TMPn): the entry made for
+        /// it before, else a new one under a server id, from what the message carries.
+        /// </summary>
+        private XmlElement HandheldJob(TRequestContext aContext, string aTemporaryID)
+        {
+            string template = aContext.Request.DataValue("template", "");
+            string title = aContext.Request.DataValue("jobtitle", template + " job");
+            XmlElement entry = FindHandheldJob(aContext, aTemporaryID);
+            if (entry == null)
+            {
+                entry = NewJobEntry(aContext, template, title);
+                entry.SetAttribute("temporaryid", aTemporaryID);
+                entry.SetAttribute("hhid", aContext.Request.HHID);
+                entry.SetAttribute("createdonhandheld", "Y");
+                // The device holds the job it made, under its temporary id.
+                DeviceHolds(aContext.Device, entry);
+            }
+            else if (template != "" && TextOf((XmlElement)entry.SelectSingleNode("job"), "template", "") == "")
+            {
+                // The first message (e.g. a travel event) named no template; the finished job does.
+                XmlElement job = (XmlElement)entry.SelectSingleNode("job");
+                SetChildText(job, "template", template);
+                SetChildText(job, "displayjobtype", template);
+                SetChildText(job, "jobtitle", title);
+                if (DeviceJob(aContext.Device, entry.GetAttribute("jobid")) != null)
+                {
+                    DeviceHolds(aContext.Device, entry);
+                }
+            }
+            m_store.Save("jobs");
+            return entry;
+        }
+
+        private XmlElement FindHandheldJob(TRequestContext aContext, string aTemporaryID)
+        {
+            foreach (XmlElement candidate in m_store.Jobs.SelectNodes("entry[@createdonhandheld='Y']"))
+            {
+                if (string.Equals(candidate.GetAttribute("temporaryid"), aTemporaryID, StringComparison.OrdinalIgnoreCase) &&
+                    candidate.GetAttribute("hhid") == aContext.Request.HHID &&
+                    string.Equals(candidate.GetAttribute("createdby"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
+                {
+                    return candidate;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -525,6 +583,7 @@ namespace Aldator.ServerStandIn
             XmlElement entry = NewJobEntry(aContext, template, template + " job");
             XmlNode temporaryID = sent.SelectSingleNode("jobid");
             entry.SetAttribute("temporaryid", temporaryID == null ? "" : temporaryID.InnerText);
+            entry.SetAttribute("hhid", aContext.Request.HHID);
             entry.SetAttribute("createdonhandheld", "Y");
             XmlElement assignee = (XmlElement)sent.SelectSingleNode("assignee");
             if (assignee != null && assignee.GetAttribute("user") != "" && m_store.GetUser(assignee.GetAttribute("user")) != null)

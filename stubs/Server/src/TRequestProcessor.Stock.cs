@@ -36,7 +36,7 @@ namespace Aldator.ServerStandIn
             Register("oostock|used||", c => OOStockChange(c, -1));
             Register("oostock|data|init|", OOStockDataInit);
             Register("oostock|return|request|", c => AddOOStockLines(c, "return", "returns"));
-            Register("oostock|receipt|request|", c => AddOOStockLines(c, "receipt", "receipts"));
+            Register("oostock|receipt|request|", c => { AddOOStockLines(c, "receipt", "receipts"); AddTransferData(c); });
             Register("oostock|return|confirm|", c => { OOStockConfirmLines(c, "return"); OOStockChange(c, -1); });
             Register("oostock|receipt|confirm|", c => { OOStockConfirmLines(c, "receipt"); OOStockChange(c, 1); });
             Register("oostock|writeoff|request|", OOStockWriteOffRequest);
@@ -112,7 +112,7 @@ namespace Aldator.ServerStandIn
         {
             get
             {
-                XmlElement depot = (XmlElement)m_store.Stock.SelectSingleNode("locations/location[@locationtype='Depot']");
+                XmlElement depot = (XmlElement)m_store.Stock.SelectSingleNode("locations/location[@locationtype='Stores']");
                 return depot == null ? "" : depot.GetAttribute("id");
             }
         }
@@ -554,7 +554,7 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// OOSTOCK|AVAILABILITY|DONATE: offers stock to another user; the reply names the
-        /// transfer and how long the offer stands.
+        /// transfer and when the offer lapses.
         /// </summary>
         private void OOStockDonate(TRequestContext aContext)
         {
@@ -571,12 +571,65 @@ namespace Aldator.ServerStandIn
             transfer.SetAttribute("recipient", recipient.ToLower());
             transfer.SetAttribute("code", aContext.Request.DataValue("code", ""));
             transfer.SetAttribute("qty", aContext.Request.DataValue("qty", "0"));
+            transfer.SetAttribute("description", aContext.Request.DataValue("description", ""));
             transfer.SetAttribute("status", "offered");
             transfer.SetAttribute("dt", TConnectReply.FormatDT(DateTime.Now));
+            // The offer lapses after the company's transfer offer time (minutes, default 10).
+            XmlNode minutes = m_store.Company.SelectSingleNode("transferofferminutes");
+            int offerMinutes;
+            if (minutes == null || !int.TryParse(minutes.InnerText, out offerMinutes))
+            {
+                offerMinutes = 10;
+            }
+            transfer.SetAttribute("timeout", TConnectReply.FormatDT(DateTime.Now.AddMinutes(offerMinutes)));
             transfers.AppendChild(transfer);
             m_store.Save("stock");
             aContext.Reply.Add(null, "id", transfer.GetAttribute("id"));
-            aContext.Reply.Add(null, "timeout", "300");
+            aContext.Reply.Add(null, "timeout", transfer.GetAttribute("timeout"));
+        }
+
+        /// <summary>
+        /// transferdata of a RECEIPT|REQUEST reply: the offer standing for the user (receive), and,
+        /// once each, the donor's offer received (donated) and the recipient's offer withdrawn
+        /// (aborted).
+        /// </summary>
+        private void AddTransferData(TRequestContext aContext)
+        {
+            XmlElement data = aContext.Reply.Add(null, "transferdata", null);
+            string now = TConnectReply.FormatDT(DateTime.Now);
+            foreach (XmlElement transfer in m_store.Stock.SelectNodes("transfers/transfer"))
+            {
+                bool recipient = string.Equals(transfer.GetAttribute("recipient"), aContext.UserID, StringComparison.OrdinalIgnoreCase);
+                bool donor = string.Equals(transfer.GetAttribute("donor"), aContext.UserID, StringComparison.OrdinalIgnoreCase);
+                string status = transfer.GetAttribute("status");
+                if (recipient && status == "offered" && string.CompareOrdinal(transfer.GetAttribute("timeout"), now) > 0 && data.SelectSingleNode("receive") == null)
+                {
+                    XmlElement receive = aContext.Reply.Add(data, "receive", null);
+                    XmlElement from = m_store.GetUser(transfer.GetAttribute("donor"));
+                    aContext.Reply.Add(receive, "fromlocation", from == null ? transfer.GetAttribute("donor") : from.GetAttribute("fullname"));
+                    AddTransferItem(aContext.Reply, receive, transfer);
+                    aContext.Reply.Add(receive, "timeout", transfer.GetAttribute("timeout"));
+                    aContext.Reply.Add(receive, "id", transfer.GetAttribute("id"));
+                }
+                else if (donor && status == "received" && transfer.GetAttribute("donornotified") != "Y" && data.SelectSingleNode("donated") == null)
+                {
+                    AddTransferItem(aContext.Reply, aContext.Reply.Add(data, "donated", null), transfer);
+                    transfer.SetAttribute("donornotified", "Y");
+                }
+                else if (recipient && status == "aborted" && transfer.GetAttribute("recipientnotified") != "Y" && data.SelectSingleNode("aborted") == null)
+                {
+                    AddTransferItem(aContext.Reply, aContext.Reply.Add(data, "aborted", null), transfer);
+                    transfer.SetAttribute("recipientnotified", "Y");
+                }
+            }
+            m_store.Save("stock");
+        }
+
+        private static void AddTransferItem(TConnectReply aReply, XmlElement aParent, XmlElement aTransfer)
+        {
+            aReply.Add(aParent, "description", aTransfer.GetAttribute("description"));
+            aReply.Add(aParent, "code", aTransfer.GetAttribute("code"));
+            aReply.Add(aParent, "qty", aTransfer.GetAttribute("qty"));
         }
 
         private XmlElement Transfer(string aID)

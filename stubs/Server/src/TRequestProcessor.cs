@@ -81,7 +81,11 @@ namespace Aldator.ServerStandIn
             m_handlers[aFullCommand] = aHandler;
         }
 
-        public THttpAnswer ProcessMessage(byte[] aBody)
+        /// <summary>
+        /// Answers a message; aFilePort tells that it came in on the file-server port, whose
+        /// replies name the file server as their sender.
+        /// </summary>
+        public THttpAnswer ProcessMessage(byte[] aBody, bool aFilePort)
         {
             string text = THttpAnswer.BodyEncoding.GetString(aBody);
             TConnectRequest request;
@@ -119,6 +123,10 @@ namespace Aldator.ServerStandIn
                 Dispatch(context);
                 List<TConnectReply> parts = new List<TConnectReply> { context.Reply };
                 parts.AddRange(context.Pushes);
+                foreach (TConnectReply part in parts)
+                {
+                    part.SenderName = aFilePort ? TConnectReply.FILE_SERVER_NAME : TConnectReply.SERVER_NAME;
+                }
                 string body = TConnectReply.Join(parts);
                 if (request.MessageID != "" && context.Reply.ResultType != "error")
                 {

@@ -108,6 +108,8 @@ namespace Aldator.ConnectMobile4.Stock.Returns
             {
                 // Marks each part as sent for return before the request is queued.
                 part.OtherData.SendToServerReturn = true;
+                // The GRN goes to the server as each returned line's outcome reference.
+                part.OtherData.ReturnedRef = grn;
             }
 
             m_haveItemsBeenPlacedInQueue = TStockManager.SendStockReturnRequest(parts, grn);

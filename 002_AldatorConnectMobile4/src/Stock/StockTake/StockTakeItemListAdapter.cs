@@ -111,10 +111,10 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
         private string GetQuantityText(StockTakeItem item)
         {
             string s;
-            // In check mode only the counted quantity is shown; otherwise the checked quantity
+            // In count mode only the counted quantity is shown; otherwise the checked quantity
             // appears alongside the system and counted figures, for example "Qty: 3(Sys: 5,
             // Counted: 4)". Items the user has not checked show "-".
-            if (m_mode == StockTakeMode.CheckStockTake)
+            if (m_mode == StockTakeMode.Count)
             {
                 s = "Qty: " + (item.MiscData.CheckedByUser ? item.QtyData.CountedQty.ToString() : "-");
             }

@@ -209,11 +209,11 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             if (m_selectedItem != null)
             {
                 float qty = 0;
-                if (m_mode == StockTakeMode.STOCK_TAKE_COUNT)
+                if (m_mode == StockTakeMode.Count)
                 {
                     qty = m_selectedItem.QtyData.CountedQty + 1;
                 }
-                else if (m_mode == StockTakeMode.STOCK_CHECK)
+                else if (m_mode == StockTakeMode.Check)
                 {
                     qty = m_selectedItem.QtyData.CheckedQty + 1;
                 }
@@ -233,11 +233,11 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             // Processed and UnProcessed views.
             item.MiscData.CheckedByUser = true;
 
-            if (m_mode == StockTakeMode.STOCK_TAKE_COUNT)
+            if (m_mode == StockTakeMode.Count)
             {
                 item.QtyData.CountedQty = qty;
             }
-            else if (m_mode == StockTakeMode.STOCK_CHECK)
+            else if (m_mode == StockTakeMode.Check)
             {
                 item.QtyData.CheckedQty = qty;
             }
@@ -249,11 +249,11 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
 
         private float GetQty(StockTakeItem item)
         {
-            if (m_mode == StockTakeMode.STOCK_TAKE_COUNT)
+            if (m_mode == StockTakeMode.Count)
             {
                 return item.QtyData.CountedQty;
             }
-            else if (m_mode == StockTakeMode.STOCK_CHECK)
+            else if (m_mode == StockTakeMode.Check)
             {
                 return item.QtyData.CheckedQty;
             }
@@ -348,7 +348,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
                 m_mode = m_stockTakeData[0].MiscData.Mode;
             }
 
-            if (m_mode == StockTakeMode.STOCK_CHECK)
+            if (m_mode == StockTakeMode.Check)
             {
                 Title = "Stock Check";
             }
@@ -603,11 +603,11 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             item.IdentityData.Description = request.Description;
             item.IdentityData.Supplier = request.Supplier;
 
-            if (m_mode == StockTakeMode.STOCK_TAKE_COUNT)
+            if (m_mode == StockTakeMode.Count)
             {
                 item.QtyData.CountedQty = (float)request.Quantity;
             }
-            else if (m_mode == StockTakeMode.STOCK_CHECK)
+            else if (m_mode == StockTakeMode.Check)
             {
                 item.QtyData.CheckedQty = (float)request.Quantity;
             }

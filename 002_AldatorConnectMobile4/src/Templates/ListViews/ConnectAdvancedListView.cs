@@ -248,7 +248,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
             // Rows carry a tag of "p" or "c" saying whether they are parent or child rows; a row
             // with neither tag gets no extra menu items.
-            string viewType = info.TargetView.GetTag(Resource.Id.listview_parentchild_row_type).ToString();
+            string viewType = info.TargetView.GetTag(Resource.Id.tag_level).ToString();
 
             if (viewType.ToLower() == "p")
             {

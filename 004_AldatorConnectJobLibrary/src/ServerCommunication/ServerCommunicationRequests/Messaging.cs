@@ -27,6 +27,7 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                 if (cmResponse.CData.XMLData != null)
                 {
                     ReceivedMessageList.SaveMessagesFromXML(cmResponse.CData.XMLData);
+                    NotificationReceiver.DoProcessNotification(NotificationType.Message, cmResponse.CData.XMLData);
                     Admin.DoRefreshMessagesList();
                 }
             }

@@ -27,7 +27,16 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                 : base("OK", "", "")
             {
             }
+
+            public OK(string aCommand2)
+                : base("OK", aCommand2, "")
+            {
+            }
         }
+
+        // 001 TProtectionOK / TProtectionModeChange put the mode into command2 (TRAVEL, WORK).
+        public class OKTravel : OK { public OKTravel() : base("TRAVEL") { } }
+        public class OKWork : OK { public OKWork() : base("WORK") { } }
 
         public class Mode : UserProtection
         {
@@ -35,7 +44,15 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                 : base("MODE", "", "")
             {
             }
+
+            public Mode(string aCommand2)
+                : base("MODE", aCommand2, "")
+            {
+            }
         }
+
+        public class ModeTravel : Mode { public ModeTravel() : base("TRAVEL") { } }
+        public class ModeWork : Mode { public ModeWork() : base("WORK") { } }
 
         /// <summary>
         /// The optional argument fills the second command slot and gives the reason for stopping;

@@ -10,13 +10,14 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         NotYetSent,
         SentButNotAcknowledged,
         AwaitingSendingToSupplier,
-        NoRequired,
         DataConfirmationRequired,
         Denied,
-        NeedsApproval,
         NotProcessed,
-        SentToServer,
-        WaitingForClientToSend,
-        WaitingForServerToSend
+        // Other spellings of the statuses above, as some callers write them.
+        NoRequired = Approved,
+        NeedsApproval = AwaitingApproval,
+        SentToServer = SentButNotAcknowledged,
+        WaitingForClientToSend = NotYetSent,
+        WaitingForServerToSend = AwaitingSendingToSupplier
     }
 }

@@ -6,9 +6,6 @@ namespace Aldator.Connect.JobLibrary.Stock.StockTake
     public enum StockTakeMode
     {
         Count,
-        Check,
-        STOCK_TAKE_COUNT = Count,
-        STOCK_CHECK = Check,
-        CheckStockTake = Check
+        Check
     }
 }

@@ -1,0 +1,398 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Aldator.Connect.Common.ServerCommunication;
+using Xunit;
+
+namespace Aldator.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs J21-J30 (jobs.md) on the device from the home screen: van stock (order, pick up,
+    /// unused parts and returns, stock take, reset), One Office Stock, the panic alarm, lone-worker
+    /// protection and the document library. J24 (depot transfer) has no test: the sample store has
+    /// no depot the app counts as one (locationtype "Stores"), so its panels do not show.
+    /// </summary>
+    public class Jobs5Tests : IClassFixture<DeviceFixture>
+    {
+        private readonly DeviceFixture m_device;
+
+        public Jobs5Tests(DeviceFixture aDevice)
+        {
+            m_device = aDevice;
+            m_device.Phone.Home();
+            // A sync asked for while one runs waits for the next timed one.
+            m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>J21: a part looked up and ordered from the Stock panel goes to the office as STOCK|ORDER|NEW.</summary>
+        [Fact]
+        public void OrderedPartIsSent()
+        {
+            m_device.Phone.Send("tap Stock");
+            m_device.Phone.Send("tap Order");
+            string screen = m_device.Phone.Send("menu New");
+            Assert.Equal("PartLookUp", PhoneSession.Activity(screen));
+            m_device.Phone.Send("type txt_filter pump");
+            screen = m_device.Phone.Send("tap search_image");
+            m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
+            m_device.Phone.Send("tap button_PartWarrantyClaim_Plus");
+            screen = m_device.Phone.Send("tap button_ok");
+            Assert.Contains("PUMP01 | Circulating pump 15-60 | Not yet ordered: 1.0", screen);
+
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap confirmButton");
+            ServerLogs("alice stock|order|new|", log);
+            Assert.Matches("<orderline orderno=\"\\d+\" lineno=\"\\d+\" lineid=\"[0-9a-f]{32}\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\"", m_device.Server.Store("stock"));
+        }
+
+        /// <summary>
+        /// J22 and J23: the office's order for job ACM-1002 is picked up with a GRN; the job is done
+        /// without using it, so the part is unused: it is marked for return (STOCK|NOTUSED|ALLOCATED)
+        /// and then returned to the supplier with the supplier's GRN (STOCK|NOTUSED|SETOUTCOME).
+        /// </summary>
+        [Fact]
+        public void PickedUpPartNotUsedIsReturnedWithTheGrn()
+        {
+            m_device.Phone.Send("tap Stock");
+            string screen = m_device.Phone.Send("tap Pick Up");
+            m_device.Phone.Send("pick List " + Row(screen, "Order No: 5000"));
+            screen = m_device.Phone.Send("tap confirmBtn");
+            Assert.Equal("StockBeingCollected", PhoneSession.Activity(screen));
+            m_device.Phone.Send("type EditTextGRN GRN-5000");
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap StockBeingCollectedOKBtn");
+            ServerLogs("alice stock|order|collected|", log);
+            m_device.Phone.Home();
+
+            // The job the part was for is worked and done without using it.
+            m_device.Phone.Send("tap " + Panel(m_device.Phone.Screen, "Jobs"));
+            screen = m_device.Phone.WaitFor("Repair ACM-1002");
+            string block = Regex.Match(screen, "'([^']*Repair ACM-1002[^']*)'").Groups[1].Value;
+            m_device.Phone.Send("tap " + block);
+            m_device.Phone.WaitFor("Started Travelling (jobMenuItemCommand)");
+            m_device.Phone.Send("menu Started Travelling");
+            m_device.Phone.WaitFor("Arrived (jobMenuItemCommand)");
+            // The job menu takes no second tap within a second of the last one.
+            m_device.Phone.Send("wait 1500");
+            m_device.Phone.Send("menu Arrived");
+            m_device.Phone.WaitFor("Done (jobMenuItemCommand)");
+            m_device.Phone.Send("wait 1500");
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Done");
+            SendAndWaitFor("dialog Yes", "toast: Job sent");
+            ServerLogs("alice job|done|", log);
+            m_device.Phone.Home();
+
+            m_device.Phone.Send("tap Stock");
+            screen = m_device.Phone.Send("tap Unused");
+            m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
+            screen = m_device.Phone.Send("tap buttonQtyReturnPlus");
+            Assert.Contains("editQtyReturn: EditText '1.00'", screen);
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Send");
+            m_device.Phone.Send("back");
+            screen = m_device.Phone.Send("tap Return");
+            Assert.Equal("StockReturns", PhoneSession.Activity(screen));
+            m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
+            m_device.Phone.Send("type stockReturnsForSupplierTextBox RET-77");
+            screen = m_device.Phone.Send("tap stockReturnReturnButton");
+            Assert.DoesNotContain("PUMP01", screen);
+            m_device.Phone.Home();
+            Sync();
+            ServerLogs("alice stock|notused|allocated|", log);
+            ServerLogs("alice stock|notused|setoutcome|", log);
+            Assert.Contains("<outcomeref>RET-77</outcomeref>", m_device.Server.Store("received"));
+        }
+
+        /// <summary>J25: the stock take of the van is fetched, accepted, counted and sent signed.</summary>
+        [Fact]
+        public void StockTakeIsCountedAndSentSigned()
+        {
+            m_device.Phone.Send("tap Stock");
+            m_device.Phone.Send("tap Stock Take");
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap Get");
+            string screen = m_device.Phone.WaitFor("== StockTakeLocationActivity");
+            m_device.Server.WaitForLog("alice stock|stocktake|check|", log);
+            m_device.Phone.Send("pick List " + Row(screen, "VAN1"));
+            m_device.Phone.Send("tap locationActivityButton");
+            m_device.Phone.Send("dialog Yes");
+            m_device.Phone.WaitFor("TextView 'Process'\n");
+            ServerLogs("alice stock|stocktake|accept|", log);
+
+            screen = m_device.Phone.Send("tap Process");
+            Assert.Equal("StockTakeItems", PhoneSession.Activity(screen));
+            m_device.Phone.Send("pick List " + Row(screen, "VALV22"));
+            m_device.Phone.Send("tap stockTakeItemsPlusButton");
+            screen = m_device.Phone.Send("tap stockTakeItemsPlusButton");
+            // A count shows only what was counted.
+            Assert.Contains("22mm isolating valve | VALV22 | Qty: 2", screen);
+
+            m_device.Phone.Send("menu Finish");
+            screen = m_device.Phone.Send("dialog Yes");
+            Assert.Equal("GetSignature", PhoneSession.Activity(screen));
+            Sign("SigneeTab_LinearLayoutMain");
+            m_device.Phone.Send("tap SigneeTab_btnOk");
+            m_device.Phone.Send("tap SigneeNameTab_tViewSuggestedName");
+            m_device.Phone.Send("tap SigneeNameTab_btnGetSigneeNameFinish");
+            ServerLogs("alice stock|stocktake|submit|", log);
+            string received = m_device.Server.Store("received");
+            Assert.Contains("mode=\"Count\"", received);
+            Assert.Matches("<code>VALV22</code>\\s*<qty>2</qty>", received);
+            Assert.Contains("filename=\"signature.jpg\"", received);
+        }
+
+        /// <summary>J26: Reset Stock Data asks for the admin code, then fetches the stock data again (on a phone of its own: the reset clears the van's stock lines).</summary>
+        [Fact]
+        public void StockDataIsResetAfterTheAdminCode()
+        {
+            using (var phone = new PhoneSession(m_device.Server))
+            {
+                phone.SetUpAndLogIn("alice");
+                phone.WaitUntilSynced();
+                phone.Send("tap Stock");
+                string screen = phone.Send("menu Reset Stock Data");
+                Assert.Equal("AdminCode", PhoneSession.Activity(screen));
+                phone.Send("type editText " + AdminCode());
+                int log = m_device.Server.Log.Length;
+                screen = phone.Send("tap imageView1");
+                if (!screen.Contains("toast: Stock successfully updated."))
+                {
+                    phone.WaitFor("toast: Stock successfully updated.");
+                }
+                ServerLogs("alice admin|ntsddata|all|", log);
+            }
+        }
+
+        /// <summary>
+        /// J27: One Office Stock: the office's return and receipt confirmed, a write-off asked for
+        /// and its stock returned, and who holds a part.
+        /// </summary>
+        [Fact]
+        public void OneOfficeStockWriteOffReturnReceiptAndAvailability()
+        {
+            string screen = m_device.Phone.Send("tap One Office Stock");
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap " + Panel(screen, "Return ("));
+            m_device.Phone.Send("pick List 0");
+            m_device.Phone.WaitFor("INHB1L");
+            m_device.Phone.Send("menu Return all");
+            screen = SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
+            ServerLogs("alice oostock|return|confirm|", log);
+            screen = m_device.Phone.WaitFor("== Options \"One Office Stock\"");
+
+            m_device.Phone.Send("tap " + Panel(screen, "Confirm Receipt ("));
+            m_device.Phone.Send("pick List 0");
+            m_device.Phone.Send("menu Confirm all");
+            SendAndWaitFor("dialog Yes", "toast: All the items have been marked as picked up");
+            ServerLogs("alice oostock|receipt|confirm|", log);
+            m_device.Phone.WaitFor("== Options \"One Office Stock\"");
+
+            m_device.Phone.Send("tap Write Off");
+            m_device.Phone.Send("menu Add");
+            screen = m_device.Phone.Send("screen");
+            m_device.Phone.Send("pick List " + Row(screen, "VALV22"));
+            m_device.Phone.Send("tap button_ok");
+            m_device.Phone.Send("tap QtyPlusButton");
+            m_device.Phone.Send("tap MisuseAbuseN");
+            screen = m_device.Phone.Send("tap confirmQty");
+            Assert.Contains("VALV22 | 22mm isolating valve | 1.0 awaiting write off request", screen);
+            m_device.Phone.Send("menu Send");
+            m_device.Phone.Send("dialog Yes");
+            ServerLogs("alice oostock|writeoff|request|", log);
+            m_device.Phone.Send("back");
+            // The office answers the write-off with the stock to return, listed under Return.
+            m_device.Phone.WaitFor("TextView 'Return (1)'");
+            m_device.Phone.Send("tap Return (1)");
+            m_device.Phone.Send("pick List 0");
+            m_device.Phone.WaitFor("VALV22");
+            m_device.Phone.Send("menu Return all");
+            SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
+            ServerLogs("alice oostock|writeoff|confirm|", log);
+            m_device.Phone.WaitFor("== Options \"One Office Stock\"");
+
+            screen = SendAndWaitFor("tap Check Availability", "== PartLookUp");
+            m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
+            m_device.Phone.Send("tap button_PartWarrantyClaim_Plus");
+            m_device.Phone.Send("tap button_ok");
+            screen = m_device.Phone.WaitFor("toast: 1 user(s) have the required quantity of this item");
+            Assert.Contains("Bob Baker (bob) | 1.0 available", screen);
+        }
+
+        /// <summary>J27: bob offers alice a part (Transfer Out); alice's sync brings the offer, she confirms it (Transfer In), and bob's offer ends.</summary>
+        [Fact]
+        public void OneOfficeStockTransferBetweenTwoVans()
+        {
+            using (var bob = new PhoneSession(m_device.Server))
+            {
+                bob.SetUpAndLogIn("bob");
+                bob.Send("tap One Office Stock");
+                bob.Send("tap Transfer Out");
+                string screen = bob.Send("tap StockDonateGetPartButton");
+                bob.Send("pick List " + Row(screen, "VALV22"));
+                bob.Send("tap button_PartWarrantyClaim_Plus");
+                bob.Send("tap button_ok");
+                bob.Send("pick StockDonateAssignedUserSelectSpinner 1");
+                screen = bob.Send("tap StockDonateOkButton");
+                Assert.Contains("to Alice Archer", screen);
+                int log = m_device.Server.Log.Length;
+                bob.Send("dialog Yes");
+                ServerLogs("bob oostock|availability|donate|", log);
+                bob.WaitFor("You have until");
+
+                m_device.Phone.Send("tap One Office Stock");
+                m_device.Phone.Send("menu Synchronise");
+                screen = m_device.Phone.WaitFor("'Transfer In'");
+                Assert.Contains("Stock To Pick Up - 1 of 22mm isolating valve are ready to pick up from Bob Baker", screen);
+                screen = m_device.Phone.Send("tap Transfer In");
+                Assert.Contains("Please confirm that you have received 1 of 22mm isolating valve from Bob Baker", screen);
+                SendAndWaitFor("tap StockReceiveOkButton", "toast: The item has been marked as received");
+                m_device.Phone.Home();
+                Sync();
+                ServerLogs("alice oostock|availability|received|", log);
+
+                bob.Send("back");
+                bob.Send("menu Synchronise");
+                bob.WaitFor("toast: The stock transfer of 22mm isolating valve has been completed");
+                bob.Home();
+            }
+        }
+
+        /// <summary>J28: shaking the phone, or pressing its power button five times quickly, opens the panic screen; a double tap sends the alarm.</summary>
+        [Fact]
+        public void ShakeOrPowerButtonRaisesThePanicAlarm()
+        {
+            m_device.Phone.Send("shake");
+            m_device.Phone.WaitFor("== PanicActivity", 20);
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap panicSendButton");
+            m_device.Phone.Send("tap panicSendButton");
+            m_device.Phone.WaitFor("panicSendButton: Button 'Panic message sent successfully'");
+            ServerLogs("alice PANIC", log);
+            LeavePanic();
+
+            for (int i = 0; i < 5; i++)
+            {
+                m_device.Phone.Send("power");
+            }
+            m_device.Phone.WaitFor("== PanicActivity", 10);
+            LeavePanic();
+        }
+
+        /// <summary>J29: protection follows the journey; a forced alert opens "Are you OK?", answered with a double tap; arriving home stops it.</summary>
+        [Fact]
+        public void ProtectionAlertIsAnswered()
+        {
+            m_device.Phone.Send("tap Protection");
+            int log = m_device.Server.Log.Length;
+            string screen = m_device.Phone.Send("tap Leave Home");
+            Assert.Contains("Protected (Travel)", screen);
+            ServerLogs("alice userprotection|mode|travel|", log);
+
+            m_device.Phone.Send("tap Force");
+            screen = m_device.Phone.WaitFor("== ProtectionOK", 20);
+            m_device.Phone.Send("tap ProtectionOK_okButton");
+            m_device.Phone.Send("tap ProtectionOK_okButton");
+            m_device.Phone.WaitFor("== ProtectionOptions");
+            ServerLogs("alice userprotection|ok|travel|", log);
+
+            screen = m_device.Phone.Send("tap Arrive Home");
+            Assert.Contains("ProtectionOptions_textView: TextView 'Unprotected'", screen);
+            ServerLogs("alice userprotection|stop|", log);
+        }
+
+        /// <summary>J30: the document library lists the office's folders and files, downloads a file and hands it to a viewer; search finds it too.</summary>
+        [Fact]
+        public void DocumentLibraryOpensAFile()
+        {
+            // The company's portal certificate, installed on the phone as companies do.
+            string certificates = Path.Combine(m_device.Phone.PhoneFolder, "system", "cacerts");
+            Directory.CreateDirectory(certificates);
+            File.Copy(Path.Combine(m_device.Server.StoreFolder, "portal.cer"), Path.Combine(certificates, "portal.cer"), true);
+
+            m_device.Phone.Send("tap Document Library");
+            string screen = m_device.Phone.WaitFor("OfficeContacts.txt");
+            m_device.Phone.Send("pick List " + Row(screen, "Safety"));
+            screen = m_device.Phone.WaitFor("GasSafetyChecklist.txt");
+            m_device.Phone.Send("pick List " + Row(screen, "GasSafetyChecklist.txt"));
+            m_device.Phone.Send("dialog Yes");
+            screen = m_device.Phone.WaitFor("opens another app for Intent { act=android.intent.action.VIEW", 20);
+            Assert.Contains("DocPortal/1_GasSafetyChecklist.txt typ=text/plain", screen);
+            m_device.Phone.Send("back");
+
+            m_device.Phone.Send("menu Search");
+            m_device.Phone.Send("type searchEditText gas");
+            screen = m_device.Phone.Send("tap searchImageView");
+            Assert.Contains("GasSafetyChecklist.txt", screen);
+        }
+
+        /// <summary>
+        /// Waits for the server's log to show the request, then for that sync to end: a message
+        /// queued while a sync runs goes only with the next timed sync.
+        /// </summary>
+        private void ServerLogs(string aText, int aFrom, int aSeconds = 120)
+        {
+            m_device.Server.WaitForLog(aText, aFrom, aSeconds);
+            m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>The row of the first list line holding the text.</summary>
+        private static int Row(string aScreen, string aText)
+        {
+            Match row = Regex.Match(aScreen, "\\[(\\d+)\\] [^\\n]*" + Regex.Escape(aText));
+            Assert.True(row.Success, "No row with [" + aText + "]:\n" + aScreen);
+            return int.Parse(row.Groups[1].Value);
+        }
+
+        /// <summary>The whole text of the panel whose text starts so ("Return (1)").</summary>
+        private static string Panel(string aScreen, string aStart)
+        {
+            Match panel = Regex.Match(aScreen, "TextView '(" + Regex.Escape(aStart) + "[^']*)'");
+            Assert.True(panel.Success, "No panel [" + aStart + "]:\n" + aScreen);
+            return panel.Groups[1].Value;
+        }
+
+        /// <summary>A signature across the pad: the app counts a pad with too little ink as unsigned.</summary>
+        private void Sign(string aPad)
+        {
+            var points = new System.Text.StringBuilder();
+            for (int x = 40, i = 0; x < 680; x += 20, i++)
+            {
+                points.Append(' ').Append(x).Append(',').Append(i % 2 == 0 ? 200 : 450);
+            }
+            m_device.Phone.WaitFor(aPad);
+            m_device.Phone.Send("draw " + aPad + points);
+        }
+
+        /// <summary>The panic screen closes on two Back presses in a row.</summary>
+        private void LeavePanic()
+        {
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("back");
+            m_device.Phone.Home();
+        }
+
+        /// <summary>The admin code the app's own rule gives for the company today, as support would tell it.</summary>
+        private static string AdminCode()
+        {
+            return BaseHttpFuncs.GetAdminCode("acme", DateTime.Now);
+        }
+
+        /// <summary>Types the command and waits until the screen shows the text (a toast prints once, with the screen it came up on).</summary>
+        private string SendAndWaitFor(string aCommand, string aText)
+        {
+            string screen = m_device.Phone.Send(aCommand);
+            return screen.Contains(aText) ? screen : m_device.Phone.WaitFor(aText);
+        }
+
+        /// <summary>Sync from the home menu, and wait until the server answered and the sync ended.</summary>
+        private void Sync()
+        {
+            m_device.Phone.WaitUntilSynced();
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Sync");
+            m_device.Server.WaitForLog("alice admin|synchronise", log);
+            m_device.Phone.WaitUntilSynced();
+        }
+    }
+}

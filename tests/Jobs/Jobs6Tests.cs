@@ -1,0 +1,374 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Aldator.Connect.Common.ServerCommunication;
+using Xunit;
+
+namespace Aldator.Tests.Jobs
+{
+    /// <summary>
+    /// Jobs J31 and J33-J35 (jobs.md) on the device from the home screen: lock screen, about and
+    /// demo help; diagnostics and the resets behind the admin code; battery optimisation and the
+    /// new version prompt; the background work (server sync, GPS readings, forced log-off).
+    /// J36 (TestGridLayout) has no test: nothing in the program reaches it.
+    /// </summary>
+    public class Jobs6Tests : IClassFixture<DeviceFixture>
+    {
+        private const string APP_FOLDER = "sdcard/Aldator/Connect For Android";
+        private readonly DeviceFixture m_device;
+
+        public Jobs6Tests(DeviceFixture aDevice)
+        {
+            m_device = aDevice;
+            m_device.Phone.Home();
+        }
+
+        /// <summary>J31: the lock screen from the menu stays after one tap and unlocks on a second one; About shows the account.</summary>
+        [Fact]
+        public void LockScreenUnlocksOnADoubleTapAndAboutShowsTheAccount()
+        {
+            string screen = m_device.Phone.Send("menu Lock screen");
+            Assert.Equal("LockScreen", PhoneSession.Activity(screen));
+            screen = m_device.Phone.Send("tap unlockImageView");
+            Assert.Contains("toast: Double click to unlock screen", screen);
+            Assert.Equal("LockScreen", PhoneSession.Activity(screen));
+            screen = m_device.Phone.Send("tap unlockImageView");
+            Assert.True(PhoneSession.IsHome(screen), screen);
+
+            screen = m_device.Phone.Send("menu About");
+            Assert.Equal("AboutActivity", PhoneSession.Activity(screen));
+            Assert.Contains("companyText: TextView 'Acme Heating Ltd'", screen);
+            Assert.Contains("userID: TextView 'alice'", screen);
+            Assert.Contains("connectServerPort: TextView '" + m_device.Server.Port + "'", screen);
+        }
+
+        /// <summary>J31: a demo user is shown the demo help once at start and again from the Demo panel.</summary>
+        [Fact]
+        public void DemoUserSeesTheDemoHelp()
+        {
+            string folder = CopyOfThePhone(true);
+            try
+            {
+                using (var phone = new PhoneSession(m_device.Server, folder))
+                {
+                    phone.WaitFor("== SimpleHTMLViewer \"Introduction\"", 90);
+                    phone.Send("back");
+                    phone.WaitForHome();
+                    string screen = phone.Send("tap Demo");
+                    Assert.Contains("== SimpleHTMLViewer \"Introduction\"", screen);
+                }
+            }
+            finally
+            {
+                BuiltPrograms.DeleteFolder(folder);
+            }
+        }
+
+        /// <summary>J33: a queued message shows in System status and is deleted only once the admin code is right.</summary>
+        [Fact]
+        public void SystemStatusDeletesAQueuedMessageAfterTheAdminCode()
+        {
+            // A sync now puts the next timed one two minutes away, so the queued alert waits.
+            Sync();
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Support");
+            m_device.Phone.Send("menu Send log");
+            SendAndWaitFor("dialog Yes", "toast: All log files were sent to the server");
+            m_device.Server.WaitForLog("alice sendfile ALL_", log);
+
+            m_device.Phone.Send("menu Support");
+            m_device.Phone.Send("menu System status");
+            string screen = m_device.Phone.Send("tap Messages");
+            int rows = Rows(screen);
+            Assert.Contains("[0] ADMIN|ERRORREPORT", screen);
+            m_device.Phone.Send("longtap support_SystemStatus_messages_list 0");
+            m_device.Phone.Send("menu Delete");
+            screen = m_device.Phone.Send("dialog Yes");
+            Assert.Equal("AdminCode", PhoneSession.Activity(screen));
+            m_device.Phone.Send("type editText wrong");
+            screen = m_device.Phone.Send("tap imageView1");
+            Assert.Contains("textView1: TextView 'Incorrect admin code. Please try again:'", screen);
+            m_device.Phone.Send("type editText " + AdminCode());
+            screen = m_device.Phone.Send("tap imageView1");
+            Assert.Contains("toast: Message deleted", screen);
+            Assert.Equal("SystemStatus", PhoneSession.Activity(screen));
+            Assert.Equal(rows - 1, Rows(screen));
+        }
+
+        /// <summary>J33: a log chosen by date goes through the file queue; the system database and the Android log reach the server.</summary>
+        [Fact]
+        public void LogsDatabaseAndAndroidLogReachTheServer()
+        {
+            m_device.Phone.WaitUntilSynced();
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Support");
+            m_device.Phone.Send("menu Send log");
+            string screen = m_device.Phone.Send("dialog No");
+            Assert.Equal("ChooseLogDateToSend", PhoneSession.Activity(screen));
+            Assert.Contains("[0] " + DateTime.Today.ToString("dd/MM/yyyy"), screen);
+            m_device.Phone.Send("pick list 0");
+            screen = m_device.Phone.Send("dialog Yes");
+            Assert.Contains("toast: log Files will be sent at the next sync", screen);
+            m_device.Server.WaitForLog("alice sendfile ALL_", log);
+            m_device.Phone.Home();
+            m_device.Phone.WaitUntilSynced();
+
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Support");
+            screen = m_device.Phone.Send("menu Send database");
+            Assert.Contains("toast: The database will be sent to the server at the next synchronisation", screen);
+            m_device.Server.WaitForLog("alice sendfile system.db", log);
+            m_device.Phone.WaitUntilSynced();
+
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Support");
+            SendAndWaitFor("menu Send Android log", "toast: All Crash Dump files were sent to the server");
+            Assert.Matches("alice sendfile [0-9_]+\\.txt\\.zip -> kept", m_device.Server.WaitForLog(".txt.zip", log));
+        }
+
+        /// <summary>J33: a reset left at the admin code does nothing; with the code, templates, jobs and company databases are fetched again.</summary>
+        [Fact]
+        public void ResetsRunOnlyAfterTheAdminCode()
+        {
+            m_device.Phone.WaitUntilSynced();
+            m_device.Phone.Send("menu Reset");
+            string screen = m_device.Phone.Send("menu Templates");
+            Assert.Contains("prompt: TextView 'Reset Templates?'", screen);
+            screen = m_device.Phone.Send("back");
+            Assert.True(PhoneSession.IsHome(screen), screen);
+            Assert.DoesNotContain("toast:", screen);
+
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Reset");
+            m_device.Phone.Send("menu Templates");
+            m_device.Phone.Send("type editText " + AdminCode());
+            SendAndWaitFor("tap imageView1", "toast: Templates will be reset at the next synchronisation.");
+            string sent = m_device.Server.WaitForLog("alice admin|templates|all| job 0 -> ok", log);
+            Assert.DoesNotContain("jobs|reset", sent);
+            m_device.Phone.WaitUntilSynced();
+
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Reset");
+            m_device.Phone.Send("menu Jobs");
+            m_device.Phone.Send("type editText " + AdminCode());
+            SendAndWaitFor("tap imageView1", "toast: Finished resetting jobs");
+            m_device.Server.WaitForLog("alice jobs|reset|| -> ok", log);
+            m_device.Phone.WaitUntilSynced();
+
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Reset");
+            m_device.Phone.Send("menu Company databases");
+            m_device.Phone.Send("type editText " + AdminCode());
+            SendAndWaitFor("tap imageView1", "toast: The company databases were reset successfully.");
+            string database = Regex.Match(m_device.Server.Store("company"), "<companydbs>\\s*<db name=\"([^\"]+)\"").Groups[1].Value;
+            m_device.Server.WaitForLog("(" + database + ".db) -> ", log);
+        }
+
+        /// <summary>J33: Reset > All data with the admin code wipes the device back to first-time set-up.</summary>
+        [Fact]
+        public void CompleteResetWipesTheDevice()
+        {
+            string folder = CopyOfThePhone(false);
+            try
+            {
+                using (var phone = new PhoneSession(m_device.Server, folder))
+                {
+                    phone.WaitForHome();
+                    phone.Send("menu Reset");
+                    phone.Send("menu All data");
+                    phone.Send("type editText " + AdminCode());
+                    phone.Send("tap imageView1");
+                    string screen = phone.WaitFor("UserName: TextView 'Please tap here to set up'", 60);
+                    Assert.Equal("LogInActivity", PhoneSession.Activity(screen));
+                    Assert.Empty(Directory.GetFiles(Path.Combine(folder, APP_FOLDER, "Database")));
+                }
+            }
+            finally
+            {
+                BuiltPrograms.DeleteFolder(folder);
+            }
+        }
+
+        /// <summary>J33: a crash dump left by the last run opens the crash report at start; Send sends it to the server.</summary>
+        [Fact]
+        public void CrashDumpIsReportedAtTheNextStart()
+        {
+            DateTime crashed = DateTime.Now.AddMinutes(-10);
+            string name = crashed.Hour + "_" + crashed.Minute + "_" + crashed.Second + "_" + crashed.Day + "_" + crashed.Month + "_" + crashed.Year + ".txt";
+            string dumps = Path.Combine(m_device.Phone.PhoneFolder, APP_FOLDER, "Crash_Dump");
+            Directory.CreateDirectory(dumps);
+            File.WriteAllText(Path.Combine(dumps, name), "Caught exception: Object reference not set to an instance of an object\n" +
+                "E/AndroidRuntime: FATAL EXCEPTION: unhandled exception at Aldator.ConnectMobile4.StartUpCloseRoutines.StartScreen.OnResume\n");
+
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Restart();
+            string screen = m_device.Phone.WaitFor("== AddCrashDumpDetails", 90);
+            Assert.Contains("TV_Counter: TextView 'Crash Dump 1 of 1'", screen);
+            Assert.Contains("Connect Mobile crashed at " + crashed.ToString("dd/MMM/yyyy HH:mm"), screen);
+            m_device.Phone.Send("tap Btn_Send");
+            screen = m_device.Phone.Send("dialog Yes");
+            Assert.Equal("StartScreen", PhoneSession.Activity(screen));
+            m_device.Server.WaitForLog("alice sendfile " + name + ".zip -> kept", log);
+            m_device.Phone.WaitForHome();
+            m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>J34: the battery optimisation panel asks Android to whitelist the app; once allowed, the panel goes.</summary>
+        [Fact]
+        public void DozeWhitelistingRemovesTheSettingPanel()
+        {
+            const string PANEL = "System setting change required";
+            if (!m_device.Phone.Send("screen").Contains(PANEL))
+            {
+                return; // allowed already in this run
+            }
+            m_device.Phone.Send("tap " + PANEL);
+            string screen = m_device.Phone.Send("tap dozeOkbtn");
+            Assert.Contains("== another app: Intent { act=android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS dat=package:com.aldator.connectmobile }", screen);
+            screen = m_device.Phone.Send("dialog Allow");
+            Assert.Contains("toast: The system change has been saved.", screen);
+            Assert.True(PhoneSession.IsHome(screen), screen);
+            Assert.DoesNotContain(PANEL, screen);
+        }
+
+        /// <summary>J34: a newer app version named by the server shows the New version panel, which opens the store listing.</summary>
+        [Fact]
+        public void NewVersionPanelOpensTheStoreListing()
+        {
+            const string PANEL = "New version available";
+            string version = Regex.Match(m_device.Phone.Send("menu About"), "versionText: TextView '([^']+)'").Groups[1].Value;
+            m_device.Phone.Home();
+            string company = Path.Combine(m_device.Server.StoreFolder, "company.xml");
+            try
+            {
+                EditStore(company, text => text.Replace("</serverversion>", "</serverversion>\n  <latestappversion>99.0.0.0</latestappversion>"));
+                string screen = SyncAndReopenHome();
+                Assert.Contains(PANEL, screen);
+                screen = m_device.Phone.Send("tap " + PANEL);
+                Assert.Contains("== another app: Intent { act=android.intent.action.VIEW dat=market://details?id=com.aldator.connectmobile }", screen);
+                m_device.Phone.Send("back");
+
+                // The server names this version as the latest again: the panel goes.
+                EditStore(company, text => text.Replace("<latestappversion>99.0.0.0</latestappversion>", "<latestappversion>" + version + "</latestappversion>"));
+                screen = SyncAndReopenHome();
+                Assert.DoesNotContain(PANEL, screen);
+            }
+            finally
+            {
+                EditStore(company, text => Regex.Replace(text, "\n  <latestappversion>[^<]*</latestappversion>", ""));
+            }
+        }
+
+        /// <summary>J35: the GPS timer procedure keeps the phone's position once a minute and the background sync sends it.
+        /// (The jobs the sync brings, moves and takes away are Jobs4Tests' J14 test.)</summary>
+        [Fact]
+        public void GPSReadingsGoWithTheSync()
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(150);
+            m_device.Phone.Send("gps 53.8008 -1.5491");
+            do
+            {
+                m_device.Phone.Send("wait 10000");
+                Sync();
+            }
+            while (!m_device.Server.Store("received").Contains(",53.800800,-1.549100,") && DateTime.UtcNow < end);
+            Assert.Contains(",53.800800,-1.549100,", m_device.Server.Store("received"));
+        }
+
+        /// <summary>J35: a low battery on the charger is left alone; off the charger it forces a log-off; log in again.</summary>
+        [Fact]
+        public void LowBatteryOffTheChargerForcesLogOff()
+        {
+            m_device.Phone.WaitUntilSynced();
+            m_device.Phone.Send("battery 3 ac");
+            string screen = m_device.Phone.Send("wait 2000");
+            Assert.True(PhoneSession.IsHome(screen), screen);
+
+            try
+            {
+                m_device.Phone.Send("battery 3");
+                screen = m_device.Phone.WaitFor("== LogInActivity");
+                Assert.Contains("LogOutMessage: TextView 'You were logged out because the battery level was too low'", screen);
+            }
+            finally
+            {
+                m_device.Phone.Send("battery 100 ac");
+            }
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap imageViewLogIn");
+            m_device.Phone.WaitForHome();
+            m_device.Server.WaitForLog("alice admin|synchronise", log, 60);
+            m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>The admin code the app's own rule gives for the company today, as support would tell it.</summary>
+        private static string AdminCode()
+        {
+            return BaseHttpFuncs.GetAdminCode("acme", DateTime.Now);
+        }
+
+        /// <summary>Types the command and waits until the screen shows the text (a toast prints once, with the screen it came up on).</summary>
+        private string SendAndWaitFor(string aCommand, string aText)
+        {
+            string screen = m_device.Phone.Send(aCommand);
+            return screen.Contains(aText) ? screen : m_device.Phone.WaitFor(aText);
+        }
+
+        /// <summary>Sync from the home menu, and wait until the server answered and the sync ended.</summary>
+        private void Sync()
+        {
+            m_device.Phone.WaitUntilSynced();
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.Send("menu Sync");
+            m_device.Server.WaitForLog("alice admin|synchronise", log);
+            m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>Sync, then open and leave another screen so the home screen lays its panels out again.</summary>
+        private string SyncAndReopenHome()
+        {
+            Sync();
+            m_device.Phone.Send("menu About");
+            return m_device.Phone.Home();
+        }
+
+        /// <summary>A copy of the logged-in phone under a device id of its own, as a demo user if asked.</summary>
+        private string CopyOfThePhone(bool aDemo)
+        {
+            string folder = BuiltPrograms.NewFolder("phone6");
+            CopyFolder(m_device.Phone.PhoneFolder, folder);
+            File.Delete(Path.Combine(folder, "system", "android_id"));
+            if (aDemo)
+            {
+                string prefs = Path.Combine(folder, "shared_prefs", "CMFORANDROID_PREFERENCES.xml");
+                File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("<boolean value=\"false\" name=\"IsDemo\" />", "<boolean value=\"true\" name=\"IsDemo\" />"));
+            }
+            return folder;
+        }
+
+        private static void CopyFolder(string aFrom, string aTo)
+        {
+            Directory.CreateDirectory(aTo);
+            foreach (string file in Directory.GetFiles(aFrom))
+            {
+                File.Copy(file, Path.Combine(aTo, Path.GetFileName(file)));
+            }
+            foreach (string folder in Directory.GetDirectories(aFrom))
+            {
+                CopyFolder(folder, Path.Combine(aTo, Path.GetFileName(folder)));
+            }
+        }
+
+        /// <summary>The number of rows the list on the screen shows.</summary>
+        private static int Rows(string aScreen)
+        {
+            return Regex.Matches(aScreen, "^\\s+\\[\\d+\\] ", RegexOptions.Multiline).Count;
+        }
+
+        /// <summary>Changes a file of the server's store as the office would; the server reads it again.</summary>
+        private static void EditStore(string aFile, Func<string, string> aEdit)
+        {
+            File.WriteAllText(aFile, aEdit(File.ReadAllText(aFile)));
+        }
+    }
+}
