@@ -1,4 +1,4 @@
-// The device's commands and its printed screen.
+// Stand-in for the phone's owner and screen (the device): its commands and its printed screen.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,5 @@
 using System;
+using Aldator.Connect.Common.ServerCommunication;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -36,6 +37,22 @@ namespace Aldator.Tests.Jobs
 
         /// <summary>The home screen the first log-in ended on.</summary>
         public string FirstHomeScreen { get; private set; }
+
+        /// <summary>The admin code the app's own rule gives for the company today, as support would tell it.</summary>
+        public static string AdminCode()
+        {
+            return BaseHttpFuncs.GetAdminCode("acme", DateTime.Now);
+        }
+
+        /// <summary>Sync from the home menu, and wait until the server answered and the sync ended.</summary>
+        public void Sync()
+        {
+            Phone.WaitUntilSynced();
+            int log = Server.Log.Length;
+            Phone.Send("menu Sync");
+            Server.WaitForLog(USER_ID + " admin|synchronise", log);
+            Phone.WaitUntilSynced();
+        }
 
         public void Dispose()
         {

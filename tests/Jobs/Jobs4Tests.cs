@@ -74,7 +74,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("toast: Break ended", m_device.Phone.Send("dialog Yes"));
 
             // Each break asks for a sync; one asked for while another runs waits for the next timed one.
-            Sync();
+            m_device.Sync();
             WaitForStore("received", text => Count(text, "<event>Stop Break</event>") > stops);
             string received = m_device.Server.Store("received");
             Assert.True(received.LastIndexOf("<event>Start Break</event>") < received.LastIndexOf("<event>Stop Break</event>"), received);
@@ -124,7 +124,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("dialog Yes");
             m_device.Phone.WaitFor("== DiaryDayActivity");
             m_device.Phone.Home();
-            Sync();
+            m_device.Sync();
             WaitForStore("jobs", text => Job(XDocument.Parse(text).Root, "1091").Element("done") != null);
             string[] events = Job(XDocument.Parse(m_device.Server.Store("jobs")).Root, "1091").Descendants("event").Select(e => e.Value).ToArray();
             Assert.Contains("Start Fuel stop", events);
@@ -162,7 +162,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("a_travelHome_b_main: Button 'Close'", screen);
             Assert.True(PhoneSession.IsHome(m_device.Phone.Send("tap a_travelHome_b_main")));
 
-            Sync();
+            m_device.Sync();
             WaitForStore("received", text => text.Contains("<mileage>31261</mileage>"));
             Assert.Equal("YX19 ABC", (string)TravelEvent("Starting End of Day", "31234").Element("vehicle"));
             Assert.Equal("YX19 ABC", (string)TravelEvent("Finished Day", "31261").Element("vehicle"));
@@ -299,13 +299,6 @@ namespace Aldator.Tests.Jobs
             return m_device.Phone.WaitFor(aText);
         }
 
-        private void Sync()
-        {
-            m_device.Phone.WaitUntilSynced();
-            int log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu itmnSync");
-            m_device.Server.WaitForLog("alice admin|synchronise|| -> ok", log);
-        }
 
         /// <summary>A job's menu item: the job screen ignores a menu click within a second of the last one.</summary>
         private string JobMenu(string aItem)

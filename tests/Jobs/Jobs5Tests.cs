@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using Aldator.Connect.Common.ServerCommunication;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -9,8 +8,8 @@ namespace Aldator.Tests.Jobs
     /// <summary>
     /// Jobs J21-J30 (jobs.md) on the device from the home screen: van stock (order, pick up,
     /// unused parts and returns, stock take, reset), One Office Stock, the panic alarm, lone-worker
-    /// protection and the document library. J24 (depot transfer) has no test: the sample store has
-    /// no depot the app counts as one (locationtype "Stores"), so its panels do not show.
+    /// protection and the document library. J24 (depot transfer) is tested from the Transfer panel,
+    /// which shows because the sample store's depot is a "Stores" location sent with the user's van.
     /// </summary>
     public class Jobs5Tests : IClassFixture<DeviceFixture>
     {
@@ -79,7 +78,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("wait 1500");
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Done");
-            SendAndWaitFor("dialog Yes", "toast: Job sent");
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
             ServerLogs("alice job|done|", log);
             m_device.Phone.Home();
 
@@ -98,10 +97,34 @@ namespace Aldator.Tests.Jobs
             screen = m_device.Phone.Send("tap stockReturnReturnButton");
             Assert.DoesNotContain("PUMP01", screen);
             m_device.Phone.Home();
-            Sync();
+            m_device.Sync();
             ServerLogs("alice stock|notused|allocated|", log);
             ServerLogs("alice stock|notused|setoutcome|", log);
             Assert.Contains("<outcomeref>RET-77</outcomeref>", m_device.Server.Store("received"));
+        }
+
+        /// <summary>J24: a part chosen from the Stock panel's Transfer is taken to the depot: STOCK|TRANSFER|DEPOTDROPOFF names the depot.</summary>
+        [Fact]
+        public void PartIsTransferredToTheDepot()
+        {
+            m_device.Phone.Send("tap Stock");
+            string screen = m_device.Phone.Send("tap Transfer");
+            Assert.Equal("PartLookUp", PhoneSession.Activity(screen));
+            m_device.Phone.Send("pick List " + Row(screen, "VALV22"));
+            m_device.Phone.Send("tap button_PartWarrantyClaim_Plus");
+            screen = m_device.Phone.Send("tap button_ok");
+            Assert.Contains("Please confirm you want to transfer 1.0 of 22mm isolating valve to a depot.", screen);
+            // The only depot is chosen already.
+            Assert.Contains("DepotSpinner: Spinner 'Leeds depot'", screen);
+
+            m_device.Phone.Send("tap OkButton");
+            // Transfer began a sync (fresh depot data); the drop-off's own sync must not fall within it.
+            m_device.Phone.WaitUntilSynced();
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: The server has been informed of the transfer");
+            ServerLogs("alice stock|transfer|depotdropoff|", log);
+            Assert.Matches("<depot>DEPOT</depot>\\s*<code>VALV22</code>\\s*<supplier>HEATCO</supplier>\\s*<qty>1</qty>", m_device.Server.Store("received"));
+            m_device.Phone.Home();
         }
 
         /// <summary>J25: the stock take of the van is fetched, accepted, counted and sent signed.</summary>
@@ -153,7 +176,7 @@ namespace Aldator.Tests.Jobs
                 phone.Send("tap Stock");
                 string screen = phone.Send("menu Reset Stock Data");
                 Assert.Equal("AdminCode", PhoneSession.Activity(screen));
-                phone.Send("type editText " + AdminCode());
+                phone.Send("type editText " + DeviceFixture.AdminCode());
                 int log = m_device.Server.Log.Length;
                 screen = phone.Send("tap imageView1");
                 if (!screen.Contains("toast: Stock successfully updated."))
@@ -177,14 +200,14 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("pick List 0");
             m_device.Phone.WaitFor("INHB1L");
             m_device.Phone.Send("menu Return all");
-            screen = SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
+            screen = m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
             ServerLogs("alice oostock|return|confirm|", log);
             screen = m_device.Phone.WaitFor("== Options \"One Office Stock\"");
 
             m_device.Phone.Send("tap " + Panel(screen, "Confirm Receipt ("));
             m_device.Phone.Send("pick List 0");
             m_device.Phone.Send("menu Confirm all");
-            SendAndWaitFor("dialog Yes", "toast: All the items have been marked as picked up");
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as picked up");
             ServerLogs("alice oostock|receipt|confirm|", log);
             m_device.Phone.WaitFor("== Options \"One Office Stock\"");
 
@@ -207,11 +230,11 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("pick List 0");
             m_device.Phone.WaitFor("VALV22");
             m_device.Phone.Send("menu Return all");
-            SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
             ServerLogs("alice oostock|writeoff|confirm|", log);
             m_device.Phone.WaitFor("== Options \"One Office Stock\"");
 
-            screen = SendAndWaitFor("tap Check Availability", "== PartLookUp");
+            screen = m_device.Phone.SendAndWaitFor("tap Check Availability", "== PartLookUp");
             m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
             m_device.Phone.Send("tap button_PartWarrantyClaim_Plus");
             m_device.Phone.Send("tap button_ok");
@@ -246,9 +269,9 @@ namespace Aldator.Tests.Jobs
                 Assert.Contains("Stock To Pick Up - 1 of 22mm isolating valve are ready to pick up from Bob Baker", screen);
                 screen = m_device.Phone.Send("tap Transfer In");
                 Assert.Contains("Please confirm that you have received 1 of 22mm isolating valve from Bob Baker", screen);
-                SendAndWaitFor("tap StockReceiveOkButton", "toast: The item has been marked as received");
+                m_device.Phone.SendAndWaitFor("tap StockReceiveOkButton", "toast: The item has been marked as received");
                 m_device.Phone.Home();
-                Sync();
+                m_device.Sync();
                 ServerLogs("alice oostock|availability|received|", log);
 
                 bob.Send("back");
@@ -372,27 +395,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
         }
 
-        /// <summary>The admin code the app's own rule gives for the company today, as support would tell it.</summary>
-        private static string AdminCode()
-        {
-            return BaseHttpFuncs.GetAdminCode("acme", DateTime.Now);
-        }
 
-        /// <summary>Types the command and waits until the screen shows the text (a toast prints once, with the screen it came up on).</summary>
-        private string SendAndWaitFor(string aCommand, string aText)
-        {
-            string screen = m_device.Phone.Send(aCommand);
-            return screen.Contains(aText) ? screen : m_device.Phone.WaitFor(aText);
-        }
 
-        /// <summary>Sync from the home menu, and wait until the server answered and the sync ended.</summary>
-        private void Sync()
-        {
-            m_device.Phone.WaitUntilSynced();
-            int log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu Sync");
-            m_device.Server.WaitForLog("alice admin|synchronise", log);
-            m_device.Phone.WaitUntilSynced();
-        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using Aldator.Connect.Common.ServerCommunication;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -69,11 +68,11 @@ namespace Aldator.Tests.Jobs
         public void SystemStatusDeletesAQueuedMessageAfterTheAdminCode()
         {
             // A sync now puts the next timed one two minutes away, so the queued alert waits.
-            Sync();
+            m_device.Sync();
             int log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Support");
             m_device.Phone.Send("menu Send log");
-            SendAndWaitFor("dialog Yes", "toast: All log files were sent to the server");
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All log files were sent to the server");
             m_device.Server.WaitForLog("alice sendfile ALL_", log);
 
             m_device.Phone.Send("menu Support");
@@ -88,7 +87,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("type editText wrong");
             screen = m_device.Phone.Send("tap imageView1");
             Assert.Contains("textView1: TextView 'Incorrect admin code. Please try again:'", screen);
-            m_device.Phone.Send("type editText " + AdminCode());
+            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
             screen = m_device.Phone.Send("tap imageView1");
             Assert.Contains("toast: Message deleted", screen);
             Assert.Equal("SystemStatus", PhoneSession.Activity(screen));
@@ -122,7 +121,7 @@ namespace Aldator.Tests.Jobs
 
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Support");
-            SendAndWaitFor("menu Send Android log", "toast: All Crash Dump files were sent to the server");
+            m_device.Phone.SendAndWaitFor("menu Send Android log", "toast: All Crash Dump files were sent to the server");
             Assert.Matches("alice sendfile [0-9_]+\\.txt\\.zip -> kept", m_device.Server.WaitForLog(".txt.zip", log));
         }
 
@@ -141,8 +140,8 @@ namespace Aldator.Tests.Jobs
             int log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Reset");
             m_device.Phone.Send("menu Templates");
-            m_device.Phone.Send("type editText " + AdminCode());
-            SendAndWaitFor("tap imageView1", "toast: Templates will be reset at the next synchronisation.");
+            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
+            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: Templates will be reset at the next synchronisation.");
             string sent = m_device.Server.WaitForLog("alice admin|templates|all| job 0 -> ok", log);
             Assert.DoesNotContain("jobs|reset", sent);
             m_device.Phone.WaitUntilSynced();
@@ -150,16 +149,16 @@ namespace Aldator.Tests.Jobs
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Reset");
             m_device.Phone.Send("menu Jobs");
-            m_device.Phone.Send("type editText " + AdminCode());
-            SendAndWaitFor("tap imageView1", "toast: Finished resetting jobs");
+            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
+            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: Finished resetting jobs");
             m_device.Server.WaitForLog("alice jobs|reset|| -> ok", log);
             m_device.Phone.WaitUntilSynced();
 
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Reset");
             m_device.Phone.Send("menu Company databases");
-            m_device.Phone.Send("type editText " + AdminCode());
-            SendAndWaitFor("tap imageView1", "toast: The company databases were reset successfully.");
+            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
+            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: The company databases were reset successfully.");
             string database = Regex.Match(m_device.Server.Store("company"), "<companydbs>\\s*<db name=\"([^\"]+)\"").Groups[1].Value;
             m_device.Server.WaitForLog("(" + database + ".db) -> ", log);
         }
@@ -176,7 +175,7 @@ namespace Aldator.Tests.Jobs
                     phone.WaitForHome();
                     phone.Send("menu Reset");
                     phone.Send("menu All data");
-                    phone.Send("type editText " + AdminCode());
+                    phone.Send("type editText " + DeviceFixture.AdminCode());
                     phone.Send("tap imageView1");
                     string screen = phone.WaitFor("UserName: TextView 'Please tap here to set up'", 60);
                     Assert.Equal("LogInActivity", PhoneSession.Activity(screen));
@@ -269,7 +268,7 @@ namespace Aldator.Tests.Jobs
             do
             {
                 m_device.Phone.Send("wait 10000");
-                Sync();
+                m_device.Sync();
             }
             while (!m_device.Server.Store("received").Contains(",53.800800,-1.549100,") && DateTime.UtcNow < end);
             Assert.Contains(",53.800800,-1.549100,", m_device.Server.Store("received"));
@@ -301,33 +300,13 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>The admin code the app's own rule gives for the company today, as support would tell it.</summary>
-        private static string AdminCode()
-        {
-            return BaseHttpFuncs.GetAdminCode("acme", DateTime.Now);
-        }
 
-        /// <summary>Types the command and waits until the screen shows the text (a toast prints once, with the screen it came up on).</summary>
-        private string SendAndWaitFor(string aCommand, string aText)
-        {
-            string screen = m_device.Phone.Send(aCommand);
-            return screen.Contains(aText) ? screen : m_device.Phone.WaitFor(aText);
-        }
 
-        /// <summary>Sync from the home menu, and wait until the server answered and the sync ended.</summary>
-        private void Sync()
-        {
-            m_device.Phone.WaitUntilSynced();
-            int log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu Sync");
-            m_device.Server.WaitForLog("alice admin|synchronise", log);
-            m_device.Phone.WaitUntilSynced();
-        }
 
         /// <summary>Sync, then open and leave another screen so the home screen lays its panels out again.</summary>
         private string SyncAndReopenHome()
         {
-            Sync();
+            m_device.Sync();
             m_device.Phone.Send("menu About");
             return m_device.Phone.Home();
         }
