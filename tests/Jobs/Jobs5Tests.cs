@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -124,6 +126,61 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: The server has been informed of the transfer");
             ServerLogs("alice stock|transfer|depotdropoff|", log);
             Assert.Matches("<depot>DEPOT</depot>\\s*<code>VALV22</code>\\s*<supplier>HEATCO</supplier>\\s*<qty>1</qty>", m_device.Server.Store("received"));
+            m_device.Phone.Home();
+        }
+
+        /// <summary>
+        /// J24 Depot Pick Up: bob collects the office's part for his job ACM-1004, then the job is
+        /// given to alice; bob's "Stock To Transfer" notification opens the transfer screen, where he
+        /// drops the part off at the depot (STOCK|TRANSFER|DROPOFF); alice's sync tells her it waits
+        /// there (STOCK|TRANSFER|IN) and she collects it from Depot Pick Up (STOCK|TRANSFER|PICKUP).
+        /// </summary>
+        [Fact]
+        public void StockOfAJobGivenToAnotherIsDroppedOffAndPickedUpAtTheDepot()
+        {
+            ChangeStore("stock", stock => stock.Element("orders").Add(new XElement("orderline",
+                new XAttribute("orderno", "5100"), new XAttribute("lineno", "1"), new XAttribute("lineid", ""), new XAttribute("code", "FILT01"),
+                new XAttribute("qty", "1"), new XAttribute("jobid", "1004"), new XAttribute("user", "bob"), new XAttribute("status", "ordered"),
+                new XAttribute("collectionref", "DEPOT"), new XAttribute("updateddt", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")))));
+            using (var bob = new PhoneSession(m_device.Server))
+            {
+                bob.SetUpAndLogIn("bob");
+                bob.Send("tap Stock");
+                string screen = bob.Send("tap Pick Up");
+                bob.Send("pick List " + Row(screen, "Order No: 5100"));
+                bob.Send("tap confirmBtn");
+                bob.Send("type EditTextGRN GRN-5100");
+                int log = m_device.Server.Log.Length;
+                bob.Send("tap StockBeingCollectedOKBtn");
+                m_device.Server.WaitForLog("bob stock|order|collected|", log);
+                bob.Home();
+                bob.WaitUntilSynced();
+
+                ChangeStore("jobs", jobs => jobs.Elements("entry").Single(e => (string)e.Attribute("jobid") == "1004").SetAttributeValue("assignee", "alice"));
+                bob.Send("menu Sync");
+                bob.WaitFor("20: Stock To Transfer");
+                screen = bob.Send("notification 20");
+                Assert.Equal("StockTransfer", PhoneSession.Activity(screen));
+                bob.Send("pick List " + Row(screen, "Job: ACM-1004 - Radiator leak"));
+                bob.Send("tap okayButton");
+                log = m_device.Server.Log.Length;
+                bob.Send("dialog Yes");
+                m_device.Server.WaitForLog("bob stock|transfer|dropoff| job 1004", log);
+                bob.WaitUntilSynced();
+            }
+
+            m_device.Sync();
+            m_device.Phone.WaitFor("Stock At Depot - Stock has been transferred to you.");
+            m_device.Phone.Send("tap Stock");
+            string pickUp = m_device.Phone.Send("tap Depot Pick Up");
+            Assert.Contains("== StockTransfer \"Depot Pick Up\"", pickUp);
+            pickUp = m_device.Phone.Send("pick List " + Row(pickUp, "Job: ACM-1004 - Radiator leak"));
+            Assert.Contains("Order 5100\\n1 * Magnetic system filter", pickUp);
+            m_device.Phone.Send("tap okayButton");
+            int pickUpLog = m_device.Server.Log.Length;
+            m_device.Phone.Send("dialog Yes");
+            ServerLogs("alice stock|transfer|pickup| job 1004", pickUpLog);
+            Assert.Matches("<transfer jobid=\"1004\" from=\"bob\" depot=\"DEPOT\" status=\"collected\"[^>]* to=\"alice\"", m_device.Server.Store("stock"));
             m_device.Phone.Home();
         }
 
@@ -357,6 +414,15 @@ namespace Aldator.Tests.Jobs
         {
             m_device.Server.WaitForLog(aText, aFrom, aSeconds);
             m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>Changes a file of the server's store as the office would (the server reads it again).</summary>
+        private void ChangeStore(string aName, Action<XElement> aChange)
+        {
+            string path = Path.Combine(m_device.Server.StoreFolder, aName + ".xml");
+            XDocument doc = XDocument.Load(path);
+            aChange(doc.Root);
+            doc.Save(path);
         }
 
         /// <summary>The row of the first list line holding the text.</summary>

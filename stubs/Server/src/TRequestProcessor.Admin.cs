@@ -209,8 +209,8 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// ADMIN|SYNCHRONISE: keeps the GPS readings and pushes what the device is missing: new
-        /// and changed jobs, jobs no longer the user's, messages, changed stock order lines and a
-        /// changed diary (availability, diary notes).
+        /// and changed jobs, jobs no longer the user's, messages, changed stock order lines, stock
+        /// transferred to the user at the depot and a changed diary (availability, diary notes).
         /// </summary>
         private void AdminSynchronise(TRequestContext aContext)
         {
@@ -227,6 +227,7 @@ namespace Aldator.ServerStandIn
             PushJobChanges(aContext, null);
             PushMessages(aContext);
             PushStockOrderLines(aContext);
+            PushStockTransfers(aContext);
             PushDiaryChanges(aContext);
         }
 

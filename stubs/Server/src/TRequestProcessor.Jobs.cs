@@ -206,7 +206,13 @@ namespace Aldator.ServerStandIn
                 if (entry == null || entry.GetAttribute("status") != "open" ||
                     !string.Equals(entry.GetAttribute("assignee"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
                 {
-                    aContext.Pushes.Add(TConnectReply.Push("JOB", "UNASSIGNED", "", "", "", held.GetAttribute("id")));
+                    TConnectReply unassigned = TConnectReply.Push("JOB", "UNASSIGNED", "", "", "", held.GetAttribute("id"));
+                    if (entry != null && entry.GetAttribute("status") == "open")
+                    {
+                        // A job taken from the user: the app then has the stock it holds for the job taken back to the depot.
+                        unassigned.Add(null, "reason", "Job " + held.GetAttribute("id") + " is not assigned to " + aContext.UserID);
+                    }
+                    aContext.Pushes.Add(unassigned);
                     device.RemoveChild(held);
                 }
                 else if (Signature(entry) != held.GetAttribute("signature"))

@@ -26,8 +26,8 @@ namespace Aldator.ServerStandIn
             Register("stock|transfer|depotcollection|", c => RecordAndAcknowledge(c, "stocktransfer"));
             Register("stock|transfer|depotreservation|", c => RecordAndAcknowledge(c, "stocktransfer"));
             Register("stock|transfer|depotcancel|", c => RecordAndAcknowledge(c, "stocktransfer"));
-            Register("stock|transfer|dropoff|", c => RecordAndAcknowledge(c, "stocktransfer"));
-            Register("stock|transfer|pickup|", c => RecordAndAcknowledge(c, "stocktransfer"));
+            Register("stock|transfer|dropoff|", StockTransferDropOff);
+            Register("stock|transfer|pickup|", StockTransferPickUp);
         }
 
         private void RegisterOOStock()
@@ -378,6 +378,110 @@ namespace Aldator.ServerStandIn
                         MoveStock(depotID, LocationOf(aContext.User), code.InnerText, Qty(qty.InnerText));
                     }
                 }
+            }
+            m_store.Record("stocktransfer", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// STOCK|TRANSFER|DROPOFF, jobid: the stock the user collected for a job taken from them is
+        /// back at the depot, where it waits for the job's new holder (PushStockTransfers).
+        /// </summary>
+        private void StockTransferDropOff(TRequestContext aContext)
+        {
+            string jobID = aContext.Request.JobID.Trim();
+            XmlElement transfer = m_store.Stock.OwnerDocument.CreateElement("transfer");
+            transfer.SetAttribute("jobid", jobID);
+            transfer.SetAttribute("from", aContext.UserID);
+            transfer.SetAttribute("depot", DepotLocation);
+            transfer.SetAttribute("status", "atdepot");
+            transfer.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
+            foreach (XmlElement order in m_store.Stock.SelectNodes("orders/orderline[@status='collected']"))
+            {
+                double qty = Qty(Attr(order, "collectedqty", "0")) - Qty(Attr(order, "usedqty", "0"));
+                if (order.GetAttribute("jobid") != jobID || qty <= 0 ||
+                    !string.Equals(order.GetAttribute("user"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                MoveStock(LocationOf(aContext.User), transfer.GetAttribute("depot"), order.GetAttribute("code"), qty);
+                order.SetAttribute("status", "transferred");
+                XmlElement item = m_store.Stock.OwnerDocument.CreateElement("item");
+                item.SetAttribute("clientitemid", Guid.NewGuid().ToString("N"));
+                item.SetAttribute("orderno", order.GetAttribute("orderno"));
+                item.SetAttribute("lineno", order.GetAttribute("lineno"));
+                item.SetAttribute("collectionref", order.GetAttribute("collectionref"));
+                item.SetAttribute("code", order.GetAttribute("code"));
+                item.SetAttribute("qty", qty.ToString(CultureInfo.InvariantCulture));
+                transfer.AppendChild(item);
+            }
+            if (transfer.HasChildNodes)
+            {
+                Child(m_store.Stock, "transfers").AppendChild(transfer);
+            }
+            m_store.Record("stocktransfer", aContext.Request, aContext.Request.Data);
+            m_store.Save("stock");
+        }
+
+        /// <summary>
+        /// Pushes a STOCK|TRANSFER|IN part for each transfer waiting at the depot for a job that is
+        /// now the user's: its stock as stock not used, to pick up there.
+        /// </summary>
+        private void PushStockTransfers(TRequestContext aContext)
+        {
+            foreach (XmlElement transfer in m_store.Stock.SelectNodes("transfers/transfer[@status='atdepot' and not(@to)]"))
+            {
+                XmlElement entry = m_store.GetJobEntry(transfer.GetAttribute("jobid"));
+                if (entry == null || entry.GetAttribute("status") != "open" ||
+                    !string.Equals(entry.GetAttribute("assignee"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                TConnectReply transferIn = TConnectReply.Push("STOCK", "TRANSFER", "IN", "", "", transfer.GetAttribute("jobid"));
+                XmlElement items = transferIn.Add(transferIn.Add(null, "stocknotused", null), "items", null);
+                foreach (XmlElement line in transfer.SelectNodes("item"))
+                {
+                    XmlElement product = (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + line.GetAttribute("code").Replace("'", "") + "']");
+                    XmlElement item = transferIn.Add(items, "item", null);
+                    transferIn.Add(item, "clientitemid", line.GetAttribute("clientitemid"));
+                    transferIn.Add(item, "jobid", transfer.GetAttribute("jobid"));
+                    transferIn.Add(item, "jobno", entry.SelectSingleNode("job/foreignref") == null ? "" : entry.SelectSingleNode("job/foreignref").InnerText);
+                    transferIn.Add(item, "jobtitle", entry.SelectSingleNode("job/jobtitle") == null ? "" : entry.SelectSingleNode("job/jobtitle").InnerText);
+                    transferIn.Add(item, "orderno", line.GetAttribute("orderno"));
+                    transferIn.Add(item, "lineno", line.GetAttribute("lineno"));
+                    transferIn.Add(item, "collectedref", line.GetAttribute("collectionref"));
+                    transferIn.Add(item, "product", line.GetAttribute("code"));
+                    transferIn.Add(item, "description", product == null ? "" : product.GetAttribute("description"));
+                    transferIn.Add(item, "qty", line.GetAttribute("qty"));
+                    transferIn.Add(item, "supplier", product == null ? "" : product.GetAttribute("supplier"));
+                    transferIn.Add(item, "supplierref", product == null ? "" : product.GetAttribute("supplierref"));
+                    transferIn.Add(item, "location", LocationOf(aContext.User));
+                }
+                transfer.SetAttribute("to", aContext.UserID);
+                aContext.Pushes.Add(transferIn);
+                m_store.Save("stock");
+            }
+        }
+
+        /// <summary>
+        /// STOCK|TRANSFER|PICKUP, jobid: the user has collected from the depot the stock
+        /// transferred to them for the job.
+        /// </summary>
+        private void StockTransferPickUp(TRequestContext aContext)
+        {
+            foreach (XmlElement transfer in m_store.Stock.SelectNodes("transfers/transfer[@status='atdepot']"))
+            {
+                if (transfer.GetAttribute("jobid") != aContext.Request.JobID.Trim() ||
+                    !string.Equals(transfer.GetAttribute("to"), aContext.UserID, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                foreach (XmlElement line in transfer.SelectNodes("item"))
+                {
+                    MoveStock(transfer.GetAttribute("depot"), LocationOf(aContext.User), line.GetAttribute("code"), Qty(line.GetAttribute("qty")));
+                }
+                transfer.SetAttribute("status", "collected");
+                transfer.SetAttribute("collecteddt", TConnectReply.FormatDT(DateTime.Now));
             }
             m_store.Record("stocktransfer", aContext.Request, aContext.Request.Data);
             m_store.Save("stock");
