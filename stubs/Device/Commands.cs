@@ -57,6 +57,9 @@ namespace Device
             {
                 case "tap":
                     return OnView(new[] { command, line.Substring(command.Length).Trim() }, 2, view => Input.Tap(view));
+                case "doubletap":
+                    // Two taps with no pause between them, as a finger gives.
+                    return OnView(new[] { command, line.Substring(command.Length).Trim() }, 2, view => Input.Tap(view) ?? Input.Tap(view));
                 case "type":
                     {
                         string[] parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);

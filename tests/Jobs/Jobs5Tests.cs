@@ -371,8 +371,7 @@ namespace Aldator.Tests.Jobs
 
             m_device.Phone.Send("tap Force");
             screen = m_device.Phone.WaitFor("== ProtectionOK", 20);
-            m_device.Phone.Send("tap ProtectionOK_okButton");
-            m_device.Phone.Send("tap ProtectionOK_okButton");
+            m_device.Phone.Send("doubletap ProtectionOK_okButton");
             m_device.Phone.WaitFor("== ProtectionOptions");
             ServerLogs("alice userprotection|ok|travel|", log);
 
