@@ -114,8 +114,8 @@ namespace Aldator.Tests.Jobs
 
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("menu Support");
-            screen = m_device.Phone.Send("menu Send database");
-            Assert.Contains("toast: The database will be sent to the server at the next synchronisation", screen);
+            // The database is copied on a thread of its own; its toast comes after the menu's screen.
+            m_device.Phone.SendAndWaitFor("menu Send database", "toast: The database will be sent to the server at the next synchronisation");
             m_device.Server.WaitForLog("alice sendfile system.db", log);
             m_device.Phone.WaitUntilSynced();
 
