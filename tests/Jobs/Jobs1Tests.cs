@@ -1,5 +1,4 @@
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -105,8 +104,8 @@ namespace Aldator.Tests.Jobs
             string home = m_device.Phone.Send("screen");
             var items = new[]
             {
-                new[] { "tap " + Panel(home, "Jobs"), "== DiaryDayActivity" },
-                new[] { "tap " + Panel(home, "Messages"), "== MessagesList" },
+                new[] { "tap " + PhoneSession.Panel(home, "Jobs"), "== DiaryDayActivity" },
+                new[] { "tap " + PhoneSession.Panel(home, "Messages"), "== MessagesList" },
                 new[] { "tap Stock", "== StockOptions" },
                 new[] { "tap One Office Stock", "== Options" },
                 new[] { "tap Protection", "== ProtectionOptions" },
@@ -191,14 +190,6 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("menu Refresh data");
             m_device.Server.WaitForLog("alice admin|ntsddata|all| -> ok", log);
             m_device.Phone.WaitUntilSynced();
-        }
-
-        /// <summary>The text of the home screen panel that starts with the name ("Jobs (2)").</summary>
-        private static string Panel(string aScreen, string aName)
-        {
-            Match panel = Regex.Match(aScreen, "TextView '(" + aName + "(?: \\(\\d+\\))?)'");
-            Assert.True(panel.Success, aName + " panel: " + aScreen);
-            return panel.Groups[1].Value;
         }
 
         private static void ForceSessions(string aCompanyFile)

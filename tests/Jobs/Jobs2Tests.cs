@@ -87,11 +87,11 @@ namespace Aldator.Tests.Jobs
             using (var phone = new PhoneSession(server))
             {
                 string screen = phone.SetUpAndLogIn(DeviceFixture.USER_ID);
-                screen = phone.Send("tap " + JobsPanel(screen));
+                screen = phone.Send("tap " + PhoneSession.Panel(screen, "Jobs"));
                 Assert.Equal("HandHeldJobsScreen", PhoneSession.Activity(screen));
                 Assert.Contains("TextView 'Repair'", screen);
 
-                screen = phone.Send("tap " + JobsPanel(screen));
+                screen = phone.Send("tap " + PhoneSession.Panel(screen, "Jobs"));
                 Assert.Equal("DiaryWeekActivity", PhoneSession.Activity(screen));
                 phone.Send("back");
 
@@ -221,7 +221,7 @@ namespace Aldator.Tests.Jobs
         /// <summary>The day view, from the Jobs panel of the home screen.</summary>
         private string OpenDiary()
         {
-            string screen = m_device.Phone.Send("tap " + JobsPanel(m_device.Phone.Screen));
+            string screen = m_device.Phone.Send("tap " + PhoneSession.Panel(m_device.Phone.Screen, "Jobs"));
             Assert.Equal("DiaryDayActivity", PhoneSession.Activity(screen));
             return screen;
         }
@@ -235,12 +235,6 @@ namespace Aldator.Tests.Jobs
                 screen = aPhone.Send("wait 500");
             }
             return screen;
-        }
-
-        /// <summary>The Jobs panel's text ("Jobs (2)"), as the screen shows it.</summary>
-        private static string JobsPanel(string aScreen)
-        {
-            return Regex.Match(aScreen, "TextView '(Jobs( \\(\\d+\\))?)'").Groups[1].Value;
         }
 
         /// <summary>The y of a time of day on the day view's events.</summary>

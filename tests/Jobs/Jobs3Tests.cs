@@ -38,10 +38,10 @@ namespace Aldator.Tests.Jobs
             int log = m_device.Server.Log.Length;
             OpenJob(false, "13:00 - 14:30\\nRepair ACM-1002\\nNo hot water");
             Assert.Contains("Spinner '<Please Select>' [disabled", Phone.Screen);
-            JobMenu("Started Travelling");
+            Phone.JobMenu("Started Travelling");
             Phone.WaitFor("menu: Arrived");
             WaitForNoDialog();
-            JobMenu("Arrived");
+            Phone.JobMenu("Arrived");
             Phone.WaitFor("menu: Done");
             WaitForNoDialog();
             Phone.Send("type template_edit_text Diverter valve stuck");
@@ -56,10 +56,10 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("[0] Customer (John Smith) signed at", Phone.Send("tap SigneeNameTab_btnGetSigneeNameFinish"));
             Phone.Send("back");
 
-            JobMenu("Add Note");
+            Phone.JobMenu("Add Note");
             Phone.Send("type editText Customer wants a quote for a new boiler");
             Phone.Send("tap button");
-            JobMenu("Done");
+            Phone.JobMenu("Done");
             Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
 
             SyncUntilInLog("alice jobcosting|done|| job 1002", log);
@@ -206,12 +206,12 @@ namespace Aldator.Tests.Jobs
 
             Phone.Send("tap Job Data");
             Phone.Send("pick <Please Select> 1");
-            Assert.Contains("You must process all rooms in the tasks", JobMenu("Done"));
+            Assert.Contains("You must process all rooms in the tasks", Phone.JobMenu("Done"));
             // The form shows the page of the control that stopped it.
             Assert.Contains("[tab 4 'Survey']", Phone.Screen);
             Phone.Send("tap Job Data");
             Phone.Send("pick Installed 2");
-            JobMenu("Done");
+            Phone.JobMenu("Done");
             Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
 
             SyncUntilInLog("alice job|done|| job 1006", log);
@@ -269,7 +269,7 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap Job Data");
             Phone.Send("type template_edit_text Flue checked");
             Phone.Send("pick <Please Select> 2");
-            JobMenu("Add Note");
+            Phone.JobMenu("Add Note");
             Phone.Send("type editText Gas meter moved");
             Phone.Send("tap button");
             sheet = Phone.Send("tap Job Sheet");
@@ -293,13 +293,6 @@ namespace Aldator.Tests.Jobs
             Phone.WaitFor("TextView 'Job Data'", 20);
             Phone.WaitFor("menu: " + (block.Contains("Repair") ? "Started Travelling" : "Done"), 10);
             WaitForNoDialog();
-        }
-
-        /// <summary>A job menu item: the job screen ignores a menu click within a second of the last one.</summary>
-        private string JobMenu(string aItem)
-        {
-            Phone.Send("wait 1000");
-            return Phone.Send("menu " + aItem);
         }
 
         /// <summary>Waits until the screen shows no dialog (Processing...): input goes to a dialog while one shows.</summary>

@@ -31,7 +31,7 @@ namespace Aldator.Tests.Jobs
         [Fact]
         public void JobNotificationsFollowTheOfficesChanges()
         {
-            ChangeJobsInStore(jobs =>
+            m_device.Server.ChangeStore("jobs", jobs =>
             {
                 XElement entry = new XElement(jobs.Elements("entry").First(e => (string)e.Attribute("assignee") == "alice" && (string)e.Attribute("status") == "open"));
                 entry.SetAttributeValue("jobid", "1090");
@@ -44,7 +44,7 @@ namespace Aldator.Tests.Jobs
             Assert.Matches("\n  23: New Jobs - You have been sent:(\n.*)*\nRadiator bleed ACM-1090", screen);
             AssertNotificationClearedByTap(23);
 
-            ChangeJobsInStore(jobs =>
+            m_device.Server.ChangeStore("jobs", jobs =>
             {
                 XElement scheduled = Job(jobs, "1090").Descendants("scheduleddt").First();
                 scheduled.Value = DateTime.Parse(scheduled.Value).AddHours(5).ToString("yyyy-MM-ddTHH:mm:ss");
@@ -53,7 +53,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("\n  22: Jobs Updated - These have been updated:\nRadiator bleed ACM-1090(Moved)", screen);
             AssertNotificationClearedByTap(22);
 
-            ChangeJobsInStore(jobs => Job(jobs, "1090").SetAttributeValue("assignee", "bob"));
+            m_device.Server.ChangeStore("jobs", jobs => Job(jobs, "1090").SetAttributeValue("assignee", "bob"));
             screen = SyncUntil("A job has been removed:");
             Assert.Contains("\n  24: Job Removed - A job has been removed:\nRadiator bleed ACM-1090", screen);
             AssertNotificationClearedByTap(24);
@@ -88,7 +88,7 @@ namespace Aldator.Tests.Jobs
         [Fact]
         public void RecorderInAJobStartsAndStopsAStage()
         {
-            ChangeJobsInStore(jobs =>
+            m_device.Server.ChangeStore("jobs", jobs =>
             {
                 XElement entry = new XElement(Job(jobs, "1002"));
                 entry.SetAttributeValue("jobid", "1091");
@@ -106,21 +106,21 @@ namespace Aldator.Tests.Jobs
             string screen = m_device.Phone.Send("tap " + Regex.Match(m_device.Phone.Send("screen"), "TextView '(Jobs(?: \\(\\d+\\))?)'").Groups[1].Value);
             m_device.Phone.Send("tap " + Regex.Match(screen, "DiaryTextView '([^']*ACM-1091[^']*)'").Groups[1].Value);
             m_device.Phone.WaitFor("Started Travelling (jobMenuItemCommand)");
-            JobMenu("jobMenuItemCommand");
+            m_device.Phone.JobMenu("jobMenuItemCommand");
             m_device.Phone.WaitFor("Arrived (jobMenuItemCommand)");
-            JobMenu("jobMenuItemCommand");
+            m_device.Phone.JobMenu("jobMenuItemCommand");
             m_device.Phone.WaitFor("Done (jobMenuItemCommand)");
 
-            screen = JobMenu("Recorder");
+            screen = m_device.Phone.JobMenu("Recorder");
             Assert.Contains("addStageButton: Button 'Start'", screen);
             m_device.Phone.Send("pick stageDataSpinner 2");
             m_device.Phone.Send("tap addStageButton");
-            screen = JobMenu("Recorder");
+            screen = m_device.Phone.JobMenu("Recorder");
             Assert.Contains("stageDataSpinner: Spinner 'Fuel stop' [disabled, selected 2]", screen);
             Assert.Contains("addStageButton: Button 'Stop'", screen);
             m_device.Phone.Send("tap addStageButton");
 
-            JobMenu("jobMenuItemCommand");
+            m_device.Phone.JobMenu("jobMenuItemCommand");
             m_device.Phone.Send("dialog Yes");
             m_device.Phone.WaitFor("== DiaryDayActivity");
             m_device.Phone.Home();
@@ -282,13 +282,13 @@ namespace Aldator.Tests.Jobs
         /// <summary>The office leaves a message for alice in the store (the server reads it again at the next request).</summary>
         private void AddOfficeMessage(string aText)
         {
-            string path = Path.Combine(m_device.Server.StoreFolder, "messages.xml");
-            XDocument messages = XDocument.Load(path);
-            int id = (int)messages.Root.Attribute("nextid");
-            messages.Root.SetAttributeValue("nextid", id + 1);
-            messages.Root.Add(new XElement("message", new XAttribute("id", id), new XAttribute("from", "office"), new XAttribute("fromname", "Office"),
-                new XAttribute("to", "alice"), new XAttribute("entereddt", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")), new XAttribute("jobid", "0"), aText));
-            messages.Save(path);
+            m_device.Server.ChangeStore("messages", messages =>
+            {
+                int id = (int)messages.Attribute("nextid");
+                messages.SetAttributeValue("nextid", id + 1);
+                messages.Add(new XElement("message", new XAttribute("id", id), new XAttribute("from", "office"), new XAttribute("fromname", "Office"),
+                    new XAttribute("to", "alice"), new XAttribute("entereddt", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")), new XAttribute("jobid", "0"), aText));
+            });
         }
 
         /// <summary>Asks for a sync (after any running one) until the screen shows the text.</summary>
@@ -300,28 +300,12 @@ namespace Aldator.Tests.Jobs
         }
 
 
-        /// <summary>A job's menu item: the job screen ignores a menu click within a second of the last one.</summary>
-        private string JobMenu(string aItem)
-        {
-            m_device.Phone.Send("wait 1000");
-            return m_device.Phone.Send("menu " + aItem);
-        }
-
         /// <summary>Taps the notification: the screen it opens clears it and closes, back on the home screen.</summary>
         private void AssertNotificationClearedByTap(int aId)
         {
             string screen = m_device.Phone.Send("notification " + aId);
             Assert.True(PhoneSession.IsHome(screen), screen);
             Assert.DoesNotContain("\n  " + aId + ": ", screen);
-        }
-
-        /// <summary>The office changes the store's jobs.xml (the server reads it again at the next request).</summary>
-        private void ChangeJobsInStore(Action<XElement> aChange)
-        {
-            string path = Path.Combine(m_device.Server.StoreFolder, "jobs.xml");
-            XDocument jobs = XDocument.Load(path);
-            aChange(jobs.Root);
-            jobs.Save(path);
         }
 
         private static XElement Job(XElement aJobs, string aJobID)

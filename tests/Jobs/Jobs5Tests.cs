@@ -66,7 +66,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
 
             // The job the part was for is worked and done without using it.
-            m_device.Phone.Send("tap " + Panel(m_device.Phone.Screen, "Jobs"));
+            m_device.Phone.Send("tap " + PhoneSession.Panel(m_device.Phone.Screen, "Jobs"));
             screen = m_device.Phone.WaitFor("Repair ACM-1002");
             string block = Regex.Match(screen, "'([^']*Repair ACM-1002[^']*)'").Groups[1].Value;
             m_device.Phone.Send("tap " + block);
@@ -138,7 +138,7 @@ namespace Aldator.Tests.Jobs
         [Fact]
         public void StockOfAJobGivenToAnotherIsDroppedOffAndPickedUpAtTheDepot()
         {
-            ChangeStore("stock", stock => stock.Element("orders").Add(new XElement("orderline",
+            m_device.Server.ChangeStore("stock", stock => stock.Element("orders").Add(new XElement("orderline",
                 new XAttribute("orderno", "5100"), new XAttribute("lineno", "1"), new XAttribute("lineid", ""), new XAttribute("code", "FILT01"),
                 new XAttribute("qty", "1"), new XAttribute("jobid", "1004"), new XAttribute("user", "bob"), new XAttribute("status", "ordered"),
                 new XAttribute("collectionref", "DEPOT"), new XAttribute("updateddt", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")))));
@@ -156,7 +156,7 @@ namespace Aldator.Tests.Jobs
                 bob.Home();
                 bob.WaitUntilSynced();
 
-                ChangeStore("jobs", jobs => jobs.Elements("entry").Single(e => (string)e.Attribute("jobid") == "1004").SetAttributeValue("assignee", "alice"));
+                m_device.Server.ChangeStore("jobs", jobs => jobs.Elements("entry").Single(e => (string)e.Attribute("jobid") == "1004").SetAttributeValue("assignee", "alice"));
                 bob.Send("menu Sync");
                 bob.WaitFor("20: Stock To Transfer");
                 screen = bob.Send("notification 20");
@@ -253,7 +253,7 @@ namespace Aldator.Tests.Jobs
         {
             string screen = m_device.Phone.Send("tap One Office Stock");
             int log = m_device.Server.Log.Length;
-            m_device.Phone.Send("tap " + Panel(screen, "Return ("));
+            m_device.Phone.Send("tap " + PhoneSession.Panel(screen, "Return"));
             m_device.Phone.Send("pick List 0");
             m_device.Phone.WaitFor("INHB1L");
             m_device.Phone.Send("menu Return all");
@@ -261,7 +261,7 @@ namespace Aldator.Tests.Jobs
             ServerLogs("alice oostock|return|confirm|", log);
             screen = m_device.Phone.WaitFor("== Options \"One Office Stock\"");
 
-            m_device.Phone.Send("tap " + Panel(screen, "Confirm Receipt ("));
+            m_device.Phone.Send("tap " + PhoneSession.Panel(screen, "Confirm Receipt"));
             m_device.Phone.Send("pick List 0");
             m_device.Phone.Send("menu Confirm all");
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as picked up");
@@ -415,29 +415,12 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>Changes a file of the server's store as the office would (the server reads it again).</summary>
-        private void ChangeStore(string aName, Action<XElement> aChange)
-        {
-            string path = Path.Combine(m_device.Server.StoreFolder, aName + ".xml");
-            XDocument doc = XDocument.Load(path);
-            aChange(doc.Root);
-            doc.Save(path);
-        }
-
         /// <summary>The row of the first list line holding the text.</summary>
         private static int Row(string aScreen, string aText)
         {
             Match row = Regex.Match(aScreen, "\\[(\\d+)\\] [^\\n]*" + Regex.Escape(aText));
             Assert.True(row.Success, "No row with [" + aText + "]:\n" + aScreen);
             return int.Parse(row.Groups[1].Value);
-        }
-
-        /// <summary>The whole text of the panel whose text starts so ("Return (1)").</summary>
-        private static string Panel(string aScreen, string aStart)
-        {
-            Match panel = Regex.Match(aScreen, "TextView '(" + Regex.Escape(aStart) + "[^']*)'");
-            Assert.True(panel.Success, "No panel [" + aStart + "]:\n" + aScreen);
-            return panel.Groups[1].Value;
         }
 
         /// <summary>A signature across the pad: the app counts a pad with too little ink as unsigned.</summary>
@@ -459,8 +442,5 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("back");
             m_device.Phone.Home();
         }
-
-
-
     }
 }

@@ -138,27 +138,18 @@ namespace Aldator.Tests.Jobs
             Assert.DoesNotContain("toast:", screen);
 
             int log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu Reset");
-            m_device.Phone.Send("menu Templates");
-            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
-            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: Templates will be reset at the next synchronisation.");
+            ResetWithTheAdminCode("Templates", "Templates will be reset at the next synchronisation.");
             string sent = m_device.Server.WaitForLog("alice admin|templates|all| job 0 -> ok", log);
             Assert.DoesNotContain("jobs|reset", sent);
             m_device.Phone.WaitUntilSynced();
 
             log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu Reset");
-            m_device.Phone.Send("menu Jobs");
-            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
-            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: Finished resetting jobs");
+            ResetWithTheAdminCode("Jobs", "Finished resetting jobs");
             m_device.Server.WaitForLog("alice jobs|reset|| -> ok", log);
             m_device.Phone.WaitUntilSynced();
 
             log = m_device.Server.Log.Length;
-            m_device.Phone.Send("menu Reset");
-            m_device.Phone.Send("menu Company databases");
-            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
-            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: The company databases were reset successfully.");
+            ResetWithTheAdminCode("Company databases", "The company databases were reset successfully.");
             string database = Regex.Match(m_device.Server.Store("company"), "<companydbs>\\s*<db name=\"([^\"]+)\"").Groups[1].Value;
             m_device.Server.WaitForLog("(" + database + ".db) -> ", log);
         }
@@ -237,10 +228,9 @@ namespace Aldator.Tests.Jobs
             const string PANEL = "New version available";
             string version = Regex.Match(m_device.Phone.Send("menu About"), "versionText: TextView '([^']+)'").Groups[1].Value;
             m_device.Phone.Home();
-            string company = Path.Combine(m_device.Server.StoreFolder, "company.xml");
             try
             {
-                EditStore(company, text => text.Replace("</serverversion>", "</serverversion>\n  <latestappversion>99.0.0.0</latestappversion>"));
+                m_device.Server.ChangeStore("company", company => company.SetElementValue("latestappversion", "99.0.0.0"));
                 string screen = SyncAndReopenHome();
                 Assert.Contains(PANEL, screen);
                 screen = m_device.Phone.Send("tap " + PANEL);
@@ -248,13 +238,13 @@ namespace Aldator.Tests.Jobs
                 m_device.Phone.Send("back");
 
                 // The server names this version as the latest again: the panel goes.
-                EditStore(company, text => text.Replace("<latestappversion>99.0.0.0</latestappversion>", "<latestappversion>" + version + "</latestappversion>"));
+                m_device.Server.ChangeStore("company", company => company.SetElementValue("latestappversion", version));
                 screen = SyncAndReopenHome();
                 Assert.DoesNotContain(PANEL, screen);
             }
             finally
             {
-                EditStore(company, text => Regex.Replace(text, "\n  <latestappversion>[^<]*</latestappversion>", ""));
+                m_device.Server.ChangeStore("company", company => company.SetElementValue("latestappversion", null));
             }
         }
 
@@ -300,8 +290,14 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-
-
+        /// <summary>A Reset menu item with today's admin code typed in, up to the toast it ends with.</summary>
+        private void ResetWithTheAdminCode(string aItem, string aToast)
+        {
+            m_device.Phone.Send("menu Reset");
+            m_device.Phone.Send("menu " + aItem);
+            m_device.Phone.Send("type editText " + DeviceFixture.AdminCode());
+            m_device.Phone.SendAndWaitFor("tap imageView1", "toast: " + aToast);
+        }
 
         /// <summary>Sync, then open and leave another screen so the home screen lays its panels out again.</summary>
         private string SyncAndReopenHome()
@@ -342,12 +338,6 @@ namespace Aldator.Tests.Jobs
         private static int Rows(string aScreen)
         {
             return Regex.Matches(aScreen, "^\\s+\\[\\d+\\] ", RegexOptions.Multiline).Count;
-        }
-
-        /// <summary>Changes a file of the server's store as the office would; the server reads it again.</summary>
-        private static void EditStore(string aFile, Func<string, string> aEdit)
-        {
-            File.WriteAllText(aFile, aEdit(File.ReadAllText(aFile)));
         }
     }
 }
