@@ -25,7 +25,11 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>J21: a part looked up and ordered from the Stock panel goes to the office as STOCK|ORDER|NEW.</summary>
+        /// <summary>
+        /// J21 and J22: a part looked up and ordered from the Stock panel goes to the office as
+        /// STOCK|ORDER|NEW; once the office has processed it, it is picked up with a GRN
+        /// (STOCK|ORDER|COLLECTED) and is in the van.
+        /// </summary>
         [Fact]
         public void OrderedPartIsSent()
         {
@@ -43,7 +47,30 @@ namespace Aldator.Tests.Jobs
             int log = m_device.Server.Log.Length;
             m_device.Phone.Send("tap confirmButton");
             ServerLogs("alice stock|order|new|", log);
-            Assert.Matches("<orderline orderno=\"\\d+\" lineno=\"\\d+\" lineid=\"[0-9a-f]{32}\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\"", m_device.Server.Store("stock"));
+            Match order = Regex.Match(m_device.Server.Store("stock"), "<orderline orderno=\"(\\d+)\" lineno=\"\\d+\" lineid=\"([0-9a-f]{32})\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\"");
+            Assert.True(order.Success);
+
+            // J22: the office gives the order a pick-up place; after a sync it is collected with a GRN into the van.
+            m_device.Server.ChangeStore("stock", stock =>
+            {
+                XElement line = stock.Element("orders").Elements("orderline").Single(o => (string)o.Attribute("lineid") == order.Groups[2].Value);
+                line.SetAttributeValue("collectionref", "DEPOT");
+                line.SetAttributeValue("updateddt", DateTime.Now.AddSeconds(1).ToString("yyyy-MM-ddTHH:mm:ss"));
+            });
+            m_device.Phone.Home();
+            m_device.Sync();
+            double van = VanLevel("PUMP01");
+            m_device.Phone.Send("tap Stock");
+            screen = m_device.Phone.Send("tap Pick Up");
+            m_device.Phone.Send("pick List " + Row(screen, "Order No: " + order.Groups[1].Value));
+            screen = m_device.Phone.Send("tap confirmBtn");
+            Assert.Equal("StockBeingCollected", PhoneSession.Activity(screen));
+            m_device.Phone.Send("type EditTextGRN GRN-" + order.Groups[1].Value);
+            log = m_device.Server.Log.Length;
+            m_device.Phone.Send("tap StockBeingCollectedOKBtn");
+            ServerLogs("alice stock|order|collected|", log);
+            Assert.Contains("lineid=\"" + order.Groups[2].Value + "\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\" status=\"collected\"", m_device.Server.Store("stock"));
+            Assert.Equal(van + 1, VanLevel("PUMP01"));
         }
 
         /// <summary>
@@ -299,7 +326,11 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("Bob Baker (bob) | 1.0 available", screen);
         }
 
-        /// <summary>J27: bob offers alice a part (Transfer Out); alice's sync brings the offer, she confirms it (Transfer In), and bob's offer ends.</summary>
+        /// <summary>
+        /// J27: bob offers alice a part (Transfer Out); alice's sync brings the offer, she confirms it
+        /// (Transfer In), and bob's offer ends. With a server before 1.1.5.34, bob's Transfer of a
+        /// part from alice moves it between the vans.
+        /// </summary>
         [Fact]
         public void OneOfficeStockTransferBetweenTwoVans()
         {
@@ -335,6 +366,28 @@ namespace Aldator.Tests.Jobs
                 bob.Send("menu Synchronise");
                 bob.WaitFor("toast: The stock transfer of 22mm isolating valve has been completed");
                 bob.Home();
+            }
+
+            // Before 1.1.5.34, Transfer records a part bob took from alice in person; it moves between the vans.
+            string company = null;
+            using (var server = new ServerProcess(sample => File.WriteAllText(company = Path.Combine(sample, "company.xml"), File.ReadAllText(company).Replace("1.1.5.40", "1.1.5.33"))))
+            using (var bob = new PhoneSession(server))
+            {
+                bob.SetUpAndLogIn("bob");
+                bob.Send("tap One Office Stock");
+                bob.Send("tap Transfer");
+                string screen = bob.Send("tap getPartButton");
+                bob.Send("pick List " + Row(screen, "VALV22"));
+                bob.Send("tap button_PartWarrantyClaim_Plus");
+                bob.Send("tap button_ok");
+                bob.Send("pick usersSpinner 1");
+                screen = bob.Send("tap okButton");
+                Assert.Contains("Please confirm you are picking up 1 of 22mm isolating valve from Alice Archer", screen);
+                bob.Send("dialog Yes");
+                server.WaitForLog("bob oostock|availability|transfer|", 0);
+                bob.WaitUntilSynced();
+                Assert.Contains("<level location=\"VAN1\" code=\"VALV22\" qty=\"7\"", server.Store("stock"));
+                Assert.Contains("<level location=\"VAN2\" code=\"VALV22\" qty=\"5\"", server.Store("stock"));
             }
         }
 
@@ -413,6 +466,14 @@ namespace Aldator.Tests.Jobs
         {
             m_device.Server.WaitForLog(aText, aFrom, aSeconds);
             m_device.Phone.WaitUntilSynced();
+        }
+
+        /// <summary>The server's level of the part in alice's van (VAN1).</summary>
+        private double VanLevel(string aCode)
+        {
+            XElement level = XDocument.Parse(m_device.Server.Store("stock")).Root.Element("levels").Elements("level")
+                .SingleOrDefault(l => (string)l.Attribute("location") == "VAN1" && (string)l.Attribute("code") == aCode);
+            return level == null ? 0 : (double)level.Attribute("qty");
         }
 
         /// <summary>The row of the first list line holding the text.</summary>

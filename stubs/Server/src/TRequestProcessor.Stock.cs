@@ -42,7 +42,7 @@ namespace Aldator.ServerStandIn
             Register("oostock|writeoff|request|", OOStockWriteOffRequest);
             Register("oostock|writeoff|confirm|", c => { OOStockConfirmLines(c, "writeoff"); OOStockChange(c, -1); });
             Register("oostock|availability|request|", OOStockAvailabilityRequest);
-            Register("oostock|availability|transfer|", c => RecordAndAcknowledge(c, "oostocktransfer"));
+            Register("oostock|availability|transfer|", OOStockTransfer);
             Register("oostock|availability|donate|", OOStockDonate);
             Register("oostock|availability|abort|", OOStockAbort);
             Register("oostock|availability|received|", OOStockReceived);
@@ -240,7 +240,10 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// Pushes a STOCK|ORDERLINESSUMMARY|REFRESH part with the user's order lines changed since
-        /// the device last had them (the device's "stocksync" time).
+        /// the device last had them (the device's "stocksync" time). An order made on the phone
+        /// that the office has processed (given a collectionref) ends the phone's line, which the
+        /// reply to STOCK|ORDER|NEW left unacknowledged, by its clientlineid and a completeddt;
+        /// the store's line follows without it, as a new line the app takes as approved.
         /// </summary>
         private void PushStockOrderLines(TRequestContext aContext)
         {
@@ -259,6 +262,14 @@ namespace Aldator.ServerStandIn
                 if (string.CompareOrdinal(updated, latest) > 0)
                 {
                     latest = updated;
+                }
+                bool processed = order.GetAttribute("lineid") != "" && order.GetAttribute("collectionref") != "";
+                if (processed)
+                {
+                    XmlElement request = refresh.Add(items, "item", null);
+                    request.SetAttribute("updateddt", updated);
+                    refresh.Add(request, "clientlineid", order.GetAttribute("lineid"));
+                    refresh.Add(request, "completeddt", updated);
                 }
                 XmlElement product = (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + order.GetAttribute("code").Replace("'", "") + "']");
                 XmlElement item = refresh.Add(items, "item", null);
@@ -279,7 +290,7 @@ namespace Aldator.ServerStandIn
                 refresh.Add(item, "unitcost", cost.ToString(CultureInfo.InvariantCulture));
                 refresh.Add(item, "linecost", (cost * Qty(order.GetAttribute("qty"))).ToString(CultureInfo.InvariantCulture));
                 refresh.Add(item, "collectionref", order.GetAttribute("collectionref"));
-                refresh.Add(item, "clientlineid", order.GetAttribute("lineid"));
+                refresh.Add(item, "clientlineid", processed ? "" : order.GetAttribute("lineid"));
             }
             if (items.HasChildNodes)
             {
@@ -654,6 +665,18 @@ namespace Aldator.ServerStandIn
                 aContext.Reply.Add(item, "availableqty", held.ToString(CultureInfo.InvariantCulture));
                 aContext.Reply.Add(item, "distance", "0");
             }
+        }
+
+        /// <summary>
+        /// OOSTOCK|AVAILABILITY|TRANSFER (servers before 1.1.5.34): the user has picked up the stock
+        /// from userid in person; it moves between the vans.
+        /// </summary>
+        private void OOStockTransfer(TRequestContext aContext)
+        {
+            XmlElement donor = m_store.GetUser(aContext.Request.DataValue("userid", ""));
+            MoveStock(donor == null ? "" : LocationOf(donor), LocationOf(aContext.User), aContext.Request.DataValue("code", ""), Qty(aContext.Request.DataValue("qty", "0")));
+            RecordAndAcknowledge(aContext, "oostocktransfer");
+            m_store.Save("stock");
         }
 
         /// <summary>
