@@ -484,6 +484,50 @@ namespace Aldator.Connect.Common
         }
 
         /// <summary>
+        /// As above, for statements that take their values as parameters: each runs as its own
+        /// command with its own parameters, all in one transaction.
+        /// </summary>
+        public static void ExecuteBulk(string aConnString, List<TSQLStatement> aBulk, bool aWrite2Log, Common.ELogLevel aLogLevel)
+        {
+            bool lockTaken = false;
+            try
+            {
+                if (aWrite2Log)
+                {
+                    Common.Log.WriteLog(aLogLevel, string.Join(";\r\n", aBulk.Select(s => s.SQL)) + ", Insert count - " + aBulk.Count.ToString(), Common.ELogType.EDbg);
+                }
+                System.Threading.Monitor.Enter(m_threadObject, ref lockTaken);
+
+                Mono.Data.Sqlite.SqliteConnection conn = AddOrOpenConnection(aConnString);
+                if (conn == null)
+                {
+                    Common.Log.WriteLog("ExecuteBulk - no connection", Common.ELogType.EError);
+                    return;
+                }
+                using (Mono.Data.Sqlite.SqliteTransaction transaction = conn.BeginTransaction())
+                {
+                    foreach (TSQLStatement statement in aBulk)
+                    {
+                        using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(statement.SQL, conn, transaction))
+                        {
+                            AddParameters(mySqlCommand, statement.Parameters);
+                            mySqlCommand.ExecuteNonQuery();
+                        }
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Common.Exceptions.TSQLException(3841, "Bulk insert with " + aBulk.Count.ToString() + "rows", ex);
+            }
+            finally
+            {
+                if (lockTaken) System.Threading.Monitor.Exit(m_threadObject);
+            }
+        }
+
+        /// <summary>
         /// This builds the columns from the reader's declared field types, then loads the rows with
         /// BeginLoadData/EndLoadData so that constraint checks are suspended during the load.
         /// </summary>

@@ -69,10 +69,10 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
             return dt == default(DateTime) ? (DateTime?)null : dt;
         }
 
-        /// <summary>The date quoted for SQL, or the bare NULL.</summary>
-        private static string SqlOptionalDate(DateTime? aDate)
+        /// <summary>The date as a parameter value, or NULL.</summary>
+        private static object SqlOptionalDate(DateTime? aDate)
         {
-            return aDate.HasValue ? "'" + DatabaseSQLite.Sanitize(aDate.Value) + "'" : "NULL";
+            return aDate.HasValue ? (object)aDate.Value.ToString("yyyy-MM-dd HH:mm:ss") : DBNull.Value;
         }
 
         private static string GetOptionalField(DataRow aRow, string aFieldName)
@@ -117,50 +117,51 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
             return result.Rows.Count > 0 && TConverting.ToInt(result.Rows[0][0].ToString(), 0) > 0;
         }
 
-        // The three statements below are handed to a bulk run as text, so the values go in through
-        // DatabaseSQLite.Sanitize, as in the rest of the stock code.
-
-        public string GetDeleteSQL(string aTableName)
+        public TSQLStatement GetDeleteSQL(string aTableName)
         {
-            return "DELETE FROM " + aTableName + " WHERE code = '" + DatabaseSQLite.Sanitize(Code) + "'";
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            parameters.Add("@code", Code);
+            return new TSQLStatement { SQL = "DELETE FROM " + aTableName + " WHERE code = @code", Parameters = parameters };
         }
 
-        public string GetUpdateSQL(string aTableName)
+        public TSQLStatement GetUpdateSQL(string aTableName)
         {
-            return "UPDATE " + aTableName + " SET " +
-                   "description = '" + DatabaseSQLite.Sanitize(Description) + "', " +
-                   "unitcode = '" + DatabaseSQLite.Sanitize(UnitCode) + "', " +
-                   "supplier = '" + DatabaseSQLite.Sanitize(Supplier) + "', " +
-                   "supplierref = '" + DatabaseSQLite.Sanitize(SupplierRef) + "', " +
-                   "cost = '" + DatabaseSQLite.Sanitize(Cost) + "', " +
-                   "vatcode = '" + DatabaseSQLite.Sanitize(VatCode) + "', " +
-                   "price = '" + DatabaseSQLite.Sanitize(Price) + "', " +
-                   "replentype = '" + DatabaseSQLite.Sanitize(ReplenType) + "', " +
-                   "updateddt = '" + DatabaseSQLite.Sanitize(UpdatedDT) + "', " +
-                   "stocktemplates = '" + DatabaseSQLite.Sanitize(StockTemplates) + "', " +
-                   "validfrom = " + SqlOptionalDate(ValidFrom) + ", " +
-                   "validto = " + SqlOptionalDate(ValidTo) + ", " +
-                   "alternativeproduct = '" + DatabaseSQLite.Sanitize(AlternativeProduct) + "' " +
-                   "WHERE code = '" + DatabaseSQLite.Sanitize(Code) + "'";
+            return new TSQLStatement
+            {
+                SQL = "UPDATE " + aTableName + " SET description = @description, unitcode = @unitcode, supplier = @supplier, supplierref = @supplierref, cost = @cost, vatcode = @vatcode, price = @price, " +
+                      "replentype = @replentype, updateddt = @updateddt, stocktemplates = @stocktemplates, validfrom = @validfrom, validto = @validto, alternativeproduct = @alternativeproduct WHERE code = @code",
+                Parameters = GetParameters()
+            };
         }
 
-        public string GetInsertSQL(string aTableName)
+        public TSQLStatement GetInsertSQL(string aTableName)
         {
-            return "INSERT INTO " + aTableName + " (code, description, unitcode, supplier, supplierref, cost, vatcode, price, replentype, updateddt, stocktemplates, validfrom, validto, alternativeproduct) VALUES (" +
-                   "'" + DatabaseSQLite.Sanitize(Code) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(Description) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(UnitCode) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(Supplier) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(SupplierRef) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(Cost) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(VatCode) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(Price) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(ReplenType) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(UpdatedDT) + "', " +
-                   "'" + DatabaseSQLite.Sanitize(StockTemplates) + "', " +
-                   SqlOptionalDate(ValidFrom) + ", " +
-                   SqlOptionalDate(ValidTo) + ", " +
-                   "'" + DatabaseSQLite.Sanitize(AlternativeProduct) + "')";
+            return new TSQLStatement
+            {
+                SQL = "INSERT INTO " + aTableName + " (code, description, unitcode, supplier, supplierref, cost, vatcode, price, replentype, updateddt, stocktemplates, validfrom, validto, alternativeproduct) " +
+                      "VALUES (@code, @description, @unitcode, @supplier, @supplierref, @cost, @vatcode, @price, @replentype, @updateddt, @stocktemplates, @validfrom, @validto, @alternativeproduct)",
+                Parameters = GetParameters()
+            };
+        }
+
+        private Dictionary<string, object> GetParameters()
+        {
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            parameters.Add("@code", Code);
+            parameters.Add("@description", Description);
+            parameters.Add("@unitcode", UnitCode);
+            parameters.Add("@supplier", Supplier);
+            parameters.Add("@supplierref", SupplierRef);
+            parameters.Add("@cost", Cost);
+            parameters.Add("@vatcode", VatCode);
+            parameters.Add("@price", Price);
+            parameters.Add("@replentype", ReplenType);
+            parameters.Add("@updateddt", UpdatedDT.ToString("yyyy-MM-dd HH:mm:ss"));
+            parameters.Add("@stocktemplates", StockTemplates);
+            parameters.Add("@validfrom", SqlOptionalDate(ValidFrom));
+            parameters.Add("@validto", SqlOptionalDate(ValidTo));
+            parameters.Add("@alternativeproduct", AlternativeProduct);
+            return parameters;
         }
     }
 }

@@ -352,11 +352,11 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
 
             Processing.Update("Saving data - this may take a few minutes");
 
-            List<List<string>> queries = GetQueries(productsTable);
+            List<List<TSQLStatement>> queries = GetQueries(productsTable);
 
             Processing.Update(".", Aldator.Common.ELogType.CPUUsage);
 
-            foreach (List<string> q in queries)
+            foreach (List<TSQLStatement> q in queries)
             {
                 // Each date's batch runs as its own bulk execution, in ascending date order, so
                 // the MAX(updateddt) used for the next delta only moves forward as dates complete.
@@ -461,11 +461,11 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
         /// </summary>
         /// <param name="productsTable">datatable with all the new data</param>
         /// <returns>A list of query lists, one per updated date</returns>
-        private static List<List<string>> GetQueries(DataTable productsTable)
+        private static List<List<TSQLStatement>> GetQueries(DataTable productsTable)
         {
-            List<List<string>> queries = new List<List<string>>();
+            List<List<TSQLStatement>> queries = new List<List<TSQLStatement>>();
 
-            List<string> queriesByDates = new List<string>();
+            List<TSQLStatement> queriesByDates = new List<TSQLStatement>();
 
             // Seeds the current date with the first row so the first row does not start an empty
             // batch.
@@ -474,7 +474,7 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
 
             int counter = 0;
 
-            string singleQuery;
+            TSQLStatement singleQuery;
 
             foreach (DataRow drow in productsTable.Rows)
             {                
@@ -489,7 +489,7 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
                 if (newProductProperties.UpdatedDT != firstDate)
                 {
                     queries.Add(queriesByDates);
-                    queriesByDates = new List<string>();
+                    queriesByDates = new List<TSQLStatement>();
                 }
 
                 firstDate = newProductProperties.UpdatedDT;
@@ -516,9 +516,9 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
         /// </summary>
         /// <param name="newProduct">the product to store</param>
         /// <returns>The query, or null if there is nothing to do</returns>
-        private static string GetQuery(TStockProduct newProduct)
+        private static TSQLStatement GetQuery(TStockProduct newProduct)
         {
-            string returnValue = null;
+            TSQLStatement returnValue = null;
 
             // This is one database lookup per product, so large replies cost one query per row.
             bool exists = TStockProduct.ExistsInDatabase(newProduct.Code, STOCK_PRODUCTS_TABLE_NAME);
