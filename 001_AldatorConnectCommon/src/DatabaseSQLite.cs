@@ -342,7 +342,11 @@ namespace Aldator.Connect.Common
             return result;
         }
 
-        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null)
+        /// <summary>
+        /// aKeepDeclaredSizes false builds the columns from their types only (FillDatatable): SQLite
+        /// keeps a value longer than its column's declared CHAR(n), which the load would refuse.
+        /// </summary>
+        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null, bool aKeepDeclaredSizes = true)
         {
             System.Data.DataTable result = new System.Data.DataTable();
             bool lockTaken = false;
@@ -365,6 +369,11 @@ namespace Aldator.Connect.Common
                 using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(aSQL, conn))
                 {
                     AddParameters(mySqlCommand, aParameters);
+                    if (!aKeepDeclaredSizes)
+                    {
+                        FillDatatable(mySqlCommand, result);
+                        return result;
+                    }
                     // SingleResult means that only the first statement's rows are loaded when the
                     // SQL has more than one statement.
                     Mono.Data.Sqlite.SqliteDataReader dataAdapter = mySqlCommand.ExecuteReader(CommandBehavior.SingleResult);

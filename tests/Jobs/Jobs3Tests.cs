@@ -215,6 +215,9 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
 
             SyncUntilInLog("alice job|done|| job 1006", log);
+            // The photo went through the file queue (filequeue) as it was queued: not compressed.
+            m_device.Server.WaitForLog(" job 1006 -> kept as file", log);
+            Assert.Matches("kind=\"attachment\" user=\"alice\" jobid=\"1006\" description=\"[^\"]*\" compressed=\"N\"", m_device.Server.Store("files"));
             Assert.Contains("alice message|new|| job 1006", m_device.Server.Log.Substring(log));
             XElement data = StoreJob("1006").Element("done").Element("job").Element("jobdata");
             Assert.Equal("Could not install", (string)data.Element("outcome"));

@@ -117,6 +117,8 @@ namespace Aldator.Tests.Jobs
             // The database is copied on a thread of its own; its toast comes after the menu's screen.
             m_device.Phone.SendAndWaitFor("menu Send database", "toast: The database will be sent to the server at the next synchronisation");
             m_device.Server.WaitForLog("alice sendfile system.db", log);
+            // Queued in filequeue as compressed, and sent so.
+            Assert.Matches("name=\"system.db\" [^>]*compressed=\"Y\"", m_device.Server.Store("files"));
             m_device.Phone.WaitUntilSynced();
 
             log = m_device.Server.Log.Length;

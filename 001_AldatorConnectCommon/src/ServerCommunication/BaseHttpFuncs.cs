@@ -2255,9 +2255,11 @@ namespace Aldator.Connect.Common.ServerCommunication
             string sQueryString = "";
             string sDescription = "";
             bool isFileCompressed = false;
+            // compress holds the bool's text ("True"/"False", as AddMessageToDBFileQueue writes it)
+            // in a CHAR(1) column, so the declared sizes are not applied.
             DataTable dtQueueProcessing =
                 DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
-                    "select * from filequeue");
+                    "select * from filequeue", true, aKeepDeclaredSizes: false);
             Log.WriteLog("File(s) on the queue: [" + dtQueueProcessing.Rows.Count.ToString() + "]", ELogType.lotData);
 
             #region Send file queue
@@ -2491,7 +2493,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                  "values ('{0}', '{1}', '{2}', '{3}', '{4}')",
                  DatabaseSQLite.Sanitize(aFileLocation),
                  DatabaseSQLite.Sanitize(aFileType),
-                 isFileCompressed ? "Y" : "N",
+                 isFileCompressed,
                  DatabaseSQLite.Sanitize(aQueryString),
                  DatabaseSQLite.Sanitize(aDescription));
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, sSQL);

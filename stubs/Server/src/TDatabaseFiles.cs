@@ -25,6 +25,9 @@ namespace Aldator.ServerStandIn
             "CREATE TABLE jobs (recid INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, id INT, jobxml TEXT, jobhtml TEXT, displayid VARCHAR(16), jobtype VARCHAR(32), displayjobtype VARCHAR(255), title VARCHAR(64), description VARCHAR(255), backcolour INT, complete CHAR(1) DEFAULT 'N', printed CHAR(1) DEFAULT 'N', printeddt DATETIME, completeddt DATETIME, cardedcount INT DEFAULT '0' NULL, updated CHAR(1) DEFAULT 'N', flag VARCHAR(40), telephone VARCHAR(15), processorder INT, updateddt DATETIME, changed DATETIME, customdata TEXT, appointments TEXT)",
             "CREATE TABLE jobalerts (recid INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT, jobid INT, alertname VARCHAR(64), alertdt DATETIME)",
             "CREATE TABLE jobperiods (jobid INT, scheduleddt DATETIME, duration INT, finished CHAR(1) NOT NULL DEFAULT 'N')",
+            // The app would create labourrates itself, without the mode column its version 46 adds
+            // to an older file only; a version 80 file carries the table with it.
+            "CREATE TABLE labourrates (id INTEGER NOT NULL PRIMARY KEY, analysisa VARCHAR(32), analysisb VARCHAR(32), analysisc VARCHAR(32), description VARCHAR(32), standardtype VARCHAR(12), updateddt DATETIME, mode CHAR(1) NOT NULL DEFAULT '')",
             "CREATE TABLE messages (id INT, messagetype VARCHAR(16), userid VARCHAR(16), username VARCHAR(64), entereddt DATETIME, messagetext TEXT, jobid INT, responserequired CHAR(1) DEFAULT 'N', readreceipt CHAR(1) DEFAULT 'N', replytoid INT)",
             "CREATE TABLE reasons (reasontype VARCHAR(32), reasoncode VARCHAR(32), reasondesc VARCHAR(255))",
             "CREATE TABLE settings (groupname VARCHAR(64), settingname VARCHAR(64), settingvalue TEXT, settingtype VARCHAR(16), internal CHAR(1) DEFAULT 'N', locked CHAR(1) DEFAULT 'N', updateddt DATETIME, obsolete CHAR(1) DEFAULT 'N')",
