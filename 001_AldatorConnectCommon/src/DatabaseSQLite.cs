@@ -342,7 +342,11 @@ namespace Aldator.Connect.Common
             return result;
         }
 
-        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null)
+        /// <summary>
+        /// aKeepDeclaredSizes false builds the columns from their types only (FillDatatable): SQLite
+        /// keeps a value longer than its column's declared CHAR(n), which the load would refuse.
+        /// </summary>
+        public static System.Data.DataTable ExecuteQuery(string aConnString, string aSQL, bool aSaveInLog, Common.ELogLevel aLogLevel = ELogLevel.EMed, Dictionary<string, object> aParameters = null, bool aKeepDeclaredSizes = true)
         {
             System.Data.DataTable result = new System.Data.DataTable();
             bool lockTaken = false;
@@ -365,6 +369,11 @@ namespace Aldator.Connect.Common
                 using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(aSQL, conn))
                 {
                     AddParameters(mySqlCommand, aParameters);
+                    if (!aKeepDeclaredSizes)
+                    {
+                        FillDatatable(mySqlCommand, result);
+                        return result;
+                    }
                     // SingleResult means that only the first statement's rows are loaded when the
                     // SQL has more than one statement.
                     Mono.Data.Sqlite.SqliteDataReader dataAdapter = mySqlCommand.ExecuteReader(CommandBehavior.SingleResult);
@@ -476,6 +485,50 @@ namespace Aldator.Connect.Common
             catch (Exception ex)
             {
                 throw new Common.Exceptions.TSQLException(3841, "Bulk insert with " + aBulkInsert.Count.ToString() + "rows", ex);
+            }
+            finally
+            {
+                if (lockTaken) System.Threading.Monitor.Exit(m_threadObject);
+            }
+        }
+
+        /// <summary>
+        /// As above, for statements that take their values as parameters: each runs as its own
+        /// command with its own parameters, all in one transaction.
+        /// </summary>
+        public static void ExecuteBulk(string aConnString, List<TSQLStatement> aBulk, bool aWrite2Log, Common.ELogLevel aLogLevel)
+        {
+            bool lockTaken = false;
+            try
+            {
+                if (aWrite2Log)
+                {
+                    Common.Log.WriteLog(aLogLevel, string.Join(";\r\n", aBulk.Select(s => s.SQL)) + ", Insert count - " + aBulk.Count.ToString(), Common.ELogType.EDbg);
+                }
+                System.Threading.Monitor.Enter(m_threadObject, ref lockTaken);
+
+                Mono.Data.Sqlite.SqliteConnection conn = AddOrOpenConnection(aConnString);
+                if (conn == null)
+                {
+                    Common.Log.WriteLog("ExecuteBulk - no connection", Common.ELogType.EError);
+                    return;
+                }
+                using (Mono.Data.Sqlite.SqliteTransaction transaction = conn.BeginTransaction())
+                {
+                    foreach (TSQLStatement statement in aBulk)
+                    {
+                        using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(statement.SQL, conn, transaction))
+                        {
+                            AddParameters(mySqlCommand, statement.Parameters);
+                            mySqlCommand.ExecuteNonQuery();
+                        }
+                    }
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Common.Exceptions.TSQLException(3841, "Bulk insert with " + aBulk.Count.ToString() + "rows", ex);
             }
             finally
             {
