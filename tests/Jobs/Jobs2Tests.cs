@@ -176,7 +176,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains(((DateTime)note.Attribute("diarydate")).ToString("HH:mm") + "\\n\\n" + note.Value + "'", screen);
         }
 
-        /// <summary>J12: New > New Job lists the templates the handset may create and opens the new job's screen at its first step.</summary>
+        /// <summary>J12: New > New Job lists the templates the handset may create and opens the new job's screen at its first step; once done, the job's costing is kept with it.</summary>
         [Fact]
         public void NewJobIsMadeOnTheHandset()
         {
@@ -190,6 +190,18 @@ namespace Aldator.Tests.Jobs
             screen = WaitForJobScreen(m_device.Phone);
             Assert.Contains("Started Travelling (jobMenuItemCommand)", screen);
             Assert.Equal("TabbedWebViewer", PhoneSession.Activity(screen));
+
+            // The costing goes under the job's negative id (-1), the job|done under TMP1.
+            int log = m_device.Server.Log.Length;
+            m_device.Phone.JobMenu("Started Travelling");
+            m_device.Phone.WaitFor("menu: Arrived");
+            m_device.Phone.JobMenu("Arrived");
+            m_device.Phone.WaitFor("menu: Done");
+            m_device.Phone.JobMenu("Done");
+            m_device.Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
+            m_device.Server.WaitForLog("alice jobcosting|done|| job -", log, 90);
+            Assert.Contains(Jobs(), e => (string)e.Attribute("createdonhandheld") == "Y" && (string)e.Attribute("status") == "done"
+                && e.Element("history").Element("jobcosting") != null);
         }
 
         /// <summary>J16: an activity filled in on its form is kept in the list and, once sent, reaches the server (ACTIVITY|DONE) with its fields.</summary>

@@ -117,7 +117,8 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap Tasks");
             Phone.Send("menu Add task");
             Phone.Send("type taskFilter pump");
-            Phone.Send("tap searchImageView");
+            // Each task is listed once: the system database's tasks and NTSDData's are the same rows.
+            Assert.Single(Regex.Matches(Phone.Send("tap searchImageView"), "Replace pump").Cast<Match>());
             Phone.Send("pick List 0");
             Phone.Send("tap bTaskOk");
             Phone.Send("tap ButtonAddDoneQty");
@@ -216,6 +217,9 @@ namespace Aldator.Tests.Jobs
 
             SyncUntilInLog("alice job|done|| job 1006", log);
             Assert.Contains("alice message|new|| job 1006", m_device.Server.Log.Substring(log));
+            // The running-late message goes to "system", the office.
+            Assert.Contains(XElement.Parse(m_device.Server.Store("messages")).Elements("message"),
+                m => (string)m.Attribute("to") == "system" && (string)m.Attribute("jobid") == "1006" && m.Value.StartsWith("ETA Update"));
             XElement data = StoreJob("1006").Element("done").Element("job").Element("jobdata");
             Assert.Equal("Could not install", (string)data.Element("outcome"));
             Assert.Equal("", (string)data.Element("hidealerts").Element("alerts"));

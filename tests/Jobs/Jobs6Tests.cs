@@ -179,16 +179,18 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J33: a crash dump left by the last run opens the crash report at start; Send sends it to the server.</summary>
+        /// <summary>J33: the crash dump of a real crash (a long press on System status's empty Files list) opens the crash report at the next start; Send sends it to the server.</summary>
         [Fact]
         public void CrashDumpIsReportedAtTheNextStart()
         {
-            DateTime crashed = DateTime.Now.AddMinutes(-10);
-            string name = crashed.Hour + "_" + crashed.Minute + "_" + crashed.Second + "_" + crashed.Day + "_" + crashed.Month + "_" + crashed.Year + ".txt";
+            m_device.Sync();
+            m_device.Phone.Send("menu Support");
+            m_device.Phone.Send("menu System status");
+            Assert.Contains("No files waiting", m_device.Phone.Send("tap Files"));
+            Assert.Contains("crash: System.NullReferenceException", m_device.Phone.Send("longtap support_SystemStatus_files_list 10,10"));
             string dumps = Path.Combine(m_device.Phone.PhoneFolder, APP_FOLDER, "Crash_Dump");
-            Directory.CreateDirectory(dumps);
-            File.WriteAllText(Path.Combine(dumps, name), "Caught exception: Object reference not set to an instance of an object\n" +
-                "E/AndroidRuntime: FATAL EXCEPTION: unhandled exception at Aldator.ConnectMobile4.StartUpCloseRoutines.StartScreen.OnResume\n");
+            string name = Path.GetFileName(Directory.GetFiles(dumps)[0]);
+            DateTime crashed = DateTime.ParseExact(name, "H_m_s_d_M_yyyy'.txt'", null);
 
             int log = m_device.Server.Log.Length;
             m_device.Phone.Restart();

@@ -312,6 +312,8 @@ namespace Android.Host
             {
                 e = e.InnerException;
             }
+            // Mono for Android's runtime logs a managed exception nobody caught as such.
+            WriteSystemLog("E", "mono", "Unhandled Exception:" + System.Environment.NewLine + e);
             WriteSystemLog("E", "AndroidRuntime", "FATAL EXCEPTION: " + e);
             bool handled = Android.Runtime.AndroidEnvironment.RaiseUnhandled(e);
             var handler = Java.Lang.Thread.DefaultUncaughtExceptionHandler;

@@ -176,6 +176,8 @@ namespace Aldator.ServerStandIn
                 {
                     InsertAttributes(connection, "tasks", task);
                 }
+                // No contractor is '', as the app's own rows and its delete of old rows hold it.
+                Execute(connection, "UPDATE tasks SET contractor = '' WHERE contractor IS NULL", null);
 
                 foreach (XmlElement assetType in aStore.Company.SelectNodes("assettypes/assettype"))
                 {
@@ -381,7 +383,7 @@ namespace Aldator.ServerStandIn
         /// Runs one SELECT against the back-office tables built from the store and returns the
         /// rows as column name / value pairs (values as text, dates as yyyy-MM-dd HH:mm:ss).
         /// </summary>
-        public static List<List<KeyValuePair<string, string>>> Query(TStore aStore, string aSQL)
+        public static List<List<KeyValuePair<string, string>>> Query(TStore aStore, string aSQL, Dictionary<string, object> aParameters = null)
         {
             string trimmed = aSQL.Trim();
             if (!trimmed.StartsWith("select", StringComparison.OrdinalIgnoreCase) || trimmed.TrimEnd(';').Contains(";"))
@@ -395,7 +397,7 @@ namespace Aldator.ServerStandIn
             {
                 connection.Open();
                 using (SqliteCommand command = new SqliteCommand(trimmed, connection))
-                using (SqliteDataReader reader = command.ExecuteReader())
+                using (SqliteDataReader reader = Parameters(command, aParameters).ExecuteReader())
                 {
                     while (reader.Read())
                     {
@@ -511,6 +513,15 @@ namespace Aldator.ServerStandIn
                 }
                 command.ExecuteNonQuery();
             }
+        }
+
+        private static SqliteCommand Parameters(SqliteCommand aCommand, Dictionary<string, object> aParameters)
+        {
+            foreach (KeyValuePair<string, object> parameter in aParameters ?? new Dictionary<string, object>())
+            {
+                aCommand.Parameters.AddWithValue("@" + parameter.Key, parameter.Value);
+            }
+            return aCommand;
         }
 
         private static void Insert(SqliteConnection aConnection, string aTable, Dictionary<string, object> aValues)

@@ -258,7 +258,6 @@ namespace Aldator.ServerStandIn
         {
             aContext.Device.RemoveAttribute("stocksync");
             PushStockOrderLines(aContext);
-            string user = aContext.UserID.Replace("'", "''");
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "companyaddress", null),
                 "SELECT sysval FROM sysdir WHERE syskey = 'company.postaladdress'");
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "tasks", null),
@@ -268,16 +267,17 @@ namespace Aldator.ServerStandIn
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "stockproducts", null),
                 "SELECT * FROM products ORDER BY updateddt");
             AddQueryResults(aContext.Reply, aContext.Reply.Add(null, "stocklocations", null),
-                "SELECT id, locationtype, description FROM stocklocations WHERE assigneduser = '" + user + "' OR lower(locationtype) = 'stores'");
+                "SELECT id, locationtype, description FROM stocklocations WHERE assigneduser = @user OR lower(locationtype) = 'stores'",
+                new Dictionary<string, object> { { "user", aContext.UserID } });
         }
 
         /// <summary>
         /// Runs a query on the back-office tables and adds &lt;results&gt;&lt;row&gt;... under aParent.
         /// </summary>
-        private void AddQueryResults(TConnectReply aReply, XmlElement aParent, string aSQL)
+        private void AddQueryResults(TConnectReply aReply, XmlElement aParent, string aSQL, Dictionary<string, object> aParameters = null)
         {
             XmlElement results = aReply.Add(aParent, "results", null);
-            foreach (List<KeyValuePair<string, string>> row in TDatabaseFiles.Query(m_store, aSQL))
+            foreach (List<KeyValuePair<string, string>> row in TDatabaseFiles.Query(m_store, aSQL, aParameters))
             {
                 XmlElement rowNode = aReply.Add(results, "row", null);
                 foreach (KeyValuePair<string, string> column in row)

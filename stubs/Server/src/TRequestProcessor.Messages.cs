@@ -2,7 +2,8 @@
 // kept for their recipients, whose devices receive them (a MESSAGE|RECEIVED part) at their
 // next synchronise; read receipts go back to the sender. Commands the office leaves in
 // messages.xml (<command id to from responserequired>SendLog()</command>) go out as
-// MESSAGE|COMMAND parts.
+// MESSAGE|COMMAND parts. A message to `office` or `system` (the server itself, e.g. a job's
+// running late) is kept for the office, with its job.
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -56,7 +57,7 @@ namespace Aldator.ServerStandIn
             }
             foreach (string to in recipients)
             {
-                if (m_store.GetUser(to) == null && to.ToLower() != "office")
+                if (m_store.GetUser(to) == null && to.ToLower() != "office" && to.ToLower() != "system")
                 {
                     aContext.Reply.NotOK(TRespondCode.THERE_IS_NO_USER, "There is no user " + to);
                     aContext.Reply.Display = true;
