@@ -117,7 +117,8 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap Tasks");
             Phone.Send("menu Add task");
             Phone.Send("type taskFilter pump");
-            Phone.Send("tap searchImageView");
+            // Each task is listed once: the system database's tasks and NTSDData's are the same rows.
+            Assert.Single(Regex.Matches(Phone.Send("tap searchImageView"), "Replace pump").Cast<Match>());
             Phone.Send("pick List 0");
             Phone.Send("tap bTaskOk");
             Phone.Send("tap ButtonAddDoneQty");
@@ -219,6 +220,9 @@ namespace Aldator.Tests.Jobs
             m_device.Server.WaitForLog(" job 1006 -> kept as file", log);
             Assert.Matches("kind=\"attachment\" user=\"alice\" jobid=\"1006\" description=\"[^\"]*\" compressed=\"N\"", m_device.Server.Store("files"));
             Assert.Contains("alice message|new|| job 1006", m_device.Server.Log.Substring(log));
+            // The running-late message goes to "system", the office.
+            Assert.Contains(XElement.Parse(m_device.Server.Store("messages")).Elements("message"),
+                m => (string)m.Attribute("to") == "system" && (string)m.Attribute("jobid") == "1006" && m.Value.StartsWith("ETA Update"));
             XElement data = StoreJob("1006").Element("done").Element("job").Element("jobdata");
             Assert.Equal("Could not install", (string)data.Element("outcome"));
             Assert.Equal("", (string)data.Element("hidealerts").Element("alerts"));
