@@ -113,8 +113,13 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("menu Training");
             m_device.Phone.Send("draw eventsLayout 100," + At(11, 0));
             m_device.Phone.WaitFor("toast: Please select the end of the Training");
-            // The diary takes a second tap only 1.5 s after the first.
-            m_device.Phone.Send("wait 1500");
+            // The day arrows only change the day; a weekend day without events is skipped, so one more nextDay may be needed.
+            string title = "title: TextView '" + DateTime.Today.ToString("ddd d MMM") + "'";
+            string arrows = m_device.Phone.Send("wait 1500") + m_device.Phone.Send("tap nextDay") + m_device.Phone.Send("wait 1500")
+                + m_device.Phone.Send("tap prevDay") + m_device.Phone.Send("wait 1500");
+            arrows += m_device.Phone.Screen.Contains(title) ? "" : m_device.Phone.Send("tap nextDay") + m_device.Phone.Send("wait 1500");
+            Assert.DoesNotContain("toast: Please select", arrows);
+            Assert.Contains(title, m_device.Phone.Screen);
             m_device.Phone.Send("draw eventsLayout 100," + At(12, 0));
             m_device.Phone.WaitFor("Are you sure you want to add Training from 11:00 to 12:00");
             m_device.Phone.Send("dialog Yes");

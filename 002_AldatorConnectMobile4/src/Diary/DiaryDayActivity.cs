@@ -1766,12 +1766,14 @@ namespace Aldator.ConnectMobile4.Diary
                 // The day arrows only change day and never count as a reschedule or booking tap.
                 isReschedMode = false;
                 otherTimeIsValid = false;
+                doingOtherStuff = false;
                 ShowPreviousDay();
             }
             else if (v.Id == Resource.Id.nextDay)
             {
                 isReschedMode = false;
                 otherTimeIsValid = false;
+                doingOtherStuff = false;
                 ShowNextDay();
             }
             else
