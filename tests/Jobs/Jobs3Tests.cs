@@ -110,7 +110,9 @@ namespace Aldator.Tests.Jobs
             Phone.Send("pick spinnerReasons 1");
             Phone.Send("pick spinnerLateness 2");
             Assert.Equal("TabbedWebViewer", PhoneSession.Activity(Phone.Send("tap buttonOK")));
-            Assert.Equal("DynamicDataList", PhoneSession.Activity(Phone.Send("tap Extra data")));
+            string screen = Phone.Send("tap Extra data");
+            Assert.Equal("DynamicDataList", PhoneSession.Activity(screen));
+            Assert.Contains("[0] Gas check: appliance Gas fire, pressure 20", screen);
             Phone.Send("back");
 
             Phone.Send("tap Work");

@@ -1,7 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Widget;
+using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
+using Aldator.ConnectMobile4.Templates.ListViews;
 using Aldator.ConnectMobile4.Templates.TemplateForms;
 
 namespace Aldator.ConnectMobile4.Templates.CustomControls.DynamicData
@@ -18,11 +22,20 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.DynamicData
             SetContentView(Resource.Layout.DocumentList);
 
             // Looks up the job's template form by job id and searches it for its dynamic data
-            // control.
+            // control, whose items are listed one a row: the template name, then each field.
             m_jobId = Intent.GetIntExtra("jobid", 0);
 
             TemplateForm templateForm = JobTemplateForm.DataList.GetDataForGivenJob(m_jobId).TemplateForm;
-            templateForm.FindTemplateControl(typeof(TemplateDynamicData));
+            TemplateDynamicData dynamicData = (TemplateDynamicData)templateForm.FindTemplateControl(typeof(TemplateDynamicData));
+            List<string> items = new List<string>();
+            foreach (string aTemplateName in dynamicData.DataListCollection.Keys)
+            {
+                foreach (TemplateControlDataListItem aItem in dynamicData.DataListCollection[aTemplateName])
+                {
+                    items.Add(aTemplateName + ": " + string.Join(", ", aItem.Detail.Select(f => f.Name + " " + f.Value)));
+                }
+            }
+            ListAdapter = new CustomStringListViewAdapter(this, items);
         }
     }
 }
