@@ -58,6 +58,8 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("LogInActivity", PhoneSession.Activity(screen));
 
             screen = m_device.Phone.WaitForHome();
+            // The build users run (an even versionCode) is no beta: no BETA label.
+            Assert.DoesNotContain("BETA Version", screen);
             foreach (string panel in new[] { "Jobs", "Messages", "Daily Records", "Stock", "One Office Stock", "Protection", "Document Library", "Log out" })
             {
                 Assert.Contains("TextView '" + panel, screen);
