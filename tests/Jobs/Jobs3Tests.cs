@@ -127,6 +127,12 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("PartsActivity", PhoneSession.Activity(Phone.Send("tap Parts")));
             Phone.Send("back");
             Assert.Equal("StockUsed", PhoneSession.Activity(Phone.Send("tap Stock used")));
+            Phone.Send("menu Add");
+            Phone.Send("pick List " + Regex.Match(Phone.Send("screen"), "\\[(\\d+)\\] [^\\n]*VALV22").Groups[1].Value);
+            Phone.Send("tap button_ok");
+            Phone.Send("tap QtyPlusButton");
+            Phone.Send("tap MisuseAbuseN");
+            Assert.Contains("VALV22 | 22mm isolating valve | 1.0 used", Phone.Send("tap confirmQty"));
             Phone.Send("back");
 
             Phone.Send("tap Assets");
@@ -215,6 +221,8 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
 
             SyncUntilInLog("alice job|done|| job 1006", log);
+            // The stock used on the job goes with it (OOSTOCK|USED).
+            SyncUntilInLog("alice oostock|used|| job 1006", log);
             Assert.Contains("alice message|new|| job 1006", m_device.Server.Log.Substring(log));
             XElement data = StoreJob("1006").Element("done").Element("job").Element("jobdata");
             Assert.Equal("Could not install", (string)data.Element("outcome"));

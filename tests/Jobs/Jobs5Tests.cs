@@ -271,6 +271,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("tap Write Off");
             m_device.Phone.Send("menu Add");
             screen = m_device.Phone.Send("screen");
+            int held = int.Parse(Regex.Match(screen, "VALV22 \\(V\\) (\\d+) available").Groups[1].Value);
             m_device.Phone.Send("pick List " + Row(screen, "VALV22"));
             m_device.Phone.Send("tap button_ok");
             m_device.Phone.Send("tap QtyPlusButton");
@@ -290,6 +291,13 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
             ServerLogs("alice oostock|writeoff|confirm|", log);
             m_device.Phone.WaitFor("== Options \"One Office Stock\"");
+            // The valve written off has left the levels, and no pending change is left for it.
+            Assert.Matches(new Regex("\\(VALV22\\) \\| " + (held - 1) + "\\.0 present\\r?$", RegexOptions.Multiline), m_device.Phone.Send("menu View Levels"));
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("tap Write Off");
+            Assert.Contains("VALV22 (V) " + (held - 1) + " available", m_device.Phone.Send("menu Add"));
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("back");
 
             screen = m_device.Phone.SendAndWaitFor("tap Check Availability", "== PartLookUp");
             m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));

@@ -147,6 +147,14 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
 
                 newChange.ExtraInfo = info.ToString();
 
+                // The line stands for stock of the user's write-off request, whose rows of the code
+                // (extrainfo '') go: WriteOffRequest rows, or the Order rows of a request whose reply
+                // is read while it is sent, before StockUsed retypes them.
+                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString,
+                    "DELETE FROM oostock_pendingchanges WHERE code = @code AND extrainfo = '' AND type = (CASE WHEN EXISTS " +
+                    "(SELECT 1 FROM oostock_pendingchanges WHERE code = @code AND extrainfo = '' AND type = @request) THEN @request ELSE @order END)",
+                    new Dictionary<string, object> { { "@code", newChange.Code }, { "@request", PendingChangeType.WriteOffRequest.ToString() }, { "@order", PendingChangeType.Order.ToString() } });
+
                 newChange.SaveToDB();
             }
         }
