@@ -214,7 +214,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
 
             // The cached "oostock" connection is dropped before the file is deleted and replaced,
             // so a connection opened on the old file is not reused for the new one.
-            DatabaseSQLite.ClearConnection("oostock");
+            DatabaseSQLite.ClearConnection(DatabaseSQLite.DBConnString("oostock"));
 
             if (System.IO.File.Exists(localFile)) System.IO.File.Delete(localFile);
 
@@ -230,7 +230,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
 
                 // The connection is dropped again before the temporary database file is deleted,
                 // so it is not deleted while still open.
-                DatabaseSQLite.ClearConnection("oostock");
+                DatabaseSQLite.ClearConnection(DatabaseSQLite.DBConnString("oostock"));
 
                 System.IO.File.Delete(localFile);
 
