@@ -218,7 +218,7 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap Job Data");
             Phone.Send("pick Installed 2");
             Phone.JobMenu("Done");
-            Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
+            Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
 
             SyncUntilInLog("alice job|done|| job 1006", log);
             // The stock used on the job goes with it (OOSTOCK|USED).
