@@ -130,6 +130,12 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("PartsActivity", PhoneSession.Activity(Phone.Send("tap Parts")));
             Phone.Send("back");
             Assert.Equal("StockUsed", PhoneSession.Activity(Phone.Send("tap Stock used")));
+            Phone.Send("menu Add");
+            Phone.Send("pick List " + Regex.Match(Phone.Send("screen"), "\\[(\\d+)\\] [^\\n]*VALV22").Groups[1].Value);
+            Phone.Send("tap button_ok");
+            Phone.Send("tap QtyPlusButton");
+            Phone.Send("tap MisuseAbuseN");
+            Assert.Contains("VALV22 | 22mm isolating valve | 1.0 used", Phone.Send("tap confirmQty"));
             Phone.Send("back");
 
             Phone.Send("tap Assets");
@@ -215,12 +221,14 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap Job Data");
             Phone.Send("pick Installed 2");
             Phone.JobMenu("Done");
-            Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
+            Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
 
             SyncUntilInLog("alice job|done|| job 1006", log);
             // The photo went through the file queue (filequeue) as it was queued: not compressed.
             m_device.Server.WaitForLog(" job 1006 -> kept as file", log);
             Assert.Matches("kind=\"attachment\" user=\"alice\" jobid=\"1006\" description=\"[^\"]*\" compressed=\"N\"", m_device.Server.Store("files"));
+            // The stock used on the job goes with it (OOSTOCK|USED).
+            SyncUntilInLog("alice oostock|used|| job 1006", log);
             Assert.Contains("alice message|new|| job 1006", m_device.Server.Log.Substring(log));
             // The running-late message goes to "system", the office.
             Assert.Contains(XElement.Parse(m_device.Server.Store("messages")).Elements("message"),

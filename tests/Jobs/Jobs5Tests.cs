@@ -298,6 +298,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("tap Write Off");
             m_device.Phone.Send("menu Add");
             screen = m_device.Phone.Send("screen");
+            int held = int.Parse(Regex.Match(screen, "VALV22 \\(V\\) (\\d+) available").Groups[1].Value);
             m_device.Phone.Send("pick List " + Row(screen, "VALV22"));
             m_device.Phone.Send("tap button_ok");
             m_device.Phone.Send("tap QtyPlusButton");
@@ -317,6 +318,13 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
             ServerLogs("alice oostock|writeoff|confirm|", log);
             m_device.Phone.WaitFor("== Options \"One Office Stock\"");
+            // The valve written off has left the levels, and no pending change is left for it.
+            Assert.Matches(new Regex("\\(VALV22\\) \\| " + (held - 1) + "\\.0 present\\r?$", RegexOptions.Multiline), m_device.Phone.Send("menu View Levels"));
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("tap Write Off");
+            Assert.Contains("VALV22 (V) " + (held - 1) + " available", m_device.Phone.Send("menu Add"));
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("back");
 
             screen = m_device.Phone.SendAndWaitFor("tap Check Availability", "== PartLookUp");
             m_device.Phone.Send("pick List " + Row(screen, "PUMP01"));
@@ -365,6 +373,21 @@ namespace Aldator.Tests.Jobs
                 bob.Send("back");
                 bob.Send("menu Synchronise");
                 bob.WaitFor("toast: The stock transfer of 22mm isolating valve has been completed");
+
+                // Reset Data fetches the levels the office holds now (beta builds skip the admin code).
+                m_device.Server.ChangeStore("stock", stock => stock.Element("levels").Add(new XElement("level",
+                    new XAttribute("location", "VAN2"), new XAttribute("code", "INHB1L"), new XAttribute("qty", "5"))));
+                bob.Send("menu Reset Data");
+                log = m_device.Server.Log.Length;
+                if (PhoneSession.Activity(bob.Send("dialog Yes")) == "AdminCode")
+                {
+                    bob.Send("type editText " + DeviceFixture.AdminCode());
+                    bob.Send("tap imageView1");
+                }
+                m_device.Server.WaitForLog("bob oostock|data|init|", log);
+                bob.WaitUntilSynced();
+                Assert.Contains("(INHB1L) | 5.0 present", bob.Send("menu View Levels"));
+                bob.Send("back");
                 bob.Home();
             }
 
