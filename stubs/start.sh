@@ -10,7 +10,7 @@ data="$(mkdir -p "${1:-$top/data}" && cd "${1:-$top/data}" && pwd)"
 mono "$top/stubs/Server/bin/Debug/AldatorServer.exe" --port 19876 --data "$data/server" >"$data/server.log" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
-sleep 1
+for i in $(seq 1 100); do [ -f "$data/server/portal.cer" ] && break; sleep 0.2; done
 # The phone trusts the server's document-library certificate, as a user-installed certificate.
 mkdir -p "$data/phone/system/cacerts" && cp "$data/server/portal.cer" "$data/phone/system/cacerts/"
 mono "$top/stubs/Device/bin/Debug/Device.exe" "$top/002_AldatorConnectMobile4/bin/Debug/AldatorConnectMobileForAndroid.dll" "$data/phone"

@@ -374,16 +374,14 @@ namespace Aldator.Tests.Jobs
                 bob.Send("menu Synchronise");
                 bob.WaitFor("toast: The stock transfer of 22mm isolating valve has been completed");
 
-                // Reset Data fetches the levels the office holds now (beta builds skip the admin code).
+                // Reset Data, after the admin code, fetches the levels the office holds now.
                 m_device.Server.ChangeStore("stock", stock => stock.Element("levels").Add(new XElement("level",
                     new XAttribute("location", "VAN2"), new XAttribute("code", "INHB1L"), new XAttribute("qty", "5"))));
                 bob.Send("menu Reset Data");
                 log = m_device.Server.Log.Length;
-                if (PhoneSession.Activity(bob.Send("dialog Yes")) == "AdminCode")
-                {
-                    bob.Send("type editText " + DeviceFixture.AdminCode());
-                    bob.Send("tap imageView1");
-                }
+                Assert.Equal("AdminCode", PhoneSession.Activity(bob.Send("dialog Yes")));
+                bob.Send("type editText " + DeviceFixture.AdminCode());
+                bob.Send("tap imageView1");
                 m_device.Server.WaitForLog("bob oostock|data|init|", log);
                 bob.WaitUntilSynced();
                 Assert.Contains("(INHB1L) | 5.0 present", bob.Send("menu View Levels"));
