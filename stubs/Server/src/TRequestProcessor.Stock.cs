@@ -271,7 +271,7 @@ namespace Aldator.ServerStandIn
                     refresh.Add(request, "clientlineid", order.GetAttribute("lineid"));
                     refresh.Add(request, "completeddt", updated);
                 }
-                XmlElement product = (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + order.GetAttribute("code").Replace("'", "") + "']");
+                XmlElement product = Product(order.GetAttribute("code"));
                 XmlElement item = refresh.Add(items, "item", null);
                 item.SetAttribute("updateddt", updated);
                 refresh.Add(item, "orderno", order.GetAttribute("orderno"));
@@ -452,7 +452,7 @@ namespace Aldator.ServerStandIn
                 XmlElement items = transferIn.Add(transferIn.Add(null, "stocknotused", null), "items", null);
                 foreach (XmlElement line in transfer.SelectNodes("item"))
                 {
-                    XmlElement product = (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + line.GetAttribute("code").Replace("'", "") + "']");
+                    XmlElement product = Product(line.GetAttribute("code"));
                     XmlElement item = transferIn.Add(items, "item", null);
                     transferIn.Add(item, "clientitemid", line.GetAttribute("clientitemid"));
                     transferIn.Add(item, "jobid", transfer.GetAttribute("jobid"));
@@ -496,6 +496,12 @@ namespace Aldator.ServerStandIn
             }
             m_store.Record("stocktransfer", aContext.Request, aContext.Request.Data);
             m_store.Save("stock");
+        }
+
+        /// <summary>The store's product of the code, or null.</summary>
+        private XmlElement Product(string aCode)
+        {
+            return (XmlElement)m_store.Stock.SelectSingleNode("products/product[@code='" + aCode.Replace("'", "") + "']");
         }
 
         #endregion
