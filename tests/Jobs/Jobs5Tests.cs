@@ -70,6 +70,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("tap StockBeingCollectedOKBtn");
             ServerLogs("alice stock|order|collected|", log);
             Assert.Contains("lineid=\"" + order.Groups[2].Value + "\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\" status=\"collected\"", m_device.Server.Store("stock"));
+            Assert.Matches("lineid=\"" + order.Groups[2].Value + "\"[^>]* collectionref=\"GRN-" + order.Groups[1].Value + "\"[^>]* collecteddt=\"\\d{4}-\\d\\d-\\d\\dT\\d\\d:\\d\\d:\\d\\d\"", m_device.Server.Store("stock"));
             Assert.Equal(van + 1, VanLevel("PUMP01"));
         }
 

@@ -306,7 +306,8 @@ namespace Aldator.ServerStandIn
         }
 
         /// <summary>
-        /// STOCK|ORDER|COLLECTED: collected quantities move from the depot to the user's van.
+        /// STOCK|ORDER|COLLECTED: collected quantities move from the depot to the user's van; the
+        /// lines keep the GRN typed at pick-up (collectionref) and when (collecteddt).
         /// </summary>
         private void StockOrderCollected(TRequestContext aContext)
         {
@@ -323,6 +324,8 @@ namespace Aldator.ServerStandIn
                     double qty = Qty(line.SelectSingleNode("collectedquantity").InnerText);
                     order.SetAttribute("collectedqty", (Qty(order.GetAttribute("collectedqty")) + qty).ToString(CultureInfo.InvariantCulture));
                     order.SetAttribute("status", "collected");
+                    order.SetAttribute("collectionref", stockOrder.SelectSingleNode("collectionref").InnerText);
+                    order.SetAttribute("collecteddt", stockOrder.SelectSingleNode("collecteddt").InnerText);
                     order.SetAttribute("updateddt", TConnectReply.FormatDT(DateTime.Now));
                     MoveStock(DepotLocation, LocationOf(aContext.User), order.GetAttribute("code"), qty);
                 }
