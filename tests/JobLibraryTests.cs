@@ -137,14 +137,14 @@ namespace Aldator.Tests
             Assert.Equal("<data>" + aExpected + "</data>", doc.SelectSingleNode("message/data").OuterXml);
         }
 
-        // J12: a job made on the handset gets a new negative id, below all ids handed out so
-        // far, and is known to the server as "TMP" and the number.
+        // J12: a job made on the handset gets a new id below -1 (no current job) and below all
+        // ids handed out so far, and is known to the server as "TMP" and the number.
         [Fact]
         public void HandsetJobGetsTemporaryID()
         {
             int first = IDManager.CreateTempJobID();
             int second = IDManager.CreateTempJobID();
-            Assert.True(first < 0 && second < first);
+            Assert.True(first < -1 && second < first);
             Assert.Equal("TMP" + (-second), IDManager.GetJobIDForServer(second));
             Assert.Equal("1001", IDManager.GetJobIDForServer(1001));
         }

@@ -181,7 +181,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains(((DateTime)note.Attribute("diarydate")).ToString("HH:mm") + "\\n\\n" + note.Value + "'", screen);
         }
 
-        /// <summary>J12: New > New Job lists the templates the handset may create and opens the new job's screen at its first step; once done, the job's costing is kept with it.</summary>
+        /// <summary>J12: New > New Job lists the templates the handset may create and opens the new job's screen at its first step; left mid-way, it stays the current job; once done, the job's costing is kept with it.</summary>
         [Fact]
         public void NewJobIsMadeOnTheHandset()
         {
@@ -196,12 +196,23 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("Started Travelling (jobMenuItemCommand)", screen);
             Assert.Equal("TabbedWebViewer", PhoneSession.Activity(screen));
 
-            // The costing goes under the job's negative id (-1), the job|done under TMP1.
+            // The costing goes under the job's negative id (-2), the job|done under TMP2.
             int log = m_device.Server.Log.Length;
             m_device.Phone.JobMenu("Started Travelling");
             m_device.Phone.WaitFor("menu: Arrived");
             m_device.Phone.JobMenu("Arrived");
             m_device.Phone.WaitFor("menu: Done");
+            // With no contract, the job is offered the tasks under the company id.
+            m_device.Phone.Send("tap Work");
+            m_device.Phone.Send("tap Tasks");
+            Assert.Contains("[0] Call-out visit - CALL01", m_device.Phone.Send("menu Add task"));
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("back");
+            // Left mid-way, it stays the current job: its id is not -1, "no current job".
+            m_device.Phone.Send("back");
+            m_device.Phone.Send("menu New");
+            m_device.Phone.SendAndWaitFor("menu New Job", "toast: You must clear the current job before you can create another job");
+            m_device.Phone.SendAndWaitFor("menu Go To Current Job", "menu: Done");
             m_device.Phone.JobMenu("Done");
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
             m_device.Server.WaitForLog("alice jobcosting|done|| job -", log, 90);

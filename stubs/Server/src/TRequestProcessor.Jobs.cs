@@ -244,7 +244,7 @@ namespace Aldator.ServerStandIn
         private XmlElement UsersJob(TRequestContext aContext)
         {
             string jobID = aContext.Request.JobID.Trim();
-            // From 1.1.5.13 on the app also names a job it made by its own negative id (-1 is TMP1).
+            // From 1.1.5.13 on the app also names a job it made by its own negative id (-2 is TMP2).
             jobID = jobID.StartsWith("-") ? "TMP" + jobID.Substring(1) : jobID;
             XmlElement entry = jobID.StartsWith("TMP", StringComparison.OrdinalIgnoreCase) ? HandheldJob(aContext, jobID) : m_store.GetJobEntry(jobID);
             if (entry == null)
