@@ -389,11 +389,14 @@ namespace Aldator.Tests.Jobs
                 bob.Home();
             }
 
-            // Before 1.1.5.34, Transfer records a part bob took from alice in person; it moves between the vans.
+            // Before 1.1.5.34, Transfer records a part bob took from alice in person; it moves between the vans,
+            // and alice's phone lowers her level once, from the reply to her next stock poll.
             string company = null;
             using (var server = new ServerProcess(sample => File.WriteAllText(company = Path.Combine(sample, "company.xml"), File.ReadAllText(company).Replace("1.1.5.40", "1.1.5.33"))))
+            using (var alice = new PhoneSession(server))
             using (var bob = new PhoneSession(server))
             {
+                alice.SetUpAndLogIn("alice");
                 bob.SetUpAndLogIn("bob");
                 bob.Send("tap One Office Stock");
                 bob.Send("tap Transfer");
@@ -409,6 +412,16 @@ namespace Aldator.Tests.Jobs
                 bob.WaitUntilSynced();
                 Assert.Contains("<level location=\"VAN1\" code=\"VALV22\" qty=\"7\"", server.Store("stock"));
                 Assert.Contains("<level location=\"VAN2\" code=\"VALV22\" qty=\"5\"", server.Store("stock"));
+                alice.Send("tap One Office Stock");
+                for (int i = 0; i < 2; i++)
+                {
+                    int log = server.Log.Length;
+                    alice.Send("menu Synchronise");
+                    server.WaitForLog("alice oostock|receipt|request|", log);
+                    alice.WaitUntilSynced();
+                    Assert.Contains("(VALV22) | 7.0 present", alice.Send("menu View Levels"));
+                    alice.Send("back");
+                }
             }
         }
 

@@ -515,6 +515,12 @@ namespace Aldator.ServerStandIn
         {
             byte[] database = TDatabaseFiles.BuildOOStockDatabase(m_store, aContext.User);
             int fileID = m_store.AddFile("oostock.db", database, "oostock", aContext.UserID, "", "One Office Stock levels", false);
+            // The levels in the file have the stock taken from the user in person off already.
+            foreach (XmlElement transfer in m_store.Stock.SelectNodes("transfers/transfer[@status='taken' and @donor='" + aContext.UserID.Replace("'", "") + "']"))
+            {
+                transfer.SetAttribute("donornotified", "Y");
+            }
+            m_store.Save("stock");
             aContext.Reply.Add(null, "database", null).SetAttribute("file", fileID.ToString());
         }
 
@@ -675,12 +681,19 @@ namespace Aldator.ServerStandIn
 
         /// <summary>
         /// OOSTOCK|AVAILABILITY|TRANSFER (servers before 1.1.5.34): the user has picked up the stock
-        /// from userid in person; it moves between the vans.
+        /// from userid in person; it moves between the vans and waits to be told to the giver.
         /// </summary>
         private void OOStockTransfer(TRequestContext aContext)
         {
             XmlElement donor = m_store.GetUser(aContext.Request.DataValue("userid", ""));
             MoveStock(donor == null ? "" : LocationOf(donor), LocationOf(aContext.User), aContext.Request.DataValue("code", ""), Qty(aContext.Request.DataValue("qty", "0")));
+            XmlElement transfer = (XmlElement)Child(m_store.Stock, "transfers").AppendChild(m_store.Stock.OwnerDocument.CreateElement("transfer"));
+            transfer.SetAttribute("donor", donor == null ? "" : donor.GetAttribute("id"));
+            transfer.SetAttribute("recipient", aContext.UserID);
+            transfer.SetAttribute("code", aContext.Request.DataValue("code", ""));
+            transfer.SetAttribute("qty", aContext.Request.DataValue("qty", "0"));
+            transfer.SetAttribute("status", "taken");
+            transfer.SetAttribute("dt", TConnectReply.FormatDT(DateTime.Now));
             RecordAndAcknowledge(aContext, "oostocktransfer");
             m_store.Save("stock");
         }
@@ -724,11 +737,12 @@ namespace Aldator.ServerStandIn
         /// <summary>
         /// transferdata of a RECEIPT|REQUEST reply: the offer standing for the user (receive), and,
         /// once each, the donor's offer received (donated) and the recipient's offer withdrawn
-        /// (aborted).
+        /// (aborted); and, once, the stock taken from the user in person (transfers).
         /// </summary>
         private void AddTransferData(TRequestContext aContext)
         {
             XmlElement data = aContext.Reply.Add(null, "transferdata", null);
+            XmlElement taken = aContext.Reply.Add(null, "transfers", null);
             string now = TConnectReply.FormatDT(DateTime.Now);
             foreach (XmlElement transfer in m_store.Stock.SelectNodes("transfers/transfer"))
             {
@@ -753,6 +767,11 @@ namespace Aldator.ServerStandIn
                 {
                     AddTransferItem(aContext.Reply, aContext.Reply.Add(data, "aborted", null), transfer);
                     transfer.SetAttribute("recipientnotified", "Y");
+                }
+                else if (donor && status == "taken" && transfer.GetAttribute("donornotified") != "Y")
+                {
+                    AddTransferItem(aContext.Reply, aContext.Reply.Add(taken, "transfer", null), transfer);
+                    transfer.SetAttribute("donornotified", "Y");
                 }
             }
             m_store.Save("stock");
