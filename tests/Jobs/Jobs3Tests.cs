@@ -126,6 +126,12 @@ namespace Aldator.Tests.Jobs
             Phone.Send("tap ButtonAddDoneQty");
             Phone.Send("tap CheckBoxTaskComplete");
             Assert.Contains("[0] Replace pump (REP01)", Phone.Send("tap ButtonTaskAddOk"));
+            // A tap on a task opens its menu (with the row's position) once no second tap came.
+            Phone.Send("pick List 0");
+            Phone.WaitFor("[0] Edit", 10);
+            Phone.Send("menu Edit");
+            Phone.Send("type EditTextDoneQty 3");
+            Assert.Contains("3 of 0 done", Phone.Send("tap ButtonTaskAddOk"));
             Phone.Send("back");
             Assert.Equal("PartsActivity", PhoneSession.Activity(Phone.Send("tap Parts")));
             Phone.Send("back");
@@ -237,6 +243,7 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("Could not install", (string)data.Element("outcome"));
             Assert.Equal("", (string)data.Element("hidealerts").Element("alerts"));
             Assert.Equal("REP01", (string)data.Element("tasks").Descendants("code").First());
+            Assert.Equal("3.00", (string)data.Element("tasks").Descendants("doneqty").First());
             Assert.Equal("GX30-0042", data.Element("assets").Descendants().First(e => e.Value == "GX30-0042").Value);
             Assert.Contains("SN-4410", (string)data.Element("serials"));
             Assert.Equal("1234.5", (string)data.Element("readings").Descendants("reading").Single());

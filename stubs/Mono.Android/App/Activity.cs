@@ -264,7 +264,7 @@ namespace Android.App
 
         public void OpenContextMenu(View view)
         {
-            Menus.OpenContextMenu(this, view, null);
+            view.ShowContextMenu();
         }
 
         /// <summary>The phone grants every permission the app asks for.</summary>

@@ -266,11 +266,12 @@ namespace Android.Views
             return ShowContextMenu();
         }
 
+        /// <summary>Opens the context menu registered for the view, else asks its parents (a list gives the menu the row's info).</summary>
         public bool ShowContextMenu()
         {
             if (ContextMenuActivity == null)
             {
-                return false;
+                return ParentGroup != null && ParentGroup.ShowContextMenuForChild(this);
             }
             return Android.Host.Menus.OpenContextMenu(ContextMenuActivity, this, null);
         }

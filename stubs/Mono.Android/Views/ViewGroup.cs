@@ -45,6 +45,12 @@ namespace Android.Views
             return m_children.IndexOf(child);
         }
 
+        /// <summary>A child (or a view inside it) asks for its context menu: the group's own, else its parents'.</summary>
+        internal virtual bool ShowContextMenuForChild(View child)
+        {
+            return ShowContextMenu();
+        }
+
         public virtual void AddView(View child)
         {
             AddView(child, -1, child.LayoutParameters ?? GenerateDefaultLayoutParams());

@@ -152,16 +152,23 @@ namespace Android.Widget
                     return true;
                 }
             }
-            if (ContextMenuActivity == null)
-            {
-                return false;
-            }
-            return Android.Host.Menus.OpenContextMenu(ContextMenuActivity, this, ContextMenuInfo(view, position, id));
+            return ShowContextMenuForChild(view);
         }
 
-        internal virtual IContextMenuContextMenuInfo ContextMenuInfo(View view, int position, long id)
+        /// <summary>The context menu registered for the list, with the info of the row that holds the child.</summary>
+        internal override bool ShowContextMenuForChild(View child)
         {
-            return new AdapterContextMenuInfo(view, position, id);
+            int position = IndexOfChild(child);
+            if (ContextMenuActivity == null || position < 0)
+            {
+                return base.ShowContextMenuForChild(child);
+            }
+            return Android.Host.Menus.OpenContextMenu(ContextMenuActivity, this, ContextMenuInfo(child, position));
+        }
+
+        internal virtual IContextMenuContextMenuInfo ContextMenuInfo(View view, int position)
+        {
+            return new AdapterContextMenuInfo(view, position, RawAdapter.GetItemId(position));
         }
 
         public class ItemClickEventArgs : EventArgs
@@ -564,9 +571,9 @@ namespace Android.Widget
             }
         }
 
-        internal override IContextMenuContextMenuInfo ContextMenuInfo(View view, int position, long id)
+        internal override IContextMenuContextMenuInfo ContextMenuInfo(View view, int position)
         {
-            return new ExpandableListContextMenuInfo(view, RowPositions[position], id);
+            return new ExpandableListContextMenuInfo(view, RowPositions[position], 0);
         }
 
         public class ExpandableListContextMenuInfo : Java.Lang.Object, IContextMenuContextMenuInfo
