@@ -213,6 +213,11 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("menu New");
             m_device.Phone.SendAndWaitFor("menu New Job", "toast: You must clear the current job before you can create another job");
             m_device.Phone.SendAndWaitFor("menu Go To Current Job", "menu: Done");
+            // Reopened, its form alone answers a tap: one Back from Tasks returns to it.
+            WaitForJobScreen(m_device.Phone);
+            m_device.Phone.Send("tap Work");
+            m_device.Phone.Send("tap Tasks");
+            Assert.Equal("TabbedWebViewer", PhoneSession.Activity(m_device.Phone.Send("back")));
             m_device.Phone.JobMenu("Done");
             m_device.Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
             m_device.Server.WaitForLog("alice jobcosting|done|| job -", log, 90);

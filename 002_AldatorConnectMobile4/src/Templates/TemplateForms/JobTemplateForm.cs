@@ -187,7 +187,8 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 
         /// <summary>
         /// On the first load the job is read afresh from the database (a job created on the handset
-        /// is new, or lives only in memory); a recreated screen keeps the job and views it had.
+        /// is new, or lives only in memory) onto new views; a recreated screen keeps the job and
+        /// views it had.
         /// </summary>
         private void LoadJob(JobTemplateFormDataContainer data)
         {
@@ -195,18 +196,22 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
             {
                 if (m_handheldCreated)
                 {
-                    if (data.LoadedJob == null)
+                    Job job = new Job();
+                    job.JobID = m_jobId;
+                    job.Template = m_templateName;
+                    job.IsChildJob = m_childJob;
+
+                    job.TemplateForm = LoadDisplayTemplateForm(job);
+                    // A job left mid-way gets new views, filled with what it holds: its old views
+                    // still call the closed form.
+                    if (data.LoadedJob != null)
                     {
-                        Job job = new Job();
-                        job.JobID = m_jobId;
-                        job.Template = m_templateName;
-                        job.IsChildJob = m_childJob;
-
-                        job.TemplateForm = LoadDisplayTemplateForm(job);
-
-                        data.LoadedJob = job;
-                        data.LinearLayoutsInstance = null;
+                        job.LoadFromXML(data.LoadedJob.WriteToXMLString());
+                        job.TemplateForm.LoadedJob = job;
                     }
+
+                    data.LoadedJob = job;
+                    data.LinearLayoutsInstance = null;
                 }
                 else
                 {
