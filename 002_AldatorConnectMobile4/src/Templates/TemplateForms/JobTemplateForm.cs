@@ -207,7 +207,6 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                     if (data.LoadedJob != null)
                     {
                         job.LoadFromXML(data.LoadedJob.WriteToXMLString());
-                        job.TemplateForm.LoadedJob = job;
                     }
 
                     data.LoadedJob = job;
