@@ -171,6 +171,7 @@ namespace Aldator.Connect.Common
                 // Placeholders are stack trace {0}, information {1} and inner exception type {2}.
                 // The type is empty when there is no inner exception.
                 string sErrorMessage = string.Format("\r\nStack Trace:\r\n{0}\r\nException type:{2}\r\nInformation:\r\n{1}", stackTrace, information,(ex.InnerException == null)? "":(ex.InnerException.GetType()).ToString());
+                Aldator.Common.Log.WriteErrorLog(new Exception("Alert code: " + alertCode + "\r\n" + exceptionMessage + sErrorMessage, ex));
             }
             catch (Exception logError)
             {
