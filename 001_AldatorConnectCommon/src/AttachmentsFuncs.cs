@@ -159,9 +159,9 @@ namespace Aldator.Connect.Common
 				string job = aJobID >= 0 ? aJobID.ToString() : "0";
 
 				// Only queues the file in the database upload queue; sending happens later. The
-				// description goes into the query string as given, without URL encoding.
+				// description goes into the query string URL encoded.
 				Aldator.Connect.Common.ServerCommunication.BaseHttpFuncs.AddMessageToDBFileQueue(fullPath, "attachment", false,
-					string.Format("&job={0}&atdescription={1}", job, description), description);
+					string.Format("&job={0}&atdescription={1}", job, Uri.EscapeDataString(description ?? "")), description);
 			}
 			else
 			{
