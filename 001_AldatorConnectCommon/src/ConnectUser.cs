@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Xml;
 using Aldator.Common;
@@ -385,7 +386,7 @@ namespace Aldator.Connect.Common
 				return false;
 			if (ReferenceEquals (this, other))
 				return true;
-			return Equals (other.m_UserID, m_UserID) && Equals (other.m_FullName, m_FullName) && Equals (other.m_Password, m_Password) && Equals (other.m_UserGroup, m_UserGroup) && Equals (other.m_SkillSets, m_SkillSets);
+			return Equals (other.m_UserID, m_UserID) && Equals (other.m_FullName, m_FullName) && Equals (other.m_Password, m_Password) && Equals (other.m_UserGroup, m_UserGroup) && other.m_SkillSets.Select (s => s.ID).SequenceEqual (m_SkillSets.Select (s => s.ID));
 		}
 
 		public override int GetHashCode ()
@@ -398,7 +399,7 @@ namespace Aldator.Connect.Common
                 hash = (hash * 397) ^ (m_FullName != null ? m_FullName.GetHashCode () : 0);
                 hash = (hash * 397) ^ (m_Password != null ? m_Password.GetHashCode () : 0);
                 hash = (hash * 397) ^ (m_UserGroup != null ? m_UserGroup.GetHashCode () : 0);
-                hash = (hash * 397) ^ (m_SkillSets != null ? m_SkillSets.GetHashCode () : 0);
+                hash = (hash * 397) ^ (m_SkillSets != null ? m_SkillSets.Count : 0);
 				return hash;
 			}
 		}
