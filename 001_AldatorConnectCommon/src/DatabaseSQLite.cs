@@ -72,6 +72,8 @@ namespace Aldator.Connect.Common
 
         public static void CloseDatabases()
         {
+            lock (m_threadObject)
+            {
             if (conns != null)
             {
                 if (conns.Count > 0)
@@ -94,6 +96,7 @@ namespace Aldator.Connect.Common
             Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
+            }
         }
 
         // separate dl name and path
@@ -471,7 +474,25 @@ namespace Aldator.Connect.Common
                 }
                 using (Mono.Data.Sqlite.SqliteCommand mySqlCommand = new Mono.Data.Sqlite.SqliteCommand(sb.ToString(), conn))
                 {
-                    mySqlCommand.ExecuteNonQuery();
+                    try
+                    {
+                        mySqlCommand.ExecuteNonQuery();
+                    }
+                    catch
+                    {
+                        try
+                        {
+                            using (Mono.Data.Sqlite.SqliteCommand rollbackCommand = new Mono.Data.Sqlite.SqliteCommand("ROLLBACK TRANSACTION;", conn))
+                            {
+                                rollbackCommand.ExecuteNonQuery();
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // No transaction may be open if the batch failed before BEGIN ran.
+                        }
+                        throw;
+                    }
                 }
             }
             catch (Android.Database.Sqlite.SQLiteException sqliteEx)
@@ -923,8 +944,8 @@ namespace Aldator.Connect.Common
 
         public static string Sanitize(double aInput)
         {
-            // ToString uses the current culture, so on a comma-decimal locale 1.5 becomes "1,5".
-            return Sanitize(aInput.ToString());
+            // ToString uses the invariant culture, so 1.5 is always "1.5".
+            return Sanitize(aInput.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public static string Sanitize(decimal? aInput, decimal aDefault)
