@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -658,7 +659,7 @@ namespace Aldator.Connect.Common.ServerCommunication
             }
 
             adminCode = ((((double) (dt.Year*dt.Month*dt.Day)/
-                          (double) compCodeId)).ToString());
+                          (double) compCodeId)).ToString(CultureInfo.InvariantCulture));
             string[] decPlaces = adminCode.Split('.');
             if (decPlaces.Length <= 1)
             {
