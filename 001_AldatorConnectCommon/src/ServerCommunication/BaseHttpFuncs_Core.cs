@@ -129,14 +129,26 @@ namespace Aldator.Connect.Common.ServerCommunication
 
         public static void MessageProcessingInProcessInc()
         {
-            // Interlocked changes the field directly, so the property setter is skipped: neither
-            // the log entry nor MessageProcessingInProcessChanged happens here.
+            // Interlocked changes the field directly, so the property setter is skipped: no log
+            // entry is written, and MessageProcessingInProcessChanged is raised here instead.
             System.Threading.Interlocked.Increment(ref m_MessageProcessingInProcess);
+
+            // Event send
+            if (MessageProcessingInProcessChanged != null)
+            {
+                MessageProcessingInProcessChanged(null, null);
+            }
         }
 
         public static void MessageProcessingInProcessDec()
         {
             System.Threading.Interlocked.Decrement(ref m_MessageProcessingInProcess);
+
+            // Event send
+            if (MessageProcessingInProcessChanged != null)
+            {
+                MessageProcessingInProcessChanged(null, null);
+            }
         }
 
         /// <summary>
