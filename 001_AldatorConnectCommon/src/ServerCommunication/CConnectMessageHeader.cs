@@ -83,14 +83,14 @@ namespace Aldator.Connect.Common.ServerCommunication
         }
 
         /// <summary>
-        /// Each child element's name becomes the command. Its qualifier attributes are added to the
+        /// The first child element's name becomes the command. Its qualifier attributes are added to the
         /// list, and a facility attribute is added to the arguments keyed by its original name.
         /// </summary>
         public void LoadFromXML(System.Xml.XmlNode nCmdList)
         {
             foreach (System.Xml.XmlNode xeCmd in nCmdList.ChildNodes)
             {
-                if (m_command != null)
+                if (m_command == null)
                 {
                     m_command = xeCmd.Name.ToLower();
                     foreach (System.Xml.XmlAttribute xAtt in xeCmd.Attributes)
@@ -101,8 +101,8 @@ namespace Aldator.Connect.Common.ServerCommunication
                                 m_cmdQualifiers.Add(xAtt.Value);
                                 break;
                             case "facility":
-                                // Dictionary.Add throws if the same key appears twice across child
-                                // elements.
+                                // Dictionary.Add throws if the same key is added
+                                // twice.
                                 m_cmdArguments.Add(xAtt.Name, xAtt.Value);
                                 break;
                         }
