@@ -217,9 +217,9 @@ namespace Aldator.Connect.Common.ServerCommunication
         public static void DeleteReply(int id, string guid)
         {
             var backupDir = TSetupBase.Dirs.LogFolder + "/BackUp/";
-            // The pattern "Reply_<guid>_<id>*" also matches longer ids with the same leading
-            // digits: id 1 matches files for 12 and 13.
-            var backupFiles = Directory.GetFiles(backupDir, "Reply_" + guid + "_" + id + "*.txt", SearchOption.TopDirectoryOnly);
+            // The pattern "Reply_<guid>_<id>_*" ends the id at the separator, so id 1 does not
+            // match files for 12 and 13.
+            var backupFiles = Directory.GetFiles(backupDir, "Reply_" + guid + "_" + id + "_*.txt", SearchOption.TopDirectoryOnly);
             // A file is deleted only when exactly one matches; with several, none is deleted and
             // 5584 is raised.
             if (backupFiles.Length == 1)
