@@ -112,6 +112,7 @@ namespace Aldator.Connect.Common.ServerCommunication
         {
 
             MobileCommunicationStatusData responseData = new MobileCommunicationStatusData();
+            var ownsSendingInProcess = false;
             try
             {
                 InitialSetUp.LogConnectivityStatus();
@@ -141,6 +142,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                     Log.WriteLog(ELogLevel.Normal, "Entering {SendingInProcess} section", ELogType.Default);
 
                     BaseHttpFuncs_Core.SendingInProcess = true;
+                    ownsSendingInProcess = true;
                     try
                     {
                         var d = SendData(aURL, aPostData, addPortalHeader);
@@ -175,8 +177,9 @@ namespace Aldator.Connect.Common.ServerCommunication
             finally
             {
                 // Cleared in finally, so neither an exception nor an early return leaves other
-                // senders blocked, including the blocked-by-another-thread return.
-                BaseHttpFuncs_Core.SendingInProcess = false;
+                // senders blocked; only the call that set it clears it.
+                if (ownsSendingInProcess)
+                    BaseHttpFuncs_Core.SendingInProcess = false;
                 Log.WriteLog("After trying to send an item the communication status [" + responseData.ResponseStatus +
                               "] was returned.", ELogType.Default);
             }
@@ -209,6 +212,7 @@ namespace Aldator.Connect.Common.ServerCommunication
         MobileCommunicationStatusData SendHTTPGet(string aURL, EAuthLevel eAuthLevel, string aUserID, string aPassword)
         {
             MobileCommunicationStatusData responseData;
+            string ridResponse = null;
 
             if (eAuthLevel == EAuthLevel.AuthorizationLevel1)
             {
@@ -216,6 +220,17 @@ namespace Aldator.Connect.Common.ServerCommunication
                 {
                     responseData = SendHTTPPOSTBytes(aURL + BaseHttpFuncs.GetAuthorisationLevel2(aUserID, aPassword),
                             "");
+                    // The server's reply can be read once only, and a 400 reply has been read into
+                    // ExceptionAdditionalInfo already; a refused rid goes on to the catch below.
+                    WebException webEx = Exceptions.GetExceptionOfType(responseData.Ex, typeof(WebException)) as WebException;
+                    if (webEx != null && webEx.Response != null)
+                    {
+                        ridResponse = responseData.ExceptionAdditionalInfo != "" ? responseData.ExceptionAdditionalInfo : BaseHttpFuncs.GetWebExceptionResponse(webEx);
+                        if (ridResponse.Contains("rid is not allowed"))
+                        {
+                            throw webEx;
+                        }
+                    }
                 }
 
                 catch (UnableServerConnect e)
@@ -224,7 +239,7 @@ namespace Aldator.Connect.Common.ServerCommunication
                 }
                 catch (Exception e)
                 {
-                    var response = BaseHttpFuncs.GetWebExceptionResponse(e);
+                    var response = ridResponse ?? BaseHttpFuncs.GetWebExceptionResponse(e);
                     // Any failure other than a refused rid becomes user message 2008.
                     if (!response.Contains("rid is not allowed"))
                     {
