@@ -172,6 +172,10 @@ namespace Aldator.Connect.Common.Support
                 // the copies in the attachments folder.
                 new AsynchSendFile(MoveFilesToAttachmentsFolder(Files), m_sendNow) { DisplayUserMessages = m_displayMessages }.Go();
             }
+            catch (Exception ex)
+            {
+                Aldator.Common.Log.WriteLog("Unable to send logs. The following exception occurred: " + System.Environment.NewLine + ex.Message, ELogType.SYSTEM);
+            }
             finally
             {
                 Processing.Complete();
