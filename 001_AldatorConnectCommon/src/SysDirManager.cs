@@ -280,8 +280,17 @@ namespace Aldator.Connect.Common
 				else
 				{
 					//Create the index if it doesn't already exist
-					DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, "create unique index isys1 on sysdir (name)");
-					Aldator.Common.Log.WriteLog( "SaveSysdirValue Create index for CanUseUpsert", Aldator.Common.ELogType.DebugLog);
+					try
+					{
+						DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, "create unique index isys1 on sysdir (name)");
+						Aldator.Common.Log.WriteLog( "SaveSysdirValue Create index for CanUseUpsert", Aldator.Common.ELogType.DebugLog);
+					}
+					catch (Exception e)
+					{
+						AlertHandler.SendAlert(eAlerts.SYSDIR_INSERT_VALUE,
+							"A problem occurred creating the unique index on name in sysdir", e,
+							AlertLevel.Lev3);
+					}
 				}
 			}
 		}
