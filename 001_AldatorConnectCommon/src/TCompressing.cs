@@ -131,6 +131,7 @@ namespace Aldator.Connect.Common
             catch (System.IO.IOException exception)
             {
                 Log.WriteErrorLog(exception);
+                throw;
             }
             catch (Exception exception)
             {
