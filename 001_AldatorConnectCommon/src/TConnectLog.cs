@@ -59,12 +59,11 @@ namespace Aldator.Connect.Common
         /// <summary>
         /// Returns lines newest first. A count of zero or less returns every line in stored order,
         /// oldest first. A positive count returns at most that many of the newest lines, newest
-        /// first. The whole read runs under a lock on LogContent, which the add path below does not
-        /// take.
+        /// first. The whole read runs under the same lock that the add path below takes.
         /// </summary>
         public override StringList GetLogLines(int aCount)
         {
-            Monitor.Enter(LogContent);
+            Monitor.Enter(m_threadLock);
             StringList result = null;
             try
             {
@@ -132,7 +131,7 @@ namespace Aldator.Connect.Common
             }
             finally
             {
-                Monitor.Exit(LogContent);
+                Monitor.Exit(m_threadLock);
             }
             return result;
         }
@@ -354,15 +353,10 @@ namespace Aldator.Connect.Common
         private static object m_threadLock = new object();
         /// <summary>
         /// Once the buffer reaches MaxLines, the oldest UrgentLines lines are dropped in one batch
-        /// rather than one line per add. This check and the trim run before the lock is taken.
+        /// rather than one line per add. This check and the trim run under the lock.
         /// </summary>
         protected override void AddLineLog(string aLine)
         {
-            if (LogContent.Count >= MaxLines)
-            {
-                RemoveLogLines(UrgentLines);
-            }
-
             bool lockWasTaken = false;
             try
             {
@@ -373,6 +367,11 @@ namespace Aldator.Connect.Common
 
                 Monitor.Enter(m_threadLock,
                               ref lockWasTaken);
+
+                if (LogContent.Count >= MaxLines)
+                {
+                    RemoveLogLines(UrgentLines);
+                }
 
                 string line;
                 // Lines of 2000 characters or more are cut to 2000 characters. A closing tag is
