@@ -1960,8 +1960,8 @@ namespace Aldator.Connect.Common
 
             /// <summary>
             /// Replaces the local system database with a fresh copy from the server. It returns
-            /// true only when a positive file id came back and the download and table check did not
-            /// throw. Failure details come back through the out parameters.
+            /// true only when a positive file id came back, the download succeeded and the download
+            /// and table check did not throw. Failure details come back through the out parameters.
             /// </summary>
             public bool CreateSystemDatabase(out bool wasSystemDBIDEmpty, out ServerResponseData keyRequestResponseData, out MobileCommunicationStatusData fileDownloadResponseData, out Exception downloadException)
             {
@@ -1993,11 +1993,14 @@ namespace Aldator.Connect.Common
                         if (systemDatabaseFileID > 0)
                         {
                             fileDownloadResponseData = BaseHttpFuncs.DownloadFile(systemDatabaseFileID, SystemDatabaseFile, true, true);
-                            TSharedPrefSetupBase.Server.Jobs.AllDownloaded = true;
-                            // The result is ignored here; only the exception thrown for a missing
-                            // server-created table reaches the catch.
-                            VerifySystemDataTABLES();
-                            dbDownloadedSuccessfully = true;
+                            if (fileDownloadResponseData != null && fileDownloadResponseData.ResponseStatus == CommunicationStatus.Successful)
+                            {
+                                TSharedPrefSetupBase.Server.Jobs.AllDownloaded = true;
+                                // The result is ignored here; only the exception thrown for a missing
+                                // server-created table reaches the catch.
+                                VerifySystemDataTABLES();
+                                dbDownloadedSuccessfully = true;
+                            }
                         }
                         else
                         {
