@@ -344,11 +344,11 @@ namespace Aldator.Connect.Common
         }
 
         /// <summary>
-        /// Joins URL and port with "/", while ServerStatus below uses ":".
+        /// Joins URL and port with ":", as ServerStatus below does.
         /// </summary>
         public string ServerURLFull
         {
-            get { return ServerURL + "/" + ServerPort; }
+            get { return ServerURL + ":" + ServerPort; }
         }
         #endregion
 
