@@ -281,8 +281,8 @@ namespace Aldator.ConnectMobile4.Activities
         {
             base.OnSaveInstanceState(outState);
 
-            // Uses the app-wide default preferences. Clear() removes every key in that file, not
-            // only SelectedIndex.
+            // Uses the app-wide default preferences, so only SelectedIndex is removed from that
+            // file.
             ISharedPreferencesEditor editor = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
 
             if (m_clickedID != -1)
@@ -291,7 +291,7 @@ namespace Aldator.ConnectMobile4.Activities
             }
             else
             {
-                editor.Clear();
+                editor.Remove("SelectedIndex");
             }
 
             editor.Commit();
