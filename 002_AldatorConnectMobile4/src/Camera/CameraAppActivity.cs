@@ -43,6 +43,7 @@ namespace Aldator.ConnectMobile4.Camera
         Android.Media.ExifInterface oldexif;
         Android.Media.ExifInterface newexif;
         int orientation;
+        bool m_imageSaved = false;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -216,7 +217,7 @@ namespace Aldator.ConnectMobile4.Camera
                             this.ProcessReturnedImage(photo, gpsFromCamera);
                             // The temp file is deleted only after the scaled copy has been saved,
                             // so a failed save cannot lose the only copy first.
-                            if (File.Exists(imageFile.Path))
+                            if (m_imageSaved && File.Exists(imageFile.Path))
                             {
                                 File.Delete(imageFile.Path);
                                 imageFile = null;
@@ -273,6 +274,7 @@ namespace Aldator.ConnectMobile4.Camera
 
             if (errorMessage == null)
             {
+                m_imageSaved = true;
                 SetResult(Result.Ok, intent);
             }
             else
@@ -483,11 +485,10 @@ namespace Aldator.ConnectMobile4.Camera
                 newexif.SetAttribute(ExifInterface.TagModel, oldexif.GetAttribute(ExifInterface.TagModel));
             }
 
-            // The original orientation tag is copied even though the pixels were already rotated.
-            // A viewer that honours the tag may rotate the image a second time.
+            // The pixels were already rotated, so the orientation tag is set to normal (1).
             if (oldexif.GetAttribute(ExifInterface.TagOrientation) != null)
             {
-                newexif.SetAttribute(ExifInterface.TagOrientation, oldexif.GetAttribute(ExifInterface.TagOrientation));
+                newexif.SetAttribute(ExifInterface.TagOrientation, "1");
             }
 
             if (oldexif.GetAttribute(ExifInterface.TagWhiteBalance) != null)
