@@ -75,8 +75,8 @@ namespace Aldator.ConnectMobile4.Daily_Records.AddPeriod
 		{
 			// Both settings fall back to 08:00, so with neither set the list runs from 07:00 to
 			// 09:00. Only the time of day is used; the date part is ignored.
-			DateTime sod = Settings.GetSettings ("PopulateStartTimes").GetSettingValueDateTime ("StartOfDay", new DateTime (200, 1, 1, 8, 0, 0));
-			DateTime eod = Settings.GetSettings ("PopulateStartTimes").GetSettingValueDateTime ("EndOfDay", new DateTime (200, 1, 1, 8, 0, 0));
+			DateTime sod = new DateTime (200, 1, 1).Add (Settings.GetSettings ("PopulateStartTimes").GetSettingValueDateTime ("StartOfDay", new DateTime (200, 1, 1, 8, 0, 0)).TimeOfDay);
+			DateTime eod = new DateTime (200, 1, 1).Add (Settings.GetSettings ("PopulateStartTimes").GetSettingValueDateTime ("EndOfDay", new DateTime (200, 1, 1, 8, 0, 0)).TimeOfDay);
 
 			//add an hour either side in case things go tits up
 			sod = sod.AddHours (-1);
