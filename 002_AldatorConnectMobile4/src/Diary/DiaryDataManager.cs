@@ -179,9 +179,9 @@ namespace Aldator.ConnectMobile4.Diary
 
                 if (col > 0)
                 {
-                    // SingleOrDefault throws if two overlapping events share the column to the
-                    // left.
-                    dEvent.LeftEvent = processedOverlappingEvents.SingleOrDefault(e => e.DisplayColumn == col - 1);
+                    // If two overlapping events share the column to the left, the first one
+                    // processed is used.
+                    dEvent.LeftEvent = processedOverlappingEvents.FirstOrDefault(e => e.DisplayColumn == col - 1);
                 }
             }
 
