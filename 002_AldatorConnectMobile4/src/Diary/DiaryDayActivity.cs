@@ -322,7 +322,10 @@ namespace Aldator.ConnectMobile4.Diary
                         ForeColour = JobColourManager.JobForegroundColour
                     };
 
-                    initialData.Add(newEvent);
+                    if (start.Date == DisplayedDate.Date)
+                    {
+                        initialData.Add(newEvent);
+                    }
                 }
             }
         }
