@@ -185,9 +185,9 @@ namespace Aldator.ConnectMobile4.Diary
 
 					var dataToAdd = new List<string>();
 
-					// Dates before 1 Jan 2000, including an absent earliest period, show as
+					// Dates on or before 1 Jan 2000, including an absent earliest period, show as
 					// "Unscheduled".
-					if (earliestJobDT < new DateTime(2000, 1, 1)) // set to 1/1/2000 by NewJobSheetLibrary (Unscheduled jobs)
+					if (earliestJobDT <= new DateTime(2000, 1, 1)) // set to 1/1/2000 by NewJobSheetLibrary (Unscheduled jobs)
 					{
 						dataToAdd.Add("Unscheduled");
 					}
