@@ -613,10 +613,13 @@ namespace Aldator.ConnectMobile4.Diary
                 {
                     AlertHandler.SendAlert(6075, "A problem occurred running LoadEscalationThreaded in the job escalation activity.", ex, 2);
 
-                    // Toasts must be shown on the UI thread. On this path DataBeingLoaded is never
-                    // cleared and Processing never completed.
+                    // Toasts must be shown on the UI thread. The loading state is cleared there
+                    // too, as PostLoadEscalation does.
                     ActivitySupport.RunOnActivityThread(m_escalationActivity, () =>
                         {
+                            m_escalationActivity.DataBeingLoaded = false;
+                            m_escalationActivity.SetEmptyTextViewText("There are no jobs");
+                            Processing.Complete();
                             Toast.MakeText(m_escalationActivity, "A problem occurred displaying the jobs. Please contact support.", ToastLength.Long).Show();
                         });
                 }
