@@ -89,6 +89,7 @@ namespace Aldator.ConnectMobile4.Diary.Management
 
 			DiaryWeekActivity.LoadStartAndEndOfDay(out m_startWorkingDay, out m_endWorkingDay, DateTime.Now);
 			PopulateDurationSpinner();
+			m_durationSpinner.ItemSelected += (s, e) => GetOptions();
 
 
 
