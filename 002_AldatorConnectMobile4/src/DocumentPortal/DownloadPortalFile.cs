@@ -43,9 +43,10 @@ namespace Aldator.ConnectMobile4.DocumentPortal
             }
             catch(Exception ex)
             {
-                // An exception here calls neither callback, so the caller keeps its orientation
-                // lock and pending file.
+                // An exception here reports the download as failed, so the caller releases its
+                // orientation lock and pending file.
                 Aldator.Connect.Common.AlertHandler.SendAlert(6711, "A problem occurred in DownloadFileThreaded", ex);
+                m_activity.RunOnUiThread(() => m_caller.DownloadFailed());
             }
             finally
             {
