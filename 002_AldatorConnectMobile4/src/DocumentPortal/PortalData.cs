@@ -240,12 +240,14 @@ namespace Aldator.ConnectMobile4.DocumentPortal
                     // The current directory is read before the setting is changed, because
                     // GetPortalFilesDirectory depends on the stored preference.
                     string currentLocation = PortalComms.GetPortalFilesDirectory();
+                    bool previousUseSDCard = PortalComms.GetUseSDCard();
 
-                    // The preference is switched before any file is copied, so if a copy fails the
-                    // setting already points at the new location.
+                    // The preference is switched only briefly to read the new directory, and is set
+                    // for good once every file has been copied.
                     PortalComms.SetUseSDCard(m_moveToSDCard);
 
                     string newLocation = PortalComms.GetPortalFilesDirectory();
+                    PortalComms.SetUseSDCard(previousUseSDCard);
 
                     if (!System.IO.Directory.Exists(newLocation))
                     {
@@ -269,6 +271,8 @@ namespace Aldator.ConnectMobile4.DocumentPortal
                                 System.IO.File.Copy(file, fileName);
                         }
                     }
+
+                    PortalComms.SetUseSDCard(m_moveToSDCard);
 
                     // Deletion only starts after every copy has succeeded; any copy exception
                     // skips this loop and leaves the originals in place.
