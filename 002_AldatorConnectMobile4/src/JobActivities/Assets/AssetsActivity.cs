@@ -688,10 +688,10 @@ namespace Aldator.ConnectMobile4.JobActivities.Assets
 
         private string GetTemplateFromTypeAndSubtype(string type, string subType)
         {
-            // Type and subtype match without regard to case. A subtype of "<N/A>" leaves the
-            // subtype filter out, but "<Skip>" is still matched as a literal value.
+            // Type and subtype match without regard to case. A subtype of "<N/A>" or "<Skip>"
+            // leaves the subtype filter out.
             string query = "SELECT template from assettemplates WHERE assettype='" + DatabaseSQLite.Sanitize(type) + "' collate nocase ";
-            if (subType != "" && subType != "<N/A>")
+            if (subType != "" && subType != "<N/A>" && subType != "<Skip>")
             {
                 query += " AND assetsubtype='" + DatabaseSQLite.Sanitize(subType) + "' collate nocase";
             }
