@@ -446,10 +446,10 @@ namespace Aldator.ConnectMobile4.JobActivities.Customer
                             }
 
                             PopulateData();
-                            // The first property found after opening the screen decides whether a
-                            // map is offered. Later picks only re-zoom a map that is already set
-                            // up.
-                            if (!m_wasMapChecked)
+                            // The first property with coordinates found after opening the screen
+                            // decides whether a map is offered. Later picks only re-zoom a map that
+                            // is already set up.
+                            if (!m_wasMapChecked && m_propertyPresent && m_property.GPS != null && m_property.GPS.Lat != 0 && m_property.GPS.Long != 0)
                             {
                                 CheckMapViews();
                             }
@@ -457,6 +457,7 @@ namespace Aldator.ConnectMobile4.JobActivities.Customer
                             {
                                 if (m_mapWasSetUp && m_property != null && m_property.GPS != null)
                                 {
+                                    m_map.Clear();
                                     Pause pause = new Pause(300, Zoom, this);
                                     pause.PauseOnAnotherThread();
                                 }
