@@ -182,23 +182,23 @@ namespace Aldator.ConnectMobile4.JobActivities.Customer
 
                 // A fresh list is assigned even when nothing is found, so the adapter created
                 // below is never given null.
-                m_results = new List<AddressContainer>();
+                List<AddressContainer> found = new List<AddressContainer>();
 
                 if (results != null && results.Count > 0)
                 {
                     foreach (Address address in results)
                     {
-                        m_results.Add(new AddressContainer() { Address = address, Distance = GetDistance(lat, lon, address.Latitude, address.Longitude) });                        
+                        found.Add(new AddressContainer() { Address = address, Distance = GetDistance(lat, lon, address.Latitude, address.Longitude) });
                     }
 
                     // Sorted nearest first, so pin number 1, row 1 and the camera target are all
                     // the closest result.
-                    m_results = m_results.OrderBy(c => c.Distance).ToList();
+                    found = found.OrderBy(c => c.Distance).ToList();
 
                     RunOnUiThread(delegate
                     {
                         int currentOrder = 0;
-                        foreach (AddressContainer addressContainer in m_results)
+                        foreach (AddressContainer addressContainer in found)
                         {
                             currentOrder++;
                             // Order is numbered from 1 and is the label shown both on the pin and
@@ -219,7 +219,7 @@ namespace Aldator.ConnectMobile4.JobActivities.Customer
                         float zoomLvl = 10;
                         // The results are known to be non-empty in this branch, so index 0 is safe
                         // here.
-                        LatLng kLatLng = new LatLng(m_results[0].Address.Latitude, m_results[0].Address.Longitude);
+                        LatLng kLatLng = new LatLng(found[0].Address.Latitude, found[0].Address.Longitude);
                         m_map.AnimateCamera(CameraUpdateFactory.NewLatLngZoom(kLatLng, zoomLvl));
                     });
 
@@ -237,6 +237,7 @@ namespace Aldator.ConnectMobile4.JobActivities.Customer
                 {
                     // The adapter is rebuilt in every case, which empties the list when nothing
                     // was found.
+                    m_results = found;
                     List<AddressContainer> customerList = m_results;
                     m_adapter = new MapSearchListAdapter(this, customerList, 0);
                     ListAdapter = m_adapter;
