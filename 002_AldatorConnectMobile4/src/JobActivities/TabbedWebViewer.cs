@@ -245,9 +245,9 @@ namespace Aldator.ConnectMobile4.JobActivities
             if (m_wasJobHistoryAdded)
             {
 			
-                // Index 1 is the history tab only because the job sheet tab is added before it in
-                // OnCreatePart2.
-                TabWidget.GetChildTabViewAt(1).Visibility = ViewStates.Gone;
+                // The history tab is at index 1 when the job sheet tab was added before it in
+                // OnCreatePart2, and at index 0 otherwise.
+                TabWidget.GetChildTabViewAt(m_wasJobSheetAdded ? 1 : 0).Visibility = ViewStates.Gone;
             }
         }
 
@@ -255,7 +255,7 @@ namespace Aldator.ConnectMobile4.JobActivities
         {
             if (m_wasJobHistoryAdded)
             {
-                TabWidget.GetChildTabViewAt(1).Visibility = ViewStates.Visible;
+                TabWidget.GetChildTabViewAt(m_wasJobSheetAdded ? 1 : 0).Visibility = ViewStates.Visible;
             }
         }
 
@@ -415,9 +415,10 @@ namespace Aldator.ConnectMobile4.JobActivities
             { 
                 // kill off the preferences
                 var editTabStore = preferences.Edit();
-                // Clear removes every key in the app's default shared preferences, not just the
-                // three tab keys written in OnSaveInstanceState.
-                editTabStore.Clear();
+                // Only the three tab keys written in OnSaveInstanceState are removed.
+                editTabStore.Remove("JobTabCurrentIndex");
+                editTabStore.Remove("JobTabCurrentTemplate");
+                editTabStore.Remove("JobTabCurrentJobID");
                 editTabStore.Commit();
             }
         }
