@@ -68,6 +68,17 @@ namespace Android.Widget
             return adapter == null || position < 0 ? null : adapter.GetItem(position);
         }
 
+        /// <summary>The position of the row that holds the view, or -1 when the view is not in a row.</summary>
+        public int GetPositionForView(View view)
+        {
+            View row = view;
+            while (row != null && row.ParentGroup != this)
+            {
+                row = row.ParentGroup;
+            }
+            return row == null ? InvalidPosition : IndexOfChild(row);
+        }
+
         void IDataSetObserver.OnChanged()
         {
             RequestLayout();

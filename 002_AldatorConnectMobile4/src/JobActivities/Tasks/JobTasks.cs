@@ -217,6 +217,7 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
                 {
                     try
                     {
+                        m_selectedIndex = ListView.GetPositionForView(v);
                         Edit();
                     }
                     catch (Exception ex)
