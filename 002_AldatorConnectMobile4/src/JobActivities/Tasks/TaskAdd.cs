@@ -381,7 +381,17 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
                 m_dataTaskItem.UOM = TemplateControlTaskListItem.GetUOM(code);
                 m_dataTaskItem.UnitCost = TemplateControlTaskListItem.GetUnitCost(code);
 
+                string enteredDoneQty = m_doneQty.Text;
+                string enteredRequiredQty = m_requiredQty.Text;
+                string enteredNotes = m_editTextNotes.Text;
+                bool enteredComplete = m_checkBoxTaskComplete.Checked;
+
                 PopulateViews();
+
+                m_doneQty.Text = enteredDoneQty;
+                m_requiredQty.Text = enteredRequiredQty;
+                m_editTextNotes.Text = enteredNotes;
+                m_checkBoxTaskComplete.Checked = enteredComplete;
             }
         }
 
@@ -708,7 +718,14 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
             // An empty field counts as 0, so minus leaves 0 and plus gives 1.
             if (m_doneQty.Text != "")
             {
-                value = TConverting.ToFloat(m_doneQty.Text);
+                try
+                {
+                    value = TConverting.ToFloat(m_doneQty.Text);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
             }
 
             value -= 1;
@@ -727,7 +744,14 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
 
             if (m_doneQty.Text != "")
             {
-                value = TConverting.ToFloat(m_doneQty.Text);
+                try
+                {
+                    value = TConverting.ToFloat(m_doneQty.Text);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
             }
 
             value += 1;
@@ -741,7 +765,14 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
 
             if (m_requiredQty.Text != "")
             {
-                value = TConverting.ToFloat(m_requiredQty.Text);
+                try
+                {
+                    value = TConverting.ToFloat(m_requiredQty.Text);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
             }
 
             value -= 1;
@@ -759,7 +790,14 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
 
             if (m_requiredQty.Text != "")
             {
-                value = TConverting.ToFloat(m_requiredQty.Text);
+                try
+                {
+                    value = TConverting.ToFloat(m_requiredQty.Text);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
             }
 
             value += 1;
