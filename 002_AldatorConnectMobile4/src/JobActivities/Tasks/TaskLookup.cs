@@ -337,6 +337,11 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
             {
                 first = true;
             }
+
+            public static bool HasConditions
+            {
+                get { return !first; }
+            }
         }
 
         string GetSQLQuery(string filterText)
@@ -372,8 +377,12 @@ namespace Aldator.ConnectMobile4.JobActivities.Tasks
                 sql.Append("' ");
             }
             // COLLATE NOCASE follows whichever condition came last, so it only affects that one
-            // comparison. If there are no conditions, it lands directly after the table name.
-            sql.Append(" COLLATE NOCASE ORDER BY code");
+            // comparison. If there are no conditions, it is left out.
+            if (ConditionPrefix.HasConditions)
+            {
+                sql.Append(" COLLATE NOCASE");
+            }
+            sql.Append(" ORDER BY code");
             return sql.ToString();
         }
 
