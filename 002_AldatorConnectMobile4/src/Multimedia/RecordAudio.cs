@@ -155,6 +155,7 @@ namespace Aldator.ConnectMobile4.Multimedia
 					}
 				}
 
+				m_recorder.Stop();
 				m_monitorThread = null;
 				m_isRecording = false;
 				m_hasFileBeenRecorded = true;
@@ -163,7 +164,6 @@ namespace Aldator.ConnectMobile4.Multimedia
 				m_playButton.Visibility = ViewStates.Visible;
 				// Reset after Stop returns the recorder to its idle state so StartRecording can
 				// configure it again for a retake.
-				m_recorder.Stop();
 				m_recorder.Reset();
 				ReleaseWakeLock();
 				DisplayDecisionButtons();
@@ -171,6 +171,11 @@ namespace Aldator.ConnectMobile4.Multimedia
 			}
 			catch (Exception ex)
 			{
+				m_monitorThread = null;
+				m_isRecording = false;
+				m_imgButton.SetBackgroundResource(Resource.Drawable.MicrophoneStart);
+				ResetRecorderAfterFailure();
+				ReleaseWakeLock();
 				AlertHandler.SendAlert((int)AlertErrorID.RecordAudio_StopRecordingFailure, "A problem occurred stopping recording some audio", ex);
 				Toast.MakeText(this, "A problem stopping the recording, please contact support", ToastLength.Long).Show();
 			}
@@ -204,6 +209,19 @@ namespace Aldator.ConnectMobile4.Multimedia
 			{
 				AlertHandler.SendAlert((int)AlertErrorID.RecordAudio_ReleaseWakeLockFailure, "A problem occurred releasing the audio wake lock", ex);
 			}
+		}
+
+		void ResetRecorderAfterFailure()
+		{
+			try
+			{
+				if (m_recorder != null)
+				{
+					m_recorder.Reset();
+				}
+			}
+			catch (Exception)
+			{ }
 		}
 
 		protected override void OnDestroy()
@@ -250,6 +268,10 @@ namespace Aldator.ConnectMobile4.Multimedia
 			}
 			catch (Exception ex)
 			{
+				m_isRecording = false;
+				m_imgButton.SetBackgroundResource(Resource.Drawable.MicrophoneStart);
+				ResetRecorderAfterFailure();
+				ReleaseWakeLock();
 				AlertHandler.SendAlert((int)AlertErrorID.RecordAudio_StartRecordingAudioFailure, "A problem occurred starting to record some audio", ex);
 				Toast.MakeText(this, "A problem occurred starting to record some audio, please contact support", ToastLength.Long).Show();
 			}
@@ -459,6 +481,7 @@ namespace Aldator.ConnectMobile4.Multimedia
 					m_playButton.Visibility = ViewStates.Invisible;
 					m_imgButton.SetBackgroundResource(Resource.Drawable.MicrophoneStart);
 					m_isRecording = false;
+					ReleaseWakeLock();
 				}
 			}
 			catch (Exception ex)
