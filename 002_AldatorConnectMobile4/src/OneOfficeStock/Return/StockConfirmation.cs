@@ -139,9 +139,9 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
     }
 
     /// <summary>
-    /// One row is added per GetView call, and m_views and m_qtyTextViews are indexed by position.
-    /// This only holds while each position is built once and in order, which is why convertView is
-    /// never reused. Scrolling back would append further entries.
+    /// m_views and m_qtyTextViews are indexed by position, and each GetView call replaces the entry
+    /// for its position, so they always hold the most recently built view for each row. convertView
+    /// is never reused.
     /// </summary>
     public class StockConfirmationBreakdownListAdapter : BaseAdapter<PendingChange>
     {
@@ -201,7 +201,11 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
                 textView.SetTextColor(Color.Black);
                 textView.TextSize = 14;
                 row1Layout.AddView(textView);
-                m_qtyTextViews.Add(textView);
+                while (m_qtyTextViews.Count <= position)
+                {
+                    m_qtyTextViews.Add(null);
+                }
+                m_qtyTextViews[position] = textView;
 
             row1Layout.AddView(Aldator.Common.VIEWFuncs.GetSeperator(m_context, Color.Black));
 
@@ -212,7 +216,11 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
                 linearLayout.SetBackgroundColor(Color.Yellow);
             }
 
-            m_views.Add(linearLayout);
+            while (m_views.Count <= position)
+            {
+                m_views.Add(null);
+            }
+            m_views[position] = linearLayout;
             return linearLayout;
         }
 
