@@ -315,10 +315,10 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
                     {
                         result = false;
                     }
-                    else if (OOStockHelpers.IntegersOnly())
+                    else
                     {
                         // A fractional value is rejected while only whole numbers are allowed.
-                        if (myfloat % 1 != 0)
+                        if (OOStockHelpers.IntegersOnly() && myfloat % 1 != 0)
                         {
                             result = false;
                         }
@@ -565,7 +565,7 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
             PendingChangeGroup item = Items[position];
 
             // A new row view is built on every call and convertView is not reused. Each built view
-            // is appended to m_views.
+            // is stored in m_views at its position.
             LinearLayout view = new LinearLayout(m_context);
             view.Orientation = Android.Widget.Orientation.Horizontal;
             LinearLayout linearLayout = new LinearLayout(m_context);
@@ -583,7 +583,8 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
             nameView.SetTextSize(Android.Util.ComplexUnitType.Sp, 18);
             linearLayout.AddView(nameView);
             linearLayout.AddView(Aldator.Common.VIEWFuncs.GetSeperator(m_context, Color.Black));
-            m_views.Add(view);
+            while (m_views.Count <= position) m_views.Add(null);
+            m_views[position] = view;
 
 
             return view;
