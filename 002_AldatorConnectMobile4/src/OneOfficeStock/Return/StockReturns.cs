@@ -587,8 +587,8 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
         }
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            // Every call builds a new row and ignores convertView, and each row is appended to
-            // m_views and m_qtyTextViews.
+            // Every call builds a new row and ignores convertView, and each row is stored at its
+            // position in m_views and m_qtyTextViews.
             PendingChange OOStockListResult = Items[position];
 
             LinearLayout rowLayout = new LinearLayout(m_context);
@@ -617,14 +617,21 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Return
             textView.SetTextColor(Color.Black);
             textView.SetTextSize(ComplexUnitType.Sp, 14);
             column1.AddView(textView);
-            m_qtyTextViews.Add(textView);
+            SetAtPosition(m_qtyTextViews, position, textView);
 
             column1.AddView(Aldator.Common.VIEWFuncs.GetSeperator(m_context, Color.Black));
 
-            // HighlightView and AdjustQty index these lists by list position, which assumes one
-            // GetView call per position, made in order.
-            m_views.Add(rowLayout);
+            // HighlightView and AdjustQty index these lists by list position; a later GetView
+            // call for the same position replaces the stored row.
+            SetAtPosition(m_views, position, rowLayout);
             return rowLayout;
+        }
+
+        private static void SetAtPosition<T>(List<T> list, int position, T item) where T : class
+        {
+            while (list.Count <= position)
+                list.Add(null);
+            list[position] = item;
         }
 
         public void HighlightView(int position, int previouslyHighlightedPosition)
