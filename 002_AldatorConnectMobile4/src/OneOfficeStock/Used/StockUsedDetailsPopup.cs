@@ -233,9 +233,8 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Used
 
 				string misuseAbuse = m_misuseAbuseSpinner.SelectedItem.ToString();
 
-				// The check is exact equality with zero. Typed negative values are not caught
-				// here.
-				if (qty == 0.0f)
+				// Zero and typed negative values are rejected here.
+				if (qty <= 0.0f)
 				{
 					Toast.MakeText(m_activity, "The quantity must be over 0", ToastLength.Short).Show();
 					return;
