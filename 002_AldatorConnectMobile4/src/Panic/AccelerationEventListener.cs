@@ -48,7 +48,7 @@ namespace Aldator.ConnectMobile4.Panic
                  
                 // The panic threshold is a third of the saved calibrated maximum. With the 30
                 // floor from calibration, for example, it is 10. If no maximum was ever saved,
-                // -1/3 makes every reading exceed the threshold.
+                // the threshold is -1/3 and no trigger window is opened.
                 m_trigger = BackgroundAccelerationCalculator.GetSavedMaxAcceleration() / 3;
             }
         }
@@ -183,7 +183,7 @@ namespace Aldator.ConnectMobile4.Panic
 
             // The first reading at or above the threshold opens a trigger window but does not
             // raise the alarm on its own.
-            if (acceleration >= m_trigger)
+            if (m_trigger > 0 && acceleration >= m_trigger)
             {
                 m_triggerInProgress = true;
                 m_triggerCalculator = new PanicTriggerCalculator(m_trigger);
