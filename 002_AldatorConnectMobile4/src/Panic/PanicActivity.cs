@@ -20,7 +20,7 @@ namespace Aldator.ConnectMobile4.Panic
 {
 	/// <summary>
 	/// Full-screen panic screen. Only one instance counts at a time, tracked by a static counter
-	/// that OnCreate increments and a confirmed double back press decrements.
+	/// that OnCreate increments and a confirmed double back press or destruction decrements.
 	/// </summary>
 	[Activity(Label = "Panic")]
 	public class PanicActivity : BaseActivity, IPanicFeedback
@@ -87,7 +87,7 @@ namespace Aldator.ConnectMobile4.Panic
             resizePause.PauseOnAnotherThread();
 
             // Static hook, so SMS result broadcasts reach whichever panic screen is current. It is
-            // cleared again on the confirmed back press.
+            // cleared again on the confirmed back press or when this screen is destroyed.
             SMSBroadcastReceiver.FeedBack = this;
 
             // Wake the phone up.
@@ -111,7 +111,7 @@ namespace Aldator.ConnectMobile4.Panic
 
                 PowerManager pm = (PowerManager)GetSystemService(Context.PowerService);
                 m_wakeLock = pm.NewWakeLock(flags, WAKE_LOCK);
-                // The lock is held until a confirmed back press releases it. A failure here only
+                // The lock is held until a confirmed back press or destruction releases it. A failure here only
                 // raises an alert, so the panic screen is still usable without a wake lock.
                 m_wakeLock.Acquire();
             }
@@ -122,7 +122,7 @@ namespace Aldator.ConnectMobile4.Panic
         }
 
         /// <summary>
-        /// Runs only from a confirmed back press. Clearing m_wakeLock makes a second call harmless.
+        /// Runs from a confirmed back press and from OnDestroy. Clearing m_wakeLock makes a second call harmless.
         /// </summary>
         private void ReleaseLocks()
         {
@@ -216,8 +216,11 @@ namespace Aldator.ConnectMobile4.Panic
                 // Only the instance that incremented the counter may decrement it, and the counter
                 // never goes below zero.
                 if (m_wasCreated == true)
+                {
                     if (m_instanceCount > 0)
                         m_instanceCount--;
+                    m_wasCreated = false;
+                }
             }
 
             m_dtLastBackClick = dt;
@@ -228,6 +231,23 @@ namespace Aldator.ConnectMobile4.Panic
             Toast.MakeText(this, "Press back again to exit", ToastLength.Short).Show (); 
 
             m_hasBackToastBeenDisplayed = true;
+        }
+
+        protected override void OnDestroy()
+        {
+            if (m_wasCreated == true)
+            {
+                if (m_instanceCount > 0)
+                    m_instanceCount--;
+                m_wasCreated = false;
+            }
+
+            if (ReferenceEquals(SMSBroadcastReceiver.FeedBack, this))
+                SMSBroadcastReceiver.FeedBack = null;
+
+            ReleaseLocks();
+
+            base.OnDestroy();
         }
 
         private void ResizeSendButton()
