@@ -28,6 +28,8 @@ namespace Aldator.ConnectMobile4.Panic
 
         SensorManager m_sensorManager;
 
+        AccelerationEventListener m_accelListener;
+
 
 
         /**********************************************************************************/
@@ -48,6 +50,9 @@ namespace Aldator.ConnectMobile4.Panic
             {
                 // The power receiver is unregistered before base.OnDestroy. An exception here
                 // skips base.OnDestroy and only raises an alert.
+                if (m_accelListener != null)
+                    m_sensorManager.UnregisterListener(m_accelListener);
+
                 PowerButtonReceiver.Unregister(this);
 
                 base.OnDestroy();
@@ -68,8 +73,8 @@ namespace Aldator.ConnectMobile4.Panic
                 // calibrated.
                 if (IsAccelerationTurnedOn() == true && CalibrateShaking.HasShakingBeenCalibrated() == true)
                 {
-                    AccelerationEventListener accelListener = new AccelerationEventListener(this);
-                    m_sensorManager.RegisterListener(accelListener, m_sensorManager.GetDefaultSensor(SensorType.LinearAcceleration), SensorDelay.Normal);
+                    m_accelListener = new AccelerationEventListener(this);
+                    m_sensorManager.RegisterListener(m_accelListener, m_sensorManager.GetDefaultSensor(SensorType.LinearAcceleration), SensorDelay.Normal);
                 }
 
                 if (PowerButtonSettings.Instance.PowerButtonEnabled == true)
