@@ -274,9 +274,14 @@ namespace Aldator.ConnectMobile4.Signature
                 Toast.MakeText(this, "You must choose a reason why a signature was not taken", ToastLength.Short).Show();
                 return;
             }
+            if (m_allReasons.Reasons.Count == 0)
+            {
+                Toast.MakeText(this, "No reasons present - contact support", ToastLength.Short).Show();
+                return;
+            }
             m_signatureProcess.NoSignatureData.IsComplete = true;
             // The minus 1 skips the placeholder. If no reasons are loaded, the only other entry is
-            // the "contact support" text, and this index would fall outside Reasons.
+            // the "contact support" text, which is turned away above.
             m_signatureProcess.NoSignatureData.NoSignatureReason = m_allReasons.Reasons[m_noSigReasonTabViews.Spinner.SelectedItemPosition - 1];
             if (m_hideUser)
             {
