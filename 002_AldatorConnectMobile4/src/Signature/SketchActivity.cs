@@ -82,6 +82,11 @@ namespace Aldator.ConnectMobile4.Signature
         {
             base.OnCreate (bundle);
 
+            // A width or height of 0 means no photo resolution was passed, which selects the
+            // settings resolution when saving and the device orientation on start.
+            this.m_originalWidth = this.Intent.GetIntExtra("width", 0);
+            this.m_originalHeight = this.Intent.GetIntExtra("height", 0);
+
             // Orientation must be requested before the content is laid out, so the layout is
             // measured in the final orientation.
             SetOrientation();
@@ -93,11 +98,6 @@ namespace Aldator.ConnectMobile4.Signature
 
             this.m_filename = this.Intent.GetStringExtra("filename");
             this.m_isPhoto = this.Intent.GetBooleanExtra("isphoto", false);
-
-            // A width or height of 0 means no photo resolution was passed, which selects the
-            // settings resolution when saving and the device orientation on start.
-            this.m_originalWidth = this.Intent.GetIntExtra("width", 0);
-            this.m_originalHeight = this.Intent.GetIntExtra("height", 0);
 
             this.m_relativeLayout = this.FindViewById<RelativeLayout>(Resource.Id.relativelayoutSketch);
      
@@ -180,6 +180,14 @@ namespace Aldator.ConnectMobile4.Signature
                     if(this.m_isPhoto)
                     {
                         //only used for photo, as on other sketches the image is already the same size as the sketch layout
+
+                        if (this.m_existingBitmap == null && !m_hasImageLoadingBeenRerun)
+                        {
+                            m_hasImageLoadingBeenRerun = true;
+                            //Load the image again in 0.5 seconds
+                            new Common.Pause(500, LoadExistingImage, this).PauseOnAnotherThread();
+                            return;
+                        }
 
                         int desiredWidth = m_SketchView.Width;
 
@@ -503,6 +511,7 @@ namespace Aldator.ConnectMobile4.Signature
                 } else
                 {
                     Toast.MakeText(this, "A problem occurred saving the sketch. Please contact support.", ToastLength.Long).Show();
+                    return false;
                 }
             
             } catch (Exception ex)
