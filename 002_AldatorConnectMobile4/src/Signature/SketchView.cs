@@ -177,7 +177,7 @@ namespace Aldator.ConnectMobile4.Signature
 
                     // Quality 50 applies to lossy formats; lossless formats ignore it.
                     bitmap.Compress(format, 50, ms);
-                    bitmapAsBuffer = ms.GetBuffer();
+                    bitmapAsBuffer = ms.ToArray();
                 }
             }
             catch(Exception ex)
@@ -276,7 +276,7 @@ namespace Aldator.ConnectMobile4.Signature
             {
                 // Stored paths are drawn first, and the stroke in progress last, so it appears on
                 // top.
-                for (int i = m_pathMap.Count - 1; i >= 0; i--)
+                for (int i = 0; i < m_pathMap.Count; i++)
                 {
                     KeyValuePair<Path, Paint> kv = m_pathMap.ElementAt(i);
                     canvas.DrawPath(kv.Key, kv.Value);
