@@ -915,8 +915,8 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
 
         private void ProcessOnActivityResultDisplayEULA(Result resultCode)
         {
-            // Accepting stores that the EULA was shown, so it is not asked again. Declining leaves
-            // m_logInInProgress set and the EULA still pending.
+            // Accepting stores that the EULA was shown, so it is not asked again. Declining clears
+            // m_logInInProgress and leaves the EULA still pending.
             if (resultCode == Result.Ok)
             {
                 TCommonSetup.SetShowEULA(false);
@@ -925,6 +925,8 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             }
             else
             {
+                m_logInInProgress = false;
+
                 Android.Widget.Toast.MakeText(this, "You must agree with the EULA before proceeding", Android.Widget.ToastLength.Long).Show();
             }
         }
