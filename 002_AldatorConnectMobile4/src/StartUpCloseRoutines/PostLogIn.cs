@@ -746,8 +746,8 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
         }
 
         /// <summary>
-        /// The loop ends only on OK or a failed validation; if the user details are never correct
-        /// the dialog repeats on every pass.
+        /// The loop ends on OK, a failed validation, or user details that are not set; the last
+        /// two show the dialog once and return NotOK.
         /// </summary>
         private static ESetupPartState CheckUser()
         {
@@ -812,6 +812,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
                 {
                     //if details are not set
                     MessageBox.Show("Please fill in the user's details", "Error");
+                    break;
                 }
             }
 
