@@ -1856,14 +1856,14 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
         }
 
         /// <summary>
-        /// Declining the daily records goes straight to the log-out and skips the protection and
-        /// forced log-out screens.
+        /// Declining the daily records carries on with the protection check and the forced log-out
+        /// screen before the log-out.
         /// </summary>
         private void UserChoseNotToProcessDailyRecords(object sender, Android.Content.DialogClickEventArgs e)
         {
-            Log.WriteLog("RunLogOutCode called by UserChoseNotToProcessDailyRecords", ELogType.VERBOSE);
+            Log.WriteLog("CheckProtection called by UserChoseNotToProcessDailyRecords", ELogType.VERBOSE);
 
-            RunLogOutCode();
+            CheckProtection();
         }
 
         private void LogOutIfRequired()
