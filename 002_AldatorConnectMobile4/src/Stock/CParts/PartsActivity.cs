@@ -151,9 +151,10 @@ namespace Aldator.ConnectMobile4.Stock.CParts
                 }
 
                 // In this mode the new part and send actions come from the action bar menu, so
-                // both buttons are removed.
+                // the new button is removed and the confirm button stays hidden until a cancel needs it.
                 m_buttonsLinearLayout.RemoveView(m_newButton);
-                m_buttonsLinearLayout.RemoveView(m_confirmButton);
+                m_confirmButton.Visibility = ViewStates.Gone;
+                m_confirmButton.Click += m_confirmButton_ClickSendMode;
             }
             else if (m_mode == PartsActivityMode.JobViewArrived)
             {
@@ -526,6 +527,10 @@ namespace Aldator.ConnectMobile4.Stock.CParts
         private void RemoveCancelLinearLayout()
         {
             m_parentLinearLayout.RemoveView(m_cancelLinearLayout);
+            if (m_mode == PartsActivityMode.OrderOnlyInJob)
+            {
+                m_confirmButton.Visibility = ViewStates.Gone;
+            }
         }
 
         private void AddCancelLinearLayout()
@@ -535,6 +540,7 @@ namespace Aldator.ConnectMobile4.Stock.CParts
             {
                 m_parentLinearLayout.AddView(m_cancelLinearLayout, 0);
             }
+            m_confirmButton.Visibility = ViewStates.Visible;
         }
 
         private void RefreshView()
@@ -1370,11 +1376,11 @@ namespace Aldator.ConnectMobile4.Stock.CParts
 
         private void SourceFromDepotConfirmed(object sender, DialogClickEventArgs e)
         {
+            bool serviceOK = false;
             try
             {
                 ServerCommunicationRequest depotReservation = new DepotCollection(m_possDepotPart, m_possDepotPartLookUp);
                 ServerResponseData responseData = depotReservation.SendMessage("Reserving depot item", true);
-                bool serviceOK = false;
                 string errorMessage = "";
 
                 if (responseData.WasMessageSentSuccessfully() == false)
@@ -1428,6 +1434,10 @@ namespace Aldator.ConnectMobile4.Stock.CParts
             catch (Exception eX)
             {
                 AlertHandler.SendAlert(6430, "A problem occurred in SourceFromDepotConfirmed", eX, AlertHandler.C_ALERTLEVELERROR);
+                if ((serviceOK == false) && (m_possDepotPartLookUp != null))
+                {
+                    SourceFromDepotDeclinedProcessed();
+                }
             }
         }
 
