@@ -182,14 +182,14 @@ namespace Aldator.ConnectMobile4.Stock.Collection
 				string description = part.ItemData.Description;
 			
 				// These checks run in order and stop at the first part that breaks a rule. A
-				// quantity that is too large or equal to 0 is refused outright. A quantity below
+				// quantity that is too large or not above 0 is refused outright. A quantity below
 				// the full amount is only collected here for a warning.
 				if (part.Quantities.QtyPickedUpTemp > part.Quantities.GetQuantityToPickUp ()) 
 				{
 					MessageBox.Show(ACTION + " quantity for " + description + " can not be greater than the available quantity.", MESS);
 					return false;
 				}
-				else if(part.Quantities.QtyPickedUpTemp == 0)
+				else if(part.Quantities.QtyPickedUpTemp <= 0)
 				{
 					MessageBox.Show(ACTION + " quantity for " + description + " must be greater than 0.", MESS);
 					return false;
