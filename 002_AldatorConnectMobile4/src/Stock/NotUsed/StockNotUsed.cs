@@ -706,6 +706,9 @@ namespace Aldator.ConnectMobile4.Stock.NotUsed
                         p.QuantityData.QtyKept += p.QuantityData.TempQtyKept;
                         p.QuantityData.QtyToReturn += p.QuantityData.TempQtyToReturn;
                         p.QuantityData.QtyScrapped += p.QuantityData.TempQtyScrapped;
+                        p.QuantityData.TempQtyKept = 0f;
+                        p.QuantityData.TempQtyToReturn = 0f;
+                        p.QuantityData.TempQtyScrapped = 0f;
 
                         //If there is not quantity left then delete from the database. Otherwise it needs to be saved
                         if (p.QuantityData.GetQuantityStillToAssign() == 0)
