@@ -291,6 +291,11 @@ namespace Aldator.ConnectMobile4.Stock
                         new Action(() => { Toast.MakeText(this, feedback.Feedback, ToastLength.Long).Show(); }));
                 }
             }
+            catch (Exception exc)
+            {
+                Common.Log.WriteLog("An error occurred in ResetStockRun in the StockOptions.", ELogType.HIGH);
+                Common.Log.WriteErrorLog(exc);
+            }
             finally
             {
                 Processing.Complete();
