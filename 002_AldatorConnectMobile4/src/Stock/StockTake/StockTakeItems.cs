@@ -585,6 +585,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             {
                 AlertHandler.SendAlert(6148, "A problem occurred processing the result from taking a signature (stock take)", e, AlertTypeEnum.ERROR);
                 Toast.MakeText(this, "A problem occurred getting the signature. Please try again.", ToastLength.Long).Show();
+                signature = null;
             }
 
             return signature;
