@@ -101,7 +101,7 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
                 request.SendMessage("Stock Returns", false);
 
                 //return if against special order
-                if (m_match != null)
+                if (m_match != null && m_specialOrderCheckBox.Checked)
                 {
                     m_match.DeleteFromDatabase();
                 }
