@@ -47,7 +47,7 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
 
         private StockTransferListAdapter m_stockTransferListAdapter;
         private List<JobAndPartsToTransfer> m_data;
-        private int m_selectedIndex;
+        private int m_selectedIndex = -1;
         private TextView m_detailsTextView;
 
         protected override void OnCreate(Bundle bundle)
@@ -93,8 +93,8 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
 
         void UserChoseToDropOff(object sender, DialogClickEventArgs e)
         {
-            // Both confirmations check the index against the current data, because the list is
-            // rebuilt after each action and the stored index can then point past its end.
+            // Both confirmations check the index against the current data, because no row may
+            // be selected, including after the list is rebuilt by an action.
             if (m_selectedIndex >= 0 && m_selectedIndex < m_data.Count)
             {
                 ProcessDropOffForJob();
@@ -135,8 +135,8 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
 
         void ListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            // The selected index remains set after the list is rebuilt, so it may then refer to a
-            // different job.
+            // The selected index is cleared whenever the list is rebuilt, so it always refers to
+            // a row in the current data.
             m_selectedIndex = e.Position;
             HighlightView(e.View, e.Position);
             PopulateTextView();
@@ -219,6 +219,7 @@ namespace Aldator.ConnectMobile4.Stock.Transfer
             List<int> jobIDs = partsNotUsed.Select(p => p.JobData.JobID).Distinct().ToList();
 
             m_data = new List<JobAndPartsToTransfer>();
+            m_selectedIndex = -1;
 
             foreach (int jobId in jobIDs)
             {
