@@ -80,15 +80,14 @@ namespace Aldator.ConnectMobile4.Support
 							{
 							if (noLines == 1)
 								break;
-							else if (tSize == 1)
+							else if (tSize <= 1)
 								break;
 							else
 								continue;
 							}
 
-						// Also stops at size 1; text sizes that never hit 1 exactly keep
-						// shrinking.
-						if (prevNoLines >= noLines || tSize == 1)
+						// Also stops once the size reaches 1 or below.
+						if (prevNoLines >= noLines || tSize <= 1)
 							{
 							break;
 							}
@@ -122,7 +121,7 @@ namespace Aldator.ConnectMobile4.Support
 				});
 
 				Thread.Sleep(50);
-				} while (GetMaxNoLines() != 1 && tSize != 1);
+				} while (GetMaxNoLines() != 1 && tSize > 1);
 			}
 
 		private int GetMaxNoLines()
