@@ -143,8 +143,9 @@ namespace Aldator.ConnectMobile4.Support
             // "RECREATE" THE NEW BITMAP
             var resizedBitmap = Bitmap.CreateBitmap(
                 bm, 0, 0, width, height, matrix, true);
-            // The source bitmap is recycled, so callers must not use bm after this returns.
-            bm.Recycle();
+            // The source bitmap is recycled unless it is itself returned, so callers must not use bm after this returns.
+            if (!resizedBitmap.Equals(bm))
+                bm.Recycle();
             return resizedBitmap;
         }
 
