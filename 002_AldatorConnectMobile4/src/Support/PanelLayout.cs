@@ -133,6 +133,13 @@ namespace Aldator.ConnectMobile4.Support
 				parent.LayoutParameters = relParamsNew;
 				// Clears any earlier build before adding the new rows.
 				m_iconRelativeLayout.RemoveAllViews();
+				ButtonLayouts.Clear();
+				foreach (var oldBitmap in m_bitmaps)
+					{
+					oldBitmap.Recycle();
+					oldBitmap.Dispose();
+					}
+				m_bitmaps.Clear();
 				m_iconRelativeLayout.AddView(parent);
 
 				AddLinearLayouts(noRows, noPanelsRow, (int)panelWidth);
