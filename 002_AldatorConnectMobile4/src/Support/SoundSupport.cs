@@ -81,6 +81,7 @@ namespace Aldator.ConnectMobile4.Support
 					// a second call does nothing.
 					m_player.Pause();
 					m_player.Stop();
+					m_player.Release();
 					m_player = null;
 
                     // Only saved when a player was active, since a null player means playback
@@ -99,6 +100,11 @@ namespace Aldator.ConnectMobile4.Support
 			try
 			{
                 DetectAndSaveVolume();
+                mp.Release();
+                if (m_player == mp)
+                {
+                    m_player = null;
+                }
             }
 			catch(Exception ex)
 			{

@@ -58,6 +58,12 @@ namespace Android.Media
             m_prepared = false;
         }
 
+        public void Release()
+        {
+            m_prepared = false;
+            m_source = null;
+        }
+
         public interface IOnCompletionListener : Android.Runtime.IJavaObject
         {
             void OnCompletion(MediaPlayer mp);
