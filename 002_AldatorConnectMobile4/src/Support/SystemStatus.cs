@@ -176,9 +176,9 @@ namespace Aldator.ConnectMobile4.Support
 
         public override void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo)
         {
-            // The context menu is built only once the message list view has been looked up. Until
+            // The context menu is built only once at least one list view has been looked up. Until
             // then nothing is shown for either list.
-            if (m_messagesLView == null) return;
+            if (m_messagesLView == null && m_filesListView == null) return;
 
             AdapterView.AdapterContextMenuInfo aInfo = (AdapterView.AdapterContextMenuInfo)menuInfo;
 
