@@ -43,7 +43,7 @@ namespace Aldator.ConnectMobile4.Support
             SetHeaderRow();
             
 
-            if (m_tempListView.DataListCollection.Count == 0)
+            if (m_tempListView == null || m_tempListView.DataListCollection.Count == 0)
             {
                 AddBlankRow();
             }
@@ -154,8 +154,8 @@ namespace Aldator.ConnectMobile4.Support
             TemplateControl temp = m_job.TemplateForm.FindTemplateControl("itemlist", "eicrtests");
             if (temp != null)
             {
-                // If the control is not found this field stays null, and OnCreate then fails
-                // reading DataListCollection.
+                // If the control is not found this field stays null, and OnCreate then shows
+                // a blank row.
                 m_tempListView = (TemplateListView)temp;
             }
         }
