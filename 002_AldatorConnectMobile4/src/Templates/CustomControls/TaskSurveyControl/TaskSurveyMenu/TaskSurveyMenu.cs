@@ -364,12 +364,12 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
         }
 
         /// <summary>
-        /// The group is only removed from memory and the list is then rebuilt. Nothing is saved at
-        /// this point, so the job keeps the group until a later save.
+        /// The group is removed, the data is saved and the list is then rebuilt.
         /// </summary>
         void UserChoseToRemoveCurrentGroup(Object sender, DialogClickEventArgs e)
         {
             RemoveSelectedTaskGroup();
+            SaveData(m_job, m_SurveyTaskList, m_linkedListViewName);
             PopulateData();
         }
 
