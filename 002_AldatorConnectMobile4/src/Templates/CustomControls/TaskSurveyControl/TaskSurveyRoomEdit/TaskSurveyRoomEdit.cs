@@ -357,9 +357,11 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 		{
 			// Rebuilt from m_entireList for the current mode each time, so the filter always
 			// applies to the full list rather than to the last result.
+			TaskSurveyRoomEditListView selectedItem = (m_selectedIndex != -1) ? m_taskSurveyRoomListView[m_selectedIndex] : null;
 			m_taskSurveyRoomListView = new TaskSurveyRoomEditListViewList(m_currentMode, m_entireList);
 
 			m_taskSurveyRoomListView.FilterList(filter);
+			m_selectedIndex = (selectedItem != null) ? m_taskSurveyRoomListView.IndexOf(selectedItem) : -1;
 			ListAdapter = new TaskSurveyRoomEditListAdapter(this, m_taskSurveyRoomListView);
 
 			if (itemToScrollTo != null)
@@ -512,7 +514,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 		private void DeleteSelectedItem()
 		{
 			SurveyTaskItemList items = m_SurveyTaskList.TaskGroups[m_selectedGroupIndexInSurveyTaskList].TaskItems;
-			AndroidDialogBox.ShowDialogBox(this, "Delete Item?", "Do you wish to delete " + items[m_selectedIndex].TaskDesc, "Yes", "No", UserChoseToDeleteItem);
+			AndroidDialogBox.ShowDialogBox(this, "Delete Item?", "Do you wish to delete " + m_taskSurveyRoomListView[m_selectedIndex].TaskItem.TaskDesc, "Yes", "No", UserChoseToDeleteItem);
 		}
 
 		private void CloneSelectedItem()
@@ -555,6 +557,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 			SurveyTaskItem itemToDelete = m_taskSurveyRoomListView[m_selectedIndex].TaskItem;
 			SurveyTaskItemList items = m_SurveyTaskList.TaskGroups[m_selectedGroupIndexInSurveyTaskList].TaskItems;
 			items.Remove(itemToDelete);
+			m_entireList.Remove(m_taskSurveyRoomListView[m_selectedIndex]);
 			PopulateData();
 		}
 
@@ -662,7 +665,7 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 					surveyItem.UOM = item.UOM;
 					// The new item takes a sequence one past the highest in the group. For
 					// example, a highest of 7 gives 8.
-					surveyItem.Sequence = m_surveyTaskGroup.TaskItems.Max(s => s.Sequence) + 1;
+					surveyItem.Sequence = m_surveyTaskGroup.TaskItems.Select(s => s.Sequence).DefaultIfEmpty(0).Max() + 1;
 					surveyItem.Recharge = item.Recharged;
 
 					m_SurveyTaskList.TaskGroups[m_selectedGroupIndexInSurveyTaskList].TaskItems.Add(surveyItem);
@@ -692,9 +695,11 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 					utilityItem.TaskCode = Settings.GetSettings("OnActivityResult").GetSettingValue("SurveyTaskItemCode");
 					utilityItem.TaskDesc = data.GetStringExtra("note");
 					utilityItem.Notes = data.GetStringExtra("note");
-					utilityItem.Sequence = m_surveyTaskGroup.TaskItems.Max(s => s.Sequence) + 1;
+					utilityItem.Sequence = m_surveyTaskGroup.TaskItems.Select(s => s.Sequence).DefaultIfEmpty(0).Max() + 1;
 
 					m_SurveyTaskList.TaskGroups[m_selectedGroupIndexInSurveyTaskList].TaskItems.Add(utilityItem);
+					TaskSurveyRoomEditListView commentItem = new TaskSurveyRoomEditListView(this, utilityItem, m_rechargeEnabled, this, m_job.JobID);
+					m_entireList.Add(commentItem);
 					PopulateData();
 				}
 			}
