@@ -145,8 +145,8 @@ namespace Aldator.ConnectMobile4.Templates.CustomControls.TaskSurveyControl.Task
 		void  SetNoteLV()  {
 			string txt	= "";
 
-			// A null Notes value is not equal to "" and would reach txt.Length.
-			if (m_taskItem.Notes != "") {
+			// A null Notes value is treated the same as an empty note.
+			if (!string.IsNullOrEmpty (m_taskItem.Notes)) {
 				txt	= m_taskItem.Notes;
 				// Notes over 25 characters are cut to 25 and "..." is added, so a 30-character
 				// note shows as 28 characters. An empty note hides the line completely.
