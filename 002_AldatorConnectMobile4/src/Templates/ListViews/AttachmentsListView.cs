@@ -182,7 +182,10 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 PopulateData();
             }
 
-            this.RegisterForContextMenu(m_listView);
+            if (m_listView != null)
+            {
+                this.RegisterForContextMenu(m_listView);
+            }
         }
 
         private bool LoadJobData(int jobId)
