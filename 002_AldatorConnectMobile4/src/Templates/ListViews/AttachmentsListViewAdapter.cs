@@ -57,7 +57,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 				// Keeps only this control's items for this parent, plus attachments coming from
 				// the server under "base", which show in every control. "oldjsdata" skips this
 				// filter and lists every displayable attachment.
-				m_attachments = m_attachments.Where(n => n.ControlName == m_controlName && (n.ParentItem == parentItem || (n.ControlName == "base" && n.ParentItem == "serverAttachment"))).ToList();
+				m_attachments = m_attachments.Where(n => (n.ControlName == m_controlName && n.ParentItem == parentItem) || (n.ControlName == "base" && n.ParentItem == "serverAttachment")).ToList();
 			}
 
 			// Narrows the list to the files recorded against one iteration of an earlier visit.
@@ -175,7 +175,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 			View view = convertView;
 			// A recycled view may be a different layout type; only a LinearLayout is reused.
 			// Otherwise the GalleryListItem layout is inflated.
-			if (convertView == null || !(convertView is LinearLayout))
+			// A row whose image view was removed is inflated again as well.
+			if (convertView == null || !(convertView is LinearLayout) || convertView.FindViewById(Resource.Id.GalleryListItemPortrait) == null)
 			{
 				view = m_activity.LayoutInflater.Inflate(Resource.Layout.GalleryListItem, parent, false);
 			}
