@@ -405,7 +405,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 // if we're accumulating all corresponding items should be removed
                 if (m_settings.Accumulate == true)
                 {
-                    foreach (BarcodeItem i in from b in m_data.Items where b.Barcode == theItem.Barcode select b)
+                    foreach (BarcodeItem i in (from b in m_data.Items where b.Barcode == theItem.Barcode select b).ToList())
                     {
                         RemoveItem(i);
                     }
@@ -664,6 +664,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
         private void AddNote(BarcodeItem barcodeItem)
         {
+            m_tempBarcodeItem = barcodeItem;
             AndroidDialogBox.ShowDialogBox(this, "Add note?", "Do you want to add a note?", "Yes", "No", UserChoseAddNote, UserChoseNotToAddNote);
         }
 
