@@ -339,10 +339,11 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             }
 
             // "No Data" is shown only in display-field or popup mode. In popup mode
-            // displayFieldList may be null, so the font-size lookup throws.
+            // displayFieldList may be null or empty, so the 18sp size of the field lines is used.
             if (!DataAdded && mode != TemplateMode.None)
             {
-                float fontSize = displayFieldList.Select(s => s.GetFontSize()).Max();
+                float fontSize = (displayFieldList != null && displayFieldList.Count > 0)
+                    ? displayFieldList.Select(s => s.GetFontSize()).Max() : 0.18f;
                 TextView textView = new TextView(context);
                 textView.SetTextColor(Color.Black);
                 // GetFontSize is scaled by 100 to give sp, so a value of 0.14 gives 14sp.
