@@ -549,12 +549,24 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             List<TemplateControlDataListItem> childItems = new List<TemplateControlDataListItem>();
             int parentID = TConverting.ToInt(parentItem.Detail.SingleOrDefault<Field>(d => d.Name == "id").Value);
             string id;
+            List<int> childIDs = new List<int>();
 
-            foreach (TemplateControlDataListItem obj in childItems)
+            for (int i = 0; i < m_items.Count; i++)
             {
-                id = parentItem.Detail.SingleOrDefault<Field>(d => d.Name == "id").Value;
+                if (m_items[i].LVID == parentID)
+                {
+                    foreach (ExpandableListViewChildItem child in m_items[i].Children)
+                    {
+                        childIDs.Add(child.LVID);
+                    }
+                }
+            }
 
-                if (id != null && id != "" && TConverting.ToInt(id) == parentID)
+            foreach (TemplateControlDataListItem obj in m_advancedListViewTemplate.DataListCollection)
+            {
+                id = obj.Detail.SingleOrDefault<Field>(d => d.Name == "id").Value;
+
+                if (id != null && id != "" && childIDs.Contains(TConverting.ToInt(id)))
                 {
                     childItems.Add(obj);
                 }
