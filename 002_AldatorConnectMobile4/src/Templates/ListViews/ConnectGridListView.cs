@@ -62,9 +62,13 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         GridMode m_gridMode;
         bool m_enableControls = true;
         /// <summary>
-        /// -1 means every row is shown on one page. OnCreate replaces any value below 1 with 50.
+        /// -1 means every row is shown on one page. OnCreate replaces any other value below 1 with 50.
         /// </summary>
         int m_noRowsPerPage = -1;
+        /// <summary>
+        /// Row to select once the next page load finishes, or null.
+        /// </summary>
+        TemplateControlDataListItem m_rowToSelectAfterLoad;
         /// <summary>
         /// Index into m_rows, or -1 when no row is selected. Most handlers check this before
         /// touching m_rows.
@@ -215,7 +219,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                 //If the user has not specified the number of rows, make this number 50 by default
                 m_noRowsPerPage = m_listViewTemplate.NoGridRowsToDisplay;
-                if (m_noRowsPerPage < 1)
+                if (m_noRowsPerPage < 1 && m_noRowsPerPage != -1)
                 {
                     m_noRowsPerPage = 50;
                 }
@@ -255,7 +259,9 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
         void InitialLoadDataNoArgs()
         {
-            InitialLoadData();
+            var rowToSelect = m_rowToSelectAfterLoad;
+            m_rowToSelectAfterLoad = null;
+            InitialLoadData(rowToSelect);
         }
 
         /// <summary>
@@ -278,7 +284,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 {
                     // Looks the row up by its data item. In LookUpGrid mode m_rows holds only
                     // changed rows, so the position can differ from the DataListCollection index.
-                    m_selectedRowIndex = m_rows.Select(r => r.Data).ToList().IndexOf(rowToSelect);
+                    m_selectedRowIndex = m_rows.Select(r => r?.Data).ToList().IndexOf(rowToSelect);
                     EnableRow(m_selectedRowIndex);
                     SaveSelectedItem();
                 }
@@ -473,20 +479,10 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     //If this is the case, take the user to the start of the new page and flag that the new row needs selecting
                     m_currentPageIndex = 0;
                     bypassFinallyClause = true;
-                    // Reloads page 0 asynchronously. The selection is applied once the reload has
-                    // had time to run.
+                    // Reloads page 0 asynchronously. The reload selects the new row once it has
+                    // been built.
+                    m_rowToSelectAfterLoad = newDataItem;
                     GoToPage();
-                    if (m_gridMode == GridMode.LookUpGrid)
-                    {
-                        //The row will be at the end of the list
-                        m_selectedRowIndex = m_rows.Count - 1;
-                    }
-                    else
-                    {
-                        m_selectedRowIndex = m_listViewTemplate.DataListCollection.IndexOf(newDataItem);
-                    }
-                    var selectRowPause = new Pause(500, EnableSelectedRow, this);
-                    selectRowPause.PauseOnAnotherThread();
                     //Activity setup will handle selecting the new row
                 }
                 else
@@ -497,16 +493,16 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                     if (m_gridMode == GridMode.LookUpGrid)
                     {
-                        //The row will be at the end of the list
-                        m_selectedRowIndex = m_rows.Count - 1;
+                        //The row is at the start of the list
+                        m_selectedRowIndex = 0;
                     }
                     else
                     {
                         m_selectedRowIndex = m_listViewTemplate.DataListCollection.IndexOf(newDataItem);
                     }
 
-                    // Enables the row by its position in the data list.
-                    EnableRow(m_listViewTemplate.DataListCollection.IndexOf(newDataItem));
+                    // Enables the newly selected row.
+                    EnableRow(m_selectedRowIndex);
                     m_gridLayout.ScrollTo(0, 0);
 
                     var lPause = new Pause(200, LayoutComboBoxImageViews, this);
@@ -658,6 +654,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         {
             int numColsPerRow = m_visibleCtrls.Count + 1;
             rowIndex++;
+            // Rows on earlier pages are held in m_rows but not in the grid.
+            rowIndex -= m_currentPageIndex * m_noRowsPerPage;
             int startIndex = numColsPerRow * rowIndex;
             int endIndex = startIndex + numColsPerRow - 1;
 
@@ -1132,6 +1130,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                 if (total != null)
                 {
+                    total.Controls.RemoveAll(c => c.Row == dataContainer.Data);
                     total.Controls.Add(new TotalItemContainer()
                     {
                         Ctrl = allControls.Single(c => c.Name == visibleCtrl.Name),
@@ -1559,14 +1558,17 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                         foreach (var a in data)
                         {
                             // Files already on the row are not added again. The job list receives
-                            // every returned attachment, duplicates included.
+                            // each returned attachment it does not already hold.
                             if (!m_rows[m_selectedRowIndex].Attachments.Select(af => af.FileName).Contains(a.FileName))
                             {
                                 m_rows[m_selectedRowIndex].Attachments.Add(a);
                             }
 
                             var job = GetJob();
-                            job.Attachments.Add(a);
+                            if (!job.Attachments.Select(af => af.FileName).Contains(a.FileName))
+                            {
+                                job.Attachments.Add(a);
+                            }
                         }
                     }
                 }
@@ -1677,8 +1679,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
             if (m_selectedRowIndex != -1 && m_selectedRowIndex < m_rows.Count)
             {
-                // Null entries for off-page rows make r.AttachmentsButton throw here.
-                var btns = m_rows.Select(r => r.AttachmentsButton).ToList();
+                // Null entries for off-page rows give a null button here.
+                var btns = m_rows.Select(r => r?.AttachmentsButton).ToList();
                 if (btns.IndexOf(sender) == m_selectedRowIndex)
                 {
                     parentItemName = "attachmentsButton"; //Don't use Constants.GUID_TAG_ID here.  This is the name of the TemplateControl which we will then load from the database
