@@ -163,10 +163,10 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 Processing.Setup(3);
                 Processing.Update("Loading");
 
-                // Any setting below 1, including -1, falls back to 50 rows per page. SetUpTotalBar
-                // still checks the template's raw -1 to hide pagination.
+                // Any setting below 1, other than -1, falls back to 50 rows per page. A setting of
+                // -1 shows all rows on one page, and SetUpTotalBar checks it to hide pagination.
                 m_noRowsPerPage = m_listViewTemplate.NoGridRowsToDisplay;
-                if (m_noRowsPerPage < 1)
+                if (m_noRowsPerPage < 1 && m_noRowsPerPage != -1)
                 {
                     m_noRowsPerPage = 50;
                 }
@@ -188,8 +188,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
         private void SetNoPages()
         {
-            // m_noRowsPerPage is forced to at least 50 in OnCreate before this runs, so the else
-            // branch is reached only if this method is called earlier.
+            // m_noRowsPerPage is -1 or at least 1 after OnCreate, so the else branch is reached
+            // when paging is off.
             if (m_noRowsPerPage > 0)
             {
                 // Rounds up so a partial last page still counts. Example: 101 rows at 50 per page
@@ -221,8 +221,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 if(rowToSelect != null)
                 {
                     // The index is found by reference among the rebuilt rows. Null placeholders
-                    // are skipped by the projection, so r.Data would throw if any exist.
-                    m_selectedRowIndex = m_rows.Select(r => r.Data).ToList().IndexOf(rowToSelect);
+                    // project to null, so they never match.
+                    m_selectedRowIndex = m_rows.Select(r => r != null ? r.Data : null).ToList().IndexOf(rowToSelect);
                     EnableRow(m_selectedRowIndex);
                     SaveSelectedItem();
                 }               
@@ -568,12 +568,13 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         private void RemoveRow(int rowIndex)
         {
             // The row's cells are removed from last to first so that the lower indices stay valid
-            // while removing. The index is not adjusted for the page offset, unlike in EnableRow.
+            // while removing. The index is adjusted for the page offset, as in EnableRow.
             int noCtrls = m_visibleCtrls.Count + 1;
 
             rowIndex++;
 
             var first = noCtrls * rowIndex;
+            first -= m_currentPageIndex * m_noRowsPerPage * noCtrls;
 
             for (int i = first + noCtrls - 1; i >= first; i--)
             {
@@ -885,6 +886,10 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             // This keeps m_rows indices aligned with DataListCollection indices for off-page rows.
             // Rows skipped in OnlyChanges mode get no entry at all.
             m_rows = new List<GridListRowData>();
+            foreach (var total in m_totals)
+            {
+                total.Controls.Clear();
+            }
             TemplateControlDataListItem tCdl;
 
             for (int i = 0; i < m_listViewTemplate.DataListCollection.Count; i++)
