@@ -399,10 +399,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 if (m_selectedIndex >= 0 && m_selectedIndex < m_items.Count)
                 {
                     TemplateControlDataList dataList = m_listViewTemplate.DataListCollection;
-                    // The position is taken from m_items but used to index the full
-                    // DataListCollection. The two line up only while no hidden item is left out
-                    // before it, and while no historic merge has reordered the list.
-                    TemplateControlDataListItem itemToProcess = dataList.ElementAt(m_selectedIndex);
+                    // The item is taken from m_items, so it matches the row shown to the user.
+                    TemplateControlDataListItem itemToProcess = m_items[m_selectedIndex].DataItem;
 
                     CommonListViewRoutines.Delete(dataList, itemToProcess, m_jobId, m_listViewTemplate.LaunchTemplate);
 
@@ -458,7 +456,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     this,
                         launchTemplateName,
                     displayFields,
-                    m_listViewTemplate.DataListCollection.ElementAt(m_selectedIndex),
+                    m_items[m_selectedIndex].DataItem,
                     m_jobId,
                     Title,
                     null,
