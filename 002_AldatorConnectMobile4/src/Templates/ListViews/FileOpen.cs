@@ -74,7 +74,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             else if (filePath.Contains(".zip") || filePath.Contains(".rar"))
             {
                 // ZIP or RAR archive
-                newIntent.SetDataAndType(uri, "application/x-wav");
+                newIntent.SetDataAndType(uri, filePath.Contains(".zip") ? "application/zip" : "application/x-rar-compressed");
             }
             else if (filePath.Contains(".rtf"))
             {
@@ -120,7 +120,14 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             // SetFlags replaces all existing flags, so NewTask added just above is cleared; only
             // the read and write URI grants remain.
             newIntent.SetFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission);
-            context.StartActivity(newIntent);
+            try
+            {
+                context.StartActivity(newIntent);
+            }
+            catch (ActivityNotFoundException ex)
+            {
+                AlertHandler.SendAlert(6369, "No installed app can open this file.", ex, AlertLevel.Error);
+            }
         }
     }
 }

@@ -57,6 +57,16 @@ namespace Java.Lang
     }
 }
 
+namespace Android.Content
+{
+    public class ActivityNotFoundException : Java.Lang.RuntimeException
+    {
+        public ActivityNotFoundException(string message) : base(message)
+        {
+        }
+    }
+}
+
 namespace Java.Lang
 {
     public class IllegalArgumentException : RuntimeException
