@@ -255,15 +255,14 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                             currentView.AddBorderToView(this);
                         }
 
-                        if (cColumnHeaderDisplayField.CValueType == EValueType.NotesText)
+                        if (cColumnHeaderDisplayField.CValueType == EValueType.NotesText || cColumnHeaderDisplayField.CValueType == EValueType.CharacterText)
                         {
                             currentView.InputType = Android.Text.InputTypes.TextFlagNoSuggestions;
                         }
                         else
                         {
-                            // Every text type except notes uses the phone keypad, so numeric,
-                            // decimal and character fields all take digits and symbols from that
-                            // pad.
+                            // Numeric and decimal fields use the phone keypad, so they take
+                            // digits and symbols from that pad.
                             currentView.SetRawInputType(InputTypes.ClassPhone);
                             currentView.InputType = Android.Text.InputTypes.ClassPhone;
                         }
@@ -351,9 +350,9 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                             else
                             {                                
                                 double value;
-                                // Character fields are validated the same way as decimal ones, so
-                                // any non-numeric text is reported as a problem.
-                                if(!double.TryParse(decimalOutput,out value))
+                                // Decimal fields must parse as a number, so any non-numeric text
+                                // there is reported as a problem.
+                                if(currentItem.Value.CValueType == EValueType.DecimalText && !double.TryParse(decimalOutput,out value))
                                 {
                                     problems.Add(currentItem.Value.CDescription + " must be a number");
                                 }
