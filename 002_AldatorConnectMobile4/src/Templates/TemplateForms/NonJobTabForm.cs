@@ -208,9 +208,10 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
             {
                 // Clear the preferences - this is the wrong tab
                 ISharedPreferencesEditor editor = pref.Edit();
-                // Clear removes every key in the default shared preferences, not only the three
-                // tab keys.
-                editor.Clear();
+                // Removes only the three tab keys from the default shared preferences.
+                editor.Remove("NonJobTabCurrentIndex");
+                editor.Remove("NonJobTabCurrentTemplate");
+                editor.Remove("NonJobTabCurrentJobID");
                 editor.Commit();
             }
         }
