@@ -170,7 +170,7 @@ namespace Aldator.ConnectMobile4.UserMessages
 
                 // The row views are built here, off the UI thread, and only attached to the list
                 // in bw_RefreshDataDone.
-                m_viewList = new MessagesViewItemList(this, m_messageData);
+                e.Result = new MessagesViewItemList(this, m_messageData);
             }
             catch (Exception ex)
             {
@@ -196,6 +196,11 @@ namespace Aldator.ConnectMobile4.UserMessages
                 // If loading failed, m_viewList still holds the previous result, or null on the
                 // first load, and the adapter is built from it anyway. Any exception is caught
                 // just below.
+                if (e.Result != null)
+                {
+                    m_viewList = (MessagesViewItemList)e.Result;
+                    m_selectedIndex = -1;
+                }
                 MessagesListAdapter listAdapter = new MessagesListAdapter(this, m_viewList);
                 ListAdapter = listAdapter;
             }
@@ -471,7 +476,8 @@ namespace Aldator.ConnectMobile4.UserMessages
 
             AdapterView.AdapterContextMenuInfo info = (AdapterView.AdapterContextMenuInfo)menuInfo;
             // The long-pressed row is remembered here and later read by DeleteMessage and
-            // ReadMessage. It stays set after the menu closes, so a later delete acts on this row.
+            // ReadMessage. It stays set after the menu closes, until a reload swaps the list, so a
+            // later delete acts on this row.
             m_selectedIndex = info.Position;
 
             // The entry is only offered when the row index falls within the current view list, so
