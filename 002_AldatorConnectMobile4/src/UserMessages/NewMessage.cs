@@ -428,12 +428,11 @@ namespace Aldator.ConnectMobile4.UserMessages
             if (m_jobID > 0)
             {
                 // we have to select the index +1
-                int selection = m_jobDetails.Values.ToList().IndexOf(m_jobID);
+                int selection = m_jobs.Skip(1).ToList().FindIndex(j => m_jobDetails[j] == m_jobID);
                 if (selection != - 1) // the first spinner entry is some instructions.
                 {
                     // Plus one because position 0 of the job spinner is the "not concerning"
-                    // entry. The dictionary's value order is assumed to match the sorted key
-                    // order.
+                    // entry. The index is taken from the sorted descriptions after that entry.
                     m_jobSpinner.SetSelection(selection + 1);
                 }
             }
