@@ -73,7 +73,7 @@ namespace Aldator.ConnectMobile4.UserProtection
 
 			// The elapsed realtime clock is used, so changing the wall clock does not move the
 			// alarm.
-			alarmManager.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + milliSeconds, pendingIntent);
+			alarmManager.Set(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + milliSeconds, pendingIntent);
 		}
 
 		public static void CancelProtectionAlert(Context context)

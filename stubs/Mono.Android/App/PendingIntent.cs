@@ -105,6 +105,6 @@ namespace Android.App
 
     public enum AlarmType
     {
-        ElapsedRealtime = 3,
+        ElapsedRealtimeWakeup = 2,
     }
 }
