@@ -69,7 +69,7 @@ namespace Aldator.Common
 
             try
             {
-                Android.OS.StatFs internalStat = new Android.OS.StatFs(Android.OS.Environment.RootDirectory.AbsolutePath);
+                Android.OS.StatFs internalStat = new Android.OS.StatFs(Android.OS.Environment.DataDirectory.AbsolutePath);
                 Android.OS.StatFs externalStat = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
 
                 long internalTotal;

@@ -148,9 +148,9 @@ namespace Android.OS
             get { return new Java.IO.File(Android.Host.Phone.ExternalStorage); }
         }
 
-        public static Java.IO.File RootDirectory
+        public static Java.IO.File DataDirectory
         {
-            get { return new Java.IO.File(Android.Host.Phone.DataFolder + "/system"); }
+            get { return new Java.IO.File(Android.Host.Phone.DataFolder + "/data"); }
         }
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
