@@ -195,11 +195,13 @@ namespace Aldator.Common
 		}
 
 		/// <summary>
-		/// The source is deleted whenever CopyFileSafe reports the destination exists, including a
-		/// pre-existing destination left untouched.
+		/// The source is deleted whenever CopyFileSafe reports the destination exists; with overwrite
+		/// off, a pre-existing destination leaves the source in place.
 		/// </summary>
 		public static void MoveFileSafe(string aSource, string aDestination, bool aOverWrite)
 		{
+			if(!aOverWrite && File.Exists(aDestination) == true)
+				return;
 			if(CopyFileSafe(aSource, aDestination, aOverWrite) == true)
 				DeleteFileSafe(aSource);
 		}		
