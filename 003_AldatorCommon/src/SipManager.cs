@@ -26,9 +26,9 @@ namespace Aldator.Common
             try
             {
                 InputMethodManager imm = (InputMethodManager)context.GetSystemService(global::Android.Content.Context.InputMethodService);
-                // ShowSoftInputFromInputMethod expects the input method's own token; failures are
+                // ToggleSoftInputFromWindow accepts the window's token; failures are
                 // only logged.
-                imm.ShowSoftInputFromInputMethod(windowToken, ShowFlags.Implicit);
+                imm.ToggleSoftInputFromWindow(windowToken, ShowSoftInputFlags.Implicit, HideSoftInputFlags.None);
             }
             catch (System.Exception ex)
             {

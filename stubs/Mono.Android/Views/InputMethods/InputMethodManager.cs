@@ -27,12 +27,12 @@ namespace Android.Views.InputMethods
             return true;
         }
 
-        public void ShowSoftInputFromInputMethod(IBinder token, ShowFlags flags)
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
         {
-            KeyboardShown = true;
+            KeyboardShown = !KeyboardShown;
         }
 
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
+        public void ToggleSoftInputFromWindow(IBinder windowToken, ShowSoftInputFlags showFlags, HideSoftInputFlags hideFlags)
         {
             KeyboardShown = !KeyboardShown;
         }
@@ -41,6 +41,14 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ShowFlags
     {
+        Implicit = 1,
+        Forced = 2,
+    }
+
+    [Flags]
+    public enum ShowSoftInputFlags
+    {
+        None = 0,
         Implicit = 1,
         Forced = 2,
     }
