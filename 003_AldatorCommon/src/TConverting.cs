@@ -44,8 +44,7 @@ namespace Aldator.Common
 			DateTime startingTime = new DateTime(1970, 1, 1, 0, 0, 0);
 			
 			//Convert System.DateTime to the UTC milliseconds from 1970-01-01T00:00:00
-			if(dt.IsDaylightSavingTime() == true)
-				dt = dt.AddHours(-1);
+			dt = System.TimeZone.CurrentTimeZone.ToUniversalTime(dt);
 						
 			TimeSpan duration = dt - startingTime;
 			long diff = (long)duration.TotalMilliseconds;
@@ -601,7 +600,7 @@ namespace Aldator.Common
         {
             try
             {
-                return decimal.Parse(aInputNumber);
+                return decimal.Parse(aInputNumber, CultureInfo.InvariantCulture);
             }
             catch (ArgumentNullException)
             {
