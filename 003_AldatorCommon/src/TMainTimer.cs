@@ -21,6 +21,7 @@ namespace Aldator.Common
         private Action m_action;
         private Handler m_handler;
         private DateTime m_dateTimeLastTick;
+        private Thread m_handlerThread;
 
         /// <summary>
         /// The procedure list lives in app storage rather than in this instance, so it survives the
@@ -95,9 +96,12 @@ namespace Aldator.Common
             intent = null;
 
             // The handler needs its own looper; Looper.Loop blocks, so it cannot run on the thread
-            // that calls OnStartCommand.
-            var thread = new Thread(SetUpHandlerThread);
-            thread.Start();
+            // that calls OnStartCommand. A looper thread that is still running is reused.
+            if (m_handlerThread == null || !m_handlerThread.IsAlive)
+            {
+                m_handlerThread = new Thread(SetUpHandlerThread);
+                m_handlerThread.Start();
+            }
             base.OnStartCommand(intent, flags, startId);
             // Sticky asks the system to restart the service if it is killed.
             return StartCommandResult.Sticky;
@@ -107,8 +111,8 @@ namespace Aldator.Common
 	    {
             StopTimer = false;
             m_dateTimeLastTick = DateTime.Now;
-            // Refresh is attached once per handler thread; each start command creates a new thread
-            // and a new handler.
+            // Refresh is attached once per handler thread; a new thread and handler are only created
+            // when no looper thread is running.
             m_action += Refresh;
             Log.WriteLog("Timer initialised.", ELogType.TIMER);
             Looper.Prepare();
