@@ -219,7 +219,7 @@ namespace Aldator.Connect.JobLibrary
                 {
                     // Entries whose date range covers the day are included by date only, whatever
                     // their times.
-                    if(day.Date >= availability.FromDT.Date)
+                    if(!availability.Deleted && day.Date >= availability.FromDT.Date)
                     {
                         if(day.Date <= availability.ToDT.Date)
                         {
@@ -240,8 +240,7 @@ namespace Aldator.Connect.JobLibrary
         /// </summary>
         private static List<Availability> GetAllRecurringAvailabilities()
         {
-            // Deleted entries are excluded here, but the date-range match above does not check
-            // Deleted.
+            // Deleted entries are excluded here, as they are in the date-range match above.
             return Availability.Where(a => !a.Deleted && a.IsRecurring == true).ToList();
         }
 
