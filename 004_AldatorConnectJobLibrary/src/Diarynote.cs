@@ -441,6 +441,7 @@ namespace Aldator.Connect.JobLibrary
 			catch (Exception ex)
 			{
                 AlertHandler.SendAlert(4586, "Error saving diary notes", ex, 2);
+                throw;
             }
 		}
         
