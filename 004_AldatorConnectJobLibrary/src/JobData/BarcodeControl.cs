@@ -148,7 +148,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 BarcodeItem foundItem = results.SingleOrDefault(i => i.Barcode == item.Barcode);
                 if (foundItem == null)
                 {
-                    results.Add(item);
+                    results.Add(new BarcodeItem { ThumbnailImage = item.ThumbnailImage, Barcode = item.Barcode, ID = item.ID, Count = item.Count, Note = item.Note, Attachment = item.Attachment });
                 }
                 else
                 {
