@@ -305,6 +305,7 @@ namespace Aldator.Connect.JobLibrary.JobData
                 switch (nChild.Name)
                 {
                     case "customerid":
+                        IsTempId = nChild.InnerText.StartsWith("[") && nChild.InnerText.EndsWith("]");
                         CustomerID = nChild.InnerText;
                         break;
                     case "title":
