@@ -264,10 +264,9 @@ namespace Aldator.Connect.JobLibrary.JobData
                 BaseHttpFuncs_Core.ServerConnected = originalConnectionState;
                 success = DownloadFile(out downloadResult, attachment.ServerFileId, filePath);
               }
-              else
+              else if (success)
               {
-                // This also runs when the download failed without the fallback conditions, for
-                // example on a later file.
+                // This runs only when the download succeeded without the fallback.
                 FileServerPortManager.SetFilePortUsedSuccessfully();
               }
               if (success)
