@@ -1643,8 +1643,8 @@ namespace Aldator.Connect.JobLibrary.JobData
 					 TemplateControlTaskList.GetSumOfRechargedTasks(JobID);
 
 				// The sum is formatted with "00.00", so 3.5 is written as "03.50".
-				XMLFuncs.AddNode(eJob, doc, "recharge", rechargeData.ToString("00.00"));
-				XMLFuncs.WriteAttribute(doc, "type", "custom");
+				XmlNode eRecharge = XMLFuncs.WriteNode(doc, eJob, "recharge", rechargeData.ToString("00.00"));
+				XMLFuncs.WriteAttribute(doc, eRecharge, "type", "custom");
 		  }
 
 		  private void WriteToXML_Signatures(XmlDocument doc, XmlElement eJob)
