@@ -95,6 +95,10 @@ namespace Aldator.Connect.JobLibrary.JobData.JobAlerts
                                                                                                         AlertDT.ToString("yyyy-MM-dd HH:mm:ss"));
 
                 DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, sql, true, ELogLevel.ELLSoftwareError);
+                AlertID = DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString,
+                                                          @"select max(recid) from jobalerts",
+                                                            true,
+                                                            ELogLevel.ELLSoftwareError);
             } else
             {
                 string sql;
@@ -121,7 +125,7 @@ namespace Aldator.Connect.JobLibrary.JobData.JobAlerts
             {
                 if (AlertDT == default(DateTime))
                 {
-                    return 1;
+                    return ((JobAlert)obj).AlertDT == default(DateTime) ? 0 : 1;
                 }
                 if (((JobAlert)obj).AlertDT == default(DateTime))
                 {
@@ -157,7 +161,7 @@ namespace Aldator.Connect.JobLibrary.JobData.JobAlerts
         public override int GetHashCode()
         {
             // The due time is rendered to the second, matching the stored format.
-            return (JobID.ToString() + AlertName + AlertDT.ToString("yyyy-MM-dd HH:mm:ss")).GetHashCode();
+            return (JobID.ToString() + AlertDT.ToString("yyyy-MM-dd HH:mm:ss")).GetHashCode();
         }
         #endregion "IComparable"
 
