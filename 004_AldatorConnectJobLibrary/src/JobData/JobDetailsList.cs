@@ -249,12 +249,13 @@ namespace Aldator.Connect.JobLibrary.JobData
             {
                 if (j.JobPeriods.Count > 0)
                 {
-                    // A job is added once for each of its periods, so a job with periods on
+                    // A job is added once for each day it has periods on, so a job with periods on
                     // several days appears in each of those days' lists.
                     foreach (var period in j.JobPeriods)
                     {
                         var day = period.ScheduledDT.Date;
-                        dayjoblist[day].AddChronologically(j); // add the jobDetail Chornologically in the correct DateTime area                        
+                        if (!dayjoblist[day].Contains(j))
+                            dayjoblist[day].AddChronologically(j); // add the jobDetail Chornologically in the correct DateTime area                        
                     }
                 }
                 else
