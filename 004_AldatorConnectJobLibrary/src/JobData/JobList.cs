@@ -67,7 +67,7 @@ namespace Aldator.Connect.JobLibrary.JobData
         {
             var HowManyToShow = Settings.GetSettings("GetJobDetailsToPlot").GetSettingValueInt("NoOfJobsToDisplayInDiary", 0);
 
-            if (HowManyToShow==0)
+            if (HowManyToShow==0 || JobDetails == null)
             {return JobDetails;}
 
             JobDetailsList LoJobDetails = new JobDetailsList(); 
@@ -173,7 +173,7 @@ namespace Aldator.Connect.JobLibrary.JobData
 
         public static string ToString()
         {
-            return "Job details count = " + JobDetails.Count.ToString() + ", Job periods count = " + JobDetailPeriods.Count.ToString();
+            return "Job details count = " + (JobDetails == null ? "none" : JobDetails.Count.ToString()) + ", Job periods count = " + JobDetailPeriods.Count.ToString();
         }
 
         #region property UnassignedCount
@@ -207,6 +207,9 @@ namespace Aldator.Connect.JobLibrary.JobData
                 int lDaysOld = 14;
                 
                 DateTime lCurrentDateTime = TConverting.GetCurrentDT();
+
+                if (JobDetails == null)
+                    DoUpdateJobDetailsListForced();
                 
                 foreach (DataRow lRow in lDataTable.Rows)
                 {
@@ -504,8 +507,8 @@ namespace Aldator.Connect.JobLibrary.JobData
         public static void DoClearJobDetailsLists()
         {
             Log.WriteLog("running DoClearJobDetailsLists in JobList", ELogType.GENERAL);
-            // Set to null rather than to an empty list. JobList.ToString and GetJobDetailsToPlot
-            // do not check for null, so they fail until the next reload.
+            // Set to null rather than to an empty list: a reader that finds null loads the list
+            // again (JobDetails.GetJobDetails, JobsEscalation).
             JobDetails = null;
             JobDetailPeriods = new List<JobDetailPeriod>();
             JobAlerts = new JobAlertList();
