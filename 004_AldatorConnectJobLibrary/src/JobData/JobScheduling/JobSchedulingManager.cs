@@ -303,6 +303,7 @@ namespace Aldator.Connect.JobLibrary.JobData.JobScheduling
                     previous.StopDT = (previous.StopDT > current.StopDT) ? previous.StopDT : current.StopDT;
 
                     busyTime.Remove(current);
+                    if (ii + 1 < busyTime.Count) ii++;
                 }
             }
         }
@@ -408,7 +409,8 @@ namespace Aldator.Connect.JobLibrary.JobData.JobScheduling
                 // Add empty slot at end of the day which doesn't coincide with a busy time slot.
                 if (busyTimesToday[busyTimesToday.Count - 1].StopDT < dayEndDT)
                 {
-                    freeTime.Add(new JobSchedulingSlot { StartDT = busyTimesToday[busyTimesToday.Count - 1].StopDT, StopDT = dayEndDT });
+                    var lastStop = busyTimesToday[busyTimesToday.Count - 1].StopDT;
+                    freeTime.Add(new JobSchedulingSlot { StartDT = (lastStop > dayStartDT) ? lastStop : dayStartDT, StopDT = dayEndDT });
                 }
             }
 
@@ -424,12 +426,12 @@ namespace Aldator.Connect.JobLibrary.JobData.JobScheduling
                 System.DateTime start;
                 System.DateTime stop;
 
-                // When startDT and endDT fall on the same day the first branch wins, so that day
-                // runs to the end of working hours instead of stopping at endDT.
+                // When startDT and endDT fall on the same day the first branch wins, and that day
+                // stops at endDT.
                 if (day.Date == startDT.Date)
                 {
                     start = startDT;
-                    stop = day.Date.AddHours(m_endWorkingDay.Hour).AddMinutes(m_endWorkingDay.Minute);
+                    stop = (day.Date == endDT.Date) ? endDT : day.Date.AddHours(m_endWorkingDay.Hour).AddMinutes(m_endWorkingDay.Minute);
                 }
                 else if (day.Date == endDT.Date)
                 {
