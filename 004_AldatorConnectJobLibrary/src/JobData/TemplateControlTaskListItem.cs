@@ -67,8 +67,8 @@ namespace Aldator.Connect.JobLibrary.JobData
                 // here but 1.24 in the rounding branch.
                 if (VatValueTrucate())
                 {
-                    vatVal *= 100;
-                    return Math.Floor(vatVal) / 100;
+                    decimal vatDec = (decimal)vatVal * 100;
+                    return (double)(Math.Floor(vatDec) / 100);
                 }
                 else
                 {
