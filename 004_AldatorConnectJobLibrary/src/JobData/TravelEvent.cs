@@ -19,8 +19,8 @@ namespace Aldator.Connect.JobLibrary.JobData
     {
 
         /// <summary>
-        /// List of travel events. Only Add and Contains lock; the Get methods sort the list in
-        /// place without taking the lock.
+        /// List of travel events. Add, Contains and the parameterless GetLatestTravelEvent lock;
+        /// the other Get methods sort the list in place without taking the lock.
         /// </summary>
         public class TravelEventList : List<TravelEvent>
         {
@@ -51,12 +51,15 @@ namespace Aldator.Connect.JobLibrary.JobData
             public TravelEvent GetLatestTravelEvent()
             {
                 //Sort by timestamp
-                if (this.Count > 0)
+                lock (m_syncObject)
                 {
-                    this.Sort(new SortTravelEvents());
-                    return this[this.Count - 1];
+                    if (this.Count > 0)
+                    {
+                        this.Sort(new SortTravelEvents());
+                        return this[this.Count - 1];
+                    }
+                    return null;
                 }
-                return null;
             }
 
             /// <summary>
