@@ -114,8 +114,8 @@ namespace Aldator.Connect.JobLibrary.Notes
 
         /// <summary>
         /// Splits the text, saves each chunk right away and returns them in Row order. For device
-        /// notes the chunks take consecutive RecIDs counting up from the next free negative value.
-        /// Example: next -6 and 3 chunks gives -6, -5, -4.
+        /// notes the chunks take consecutive RecIDs counting down from the next free negative value.
+        /// Example: next -6 and 3 chunks gives -6, -7, -8.
         /// </summary>
         private static NoteList AddNote(string text, int jobID, DateTime entereddt, string enteredby, string customerID, bool isHHAddedNote)
         {
@@ -155,9 +155,9 @@ namespace Aldator.Connect.JobLibrary.Notes
                 if (isHHAddedNote)
                 {
                     note.RecID = highestHHRecID;
-                    // The IDs go up toward zero and can meet RecIDs that already exist. A chunk
-                    // that hits an existing RecID is saved as an update, not an insert.
-                    highestHHRecID++;
+                    // The IDs go down, away from RecIDs that already exist, so each chunk is
+                    // saved as an insert.
+                    highestHHRecID--;
                 }
                 note.SaveToDB();
                 notesAdded.Add(note);
