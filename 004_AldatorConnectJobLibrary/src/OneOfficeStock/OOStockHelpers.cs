@@ -876,9 +876,9 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
 
                 var userID = XMLFuncs.FindNodeNonRecursive("userid", userNode).InnerText;
                 var code = XMLFuncs.FindNodeNonRecursive("code", userNode).InnerText;
-                // float.Parse uses the current culture and throws on a missing or badly formed
+                // float.Parse uses the invariant culture and throws on a missing or badly formed
                 // quantity, which stops the whole load.
-                var availableQty = float.Parse(XMLFuncs.FindNodeNonRecursive("availableqty", userNode).InnerText);
+                var availableQty = float.Parse(XMLFuncs.FindNodeNonRecursive("availableqty", userNode).InnerText, System.Globalization.CultureInfo.InvariantCulture);
 
                 var level = new OOUserStockLevel() { AvailableQty = availableQty, Code = code, UserID = userID, DistanceMiles = miles };
 
