@@ -207,9 +207,8 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
 						Log.WriteLog("A problem occurred sending message " +
 											 aProcessingDescription + " to the server. Details: " +
 											 res.GetProblemDescription());
-						// The fallback queues through the default port, whatever value was passed
-						// in portMode.
-						BaseHttpFuncs.SendConnectDocument(cm, aProcessingDescription);
+						// The fallback queues through the port given in portMode.
+						BaseHttpFuncs.SendConnectDocument(cm, aProcessingDescription, portMode);
 						return null;
 					}
 					return res.GetConnectReplyMatchingSentCommandList();
