@@ -522,9 +522,9 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
 
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, insertQuery.ToString());
 
-            // The new row id is read back by LineID. This depends on LineID being set and unique,
+            // The new row id is read back by LineID, taking the newest matching row,
             // and P_IdStockTable stays unchanged if no row is found.
-            string query = "Select P_Id from stockorderlines where LineID = '" + DatabaseSQLite.Sanitize(IdentityData.LineID) + "'";
+            string query = "Select P_Id from stockorderlines where LineID = '" + DatabaseSQLite.Sanitize(IdentityData.LineID) + "' ORDER BY P_Id DESC";
             DataTable dt = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, query);
             if (dt.Rows.Count > 0)
             {
