@@ -20,6 +20,7 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
 		const string SELECT_FROM_DB = "SELECT P_Id, JobId, JobNo,JobTitle, ScheduledDate, Code, description, unitcode, supplier, supplierref, unitcost,linecost,OrderNo,LineID,LineNo,QtyToOrder,QtyOrdered,QtyPickedUp,QtyUsed,QtyCancelled,CompletedDT,hasnewordermsgbeengenerated,confirmed, updateddt,isspecialorder, CollectionRef, QtyCancelledPending, awaitingapproval from stockorderlines";
 		static bool m_prohibitSavingStock;
 		static Dictionary<string, bool> m_whichTemplatesSupportParts;
+		static readonly object m_threadLockCreationGuard = new object();
 
 		string m_collectionRef;
 		DateTime m_collectedDate = TConverting.GetInvalidDateTime();
@@ -54,20 +55,23 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
 
 		/// <summary>
 		/// The lock lives in the shared job cache and is created on first use, so every list and
-		/// the static methods share one monitor. Two threads reaching the null check at once can
-		/// each create a different object.
+		/// the static methods share one monitor. The null check and creation are guarded so only
+		/// one object is created.
 		/// </summary>
 		public static object ThreadLockObject
 		{
 			get
 			{
-				object lockObject = AppStorage.GetAppStorageInstance().JobCache.StockThreadLock;
-				if (lockObject == null)
+				lock (m_threadLockCreationGuard)
 				{
-					lockObject = new object();
-					AppStorage.GetAppStorageInstance().JobCache.StockThreadLock = lockObject;
+					object lockObject = AppStorage.GetAppStorageInstance().JobCache.StockThreadLock;
+					if (lockObject == null)
+					{
+						lockObject = new object();
+						AppStorage.GetAppStorageInstance().JobCache.StockThreadLock = lockObject;
+					}
+					return lockObject;
 				}
-				return lockObject;
 			}
 		}
 
