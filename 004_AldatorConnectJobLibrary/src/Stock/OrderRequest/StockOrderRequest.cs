@@ -251,17 +251,17 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         {
             try
             {
-                // A database null comes back as DBNull, not null, so the string cast throws for it
-                // and the catch handles it.
-                this.Code = aRowWithData["code"] != null ? (string)aRowWithData["code"] : "";
-                this.Description = aRowWithData["description"] != null ? (string)aRowWithData["description"] : "";
-                this.UnitCode = aRowWithData["unitcode"] != null ? (string)aRowWithData["unitcode"] : "";
-                this.Supplier = aRowWithData["supplier"] != null ? (string)aRowWithData["supplier"] : "";
-                this.SupplierRef = aRowWithData["supplierref"] != null ? (string)aRowWithData["supplierref"] : "";
+                // A database null comes back as DBNull, not null, so it is checked for as well and
+                // read as an empty string.
+                this.Code = aRowWithData["code"] != null && aRowWithData["code"] != DBNull.Value ? (string)aRowWithData["code"] : "";
+                this.Description = aRowWithData["description"] != null && aRowWithData["description"] != DBNull.Value ? (string)aRowWithData["description"] : "";
+                this.UnitCode = aRowWithData["unitcode"] != null && aRowWithData["unitcode"] != DBNull.Value ? (string)aRowWithData["unitcode"] : "";
+                this.Supplier = aRowWithData["supplier"] != null && aRowWithData["supplier"] != DBNull.Value ? (string)aRowWithData["supplier"] : "";
+                this.SupplierRef = aRowWithData["supplierref"] != null && aRowWithData["supplierref"] != DBNull.Value ? (string)aRowWithData["supplierref"] : "";
                 this.Cost = aRowWithData["cost"] != null ? TConverting.ToDouble(aRowWithData["cost"].ToString()) : 0;
                 // Comma-separated template names; an empty or missing value leaves StockTemplates
                 // as it was.
-                var stockTemplates = aRowWithData["stocktemplates"] != null ? (string)aRowWithData["stocktemplates"] : null;
+                var stockTemplates = aRowWithData["stocktemplates"] != null && aRowWithData["stocktemplates"] != DBNull.Value ? (string)aRowWithData["stocktemplates"] : null;
                 if (stockTemplates != null && stockTemplates != "")
                 {
                     // "a,b" gives two entries; spaces around names are kept.
