@@ -254,7 +254,7 @@ namespace Aldator.Connect.JobLibrary.Stock.Products
                 // cannot collide with them; this makes the insert act as an upsert.
                 DeleteUpdateRows(products);
 
-                GetQueries(products);
+                GetQueries(products.Where(p => p.AlternativeProduct != "-REMOVE-").ToList());
             }
         }
 
