@@ -653,6 +653,12 @@ namespace Aldator.Connect.JobLibrary.Stock.StockNotUsed
             {
                 if (partJobIds.Contains(part.JobData.JobID))
                     index = partJobIds.IndexOf(part.JobData.JobID);
+                else if (sortedByJob.ContainsKey(part.JobData.JobNo == "" ? part.JobData.JobID.ToString() : part.JobData.JobNo))
+                {
+                    //a group with the same job number already exists - add the part to it
+                    sortedByJob[part.JobData.JobNo == "" ? part.JobData.JobID.ToString() : part.JobData.JobNo].Add(part);
+                    continue;
+                }
                 else
                 {
                     //add a new list to the list of lists
