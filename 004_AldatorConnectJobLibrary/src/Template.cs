@@ -973,8 +973,10 @@ namespace Aldator.Connect.JobLibrary
                 string xmlString = xDoc.InnerXml;
 
                 //Update the DB
-                string updateQuery = "UPDATE templates SET templatexml = '" + DatabaseSQLite.Sanitize(xmlString) + "' WHERE templatename = '" + DatabaseSQLite.Sanitize(TemplateName) + "'";
-                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, updateQuery);
+                Dictionary<string, object> parameters = new Dictionary<string, object>();
+                parameters.Add("@extendedjs", extendedJSFound.OuterXml);
+                string updateQuery = "UPDATE templates SET templatexml = '" + DatabaseSQLite.Sanitize(xmlString) + "', extendedjs = @extendedjs WHERE templatename = '" + DatabaseSQLite.Sanitize(TemplateName) + "'";
+                DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, updateQuery, parameters);
             }
         }
 
