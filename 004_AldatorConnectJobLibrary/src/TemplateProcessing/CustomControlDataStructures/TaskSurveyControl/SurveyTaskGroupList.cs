@@ -83,7 +83,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructu
                 {
                     // Keeps rooms in the order they first appear in the table, using the smallest
                     // rowid seen for each locn.
-                    sql += " ORDER BY min(rowid)";
+                    sql += " GROUP BY locn ORDER BY min(rowid)";
                 }
 
                 DataTable result = Aldator.Connect.Common.DatabaseSQLite.ExecuteQuery(
