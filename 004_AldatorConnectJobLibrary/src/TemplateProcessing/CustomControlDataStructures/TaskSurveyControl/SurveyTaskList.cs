@@ -146,11 +146,10 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing.CustomControlDataStructu
             else
                 loadFromListView = false;
 
-            if (loadFromListView)
+            if (loadFromListView && lView != null)
             {
-                // lView can be null here if LastSaved says ListView but the linked view is no
-                // longer usable. LoadDataFromListView reads its DataListCollection without a
-                // check.
+                // lView is not null here. If LastSaved says ListView but the linked view is no
+                // longer usable, the job XML is read instead.
                 LoadDataFromListView(lView);
 
                 // InitialDataSource is only filled in when it was never recorded, so the first
