@@ -32,7 +32,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         }
 
         /// <summary>
-        /// Returns the event with the latest DT. Single throws if two events share that exact time.
+        /// Returns the event with the latest DT. If events share that exact time, the last in the list is returned.
         /// </summary>
         public ExtraTravelEventItem GetMostRecentEvent()
         {
@@ -41,7 +41,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                 return null;
             }
 
-            return this.Single(e => e.DT == this.Select(t => t.DT).Max());
+            return this.Last(e => e.DT == this.Select(t => t.DT).Max());
         }
     }
 
