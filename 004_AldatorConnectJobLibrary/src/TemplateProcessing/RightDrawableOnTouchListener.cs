@@ -43,8 +43,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 				int y = (int)e.GetY();
 				Rect bounds = m_drawable.Bounds;
 
-				if (x >= (v.Right - bounds.Width() - m_fuzz)
-					&& x <= (v.Right - v.PaddingRight + m_fuzz)
+				if (x >= (v.Width - bounds.Width() - m_fuzz)
+					&& x <= (v.Width - v.PaddingRight + m_fuzz)
 					&& y >= (v.PaddingTop - m_fuzz)
 					&& y <= (v.Height - v.PaddingBottom) + m_fuzz)
 				{
