@@ -109,7 +109,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
             if (templateElement != null)
             {
-                foreach (XmlElement node in templateElement.ChildNodes)
+                foreach (XmlElement node in templateElement.SelectNodes("*"))
                 {
                     // Top-level names are lowercased before matching, but the nested "filetype"
                     // names are matched case-sensitively.
@@ -117,7 +117,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                     {
                         case "filetypes":
                             {
-                                foreach (XmlElement fileTypeNode in node.ChildNodes)
+                                foreach (XmlElement fileTypeNode in node.SelectNodes("*"))
                                 {
                                     switch (fileTypeNode.Name)
                                     {
