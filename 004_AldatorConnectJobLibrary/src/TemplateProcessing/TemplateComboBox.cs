@@ -224,8 +224,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
                 KeyboardImageView = new ImageView(context);
                 KeyboardImageView.SetTag(IMAGE_VIEW_DISABLE_TAG, "Y");
-                KeyboardImageView.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-                EnterTextLLayout.AddView(m_spinner, 0);
+                KeyboardImageView.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
+                EnterTextLLayout.AddView(m_spinner, 0, new LinearLayout.LayoutParams(0, LinearLayout.LayoutParams.WrapContent, 1f));
                 EnterTextLLayout.AddView(KeyboardImageView, 1);
 
                 GUID = Name;
@@ -695,7 +695,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
             {
                 if (index > -1)
                 {
-                    selectedItem = SpinnerItems[index].Value;
+                    selectedItem = SpinnerItems[index].Value ?? "";
                     if (selectedItem == PLEASE_SELECT_STRING)
                     {
                         selectedItem = "";
