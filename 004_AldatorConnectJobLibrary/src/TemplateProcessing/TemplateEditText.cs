@@ -127,8 +127,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                     // "3.1" shows as "3.10"; text that does not parse is shown unchanged.
                     if (this.ValueType == EValueType.DECIMAL)
                     {
-                        float fVal;
-                        if (float.TryParse(value, out fVal))
+                        double fVal;
+                        if (double.TryParse(value, out fVal))
                         {
                             setTo = fVal.ToString("0.00");
                         }
@@ -389,7 +389,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                 }
 
                 // Check min / max values
-                if (MaxValueNo == null || MinValueNo == null)
+                if (MaxValueNo == null && MinValueNo == null)
                 {
                     MaxValueNo = null;
                     MinValueNo = null;
