@@ -790,6 +790,10 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 			Dictionary<string, string> dControlsAndValues = new Dictionary<string, string>();
 			foreach(string controlName in controlNames)
 			{
+				if(dControlsAndValues.ContainsKey(controlName))
+				{
+					continue;
+				}
 				if(query.TriggerControl == controlName)
 				{
 					dControlsAndValues.Add(controlName, trigerringControlValue);
