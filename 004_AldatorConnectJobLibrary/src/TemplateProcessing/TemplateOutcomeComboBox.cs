@@ -45,8 +45,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 			LoadOutcomes(outcomes);
         }
 		/// <summary>
-		/// Relies on spinner positions matching Outcomes indexes; after a filtered reload of the
-		/// spinner that no longer holds.
+		/// Looks up the outcome by the text of the selected spinner item, so spinner positions need
+		/// not match Outcomes indexes after a filtered reload.
 		/// </summary>
 		public OutcomeData GetSelectedOutcomeData()
 		{
@@ -64,7 +64,8 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 			{
 				return null;
 			}
-			return Outcomes[index];
+			string selectedValue = SpinnerItems[index].Value;
+			return Outcomes.FirstOrDefault(o => o.Value == selectedValue);
 		}
         #endregion
 
