@@ -383,14 +383,16 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         }
 
         /// <summary>
-        /// Returns the first word after " from ". With no " from " IndexOf returns -1, so the
+        /// Returns the first word after " from ", where tabs and line breaks count as spaces.
+        /// With no " from " IndexOf returns -1, so the
         /// substring begins at index 5 of the SQL.
         /// </summary>
         public String GetTableName()
         {
             #region Look for "FROM" in the sql
-            int aPosOfFrom = QuerySQL.ToLower().IndexOf(" from ");
-            String aTable = QuerySQL.Substring(aPosOfFrom + 6).Trim();
+            String aSQL = QuerySQL.Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ');
+            int aPosOfFrom = aSQL.ToLower().IndexOf(" from ");
+            String aTable = aSQL.Substring(aPosOfFrom + 6).Trim();
 
             aPosOfFrom = aTable.IndexOf(" ");
 
