@@ -184,15 +184,16 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 					signee.EnteredName = enteredName;
 					signee.EnteredDT = enteredDT;
 					signee.NoSigReason = noSigReason;
-					signee.Name = name;
+					if (!string.IsNullOrEmpty(name))
+						signee.Name = name;
 
-					// The reason must match a "nosignature" reason description exactly once, or
-					// Single throws. This replaces the reason set from the attachment just above.
+					// A reason not in the "nosignature" list is kept as a new Reason holding only
+					// its text. This replaces the reason set from the attachment just above.
 					if (noSigReason != null && noSigReason != "")
 					{
 						var reasonType = new ReasonType();
 						reasonType.OpenReasonType("nosignature");
-						signee.Data.NoSignatureReason = reasonType.Reasons.Single(r => { return r.ReasonDesc == noSigReason; });
+						signee.Data.NoSignatureReason = reasonType.Reasons.FirstOrDefault(r => r.ReasonDesc == noSigReason) ?? new Reason() { ReasonDesc = noSigReason };
 					}
 				}
 			}
@@ -504,7 +505,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 			string[] nodes = valueToSet.Split(',');
 			foreach (string node in nodes)
 			{
-				// Clears the entered name, reason and date, and sets the signee's Name to "" after
+				// Clears the entered name, reason and date, and keeps the signee's Name after
 				// matching.
 				LoadFileName(node, "", null, "", new DateTime());
 			}
