@@ -447,10 +447,12 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
         public override string ValidateControl()
         {
-            // An empty field fails here only in forced mode; in other modes it reaches the parse
-            // below, which also rejects an empty string.
+            // An empty field fails here only in forced mode; in other modes it is accepted.
             if (HandHeldEditMode == EHandHeldEditMode.forced && m_timePicker.Text == "")
                 return "Enter a value for " + LabelText;
+
+            if (m_timePicker.Text == "")
+                return "";
 
             TimeSpan dt;
             // Only the exact hh.mm form passes, for example "09.05"; "9.05" and "09:05" are both
