@@ -179,10 +179,14 @@ namespace JobSheetBuilder
 						}
 					}
 					returnHTML.Append("</table>");
-					// Only tasklist, listview, connectnotes and the custom "survey" are passed on
-					// from the held-back items; others that failed the check, such as "recharge",
-					// "customer" or "label", are dropped for this page.
-					List<MatchedTemplateData> controlsData = pullAfter.Where(item => item.TemplateWrapper.Type == "tasklist" || item.TemplateWrapper.Type == "listview" || item.TemplateWrapper.Type == "connectnotes" || (item.TemplateWrapper.Type == "custom" && item.TemplateWrapper.Name == "survey")).ToList();
+					// Only tasklist, listview, connectnotes, stock, hyperlink, the custom "survey" and
+					// "recharge", and job history unless suppressed, are passed on from the held-back
+					// items; others that failed the check, such as "customer" or "label", are dropped
+					// for this page.
+					List<MatchedTemplateData> controlsData = pullAfter.Where(item => item.TemplateWrapper.Type == "tasklist" || item.TemplateWrapper.Type == "listview" || item.TemplateWrapper.Type == "connectnotes" || (item.TemplateWrapper.Type == "custom" && item.TemplateWrapper.Name == "survey")
+						|| (item.TemplateWrapper.Type.ToLower() == "custom" && item.TemplateWrapper.Name.ToLower() == "recharge")
+						|| (item.TemplateWrapper.Type == "jobhistory" && !m_suppressJobHistory)
+						|| item.TemplateWrapper.Type == "stockordered" || item.TemplateWrapper.Type == "stockused" || item.TemplateWrapper.Type == "hyperlink").ToList();
 					if (controlsData.Count > 0)
 					{
 						parent.AddControls(controlsData, ref returnHTML, ElementLocation.Main, input);
