@@ -937,9 +937,9 @@ namespace JobSheetBuilder
                 NewStyleTableValueList nstvl = new NewStyleTableValueList();
 
                 nstvl.Add(new NewStyleTableValue("Barcode", bar.Barcode));
-                if (showDT)
+                if (showDT && bar.DT != null)
                     nstvl.Add(new NewStyleTableValue("Time Added", bar.DT.Value.ToString("dd MMM HH:mm")));
-                if (showAttachs)
+                if (showAttachs && bar.Attachment != null)
                     nstvl.Add(new NewStyleTableValue("Image", Convert.ToBase64String(bar.Attachment), true));
 
 
@@ -1664,11 +1664,11 @@ namespace JobSheetBuilder
                 //use the description as inputted from the keyboard instead of using the bits back saved in db.
                 if (isProjectStrandSupplied)
                 {
-                    strOut.Add("<b>Project:</b> " + jobDescriptionRawInput);
+                    strOut.Add("<b>Project:</b> " + WebUtility.HtmlEncode(jobDescriptionRawInput));
                 }
                 else
                 {
-                    strOut.Add(jobDescriptionRawInput);
+                    strOut.Add(WebUtility.HtmlEncode(jobDescriptionRawInput));
                 }                
             }
             else if (isProjectStrandSupplied)
