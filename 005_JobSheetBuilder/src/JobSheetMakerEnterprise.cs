@@ -147,7 +147,7 @@ namespace JobSheetBuilder
             builder.Append("</div>");
 
             builder.Append("<div style=\"" + textSize + "; font-family: Verdana; padding: 5px; display:inline; float:left;\"><h2 style=\"" + m_extendedJobSheet.Textsize + ";\" >");
-            builder.Append("Job Type");
+            builder.Append("Outcome");
             builder.Append("</h2>");
             builder.Append(HtmlText(outcome));
             builder.Append("</div>");
