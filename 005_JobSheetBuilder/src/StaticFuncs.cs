@@ -41,9 +41,9 @@ namespace JobSheetBuilder
         {
             wasSuccessful = true;
 
-            // A null input returns false even when aDefaultValue is true, and wasSuccessful stays
-            // true, so a caller cannot tell null apart from an explicit "no".
-            if (aBooleanValue == null) return false;
+            // A null input returns aDefaultValue and sets wasSuccessful to false, so a caller can
+            // tell null apart from an explicit "no".
+            if (aBooleanValue == null) { wasSuccessful = false; return aDefaultValue; }
 
             // Matching ignores case, so "Y", "Yes" and "TRUE" all count as true; surrounding
             // spaces are not trimmed, so " y" falls to the default.
@@ -60,7 +60,7 @@ namespace JobSheetBuilder
                 case "0":
                     return false;
                 default:
-                    // Only unrecognised non-null text reports failure; an empty string also lands
+                    // Unrecognised text reports failure; an empty string also lands
                     // here and returns aDefaultValue.
                     wasSuccessful = false;
                     return aDefaultValue;
