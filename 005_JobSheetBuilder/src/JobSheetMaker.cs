@@ -1002,7 +1002,7 @@ namespace JobSheetBuilder
                 if (showDT)
                 {
                     sb.Append("<td " + m_inlineCSSManager.GetStyle("td", "", ElementLocation.FWControl) + ">");
-                    sb.Append(item.DT.Value.ToString("dd MMM HH:mm"));
+                    sb.Append(item.DT != null ? item.DT.Value.ToString("dd MMM HH:mm") : "");
                     sb.Append("</td>");
                 }
 
@@ -1011,7 +1011,7 @@ namespace JobSheetBuilder
                 {
                     sb.Append("<td " + m_inlineCSSManager.GetStyle("td", "", ElementLocation.FWControl) + ">");
 
-                    sb.Append(this.GetBarcodeImage(item.Attachment));
+                    sb.Append(item.Attachment != null ? this.GetBarcodeImage(item.Attachment) : "");
                     sb.Append("</td>");
                 }
 
