@@ -77,5 +77,31 @@ namespace Aldator.Tests
             Assert.DoesNotContain("&lt;br&gt;", html);
             Assert.Contains("Valve and seal<br>replaced", html);
         }
+
+        // A barcode list where the first scan has a photo and a time and a later one has
+        // neither: the sheet is still made, listing both scans, in the new and the classic table.
+        [Theory]
+        [InlineData("<extendedjs><newtable>Y</newtable></extendedjs>")]
+        [InlineData("<extendedjs/>")]
+        public void BarcodeListWithoutPhotoOnALaterScanIsShown(string aExtendedJobSheet)
+        {
+            XElement job = XElement.Parse(JOB);
+            job.Element("jobdata").Add(new XElement("scans", new XAttribute("type", "barcodelist"), "2"));
+            var items = new TemplateWrapperItemList();
+            items.PageNames = new System.Collections.Generic.List<string> { "Service" };
+            items.Add(new TemplateWrapperItem("barcodelist", "scans", "Service", "fullwidth", "Scans", 1, null, null, null, null, null) { TemplateText = "" });
+            var scans = new BarcodeListViewWrapper { ControlName = "scans", DisplayText = "Scans" };
+            scans.Barcodes.Add(new BarcodeItem { Barcode = "5012345678900", Attachment = new byte[] { 1, 2, 3 }, DT = new System.DateTime(2024, 3, 5, 9, 30, 0) });
+            scans.Barcodes.Add(new BarcodeItem { Barcode = "5098765432109" });
+            items.BarcodeData = new System.Collections.Generic.List<BarcodeListViewWrapper> { scans };
+            var extended = new ExtendedJobSheet();
+            extended.LoadXML(XElement.Parse(aExtendedJobSheet));
+            var input = new JobSheetMakerInput(job, items, "Service", "Service visit", "ACM-1001", 0, null, 0);
+            string html = new JobSheetMaker(extended, "1 Office Street", job.Element("jobdata").Element("customer"),
+                new JobSheetMakerInputList { input }, CallingSystem.EnterpriseMobile).CreateJobSheet();
+
+            Assert.Contains("5012345678900", html);
+            Assert.Contains("5098765432109", html);
+        }
     }
 }
