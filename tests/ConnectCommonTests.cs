@@ -192,5 +192,25 @@ namespace Aldator.Tests
             Assert.Equal(EMessageType.ReceivedRead, ReceivedMessageList.OpenAllMessages().Single(m => m.MessageID == 9001).MessageType);
             message.DeleteMessageFromDatabase();
         }
+
+        // A bulk write that fails part-way (a key that is already there) is undone as a whole,
+        // and the next bulk write on the shared connection still commits.
+        [Fact]
+        public void FailedBulkWriteIsUndoneAndLaterWritesCommit()
+        {
+            string db = TSetupBase.Database.SystemDatabase.ConnectionString;
+            DatabaseSQLite.ExecuteNonQuery(db, "create table bulkcheck (id integer primary key, name text)");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => DatabaseSQLite.ExecuteBulk(db,
+                    new System.Collections.Generic.List<string> { "insert into bulkcheck values (1, 'boiler')", "insert into bulkcheck values (1, 'valve')" }));
+                DatabaseSQLite.ExecuteBulk(db, new System.Collections.Generic.List<string> { "insert into bulkcheck values (2, 'pump')" });
+                Assert.Equal(1, DatabaseSQLite.ExecuteScalarInt(db, "select count(*) from bulkcheck"));
+            }
+            finally
+            {
+                DatabaseSQLite.ExecuteNonQuery(db, "drop table bulkcheck");
+            }
+        }
     }
 }
