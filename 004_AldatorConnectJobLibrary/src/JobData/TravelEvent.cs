@@ -19,8 +19,8 @@ namespace Aldator.Connect.JobLibrary.JobData
     {
 
         /// <summary>
-        /// List of travel events. Add, Contains and the parameterless GetLatestTravelEvent lock;
-        /// the other Get methods sort the list in place without taking the lock.
+        /// List of travel events. Add, Contains and the Get methods, which sort the list in place,
+        /// all take the lock.
         /// </summary>
         public class TravelEventList : List<TravelEvent>
         {
@@ -70,24 +70,27 @@ namespace Aldator.Connect.JobLibrary.JobData
             /// </summary>
             public TravelEventList GetAllTravelEventsSinceLastResetEventOrderedChronologically()
             {
-                TravelEvent.TravelEventList lSelection = new TravelEvent.TravelEventList();
-
-                if (this.Count > 0)
+                lock (m_syncObject)
                 {
-                    // List.Sort is not stable, so events with equal time stamps may come out in
-                    // any order.
-                    this.Sort(new SortTravelEvents());
-                    //loop back from the end ase we want the latest ones only till we hit the first ResetEvent
-                    for (int i = this.Count - 1; i >= 0; --i)
+                    TravelEvent.TravelEventList lSelection = new TravelEvent.TravelEventList();
+
+                    if (this.Count > 0)
                     {
-                        // Stop at the first reset found from the end, so anything before the most
-                        // recent reset is dropped.
-                        if (this[i] is ResetTravel)
-                            break;
-                        lSelection.Add(this[i]);
+                        // List.Sort is not stable, so events with equal time stamps may come out in
+                        // any order.
+                        this.Sort(new SortTravelEvents());
+                        //loop back from the end ase we want the latest ones only till we hit the first ResetEvent
+                        for (int i = this.Count - 1; i >= 0; --i)
+                        {
+                            // Stop at the first reset found from the end, so anything before the most
+                            // recent reset is dropped.
+                            if (this[i] is ResetTravel)
+                                break;
+                            lSelection.Add(this[i]);
+                        }
                     }
+                    return lSelection;
                 }
-                return lSelection;
             }
 
 
@@ -120,18 +123,21 @@ namespace Aldator.Connect.JobLibrary.JobData
             /// </summary>
             public TravelEvent GetLatestTravelEvent(Type aTravelEventType)
             {
-                if (this.Count > 0)
+                lock (m_syncObject)
                 {
-                    //Sort by timestamp
-                    this.Sort(new SortTravelEvents());
-                    //loop back from the end as we want the latest one of that type
-                    for (int i = this.Count - 1; i >= 0; --i)
+                    if (this.Count > 0)
                     {
-                        if (this[i].GetType() == aTravelEventType)
-                            return this[i];
+                        //Sort by timestamp
+                        this.Sort(new SortTravelEvents());
+                        //loop back from the end as we want the latest one of that type
+                        for (int i = this.Count - 1; i >= 0; --i)
+                        {
+                            if (this[i].GetType() == aTravelEventType)
+                                return this[i];
+                        }
                     }
+                    return null;
                 }
-                return null;
             }
 
             private object m_syncObject = new object();
