@@ -139,7 +139,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
                 PendingChange newChange = new PendingChange()
                 {
                     Code = XMLFuncs.FindNodeNonRecursive("code", node).InnerText,
-                    Qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", node).InnerText),
+                    Qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", node).InnerText, System.Globalization.CultureInfo.InvariantCulture),
                     ChangeType = PendingChangeType.AwaitingWOReturn
                 };
 
@@ -221,7 +221,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
             foreach (XmlNode res in XMLFuncs.FindNodesNonRecursive("transfer", transfersNode))
             {
                 string code = XMLFuncs.FindNodeNonRecursive("code", res).InnerText;
-                float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", res).InnerText);
+                float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", res).InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 
                 DecreaseLevel(code, qty);
             }
@@ -288,7 +288,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
                 {
                     string lineNo = XMLFuncs.FindNodeNonRecursive("lineno", prodNode).InnerText;
                     string code = XMLFuncs.FindNodeNonRecursive("code", prodNode).InnerText;
-                    float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", prodNode).InnerText);
+                    float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", prodNode).InnerText, System.Globalization.CultureInfo.InvariantCulture);
 
                     // The ExtraInfo is saved as "id_lineno_ooref" and is the key used to spot a
                     // receipt line that has already been recorded.
@@ -339,7 +339,7 @@ namespace Aldator.Connect.JobLibrary.OneOfficeStock
                 {
                     string lineNo = XMLFuncs.FindNodeNonRecursive("lineno", prodNode).InnerText;
                     string code = XMLFuncs.FindNodeNonRecursive("code", prodNode).InnerText;
-                    float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", prodNode).InnerText);
+                    float qty = float.Parse(XMLFuncs.FindNodeNonRecursive("qty", prodNode).InnerText, System.Globalization.CultureInfo.InvariantCulture);
 
                     ServerReturnExtraInfo info = new ServerReturnExtraInfo(ooRef, int.Parse(lineNo), int.Parse(ID));
 
