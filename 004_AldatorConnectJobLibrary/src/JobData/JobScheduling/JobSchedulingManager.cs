@@ -397,7 +397,7 @@ namespace Aldator.Connect.JobLibrary.JobData.JobScheduling
                 // Add empty slots between the busy time slots
                 for (var ii = 1; ii < busyTimesToday.Count; ii++)
                 {
-                    var stop  = busyTimesToday[ii - 1].StopDT;
+                    var stop  = (busyTimesToday[ii - 1].StopDT > dayStartDT) ? busyTimesToday[ii - 1].StopDT : dayStartDT;
                     var start = busyTimesToday[ii].StartDT;
 
                     if (stop < start)
