@@ -301,6 +301,26 @@ namespace Aldator.Tests.Jobs
             Assert.Matches("Notes Alice Archer \\d\\d/\\w+/\\d{4} \\d\\d:\\d\\d Gas meter moved", sheet);
         }
 
+        /// <summary>
+        /// J37: a note longer than one stored row (254 characters) added after another note: the
+        /// sheet shows both notes whole (the long note's rows must not take the other note's RecID).
+        /// </summary>
+        [Fact]
+        public void LongNoteAddedAfterAnotherKeepsBothOnTheJobSheet()
+        {
+            string longNote = string.Concat(Enumerable.Repeat("Pipework lagged in the loft. ", 10)).Trim();
+            OpenJob(true, "10:00 - 10:45\\nService ACM-1003\\nLandlord gas safety check");
+            Phone.JobMenu("Add Note");
+            Phone.Send("type editText Keys with the neighbour");
+            Phone.Send("tap button");
+            Phone.JobMenu("Add Note");
+            Phone.Send("type editText " + longNote);
+            Phone.Send("tap button");
+            string sheet = Phone.Send("tap Job Sheet");
+            Assert.Contains("Keys with the neighbour", sheet);
+            Assert.Contains(longNote, sheet);
+        }
+
         /// <summary>From home: the diary (the next day when asked), then the job's block; the job data tab once loaded.</summary>
         private void OpenJob(bool tomorrow, string block)
         {
