@@ -212,11 +212,13 @@ namespace Aldator.ConnectMobile4.JobActivities
             int currentTab;
             // Tab positions depend on which optional tabs were added. With history present the
             // order is Sheet, History, Data, so the data tab and later tabs start at index 2;
-            // without history they start at 1. This assumes the job sheet tab was added.
+            // without history they start at 1. Without the job sheet tab they start one lower.
             if (m_wasJobHistoryAdded)
                 currentTab = 2;
             else
                 currentTab = 1;
+            if (!m_wasJobSheetAdded)
+                currentTab--;
 
             // Every tab from the computed index up to the last child gets the padlock, so tabs
             // added after the data tab are covered as well.
@@ -233,6 +235,8 @@ namespace Aldator.ConnectMobile4.JobActivities
                 currentTab = 2;
             else
                 currentTab = 1;
+            if (!m_wasJobSheetAdded)
+                currentTab--;
 
             for (int i = currentTab; i < TabWidget.ChildCount; i++)
             {
