@@ -44,6 +44,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         private int m_jobId;
         private TemplateListView m_listViewTemplate;
         private int m_noRowsPerPage = -1;
+        private TemplateControlDataListItem m_rowToSelectAfterLoad;
         private int m_selectedRowIndex = -1;
         private GridMode m_gridMode;
         private int m_currentPageIndex;
@@ -205,7 +206,9 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
         private void InitialLoadDataNoArgs()
         {
-            InitialLoadData();
+            TemplateControlDataListItem rowToSelect = m_rowToSelectAfterLoad;
+            m_rowToSelectAfterLoad = null;
+            InitialLoadData(rowToSelect);
         }
 
         private void InitialLoadData(TemplateControlDataListItem rowToSelect = null)
@@ -395,8 +398,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 }
 
                 // New rows are shown on the first page. If another page is showing, the whole grid
-                // is reloaded on page 0, and the row is enabled after a further pause once the
-                // reload has rebuilt m_rows.
+                // is reloaded on page 0, and the reload selects the row once it has rebuilt m_rows.
                 if (IsChangeOfPageRequiredForNewItem())
                 {
                     //if we don't do this then a NPE is thrown when trying to populate the view
@@ -406,21 +408,8 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     // so the finally block must not complete it a second time.
                     progressSetup = true;
 
+                    m_rowToSelectAfterLoad = newRow;
                     GoToPage();
-
-                    if (m_gridMode == GridMode.OnlyChanges)
-                    {
-                        // In OnlyChanges mode m_rows holds only changed rows, so the collection
-                        // index does not match the row position. The new item is taken to be the
-                        // last row.
-                        m_selectedRowIndex = m_rows.Count - 1;
-                    }
-                    else
-                    {
-                        m_selectedRowIndex = m_listViewTemplate.DataListCollection.IndexOf(newRow);
-                    }
-
-                    new Pause(500, new Pause.CallBack(EnableSelectedRow), this).PauseOnAnotherThread();
                 }
                 else
                 {
@@ -429,14 +418,15 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     DisableAllControls();
                     if (m_gridMode == GridMode.OnlyChanges)
                     {
-                        m_selectedRowIndex = m_rows.Count - 1;
+                        // The new row is inserted at the start of m_rows.
+                        m_selectedRowIndex = 0;
                     }
                     else
                     {
                         m_selectedRowIndex = m_listViewTemplate.DataListCollection.IndexOf(newRow);
                     }                    
 
-                    EnableRow(m_listViewTemplate.DataListCollection.IndexOf(newRow));
+                    EnableRow(m_selectedRowIndex);
 
                     m_gridLayout.ScrollTo(0, 0);
 
@@ -1478,15 +1468,18 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     {
                         foreach (var attachment in attachments)
                         {
-                            // Attachments are de-duplicated by file name on the row, but every
-                            // returned attachment is still added to the job.
+                            // Attachments are de-duplicated by file name on the row and on the
+                            // job.
                             if (!m_rows[m_selectedRowIndex].Attachments.Select(a => a.FileName).Contains(attachment.FileName))
                             {
                                 m_rows[m_selectedRowIndex].Attachments.Add(attachment);
                             }
 
                             //in case the results are not saved to the job
-                            GetJob().Attachments.Add(attachment);
+                            if (!GetJob().Attachments.Select(a => a.FileName).Contains(attachment.FileName))
+                            {
+                                GetJob().Attachments.Add(attachment);
+                            }
                         }
                     }
                 }
