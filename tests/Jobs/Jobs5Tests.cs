@@ -66,6 +66,11 @@ namespace Aldator.Tests.Jobs
             screen = m_device.Phone.Send("tap confirmBtn");
             Assert.Equal("StockBeingCollected", PhoneSession.Activity(screen));
             m_device.Phone.Send("type EditTextGRN GRN-" + order.Groups[1].Value);
+            // A quantity below 0 is refused, not collected.
+            m_device.Phone.Send("type StockBeingCollectedQty -1");
+            Assert.Contains("toast: Collected quantity for Circulating pump 15-60 must be greater than 0.", m_device.Phone.Send("tap StockBeingCollectedOKBtn"));
+            m_device.Phone.Send("type StockBeingCollectedQty 1");
+            m_device.Phone.Send("wait 3100");
             log = m_device.Server.Log.Length;
             m_device.Phone.Send("tap StockBeingCollectedOKBtn");
             ServerLogs("alice stock|order|collected|", log);
@@ -284,6 +289,9 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("tap " + PhoneSession.Panel(screen, "Return"));
             m_device.Phone.Send("pick List 0");
             m_device.Phone.WaitFor("INHB1L");
+            // A quantity over what the van holds is refused, also where decimals are allowed.
+            m_device.Phone.WaitFor("Quantity available: ");
+            Assert.DoesNotContain("5.0 item(s)", m_device.Phone.Send("type qtyEditText 5"));
             m_device.Phone.Send("menu Return all");
             screen = m_device.Phone.SendAndWaitFor("dialog Yes", "toast: All the items have been marked as returned");
             ServerLogs("alice oostock|return|confirm|", log);
