@@ -211,6 +211,29 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("toast: There are no Daily Records to process at the moment.", m_device.Phone.Send("tap Daily Records"));
         }
 
+        /// <summary>J5 with J19: declining to process the daily records at log-out still goes through the protection stop screen.</summary>
+        [Fact]
+        public void LogOutDecliningDailyRecordsStillStopsProtection()
+        {
+            using (var bob = new PhoneSession(m_device.Server))
+            {
+                bob.SetUpAndLogIn("bob");
+                RecordEvents(bob.PhoneFolder, DateTime.Today.AddDays(-1), "ApplicationRun 08:00 0", "ApplicationClosed 17:00 0");
+                bob.Send("tap Protection");
+                bob.Send("tap Leave Home");
+                bob.Home();
+
+                int log = m_device.Server.Log.Length;
+                bob.Send("tap Log out");
+                Assert.Contains("dialog: Process Daily Records", bob.Send("dialog Yes"));
+                string screen = bob.Send("dialog No");
+                Assert.Equal("ProtectionStopOnClose", PhoneSession.Activity(screen));
+                bob.Send("tap ProtectionStopOnClose_okButton");
+                bob.WaitFor("== LogInActivity");
+                m_device.Server.WaitForLog("bob userprotection|stop|| -> ok", log);
+            }
+        }
+
         /// <summary>
         /// J20 (and J14's message notification): bob's new message reaches alice at her next sync
         /// as a notification that opens the messages; she reads it and replies (MESSAGE|REPLY), and
@@ -342,7 +365,12 @@ namespace Aldator.Tests.Jobs
         /// </summary>
         private void RecordEvents(DateTime aDay, params string[] aEvents)
         {
-            string db = Path.Combine(m_device.Phone.PhoneFolder, "sdcard", "Aldator", "Connect For Android", "Database", "system.db");
+            RecordEvents(m_device.Phone.PhoneFolder, aDay, aEvents);
+        }
+
+        private static void RecordEvents(string aPhoneFolder, DateTime aDay, params string[] aEvents)
+        {
+            string db = Path.Combine(aPhoneFolder, "sdcard", "Aldator", "Connect For Android", "Database", "system.db");
             using (var connection = new SqliteConnection("Data Source=" + db + ";Version=3;"))
             {
                 connection.Open();
