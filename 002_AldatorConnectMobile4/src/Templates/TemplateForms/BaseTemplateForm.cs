@@ -1210,9 +1210,9 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 
 					// Parsing with en-GB reads the text as day/month/year, the same "dd/MM/yyyy"
 					// format written by DateChosenForDatePicker. So 03/04/2024 reopens on 3 April.
-					CultureInfo aust = CultureInfo.GetCultureInfo("en-GB");
+					CultureInfo enGbCulture = CultureInfo.GetCultureInfo("en-GB");
 
-					if (!DateTime.TryParse(((EditText) sender).Text, aust, DateTimeStyles.None, out result))
+					if (!DateTime.TryParse(((EditText) sender).Text, enGbCulture, DateTimeStyles.None, out result))
 					{
 						//If we can't parse the EditText, use the current date
 						result = TConverting.GetCurrentDT();
