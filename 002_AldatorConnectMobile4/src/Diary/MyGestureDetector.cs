@@ -211,8 +211,8 @@ namespace Aldator.ConnectMobile4.Diary
 				bool hasMovedRight = e2.GetX() - e1.GetX() > 120.0f;
 				// Both a horizontal travel above 120 px and a horizontal speed above 200 are
 				// needed for a swipe.
-				bool hasMovedFewPixelsLeft = Math.Abs(velocityX) > 200.0f;
-				if (hasMovedLeft && hasMovedFewPixelsLeft)
+				bool isFastEnough = Math.Abs(velocityX) > 200.0f;
+				if (hasMovedLeft && isFastEnough)
 				{
 					if (m_parentActivity != null)
 					{
@@ -223,7 +223,7 @@ namespace Aldator.ConnectMobile4.Diary
 						return true;
 					}
 				}
-				else if (hasMovedRight && hasMovedFewPixelsLeft)
+				else if (hasMovedRight && isFastEnough)
 				{
 					if (m_parentActivity != null)
 					{
