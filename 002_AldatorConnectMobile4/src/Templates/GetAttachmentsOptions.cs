@@ -200,8 +200,8 @@ namespace Aldator.ConnectMobile4.Templates
 
 				// There is no per-button flag for generated buttons; membership in the list stands
 				// in for "was checked" before this click.
-				bool hasOptionBeenInsulted = m_addedExtraFormats.Contains(text);
-				ProcessRadioButtonClick((RadioButton)sender, ref hasOptionBeenInsulted, false);
+				bool hasOptionBeenChecked = m_addedExtraFormats.Contains(text);
+				ProcessRadioButtonClick((RadioButton)sender, ref hasOptionBeenChecked, false);
 
                 // The list is brought in line with the button's state after the toggle, so it
                 // never holds a name twice.
