@@ -85,7 +85,7 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
             // 0.
             LoadScheduledDT();
 
-            // A new 32-character hex GUID with no dashes. IsItemPresentInDB and IsPartTheSame
+            // A new 32-character hex GUID with no dashes. GetRowIdInDB and IsPartTheSame
             // match on it before the server assigns an order number and line number.
             IdentityData.LineID = Guid.NewGuid().ToString("N");
 
@@ -454,14 +454,14 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         }
 
         /// <summary>
-        /// Inserts when no matching row exists and updates otherwise. IsItemPresentInDB also caches
+        /// Inserts when no matching row exists and updates otherwise. GetRowIdInDB also caches
         /// the row id used by the update's WHERE clause.
         /// </summary>
         public void SaveToDatabase()
         {
             try
             {
-                if (IsItemPresentInDB() == -1)
+                if (GetRowIdInDB() == -1)
                 {
                     //insert
                     InsertIntoTable();
@@ -533,7 +533,7 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         }
 
         /// <summary>
-        /// Rewrites every column of the row whose id IsItemPresentInDB cached. UpdatedDT is
+        /// Rewrites every column of the row whose id GetRowIdInDB cached. UpdatedDT is
         /// written, although the insert column order differs.
         /// </summary>
         private void UpdateIntoTable()
@@ -577,7 +577,7 @@ namespace Aldator.Connect.JobLibrary.Stock.OrderRequest
         /// Returns the row id, or -1 when no row exists. A found id is cached in P_IdStockTable, so
         /// later calls make no query.
         /// </summary>
-        public int IsItemPresentInDB()
+        public int GetRowIdInDB()
         {
             //if we know the id no search
             if (IdentityData.P_IdStockTable != -1)
