@@ -216,21 +216,21 @@ namespace Aldator.ConnectMobile4.Templates
         /// A RadioButton cannot be unchecked by tapping it, so a tap on an already checked button
         /// is turned into an uncheck here. The flag records the state before the click.
         /// </summary>
-        private void ProcessRadioButtonClick(RadioButton radioButton, ref bool checkedFlag, bool alterNoMonthsSpinner)
+        private void ProcessRadioButtonClick(RadioButton radioButton, ref bool checkedFlag, bool alterNoJobsSpinner)
         {
             if (!checkedFlag)
             {
                 checkedFlag = true;
                 // Only the global button drives the spinner: it is disabled when global is turned
                 // off and enabled again when it is turned back on.
-                if (alterNoMonthsSpinner)
+                if (alterNoJobsSpinner)
                     m_noJobsSpinner.Enabled = true;
             }
             else
             {
                 radioButton.Checked = false;
                 checkedFlag = false;
-                if (alterNoMonthsSpinner)
+                if (alterNoJobsSpinner)
                     m_noJobsSpinner.Enabled = false;
             }
         }
