@@ -214,11 +214,11 @@ namespace Aldator.Connect.Common
                             {
                                 File.Delete(aFileName);
                             }
-                            catch (Exception ezzd)
+                            catch (Exception deleteEx)
                             {
                                 AlertHandler.SendAlert((int)AlertConstants.TMI_CONNECT_COMMON_ERROR_DELETING_OLD_LOG_FILE,
                                                        "A problem occurred removing an old log file",
-                                                       ezzd, (int)AlertFilters.JustWriteAlert);
+                                                       deleteEx, (int)AlertFilters.JustWriteAlert);
                             }
                         }
                         else
@@ -248,11 +248,11 @@ namespace Aldator.Connect.Common
                     Directory.Delete(aFolder, true);
                 }
             }
-            catch (Exception ezzv)
+            catch (Exception deleteFolderEx)
             {
                 AlertHandler.SendAlert((int)AlertConstants.TMI_CONNECT_COMMON_ERROR_RENAMING_ZIPPED_LOG_FOLDER,
                                        "Error during renaming old log folder [" + aFolder + "] after zipping",
-                                       ezzv);
+                                       deleteFolderEx);
             }
         }
 
