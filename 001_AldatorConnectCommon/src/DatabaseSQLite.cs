@@ -220,8 +220,8 @@ namespace Aldator.Connect.Common
                     // if wal, run a wal checkpoint here
                     if (journalmode == "WAL")
                     {
-                        string sqloye = "PRAGMA wal_checkpoint";
-                        DataTable dt2 = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, sqloye);
+                        string checkpointSql = "PRAGMA wal_checkpoint";
+                        DataTable dt2 = DatabaseSQLite.ExecuteQuery(TSetupBase.Database.SystemDatabase.ConnectionString, checkpointSql);
                         if (dt2 != null)
                         {
                             if (dt2.Rows.Count > 0)
