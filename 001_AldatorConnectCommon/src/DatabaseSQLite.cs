@@ -139,10 +139,10 @@ namespace Aldator.Connect.Common
                 foreach (string dbfile2 in dbfiles2)
                 {
                     FileInfo fi = new FileInfo(System.IO.Path.Combine(dbpath, dbfile2));
-                    long fisize = fi.Length;
-                    DateTime ficr = fi.CreationTime;
-                    DateTime film = fi.LastWriteTime;
-                    detected = "    Detected database file " + dbfile2 + " (size " + fisize + ") cr: " + ficr + " lm: " + film;
+                    long size = fi.Length;
+                    DateTime created = fi.CreationTime;
+                    DateTime lastModified = fi.LastWriteTime;
+                    detected = "    Detected database file " + dbfile2 + " (size " + size + ") cr: " + created + " lm: " + lastModified;
                     if (TSetupBase.GeneralInfo.IsBetaVersion)
                     {
                         Android.Util.Log.Debug(caller, detected);
