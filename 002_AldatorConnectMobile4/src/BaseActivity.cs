@@ -393,8 +393,8 @@ namespace Aldator.ConnectMobile4
 
 		void bw_LogOutDoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
-			OnLogOut onlog = new OnLogOut("BaseActivity");
-			onlog.LogOut();
+			OnLogOut logOut = new OnLogOut("BaseActivity");
+			logOut.LogOut();
 		}
 
 		void bw_LogOutCompletedResetSystemDB(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)

@@ -362,8 +362,8 @@ namespace Aldator.ConnectMobile4
 
         void bw_LogOutDoWork(object sender, DoWorkEventArgs e)
         {
-            OnLogOut ol = new OnLogOut("BaseListActivity");
-            ol.LogOut();
+            OnLogOut logOut = new OnLogOut("BaseListActivity");
+            logOut.LogOut();
         }
 
         /// <summary>

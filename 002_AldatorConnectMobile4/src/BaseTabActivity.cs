@@ -426,9 +426,9 @@ namespace Aldator.ConnectMobile4
         /// </summary>
         private void bw_LogOutDoWork(object sender, DoWorkEventArgs e)
         {
-            var OLO = new OnLogOut("BaseTabActivity");
+            var logOut = new OnLogOut("BaseTabActivity");
 
-            OLO.LogOut(); 
+            logOut.LogOut(); 
         }
 
         private void bw_LogOutCompletedResetSystemDB(object sender, RunWorkerCompletedEventArgs e)
