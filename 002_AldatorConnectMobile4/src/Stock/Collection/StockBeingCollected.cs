@@ -170,7 +170,7 @@ namespace Aldator.ConnectMobile4.Stock.Collection
 			}
 
 			string ACTION = "Collected";
-			string MESS   = "Collect";
+			string title  = "Collect";
 
 			List<string> partsList = new List<string> ();
 			int counter = -1;
@@ -186,12 +186,12 @@ namespace Aldator.ConnectMobile4.Stock.Collection
 				// the full amount is only collected here for a warning.
 				if (part.Quantities.QtyPickedUpTemp > part.Quantities.GetQuantityToPickUp ()) 
 				{
-					MessageBox.Show(ACTION + " quantity for " + description + " can not be greater than the available quantity.", MESS);
+					MessageBox.Show(ACTION + " quantity for " + description + " can not be greater than the available quantity.", title);
 					return false;
 				}
 				else if(part.Quantities.QtyPickedUpTemp <= 0)
 				{
-					MessageBox.Show(ACTION + " quantity for " + description + " must be greater than 0.", MESS);
+					MessageBox.Show(ACTION + " quantity for " + description + " must be greater than 0.", title);
 					return false;
 				}
 				else if(Math.Abs(part.Quantities.QtyPickedUpTemp) < Math.Abs(part.Quantities.GetQuantityToPickUp()))
