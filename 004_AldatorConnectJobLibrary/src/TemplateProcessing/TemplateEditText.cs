@@ -442,7 +442,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                         BarcodeCameraLLayout.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
                         BarcodeCameraImageView = new ImageView(context);
-                        BarcodeCameraImageView.SetTag(345345349, "Y");
+                        BarcodeCameraImageView.SetTag(TemplateComboBox.IMAGE_VIEW_DISABLE_TAG, "Y");
                         BarcodeCameraImageView.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 
                         // The edit box is moved into the horizontal row with the capture icon, and

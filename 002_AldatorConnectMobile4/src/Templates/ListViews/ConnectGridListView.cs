@@ -1419,7 +1419,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                 // The control name is read from a numeric tag key. The result is matched by name
                 // on the selected row.
-                m_barcodeReturnEditTextGUID = (clickedImageView.GetTag(345364245)).ToString();
+                m_barcodeReturnEditTextGUID = (clickedImageView.GetTag(TemplateEditText.EDIT_TEXT_BARCODE_TAG)).ToString();
                 var templateComponent = TemplateForms.JobTemplateForm.DataList.GetDataForGivenJob(m_jobId).TemplateForm.FindTemplateControlOfGivenName(m_barcodeReturnEditTextGUID);
 
                 var barcodeFormats = "";

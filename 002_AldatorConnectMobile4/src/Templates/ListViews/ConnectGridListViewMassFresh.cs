@@ -1335,7 +1335,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 var imageView = (ImageView)sender;
                 // The control name is read from a keyed tag, and later looked up in both the job
                 // form and the selected row's form.
-                m_barcodeReturnEditTextGUID = ((string)imageView.GetTag(345364245)).ToString();
+                m_barcodeReturnEditTextGUID = ((string)imageView.GetTag(TemplateEditText.EDIT_TEXT_BARCODE_TAG)).ToString();
 
                 //get the barcoceformats
                 var Ctrl = JobTemplateForm.DataList.GetDataForGivenJob(m_jobId).TemplateForm.FindTemplateControlOfGivenName(m_barcodeReturnEditTextGUID);

@@ -908,7 +908,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 			{
 				// The edit text's name is kept so the scan result can be written back in
 				// ProcessBarcodeResult.
-				m_barcodeReturnEditTextGUID = imgView.GetTag(345364245).ToString();
+				m_barcodeReturnEditTextGUID = imgView.GetTag(TemplateEditText.EDIT_TEXT_BARCODE_TAG).ToString();
 				TemplateControl control = GetTemplateForm().FindTemplateControlOfGivenName(m_barcodeReturnEditTextGUID);
 				
 				string barcodeFormats = "";
@@ -1925,7 +1925,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
                 m_originalOrientation = RequestedOrientation;
                 RequestedOrientation = ViewSupport.GetOrientation(this);
 
-                string guid = ((Button)sender).GetTag(39695834).ToString();
+                string guid = ((Button)sender).GetTag(TemplateButton.TEMPLATE_BUTTON_TAG).ToString();
                 new Thread(new ParameterizedThreadStart(TemplateButtonClickedThreaded)).Start(guid);
             }
             catch (Exception ex)
@@ -1976,7 +1976,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 		{
 			try
 			{
-				string guid = ((Button)sender).GetTag(39695745).ToString();
+				string guid = ((Button)sender).GetTag(TemplateSignature.SIGNATURE_LISTVIEW_BUTTON_TAG).ToString();
 			
 				TemplateSignature signatureControl = GetTemplateForm().FindTemplateSignatureControlByGUID(guid);
 				if (signatureControl != null)
@@ -2022,7 +2022,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 		{
 			try
 			{
-				string name = ((ImageView) sender).GetTag(345364245).ToString();
+				string name = ((ImageView) sender).GetTag(TemplateEditText.EDIT_TEXT_BARCODE_TAG).ToString();
 				OpenAttachmentsListView(name);
 
 			}
@@ -2083,7 +2083,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 		{
 			try
 			{
-				string guid = ((Button)sender).GetTag(39678345).ToString();
+				string guid = ((Button)sender).GetTag(TemplateBarcodeListView.BARCODE_LISTVIEW_BUTTON_TAG).ToString();
 				TemplateBarcodeListView tBarcodeListView = GetTemplateForm().FindTemplateBarcodeListViewByGUID(guid);
 				if (tBarcodeListView != null)
 				{
@@ -2140,7 +2140,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 		{
 			try
 			{
-				string guid = ((Button)sender).GetTag(345345345).ToString();
+				string guid = ((Button)sender).GetTag(TemplateListView.LIST_VIEW_BUTTON_TAG).ToString();
                 m_currentListView = GetTemplateForm().FindAdvancedTemplateListViewByGUID(guid);
 				if (m_currentListView != null)
 				{
@@ -2205,7 +2205,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 				}
 
 
-				string guid = ((Button)sender).GetTag(345345345).ToString();
+				string guid = ((Button)sender).GetTag(TemplateListView.LIST_VIEW_BUTTON_TAG).ToString();
 
 				m_currentListView = GetTemplateForm().FindTemplateListViewByGUID(guid);
 
