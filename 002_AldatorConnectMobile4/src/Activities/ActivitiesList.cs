@@ -236,7 +236,7 @@ namespace Aldator.ConnectMobile4.Activities
 
                     // OnActivityResult does not check the request code, so any Ok result is
                     // treated as finishing this edit.
-                    StartActivityForResult(intent, 28);
+                    StartActivityForResult(intent, IntConstants.EDIT_FROM_TEMPLATE);
                 }
             }
             catch (Exception exc)

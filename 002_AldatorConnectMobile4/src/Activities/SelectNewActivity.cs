@@ -55,7 +55,7 @@ namespace Aldator.ConnectMobile4.Activities {
             newIntent.PutExtras(extras);
             // The request code is never checked in OnActivityResult; any result closes this
             // screen.
-            StartActivityForResult(newIntent, 27);
+            StartActivityForResult(newIntent, IntConstants.ADD_FROM_TEMPLATE);
 		}
 
         protected override void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) {

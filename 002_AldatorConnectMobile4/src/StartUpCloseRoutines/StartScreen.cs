@@ -1387,7 +1387,7 @@ namespace Aldator.ConnectMobile4.StartUpCloseRoutines
             {
                 Intent intent = new Intent();
                 intent.SetClass(this, typeof(CameraBarcodeActivity));
-                StartActivityForResult(intent, 41);
+                StartActivityForResult(intent, IntConstants.TEST_BARCODE_CODE);
             }
         }
 

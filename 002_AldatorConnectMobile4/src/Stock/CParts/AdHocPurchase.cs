@@ -196,7 +196,7 @@ namespace Aldator.ConnectMobile4.Stock.CParts
                     extras.PutString("barcodeformats", "");
                     intent.PutExtras(extras);
                     // Request code 41 must match the check in OnActivityResult.
-                    StartActivityForResult(intent, 41);
+                    StartActivityForResult(intent, IntConstants.TEST_BARCODE_CODE);
                 }
             }
             catch (Exception ex)
@@ -230,7 +230,7 @@ namespace Aldator.ConnectMobile4.Stock.CParts
             {
                 base.OnActivityResult((int)requestCode, resultCode, data);
 
-                if ((int)resultCode == (int)Result.Ok && requestCode == 41)
+                if ((int)resultCode == (int)Result.Ok && requestCode == IntConstants.TEST_BARCODE_CODE)
                 {
                     // "barcode" is the result extra read back from CameraBarcodeActivity on an Ok
                     // result.

@@ -473,7 +473,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             bundle.PutString("customersName", "");
             intent.PutExtras(bundle);
             // Request code 31 sends the result to ProcessSignatureResult in OnActivityResult.
-            StartActivityForResult(intent, 31);
+            StartActivityForResult(intent, IntConstants.SIGNATURE_REQUEST_CODE);
         }
 
         private void AddItem()
@@ -503,7 +503,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
                     {
                         ProcessAddItemResult(data);
                     }
-                    else if (requestCode == 31)
+                    else if (requestCode == IntConstants.SIGNATURE_REQUEST_CODE)
                     {
                         ProcessSignatureResult(data);
                     }

@@ -150,7 +150,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             newIntent.PutExtras(bundle);
             // Request code 28 marks an edit result; Add uses 27, and the result handler tells them
             // apart by it.
-            activity.StartActivityForResult(newIntent, 28);
+            activity.StartActivityForResult(newIntent, IntConstants.EDIT_FROM_TEMPLATE);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
             bundle.PutString("title", title);
             bundle.PutString("mode", "add");
             newIntent.PutExtras(bundle);
-            activity.StartActivityForResult(newIntent, 27);
+            activity.StartActivityForResult(newIntent, IntConstants.ADD_FROM_TEMPLATE);
         }
 
         public static void Delete(TemplateControlDataList dataList, TemplateControlDataListItem item, int jobID, string launchTemplate)

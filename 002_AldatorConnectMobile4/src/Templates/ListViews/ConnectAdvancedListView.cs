@@ -364,7 +364,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                 // Request code 41 is checked in OnActivityResult to route the result to the
                 // barcode search.
-                StartActivityForResult(cameraIntent, 41);
+                StartActivityForResult(cameraIntent, IntConstants.TEST_BARCODE_CODE);
             }
         }
 
@@ -716,7 +716,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 NonJobTemplateForm.PersistData = null; //Executed persist code so lets clear it out.
                 if (resultCode == Result.Ok)
                 {
-                    if (requestCode == 41)
+                    if (requestCode == IntConstants.TEST_BARCODE_CODE)
                     {
                         ProcessBarcodeSearchResult(data);
                     }

@@ -1355,7 +1355,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 intentbundle.PutString("barcodeformats", barcodeFormats);
                 activity.PutExtras(intentbundle);
 
-                StartActivityForResult(activity, 41);
+                StartActivityForResult(activity, IntConstants.TEST_BARCODE_CODE);
             }
         }
 
@@ -1363,7 +1363,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (resultCode == Result.Ok && requestCode == 41)
+            if (resultCode == Result.Ok && requestCode == IntConstants.TEST_BARCODE_CODE)
             {
                 ProcessBarcodeResult(data);
             }

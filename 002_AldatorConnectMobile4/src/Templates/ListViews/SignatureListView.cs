@@ -179,7 +179,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 intent.PutExtras(bundle);
 
                 // Request code 31 must match the check in OnActivityResult.
-                StartActivityForResult(intent, 31);
+                StartActivityForResult(intent, IntConstants.SIGNATURE_REQUEST_CODE);
             }
         }
 
@@ -192,7 +192,7 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                 base.OnActivityResult(requestCode, resultCode, data);
 
                 // Only process a successful result for the clicked signee
-                if (resultCode == Result.Ok && requestCode == 31 && m_clickedIndex >= 0 && m_clickedIndex < m_templateSignature.Signees.Count)
+                if (resultCode == Result.Ok && requestCode == IntConstants.SIGNATURE_REQUEST_CODE && m_clickedIndex >= 0 && m_clickedIndex < m_templateSignature.Signees.Count)
                 {
                     var signee = m_templateSignature.Signees[m_clickedIndex];
                     signee.EnteredDT = TConverting.GetCurrentDT();

@@ -930,7 +930,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 				barcodeRead.PutExtras(b);
 				// Request code 41 marks a barcode scan. OnActivityResult handles only this code,
 				// and only with an Ok result.
-				StartActivityForResult(barcodeRead, 41);
+				StartActivityForResult(barcodeRead, IntConstants.TEST_BARCODE_CODE);
 			}
 			else
 			{
@@ -981,7 +981,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 		{
 			base.OnActivityResult(requestCode, resultCode, data);
 
-			if (resultCode == Result.Ok && (requestCode == 41))
+			if (resultCode == Result.Ok && (requestCode == IntConstants.TEST_BARCODE_CODE))
 			{
 				ProcessBarcodeResult(data);
 			}
