@@ -202,16 +202,16 @@ namespace Aldator.ConnectMobile4.Diary
 				var ySeparation = Math.Abs(e1.GetY() - e2.GetY());
 				// -ve velocityY is a 'scroll up'
 				// +ve velocityY is a 'scroll down'
-				if (ySeparation > 250.0f)
+				if (ySeparation > IntConstants.SWIPE_MAX_OFF_PATH)
 					return false;
 				#endregion
 
 				#region Check if likely 'swipe'-type event
-				bool hasMovedLeft = e1.GetX() - e2.GetX() > 120.0f;
-				bool hasMovedRight = e2.GetX() - e1.GetX() > 120.0f;
+				bool hasMovedLeft = e1.GetX() - e2.GetX() > IntConstants.SWIPE_MIN_DISTANCE;
+				bool hasMovedRight = e2.GetX() - e1.GetX() > IntConstants.SWIPE_MIN_DISTANCE;
 				// Both a horizontal travel above 120 px and a horizontal speed above 200 are
 				// needed for a swipe.
-				bool isFastEnough = Math.Abs(velocityX) > 200.0f;
+				bool isFastEnough = Math.Abs(velocityX) > IntConstants.SWIPE_THRESHOLD_VELOCITY;
 				if (hasMovedLeft && isFastEnough)
 				{
 					if (m_parentActivity != null)
