@@ -2327,7 +2327,7 @@ namespace Aldator.ConnectMobile4.Templates.TemplateForms
 			// 10:00:00.000 and 10:00:02.500 show only the first; one at 10:00:03.100 shows again.
 			// The timestamp moves only when a toast is allowed, so steady typing cannot keep
 			// pushing the window forward.
-			if ((int) (dtNow - m_dtLastEditTextToast).TotalMilliseconds > 3000)
+			if ((int) (dtNow - m_dtLastEditTextToast).TotalMilliseconds > IntConstants.MIN_TIME_BETWEEN_EDIT_TEXT_TOASTS_MS)
 			{
 				m_dtLastEditTextToast = dtNow;
 				return true;
