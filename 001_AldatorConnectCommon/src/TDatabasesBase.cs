@@ -491,8 +491,7 @@ namespace Aldator.Connect.Common
 
             public string CompanyDBConnectionString(string aDBName)
             {
-                string ConnectionString = DatabaseSQLite.DBConnString(aDBName);
-                return ConnectionString;
+                return DatabaseSQLite.DBConnString(aDBName);
             }
 
             /// <summary>

@@ -251,7 +251,7 @@ namespace Aldator.ConnectMobile4.Activities
             {
                 base.OnActivityResult(requestCode, resultCode, data);
 
-                if ((int)resultCode == (int)Result.Ok)
+                if (resultCode == Result.Ok)
                 {
                     // After the activity is recreated m_activities can be null until OnResume
                     // runs, so it is loaded here before the lookup.

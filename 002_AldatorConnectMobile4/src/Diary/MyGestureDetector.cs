@@ -56,7 +56,7 @@ namespace Aldator.ConnectMobile4.Diary
 			double pixelsPerInchWidth = sizePixels.Width / sizeInches.Width;
 			double pixelsPerInchHeight = sizePixels.Height / sizeInches.Height;
 			double avgPixelsPerInches = (pixelsPerInchWidth + pixelsPerInchHeight) / 2;
-			m_pixelThreshold = (int)((double)0.1 * avgPixelsPerInches);
+			m_pixelThreshold = (int)(0.1 * avgPixelsPerInches);
 		}
 
 		private IGestureRespondable m_parentActivity;
@@ -108,8 +108,7 @@ namespace Aldator.ConnectMobile4.Diary
 		/// </summary>
 		private float GetDistanceMoved(float distanceX, float distanceY)
 		{
-			float result = (float)Math.Sqrt(Math.Pow((double)distanceX, 2) + Math.Pow((double)distanceY, 2));
-			return result;
+			return (float)Math.Sqrt(Math.Pow(distanceX, 2) + Math.Pow(distanceY, 2));
 		}
 
 		public override void OnLongPress(MotionEvent e)

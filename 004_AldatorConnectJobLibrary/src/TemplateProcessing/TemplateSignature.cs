@@ -461,8 +461,7 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 		//**************************************************************************
 		public override string GetCurrentData(bool jobDone = false)
 		{
-			var value = Value;
-			return value;
+			return Value;
 		}
 
 		//**************************************************************************

@@ -228,9 +228,9 @@ namespace Aldator.ConnectMobile4.Stock.CParts
         {
             try
             {
-                base.OnActivityResult((int)requestCode, resultCode, data);
+                base.OnActivityResult(requestCode, resultCode, data);
 
-                if ((int)resultCode == (int)Result.Ok && requestCode == IntConstants.TEST_BARCODE_CODE)
+                if (resultCode == Result.Ok && requestCode == IntConstants.TEST_BARCODE_CODE)
                 {
                     // "barcode" is the result extra read back from CameraBarcodeActivity on an Ok
                     // result.

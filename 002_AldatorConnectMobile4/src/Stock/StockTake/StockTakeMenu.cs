@@ -322,7 +322,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
 
             // Only an Ok result from the location chooser is handled; a cancelled choice sends
             // nothing to the server.
-            if ((int)resultCode == (int)Result.Ok && requestCode == 0)
+            if (resultCode == Result.Ok && requestCode == 0)
             {
                 String result = data.GetStringExtra("location");
 

@@ -50,7 +50,7 @@ namespace Aldator.ConnectMobile4.Stock.StockTake
             float density = m_activity.Resources.DisplayMetrics.Density;
             // Width of 250 dp turned into pixels, e.g. 500 px at density 2.0; height and offsets
             // here are raw pixels and are replaced once Resize runs.
-            int dx = (int)((float)250f * density);
+            int dx = (int)(250f * density);
             int dy = 50;
             int xoffset = 50;
             float popUpHeight = 500;
