@@ -14,13 +14,13 @@ namespace Aldator.Tests.Jobs
     /// managing the diary (time booked and deleted, a job scheduled), a job and an activity made
     /// on the handset.
     /// </summary>
-    public class Jobs2Tests : IClassFixture<DeviceFixture>
+    public class DiaryTests : IClassFixture<DeviceFixture>
     {
         // The day view starts at 08:00 (StartOfDay) and gives an hour a quarter of the 1280 px screen.
         private const int PIXELS_AN_HOUR = 320;
         private readonly DeviceFixture m_device;
 
-        public Jobs2Tests(DeviceFixture aDevice)
+        public DiaryTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();

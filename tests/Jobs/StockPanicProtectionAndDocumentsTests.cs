@@ -13,11 +13,11 @@ namespace Aldator.Tests.Jobs
     /// protection and the document library. J24 (depot transfer) is tested from the Transfer panel,
     /// which shows because the sample store's depot is a "Stores" location sent with the user's van.
     /// </summary>
-    public class Jobs5Tests : IClassFixture<DeviceFixture>
+    public class StockPanicProtectionAndDocumentsTests : IClassFixture<DeviceFixture>
     {
         private readonly DeviceFixture m_device;
 
-        public Jobs5Tests(DeviceFixture aDevice)
+        public StockPanicProtectionAndDocumentsTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();

@@ -11,12 +11,12 @@ namespace Aldator.Tests.Jobs
     /// new version prompt; the background work (server sync, GPS readings, forced log-off).
     /// J36 (TestGridLayout) has no test: nothing in the program reaches it.
     /// </summary>
-    public class Jobs6Tests : IClassFixture<DeviceFixture>
+    public class SupportAndBackgroundTests : IClassFixture<DeviceFixture>
     {
         private const string APP_FOLDER = "sdcard/Aldator/Connect For Android";
         private readonly DeviceFixture m_device;
 
-        public Jobs6Tests(DeviceFixture aDevice)
+        public SupportAndBackgroundTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();
@@ -253,7 +253,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>J35: the GPS timer procedure keeps the phone's position once a minute and the background sync sends it.
-        /// (The jobs the sync brings, moves and takes away are Jobs4Tests' J14 test.)</summary>
+        /// (The jobs the sync brings, moves and takes away are NotificationsTimeRecordingAndMessagesTests' J14 test.)</summary>
         [Fact]
         public void GPSReadingsGoWithTheSync()
         {

@@ -12,13 +12,13 @@ namespace Aldator.Tests.Jobs
     /// worked on its template form (fields, a signature, the outcome) and sent; the job form's
     /// sub-screens; the site history; the job sheet.
     /// </summary>
-    public class Jobs3Tests : IClassFixture<DeviceFixture>
+    public class JobFormTests : IClassFixture<DeviceFixture>
     {
         // A signature: strokes across the whole pad (the app wants 0.5 % of the picture inked).
         private const string SIGNATURE = "10,20 670,60 10,100 670,140 10,180 670,220 10,260 670,300 10,340 670,380 10,420 670,460";
         private readonly DeviceFixture m_device;
 
-        public Jobs3Tests(DeviceFixture aDevice)
+        public JobFormTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();

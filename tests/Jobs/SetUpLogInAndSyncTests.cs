@@ -7,11 +7,11 @@ namespace Aldator.Tests.Jobs
     /// Jobs J1-J5 and J32 (jobs.md) run on the device from the program's start: set-up, log-in,
     /// named-user session, home menu, log-out, sync and refresh.
     /// </summary>
-    public class Jobs1Tests : IClassFixture<DeviceFixture>
+    public class SetUpLogInAndSyncTests : IClassFixture<DeviceFixture>
     {
         private readonly DeviceFixture m_device;
 
-        public Jobs1Tests(DeviceFixture aDevice)
+        public SetUpLogInAndSyncTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();

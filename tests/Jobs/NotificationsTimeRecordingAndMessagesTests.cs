@@ -13,11 +13,11 @@ namespace Aldator.Tests.Jobs
     /// that follow the office's changes, the break recorder, travel home with its mileage, the
     /// daily records of an earlier day, and messages between two users.
     /// </summary>
-    public class Jobs4Tests : IClassFixture<DeviceFixture>
+    public class NotificationsTimeRecordingAndMessagesTests : IClassFixture<DeviceFixture>
     {
         private readonly DeviceFixture m_device;
 
-        public Jobs4Tests(DeviceFixture aDevice)
+        public NotificationsTimeRecordingAndMessagesTests(DeviceFixture aDevice)
         {
             m_device = aDevice;
             m_device.Phone.Home();
