@@ -111,7 +111,7 @@ namespace Aldator.Tests
             Assert.Equal(aResend, reply.DoesMessageNeedToBeResent());
         }
 
-        // ADMIN|VALIDATE (J1): the server's reply code decides what the set-up screen says.
+        // ADMIN|VALIDATE (set-up): the server's reply code decides what the set-up screen says.
         [Theory]
         [InlineData(EServerRespondCode.THERE_IS_NO_USER, BaseHttpFuncs.EAdminValidateResult.UserDoesntExist)]
         [InlineData(EServerRespondCode.USER_NOT_HANDHELD_ENABLED, BaseHttpFuncs.EAdminValidateResult.UserNotLicensedToThisDevice)]
@@ -137,7 +137,7 @@ namespace Aldator.Tests
             Assert.Equal(aExpected, BaseHttpFuncs.GetAdminCode(aCompany, new DateTime(aYear, aMonth, aDay)));
         }
 
-        // J3: the users the server sent hold the password hash; a user's password is checked
+        // The users the server sent hold the password hash; a user's password is checked
         // against it exactly.
         [Fact]
         public void UserPasswordIsCheckedAgainstStoredHash()
@@ -164,7 +164,7 @@ namespace Aldator.Tests
             Assert.True(settings.GetSettingValueBoolean("TestOnlyMissing", true));
         }
 
-        // J20: messages the server pushes (MESSAGE|RECEIVED) are stored once as new; reading one
+        // Messages the server pushes (MESSAGE|RECEIVED) are stored once as new; reading one
         // marks it read and queues its read receipt (MESSAGE|READ, reference = id) only once.
         [Fact]
         public void ReceivedMessageIsStoredAndReadOnce()

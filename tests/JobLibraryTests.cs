@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Aldator.Tests
 {
-    /// <summary>Rules of 004_AldatorConnectJobLibrary the jobs (J2, J11, J12, J17, J35) rest on.</summary>
+    /// <summary>Rules of 004_AldatorConnectJobLibrary the jobs rest on (log-in and sync, the job worked and sent, the recorder, a job made on the handset).</summary>
     [Collection("Phone")]
     public class JobLibraryTests
     {
@@ -18,7 +18,7 @@ namespace Aldator.Tests
             return string.Join("|", list.ChildNodes.Cast<XmlNode>().Select(n => n.InnerText));
         }
 
-        // J2/J35: jobs the server sends (JOBS|RESET) are stored with their details and periods,
+        // Jobs the server sends (JOBS|RESET) are stored with their details and periods,
         // as the diary and the job list read them.
         [Fact]
         public void JobFromServerIsStored()
@@ -66,7 +66,7 @@ namespace Aldator.Tests
             Assert.False(JobList.JobExists(3003));
         }
 
-        // J11 "done": the finished job goes to the server as JOB|DONE with the job (and its
+        // The job form's "done": the finished job goes to the server as JOB|DONE with the job (and its
         // data) under <data>, followed by its JOBCOSTING|DONE, and leaves the device.
         [Fact]
         public void DoneJobIsSentAndRemoved()
@@ -122,7 +122,7 @@ namespace Aldator.Tests
             Assert.Equal(aTravel.ToString(), units["TRA"]);
         }
 
-        // JOB|TRAVELEVENT (J11 travel/arrive, J17 recorder): the event, its time and, when
+        // JOB|TRAVELEVENT (a job's travel/arrive, the recorder): the event, its time and, when
         // given, the vehicle and mileage.
         [Theory]
         [InlineData("VAN1 ", 1234, "<travelevent><cradle in=\"Y\" /><event>Started Travelling</event><dt>2024-03-05T08:45:00</dt><vehicle>VAN1</vehicle><mileage>1234</mileage></travelevent>")]
@@ -137,7 +137,7 @@ namespace Aldator.Tests
             Assert.Equal("<data>" + aExpected + "</data>", doc.SelectSingleNode("message/data").OuterXml);
         }
 
-        // J12: a job made on the handset gets a new id below -1 (no current job) and below all
+        // A job made on the handset gets a new id below -1 (no current job) and below all
         // ids handed out so far, and is known to the server as "TMP" and the number.
         [Fact]
         public void HandsetJobGetsTemporaryID()

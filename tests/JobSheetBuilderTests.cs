@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Aldator.Tests
 {
-    /// <summary>Rules of 005_JobSheetBuilder: the job sheet HTML (J11 "Job Sheet" tab, J37).</summary>
+    /// <summary>Rules of 005_JobSheetBuilder: the job sheet HTML (the job form's "Job Sheet" tab).</summary>
     public class JobSheetBuilderTests
     {
         private const string JOB = "<job><jobid>1001</jobid><template>Service</template><jobtitle>Annual boiler service</jobtitle>"

@@ -36,8 +36,8 @@ namespace Aldator.Tests
             Log.Init(new TConnectLog(1000, 400));
             Log.LogLevelInt = 1;
 
-            // The user the device was set up for (J1), and the system database it downloads at
-            // log-in (J2): the server's file for that user, then the tables the app makes itself.
+            // The user the device was set up for, and the system database it downloads at
+            // log-in: the server's file for that user, then the tables the app makes itself.
             Server = TStore.Open(Path.Combine(m_dataFolder, "server"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "serverdata"));
             appStorage.SharedPreferencesManager.PutString("UserID", USER_ID);
             appStorage.SharedPreferencesManager.PutString("CompanyID", Server.CompanyID);

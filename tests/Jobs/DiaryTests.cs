@@ -9,7 +9,7 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J6-J10, J12 and J16 (jobs.md) on the device from the home screen: the diary day, week
+    /// Jobs on the device from the home screen: the diary day, week
     /// and escalation views list the jobs the server sent and open them, the handheld jobs screen,
     /// managing the diary (time booked and deleted, a job scheduled), a job and an activity made
     /// on the handset.
@@ -26,7 +26,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
         }
 
-        /// <summary>J6: the day view shows today's open jobs of the server's store as time blocks; tapping one opens it.</summary>
+        /// <summary>The day view shows today's open jobs of the server's store as time blocks; tapping one opens it.</summary>
         [Fact]
         public void DiaryDayListsTheJobsSentAndOpensOne()
         {
@@ -44,7 +44,7 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("TabbedWebViewer", PhoneSession.Activity(screen));
         }
 
-        /// <summary>J7: the week view from the day view shows the week's days; tapping a day opens that day.</summary>
+        /// <summary>The week view from the day view shows the week's days; tapping a day opens that day.</summary>
         [Fact]
         public void DiaryWeekOpensADay()
         {
@@ -58,7 +58,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("title: TextView '" + DateTime.Today.ToString("ddd d MMM") + "'", screen);
         }
 
-        /// <summary>J8: the escalation list holds every open job the server sent; picking one opens it.</summary>
+        /// <summary>The escalation list holds every open job the server sent; picking one opens it.</summary>
         [Fact]
         public void EscalationListListsTheJobsAndOpensOne()
         {
@@ -76,7 +76,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J9 (and J7 by its setting): with UseHandheldJobsScreen the Jobs panel opens one panel per
+        /// With UseHandheldJobsScreen the Jobs panel opens one panel per
         /// handheld template; its Jobs panel opens the week diary (InitialJobListView 5); a template's
         /// panel makes a job and, with OnJobCompleteGotToHandheldJobsScreen, the screen stays beneath it.
         /// </summary>
@@ -104,7 +104,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J10: time booked on the day view goes to the server (AVAILABILITY|MODIFY add), comes back as a block, and a long press on the block deletes it there (remove).</summary>
+        /// <summary>Time booked on the day view goes to the server (AVAILABILITY|MODIFY add), comes back as a block, and a long press on the block deletes it there (remove).</summary>
         [Fact]
         public void BookedTimeIsAddedAndDeleted()
         {
@@ -136,7 +136,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("type=\"2\" fromdt=\"" + today + "T11:00:00\" todt=\"" + today + "T12:00:00\" deleted=\"Y\"", m_device.Server.Store("diary"));
         }
 
-        /// <summary>J10: a long press on a free time (tomorrow) offers Schedule New Job; the job with its customer goes to the server (JOB|NEW) and comes back into the diary.</summary>
+        /// <summary>A long press on a free time (tomorrow) offers Schedule New Job; the job with its customer goes to the server (JOB|NEW) and comes back into the diary.</summary>
         [Fact]
         public void ScheduledJobIsSentAndComesBack()
         {
@@ -169,7 +169,7 @@ namespace Aldator.Tests.Jobs
                 && Start(e.Element("job")) == start);
         }
 
-        /// <summary>J10: tapping a diary note of the office on the day view shows it.</summary>
+        /// <summary>Tapping a diary note of the office on the day view shows it.</summary>
         [Fact]
         public void DiaryNoteIsShown()
         {
@@ -181,7 +181,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains(((DateTime)note.Attribute("diarydate")).ToString("HH:mm") + "\\n\\n" + note.Value + "'", screen);
         }
 
-        /// <summary>J12: New > New Job lists the templates the handset may create and opens the new job's screen at its first step; left mid-way, it stays the current job; once done, the job's costing is kept with it.</summary>
+        /// <summary>New > New Job lists the templates the handset may create and opens the new job's screen at its first step; left mid-way, it stays the current job; once done, the job's costing is kept with it.</summary>
         [Fact]
         public void NewJobIsMadeOnTheHandset()
         {
@@ -225,7 +225,7 @@ namespace Aldator.Tests.Jobs
                 && e.Element("history").Element("jobcosting") != null);
         }
 
-        /// <summary>J16: an activity filled in on its form is kept in the list and, once sent, reaches the server (ACTIVITY|DONE) with its fields.</summary>
+        /// <summary>An activity filled in on its form is kept in the list and, once sent, reaches the server (ACTIVITY|DONE) with its fields.</summary>
         [Fact]
         public void ActivityIsFilledInAndSent()
         {

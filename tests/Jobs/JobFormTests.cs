@@ -8,7 +8,7 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J11, J11a, J15 and J37 (jobs.md) on the device from the home screen: a job opened,
+    /// Jobs on the device from the home screen: a job opened,
     /// worked on its template form (fields, a signature, the outcome) and sent; the job form's
     /// sub-screens; the site history; the job sheet.
     /// </summary>
@@ -27,7 +27,7 @@ namespace Aldator.Tests.Jobs
         private PhoneSession Phone { get { return m_device.Phone; } }
 
         /// <summary>
-        /// J11: the Repair job is opened from the diary, travelled to, worked (a field typed, a
+        /// The Repair job is opened from the diary, travelled to, worked (a field typed, a
         /// choice made, the customer's signature, a note) and done: the server keeps its travel
         /// events, the note, the signature file, JOB|DONE with the entered data and periods, and
         /// the job costing.
@@ -83,7 +83,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J11a: the Install job's form opens each of its sub-screens (alerts, customer, running
+        /// The Install job's form opens each of its sub-screens (alerts, customer, running
         /// late, dynamic data, tasks, parts, stock used, assets, barcodes, list, grid and advanced
         /// lists, room survey, attachments); what they add goes back with the job. The outcome
         /// decides the checks: "Installed" is refused while the survey rooms are not processed,
@@ -254,7 +254,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J15: the Service job's History tab asks the server (JOB|HISTORY) for the visits at the
+        /// The Service job's History tab asks the server (JOB|HISTORY) for the visits at the
         /// same customer and lists them; a visit opens its details.
         /// </summary>
         [Fact]
@@ -278,7 +278,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J37: the Job Sheet tab is the sheet 005's JobSheetMaker builds from the job as saved:
+        /// The Job Sheet tab is the sheet 005's JobSheetMaker builds from the job as saved:
         /// the customer, and after a note is added (which rebuilds it) the fields typed and the note.
         /// </summary>
         [Fact]
@@ -302,7 +302,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J37: a note longer than one stored row (254 characters) added after another note: the
+        /// A note longer than one stored row (254 characters) added after another note: the
         /// sheet shows both notes whole (the long note's rows must not take the other note's RecID).
         /// </summary>
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J14 and J17-J20 (jobs.md) on the device from the home screen: the job notifications
+    /// Jobs on the device from the home screen: the job notifications
     /// that follow the office's changes, the break recorder, travel home with its mileage, the
     /// daily records of an earlier day, and messages between two users.
     /// </summary>
@@ -24,7 +24,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J14: a job the office gives alice, then moves, then gives to bob, reaches the phone at
+        /// A job the office gives alice, then moves, then gives to bob, reaches the phone at
         /// its next sync as the New, Updated and Removed notifications; tapping each clears it
         /// (DummyNewJobActivity, DummyJobUpdatedActivity, DummyJobRemovedActivity).
         /// </summary>
@@ -59,7 +59,7 @@ namespace Aldator.Tests.Jobs
             AssertNotificationClearedByTap(24);
         }
 
-        /// <summary>J17: Start Break and End Break from the home menu each go to the server as a travel event.</summary>
+        /// <summary>Start Break and End Break from the home menu each go to the server as a travel event.</summary>
         [Fact]
         public void BreakIsStartedAndEndedFromTheMenu()
         {
@@ -81,7 +81,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J17 in a job: once arrived, the job's Recorder (ExtraTravelEventChooser) starts a stage
+        /// In a job: once arrived, the job's Recorder (ExtraTravelEventChooser) starts a stage
         /// chosen from the company database's options and then stops the same one; both reach the
         /// job's history on the server. The job is a new one of alice's, done at the end.
         /// </summary>
@@ -132,7 +132,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J18: travel home from the home menu: Start Travelling and Arrived each take the mileage
+        /// Travel home from the home menu: Start Travelling and Arrived each take the mileage
         /// and go to the server as "Starting End of Day" and "Finished Day"; the SatNav asks for
         /// the home address (HomeAddressActivity) and hands it to the maps app.
         /// </summary>
@@ -169,7 +169,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J19: the day before today, as the phone recorded it (ts_events), is offered on the Daily
+        /// The day before today, as the phone recorded it (ts_events), is offered on the Daily
         /// Records panel; its periods are costed at the travel, work and other rates, a period the
         /// user adds (AddPeriod) joins them, and Send gives the server TIMESHEET|DATA; the day is
         /// then not offered again.
@@ -211,7 +211,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("toast: There are no Daily Records to process at the moment.", m_device.Phone.Send("tap Daily Records"));
         }
 
-        /// <summary>J5 with J19: declining to process the daily records at log-out still goes through the protection stop screen.</summary>
+        /// <summary>Declining to process the daily records at log-out still goes through the protection stop screen.</summary>
         [Fact]
         public void LogOutDecliningDailyRecordsStillStopsProtection()
         {
@@ -235,7 +235,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J20 (and J14's message notification): bob's new message reaches alice at her next sync
+        /// Bob's new message reaches alice at her next sync
         /// as a notification that opens the messages; she reads it and replies (MESSAGE|REPLY), and
         /// the search finds it by its text.
         /// </summary>
@@ -285,7 +285,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J14: swiping the new-messages notification away (DummyDeleteActivity) clears its
+        /// Swiping the new-messages notification away (DummyDeleteActivity) clears its
         /// notices, so the next message's notification holds only that one.
         /// </summary>
         [Fact]

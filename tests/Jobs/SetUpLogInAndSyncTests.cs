@@ -4,8 +4,8 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J1-J5 and J32 (jobs.md) run on the device from the program's start: set-up, log-in,
-    /// named-user session, home menu, log-out, sync and refresh.
+    /// The jobs of set-up, log-in, named-user session, home menu, log-out, sync and refresh run
+    /// on the device from the program's start.
     /// </summary>
     public class SetUpLogInAndSyncTests : IClassFixture<DeviceFixture>
     {
@@ -17,7 +17,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
         }
 
-        /// <summary>J1: blank fields and an unknown user are refused with the app's messages; a user of the company binds the device and log-in starts by itself.</summary>
+        /// <summary>Blank fields and an unknown user are refused with the app's messages; a user of the company binds the device and log-in starts by itself.</summary>
         [Fact]
         public void SetUpRefusesBlankFieldsAndUnknownUserThenBindsTheDevice()
         {
@@ -49,7 +49,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J2: the app started again after working today logs in by itself and opens the home screen with its panels.</summary>
+        /// <summary>The app started again after working today logs in by itself and opens the home screen with its panels.</summary>
         [Fact]
         public void StartUpLogsInAndOpensTheHomeScreen()
         {
@@ -68,7 +68,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>J3: with LogInForced and LogOutForced set by the company, the engineer logs in and out on their own screens and the server hears of both.</summary>
+        /// <summary>With LogInForced and LogOutForced set by the company, the engineer logs in and out on their own screens and the server hears of both.</summary>
         [Fact]
         public void NamedUserSessionLogsInAndOut()
         {
@@ -99,7 +99,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J4: each panel and options menu item of the home screen opens its screen.</summary>
+        /// <summary>Each panel and options menu item of the home screen opens its screen.</summary>
         [Fact]
         public void HomePanelsAndMenuItemsOpenTheirScreens()
         {
@@ -133,7 +133,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J5: log out runs its chain (arrive home with the mileage, stop protection, "Connect Stopped" to the server) and ends on the log-in screen; log in again.</summary>
+        /// <summary>Log out runs its chain (arrive home with the mileage, stop protection, "Connect Stopped" to the server) and ends on the log-in screen; log in again.</summary>
         [Fact]
         public void LogOutRunsItsChainAndEndsOnTheLogInScreen()
         {
@@ -169,7 +169,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>J32: Sync, Verify Jobs and Refresh data from the home menu reach the server.</summary>
+        /// <summary>Sync, Verify Jobs and Refresh data from the home menu reach the server.</summary>
         [Fact]
         public void SyncVerifyJobsAndRefreshDataReachTheServer()
         {

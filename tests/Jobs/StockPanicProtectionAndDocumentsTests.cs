@@ -8,9 +8,9 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J21-J30 (jobs.md) on the device from the home screen: van stock (order, pick up,
+    /// Jobs on the device from the home screen: van stock (order, pick up,
     /// unused parts and returns, stock take, reset), One Office Stock, the panic alarm, lone-worker
-    /// protection and the document library. J24 (depot transfer) is tested from the Transfer panel,
+    /// protection and the document library. Depot transfer is tested from the Transfer panel,
     /// which shows because the sample store's depot is a "Stores" location sent with the user's van.
     /// </summary>
     public class StockPanicProtectionAndDocumentsTests : IClassFixture<DeviceFixture>
@@ -26,7 +26,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J21 and J22: a part looked up and ordered from the Stock panel goes to the office as
+        /// A part looked up and ordered from the Stock panel goes to the office as
         /// STOCK|ORDER|NEW; once the office has processed it, it is picked up with a GRN
         /// (STOCK|ORDER|COLLECTED) and is in the van.
         /// </summary>
@@ -50,7 +50,7 @@ namespace Aldator.Tests.Jobs
             Match order = Regex.Match(m_device.Server.Store("stock"), "<orderline orderno=\"(\\d+)\" lineno=\"\\d+\" lineid=\"([0-9a-f]{32})\" code=\"PUMP01\" qty=\"1\" jobid=\"0\" user=\"alice\"");
             Assert.True(order.Success);
 
-            // J22: the office gives the order a pick-up place; after a sync it is collected with a GRN into the van.
+            // The office gives the order a pick-up place; after a sync it is collected with a GRN into the van.
             m_device.Server.ChangeStore("stock", stock =>
             {
                 XElement line = stock.Element("orders").Elements("orderline").Single(o => (string)o.Attribute("lineid") == order.Groups[2].Value);
@@ -80,7 +80,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J22 and J23: the office's order for job ACM-1002 is picked up with a GRN; the job is done
+        /// The office's order for job ACM-1002 is picked up with a GRN; the job is done
         /// without using it, so the part is unused: it is marked for return (STOCK|NOTUSED|ALLOCATED)
         /// and then returned to the supplier with the supplier's GRN (STOCK|NOTUSED|SETOUTCOME).
         /// </summary>
@@ -138,7 +138,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("<outcomeref>RET-77</outcomeref>", m_device.Server.Store("received"));
         }
 
-        /// <summary>J24: a part chosen from the Stock panel's Transfer is taken to the depot: STOCK|TRANSFER|DEPOTDROPOFF names the depot.</summary>
+        /// <summary>A part chosen from the Stock panel's Transfer is taken to the depot: STOCK|TRANSFER|DEPOTDROPOFF names the depot.</summary>
         [Fact]
         public void PartIsTransferredToTheDepot()
         {
@@ -163,7 +163,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J24 Depot Pick Up: bob collects the office's part for his job ACM-1004, then the job is
+        /// Depot Pick Up: bob collects the office's part for his job ACM-1004, then the job is
         /// given to alice; bob's "Stock To Transfer" notification opens the transfer screen, where he
         /// drops the part off at the depot (STOCK|TRANSFER|DROPOFF); alice's sync tells her it waits
         /// there (STOCK|TRANSFER|IN) and she collects it from Depot Pick Up (STOCK|TRANSFER|PICKUP).
@@ -217,7 +217,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
         }
 
-        /// <summary>J25: the stock take of the van is fetched, accepted, counted and sent signed.</summary>
+        /// <summary>The stock take of the van is fetched, accepted, counted and sent signed.</summary>
         [Fact]
         public void StockTakeIsCountedAndSentSigned()
         {
@@ -255,7 +255,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("filename=\"signature.jpg\"", received);
         }
 
-        /// <summary>J26: Reset Stock Data asks for the admin code, then fetches the stock data again (on a phone of its own: the reset clears the van's stock lines).</summary>
+        /// <summary>Reset Stock Data asks for the admin code, then fetches the stock data again (on a phone of its own: the reset clears the van's stock lines).</summary>
         [Fact]
         public void StockDataIsResetAfterTheAdminCode()
         {
@@ -278,7 +278,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J27: One Office Stock: the office's return and receipt confirmed, a write-off asked for
+        /// One Office Stock: the office's return and receipt confirmed, a write-off asked for
         /// and its stock returned, and who holds a part.
         /// </summary>
         [Fact]
@@ -344,7 +344,7 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
-        /// J27: bob offers alice a part (Transfer Out); alice's sync brings the offer, she confirms it
+        /// Bob offers alice a part (Transfer Out); alice's sync brings the offer, she confirms it
         /// (Transfer In), and bob's offer ends. With a server before 1.1.5.34, bob's Transfer of a
         /// part from alice moves it between the vans.
         /// </summary>
@@ -434,7 +434,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J28: shaking the phone, or pressing its power button five times quickly, opens the panic screen; a double tap sends the alarm.</summary>
+        /// <summary>Shaking the phone, or pressing its power button five times quickly, opens the panic screen; a double tap sends the alarm.</summary>
         [Fact]
         public void ShakeOrPowerButtonRaisesThePanicAlarm()
         {
@@ -455,7 +455,7 @@ namespace Aldator.Tests.Jobs
             LeavePanic();
         }
 
-        /// <summary>J29: protection follows the journey; a forced alert opens "Are you OK?", answered with a double tap; arriving home stops it.</summary>
+        /// <summary>Protection follows the journey; a forced alert opens "Are you OK?", answered with a double tap; arriving home stops it.</summary>
         [Fact]
         public void ProtectionAlertIsAnswered()
         {
@@ -476,7 +476,7 @@ namespace Aldator.Tests.Jobs
             ServerLogs("alice userprotection|stop|", log);
         }
 
-        /// <summary>J30: the document library lists the office's folders and files, downloads a file and hands it to a viewer; search finds it too.</summary>
+        /// <summary>The document library lists the office's folders and files, downloads a file and hands it to a viewer; search finds it too.</summary>
         [Fact]
         public void DocumentLibraryOpensAFile()
         {

@@ -6,10 +6,10 @@ using Xunit;
 namespace Aldator.Tests.Jobs
 {
     /// <summary>
-    /// Jobs J31 and J33-J35 (jobs.md) on the device from the home screen: lock screen, about and
+    /// Jobs on the device from the home screen: lock screen, about and
     /// demo help; diagnostics and the resets behind the admin code; battery optimisation and the
     /// new version prompt; the background work (server sync, GPS readings, forced log-off).
-    /// J36 (TestGridLayout) has no test: nothing in the program reaches it.
+    /// The TestGridLayout screen has no test: nothing in the program reaches it.
     /// </summary>
     public class SupportAndBackgroundTests : IClassFixture<DeviceFixture>
     {
@@ -22,7 +22,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Home();
         }
 
-        /// <summary>J31: the lock screen from the menu stays after one tap and unlocks on a second one; About shows the account.</summary>
+        /// <summary>The lock screen from the menu stays after one tap and unlocks on a second one; About shows the account.</summary>
         [Fact]
         public void LockScreenUnlocksOnADoubleTapAndAboutShowsTheAccount()
         {
@@ -41,7 +41,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains("connectServerPort: TextView '" + m_device.Server.Port + "'", screen);
         }
 
-        /// <summary>J31: a demo user is shown the demo help once at start and again from the Demo panel.</summary>
+        /// <summary>A demo user is shown the demo help once at start and again from the Demo panel.</summary>
         [Fact]
         public void DemoUserSeesTheDemoHelp()
         {
@@ -63,7 +63,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J33: a queued message shows in System status and is deleted only once the admin code is right.</summary>
+        /// <summary>A queued message shows in System status and is deleted only once the admin code is right.</summary>
         [Fact]
         public void SystemStatusDeletesAQueuedMessageAfterTheAdminCode()
         {
@@ -94,7 +94,7 @@ namespace Aldator.Tests.Jobs
             Assert.Equal(rows - 1, Rows(screen));
         }
 
-        /// <summary>J33: a log chosen by date goes through the file queue; the system database and the Android log reach the server.</summary>
+        /// <summary>A log chosen by date goes through the file queue; the system database and the Android log reach the server.</summary>
         [Fact]
         public void LogsDatabaseAndAndroidLogReachTheServer()
         {
@@ -127,7 +127,7 @@ namespace Aldator.Tests.Jobs
             Assert.Matches("alice sendfile [0-9_]+\\.txt\\.zip -> kept", m_device.Server.WaitForLog(".txt.zip", log));
         }
 
-        /// <summary>J33: a reset left at the admin code does nothing; with the code, templates, jobs and company databases are fetched again.</summary>
+        /// <summary>A reset left at the admin code does nothing; with the code, templates, jobs and company databases are fetched again.</summary>
         [Fact]
         public void ResetsRunOnlyAfterTheAdminCode()
         {
@@ -156,7 +156,7 @@ namespace Aldator.Tests.Jobs
             m_device.Server.WaitForLog("(" + database + ".db) -> ", log);
         }
 
-        /// <summary>J33: Reset > All data with the admin code wipes the device back to first-time set-up.</summary>
+        /// <summary>Reset > All data with the admin code wipes the device back to first-time set-up.</summary>
         [Fact]
         public void CompleteResetWipesTheDevice()
         {
@@ -181,7 +181,7 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J33: the crash dump of a real crash (a long press on System status's empty Files list) opens the crash report at the next start; Send sends it to the server.</summary>
+        /// <summary>The crash dump of a real crash (a long press on System status's empty Files list) opens the crash report at the next start; Send sends it to the server.</summary>
         [Fact]
         public void CrashDumpIsReportedAtTheNextStart()
         {
@@ -207,7 +207,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.WaitUntilSynced();
         }
 
-        /// <summary>J34: the battery optimisation panel asks Android to whitelist the app; once allowed, the panel goes.</summary>
+        /// <summary>The battery optimisation panel asks Android to whitelist the app; once allowed, the panel goes.</summary>
         [Fact]
         public void DozeWhitelistingRemovesTheSettingPanel()
         {
@@ -225,7 +225,7 @@ namespace Aldator.Tests.Jobs
             Assert.DoesNotContain(PANEL, screen);
         }
 
-        /// <summary>J34: a newer app version named by the server shows the New version panel, which opens the store listing.</summary>
+        /// <summary>A newer app version named by the server shows the New version panel, which opens the store listing.</summary>
         [Fact]
         public void NewVersionPanelOpensTheStoreListing()
         {
@@ -252,8 +252,8 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>J35: the GPS timer procedure keeps the phone's position once a minute and the background sync sends it.
-        /// (The jobs the sync brings, moves and takes away are NotificationsTimeRecordingAndMessagesTests' J14 test.)</summary>
+        /// <summary>The GPS timer procedure keeps the phone's position once a minute and the background sync sends it.
+        /// (The jobs the sync brings, moves and takes away are NotificationsTimeRecordingAndMessagesTests' job notifications test.)</summary>
         [Fact]
         public void GPSReadingsGoWithTheSync()
         {
@@ -268,7 +268,7 @@ namespace Aldator.Tests.Jobs
             Assert.Contains(",53.800800,-1.549100,", m_device.Server.Store("received"));
         }
 
-        /// <summary>J35: a low battery on the charger is left alone; off the charger it forces a log-off; log in again.</summary>
+        /// <summary>A low battery on the charger is left alone; off the charger it forces a log-off; log in again.</summary>
         [Fact]
         public void LowBatteryOffTheChargerForcesLogOff()
         {
