@@ -78,7 +78,7 @@ namespace Aldator.Tests.Jobs
             m_device.Phone.Send("menu Support");
             m_device.Phone.Send("menu System status");
             string screen = m_device.Phone.Send("tap Messages");
-            int rows = Rows(screen);
+            int rows = Rows(screen, "ADMIN|ERRORREPORT");
             Assert.Contains("[0] ADMIN|ERRORREPORT", screen);
             m_device.Phone.Send("longtap support_SystemStatus_messages_list 0");
             m_device.Phone.Send("menu Delete");
@@ -91,7 +91,7 @@ namespace Aldator.Tests.Jobs
             screen = m_device.Phone.Send("tap imageView1");
             Assert.Contains("toast: Message deleted", screen);
             Assert.Equal("SystemStatus", PhoneSession.Activity(screen));
-            Assert.Equal(rows - 1, Rows(screen));
+            Assert.Equal(rows - 1, Rows(screen, "ADMIN|ERRORREPORT"));
         }
 
         /// <summary>A log chosen by date goes through the file queue; the system database and the Android log reach the server.</summary>
@@ -338,10 +338,10 @@ namespace Aldator.Tests.Jobs
             }
         }
 
-        /// <summary>The number of rows the list on the screen shows.</summary>
-        private static int Rows(string aScreen)
+        /// <summary>The number of rows of the list on the screen that start with aText (the timers may queue other messages meanwhile).</summary>
+        private static int Rows(string aScreen, string aText)
         {
-            return Regex.Matches(aScreen, "^\\s+\\[\\d+\\] ", RegexOptions.Multiline).Count;
+            return Regex.Matches(aScreen, "^\\s+\\[\\d+\\] " + Regex.Escape(aText), RegexOptions.Multiline).Count;
         }
     }
 }
