@@ -60,7 +60,7 @@ namespace Aldator.Tests.Jobs
             Phone.Send("type editText Customer wants a quote for a new boiler");
             Phone.Send("tap button");
             Phone.JobMenu("Done");
-            Assert.Contains("toast: Job sent", Phone.Send("dialog Yes"));
+            Phone.SendAndWaitFor("dialog Yes", "toast: Job sent");
 
             SyncUntilInLog("alice jobcosting|done|| job 1002", log);
             string sent = m_device.Server.Log.Substring(log);
