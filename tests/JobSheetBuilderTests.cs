@@ -16,9 +16,9 @@ namespace Aldator.Tests
 
         // Built as the app's JobSheetWrapper builds it: one wrapper item per template control,
         // with its page, job sheet visibility, label and order.
-        private static string CreateJobSheet(string aExtendedJobSheet)
+        private static string CreateJobSheet(string aExtendedJobSheet, string aJob = JOB)
         {
-            XElement job = XElement.Parse(JOB);
+            XElement job = XElement.Parse(aJob);
             var items = new TemplateWrapperItemList();
             items.PageNames = new System.Collections.Generic.List<string> { "Service" };
             items.Add(new TemplateWrapperItem("textbox", "workdone", "Service", "fullwidth", "Work done", 2, null, null, null, null, null) { TemplateText = "" });
@@ -53,6 +53,16 @@ namespace Aldator.Tests
             Assert.True(html.IndexOf("Passed") < html.IndexOf("Valve and seal"), "normal (order 1) before fullwidth (order 2)");
             Assert.DoesNotContain("internal", html);
             Assert.DoesNotContain("Internal", html);
+        }
+
+        // Markup typed into a control shows on the sheet as the text typed, line breaks kept.
+        [Fact]
+        public void TypedMarkupShowsAsText()
+        {
+            string html = CreateJobSheet("<extendedjs/>", JOB.Replace("Valve and seal", "&lt;b&gt;Valve&lt;/b&gt; &amp; seal").Replace(">Passed<", ">&lt;i&gt;Passed&lt;/i&gt;<"));
+
+            Assert.Contains("&lt;b&gt;Valve&lt;/b&gt; &amp; seal<br>replaced", html);
+            Assert.Contains("&lt;i&gt;Passed&lt;/i&gt;", html);
         }
 
         // With page sections on, each template page is one block headed by its name, holding a

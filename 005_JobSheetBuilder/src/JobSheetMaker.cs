@@ -451,12 +451,12 @@ namespace JobSheetBuilder
                     }
                     else
                     {
-                        innerText = data.JobData.Value;
+                        innerText = WebUtility.HtmlEncode(data.JobData.Value).Replace("&lt;br&gt;", "<br>");
                     }
                 }
                 else if (data.HandheldJobData != null && data.HandheldJobData.Trim() != "")
                 {
-                    innerText = data.HandheldJobData;
+                    innerText = WebUtility.HtmlEncode(data.HandheldJobData);
                 }
             }
 
@@ -746,7 +746,7 @@ namespace JobSheetBuilder
                             sb.Append("<tr><td><b>");
                             sb.Append(label);
                             sb.Append("</b></td><td>");
-                            sb.Append(value);
+                            sb.Append(WebUtility.HtmlEncode(value));
                             sb.Append("</td></tr>");
                         }
                     }
@@ -801,7 +801,7 @@ namespace JobSheetBuilder
                 string val = my.Value;
                 if (val != null && val != "")
                 {
-                    sb.Append(val);
+                    sb.Append(WebUtility.HtmlEncode(val));
                     sb.Append(" ");
                 }           
                    
@@ -874,7 +874,7 @@ namespace JobSheetBuilder
 
                 foreach (var item in nstvl)
                 {
-                    sb.Append(item.Value);
+                    sb.Append(WebUtility.HtmlEncode(item.Value));
                     sb.Append(" ");
                 }
 
@@ -894,7 +894,7 @@ namespace JobSheetBuilder
                 sb.Append("<b>");
                 foreach (var item in nstvl)
                 {
-                    sb.Append(item.Value);
+                    sb.Append(WebUtility.HtmlEncode(item.Value));
                     sb.Append(" ");
                 }
 
@@ -996,7 +996,7 @@ namespace JobSheetBuilder
                 sb.Append("<tr>");
 
                 sb.Append("<td " + m_inlineCSSManager.GetStyle("td", "", ElementLocation.FWControl) + ">");
-                sb.Append(item.Barcode);
+                sb.Append(WebUtility.HtmlEncode(item.Barcode));
                 sb.Append("</td>");
 
                 if (showDT)
@@ -1152,7 +1152,7 @@ namespace JobSheetBuilder
                 {
                     sb.Append("<div style=\"" + ExtendedJobSheet.Headingsize + ";\" >");
                     sb.Append("<b>");
-                    sb.Append(title);
+                    sb.Append(WebUtility.HtmlEncode(title));
                     sb.Append("</b></div>");
                 }
 
@@ -1480,7 +1480,7 @@ namespace JobSheetBuilder
                                 }
                                 else
                                 {
-                                    sb.Append(child.Value);
+                                    sb.Append(WebUtility.HtmlEncode(child.Value));
                                 }
 
                                 sb.Append("</td>");
@@ -2562,7 +2562,8 @@ namespace JobSheetBuilder
 
             if (!badDate)
             {
-                return val;
+                // HTML-encoded, keeping the <br> line breaks SanitiseTextBoxData put in.
+                return WebUtility.HtmlEncode(val).Replace("&lt;br&gt;", "<br>");
             }
             else
             {
