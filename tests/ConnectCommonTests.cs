@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -109,6 +110,25 @@ namespace Aldator.Tests
             Assert.Equal(2, reply.ServerResponses.Count);
             Assert.Equal(aCase != "other", reply.GetConnectReplyMatchingSentCommandList() != null);
             Assert.Equal(aResend, reply.DoesMessageNeedToBeResent());
+        }
+
+        // A GPS reading is written with fixed separators whatever the device's culture.
+        [Fact]
+        public void GPSReadingTimeIsWrittenInTheFixedForm()
+        {
+            CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var reading = new Aldator.Connect.Common.GPS.TGPSReading { Latitude = 53.8, Longitude = -1.55, ReadDT = new DateTime(2024, 3, 5, 14, 7, 9) };
+                Assert.Equal("2024-03-05T14:07:09", reading.SaveXML(new XmlDocument())["dt"].InnerText);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         // ADMIN|VALIDATE (set-up): the server's reply code decides what the set-up screen says.

@@ -44,8 +44,8 @@ namespace Aldator.Connect.Common.GPS
             // with six decimal places.
             eLatitude.InnerText = this.Latitude.ToString("0.000000",CultureInfo.InvariantCulture);
             eLongitude.InnerText = this.Longitude.ToString("0.000000",CultureInfo.InvariantCulture);
-            // No culture is passed, so the date separators follow the current culture.
-            eReadDateTime.InnerText = ReadDT.ToString("yyyy-MM-ddTHH:mm:ss");
+            // Invariant culture keeps a colon as the time separator whatever the device locale.
+            eReadDateTime.InnerText = ReadDT.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 
             eGPS.AppendChild(eLatitude);
             eGPS.AppendChild(eLongitude);

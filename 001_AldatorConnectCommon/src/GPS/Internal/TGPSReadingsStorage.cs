@@ -189,7 +189,7 @@ namespace Aldator.Connect.Common.GPS.Internal
                         double longitude = DatabaseSQLite.LoadDoubleFromField(dr, "longitude");
                         double latitude = DatabaseSQLite.LoadDoubleFromField(dr, "latitude");
 
-                        string readingString = readDT.ToString("yyyy-MM-ddTHH:mm:ss")
+                        string readingString = readDT.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
                             + "," + latitude.ToString("0.000000", CultureInfo.InvariantCulture)
                             + "," + longitude.ToString("0.000000", CultureInfo.InvariantCulture)
                             + ",,";
