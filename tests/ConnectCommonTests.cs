@@ -131,6 +131,17 @@ namespace Aldator.Tests
             }
         }
 
+        // Emojis of every range (faces, flags, newer symbols) are replaced before a message is sent.
+        [Theory]
+        [InlineData("Smile \U0001F600 done")]
+        [InlineData("Flag \U0001F1EC\U0001F1E7 done")]
+        [InlineData("Handshake \U0001F91D done")]
+        public void EmojisAreRemovedFromAMessage(string aText)
+        {
+            string sent = new EncodingChecker(TPostMan.GetEncoding()).CheckMessageIsValid("<data>" + aText + "</data>");
+            Assert.DoesNotContain(sent, char.IsSurrogate);
+        }
+
         // ADMIN|VALIDATE (set-up): the server's reply code decides what the set-up screen says.
         [Theory]
         [InlineData(EServerRespondCode.THERE_IS_NO_USER, BaseHttpFuncs.EAdminValidateResult.UserDoesntExist)]

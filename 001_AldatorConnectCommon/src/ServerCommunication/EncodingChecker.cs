@@ -66,7 +66,7 @@ namespace Aldator.Connect.Common.ServerCommunication
         {
             // Supplementary characters are on different planes. 
             // Surrogate pairs each represent a single supplementary character. 
-            return System.Text.RegularExpressions.Regex.IsMatch(input, @"\uD83D[\uDC00-\uDFFF]");
+            return System.Text.RegularExpressions.Regex.IsMatch(input, @"[\uD800-\uDBFF][\uDC00-\uDFFF]");
         }
 
 
