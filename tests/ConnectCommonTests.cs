@@ -142,6 +142,13 @@ namespace Aldator.Tests
             Assert.DoesNotContain(sent, char.IsSurrogate);
         }
 
+        // A failed send with no communication data still gives a description of the problem.
+        [Fact]
+        public void ProblemIsDescribedWithoutCommunicationData()
+        {
+            Assert.NotEmpty(new ServerResponseData(null, false).GetProblemDescription());
+        }
+
         // ADMIN|VALIDATE (set-up): the server's reply code decides what the set-up screen says.
         [Theory]
         [InlineData(EServerRespondCode.THERE_IS_NO_USER, BaseHttpFuncs.EAdminValidateResult.UserDoesntExist)]

@@ -203,6 +203,10 @@ namespace Aldator.Connect.Common.ServerCommunication
         {
             if (!DidServerReturnAnything())
             {   // Message not sent successfully because communication didn't work
+                if (m_responseData == null)
+                {   // When trying to use a port not supplied
+                    return "Server did not return any data, no communication data";
+                }
                 if (m_responseData.ResponseStatus != CommunicationStatus.Successful )
                 {
                     return "Server did not return any data, communication status [" + m_responseData.ResponseStatus.ToString() + "]";
