@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Xml;
+using Aldator.Common.DataStorage;
 using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Xunit;
@@ -147,6 +149,27 @@ namespace Aldator.Tests
             Assert.True(first < -1 && second < first);
             Assert.Equal("TMP" + (-second), IDManager.GetJobIDForServer(second));
             Assert.Equal("1001", IDManager.GetJobIDForServer(1001));
+        }
+
+        // A template query whose SQL compares with <, > or <> beside a control's <name> runs with
+        // that control's value and fills the control fed by the query.
+        [Theory]
+        [InlineData("length(reasondesc) < 100 AND reasontype = '<kind>'")]
+        [InlineData("length(reasondesc) > 0 AND reasontype = '<kind>'")]
+        [InlineData("reasontype = '<kind>' AND '<kind>' <> ''")]
+        public void TemplateQueryReadsControlNamesBesideComparisons(string aWhere)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<template><name>Query</name><pages><page><id>1</id><text>Query</text>"
+                + "<query><name>reasonlist</name><sql>SELECT reasondesc FROM reasons WHERE " + SecurityElement.Escape(aWhere) + "</sql>"
+                + "<runtime>trigger</runtime><triggercontrol>kind</triggercontrol><handheldrun>Y</handheldrun><dbtype>system</dbtype></query>"
+                + "<textbox><name>kind</name><handheldedit>optional</handheldedit></textbox>"
+                + "<combobox><name>reason</name><handheldedit>optional</handheldedit><sourcequery>reasonlist</sourcequery><sourceidfield>reasondesc</sourceidfield><sourcedisplayfield>reasondesc</sourcedisplayfield></combobox>"
+                + "</page></pages></template>");
+            var form = new TemplateForm(null, true, null);
+            form.LoadXml(doc, AppStorage.GetAppStorageInstance(), false);
+
+            Assert.True(form.PopulateTriggeredControls(form.FindTemplateControlOfGivenName("kind"), "Late", false, false, null));
         }
     }
 }

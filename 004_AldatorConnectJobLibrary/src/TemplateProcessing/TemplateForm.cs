@@ -823,9 +823,10 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 		}
 
 		/// <summary>
-		/// Pairs the nth start delimiter with the nth end delimiter. For example, "a=&lt;Street&gt;
-		/// and b=&lt;Town&gt;" gives "Street" and "Town". The text between each pair is taken as a
-		/// control name.
+		/// Pairs each start delimiter with the first end delimiter after it. For example,
+		/// "a=&lt;Street&gt; and b=&lt;Town&gt;" gives "Street" and "Town". The text between each pair
+		/// is taken as a control name unless it is empty or holds a space, as TemplateQuery reads the
+		/// names, so a comparison such as "a &lt; 5" or "a &lt;&gt; b" gives none.
 		/// </summary>
 		private List<string> GetRequiredControlNamesForQuery(TemplateQuery query, string startChar, string endChar)
         {
@@ -837,9 +838,12 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 			for(int index = 0; index < indStart.Count; index++)
 			{
 				int startInd = indStart[index];
-				int endInd = indEnd[index];
-				string controlData = querySQL.Substring(startInd + 1, endInd - startInd - 1);
-				controlNames.Add(controlData);
+				int endInd = indEnd.Find(e => e > startInd);
+				string controlData = endInd > startInd ? querySQL.Substring(startInd + 1, endInd - startInd - 1) : "";
+				if(controlData != "" && !controlData.Contains(" "))
+				{
+					controlNames.Add(controlData);
+				}
 			}	
 			return controlNames;
 		}

@@ -277,8 +277,9 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
         }
 
         /// <summary>
-        /// Returns each bracketed name with no space in it, so "[a b]" is skipped. It stops at the
-        /// first opening bracket that has no closing bracket.
+        /// Returns each bracketed name that is not empty and has no space in it, so "[a b]" and a
+        /// comparison such as "a &lt; 5" or "a &lt;&gt; b" are skipped. It stops at the first opening
+        /// bracket that has no closing bracket.
         /// </summary>
         private static List<string> GetParams(string aSQL, char startChar, char endChar)
         {
@@ -298,14 +299,16 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
 
                     string aParamName = tSQL.Substring(1, aEnd - 1);
                     // if ok parameter make sure we know what it is
-                    if (!aParamName.Contains(" "))
+                    if (aParamName != "" && !aParamName.Contains(" "))
                     {
                         lParams.Add(aParamName);
                     }
 
-                    // The search carries on from the closing bracket. When the start and end
-                    // characters differ this cannot match the same pair again.
-                    tSQL = tSQL.Substring(aEnd);
+                    // The search carries on from the closing bracket, or, after text with a space
+                    // in it (a comparison), from just after the opening one, so a name inside that
+                    // text is still found. When the start and end characters differ this cannot
+                    // match the same pair again.
+                    tSQL = tSQL.Substring(aParamName.Contains(" ") ? 1 : aEnd);
                 }
                 else
                 {
