@@ -5,6 +5,7 @@ using System.Security;
 using System.Xml;
 using Aldator.Common.DataStorage;
 using Aldator.Connect.JobLibrary.JobData;
+using Aldator.Connect.JobLibrary.Stock.StockTake;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Xunit;
 
@@ -149,6 +150,24 @@ namespace Aldator.Tests
             Assert.True(first < -1 && second < first);
             Assert.Equal("TMP" + (-second), IDManager.GetJobIDForServer(second));
             Assert.Equal("1001", IDManager.GetJobIDForServer(1001));
+        }
+
+        // A stock-take line added on the handset and counted again is one row with the last count.
+        [Fact]
+        public void StockTakeItemSavedTwiceIsOneRow()
+        {
+            var item = new StockTakeItem();
+            item.IdentityData.Code = "CASE3009";
+            item.IdentityData.StockTakeID = "3009";
+            item.MiscData.Mode = StockTakeMode.Count;
+            item.QtyData.CountedQty = 1;
+            item.SaveToDB();
+            item.QtyData.CountedQty = 2;
+            item.SaveToDB();
+
+            var saved = new StockTakeItemList();
+            saved.LoadFromDB("WHERE Code = 'CASE3009'");
+            Assert.Equal(2f, Assert.Single(saved).QtyData.CountedQty);
         }
 
         // A template query whose SQL compares with <, > or <> beside a control's <name> runs with

@@ -247,7 +247,7 @@ namespace Aldator.Connect.JobLibrary.Stock.StockTake
 
         /// <summary>
         /// A Pid of -1 means not yet stored, so the item is inserted; otherwise the row with that
-        /// P_Id is updated. The insert does not set Pid, so saving again inserts another row.
+        /// P_Id is updated. The insert sets Pid to the new row's P_Id, so saving again updates it.
         /// </summary>
         public void SaveToDB()
         {
@@ -286,6 +286,7 @@ namespace Aldator.Connect.JobLibrary.Stock.StockTake
             command.Append("'" + DatabaseSQLite.Sanitize(this.IdentityData.StockTakeID) + "')");
 
             DatabaseSQLite.ExecuteNonQuery(TSetupBase.Database.SystemDatabase.ConnectionString, command.ToString(), false);
+            this.IdentityData.Pid = DatabaseSQLite.ExecuteScalarInt(TSetupBase.Database.SystemDatabase.ConnectionString, "SELECT MAX(P_Id) FROM stocktakeitems", false);
         }
 
         private void UpdateIntoDB()
