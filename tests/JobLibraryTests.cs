@@ -8,6 +8,7 @@ using Aldator.Connect.JobLibrary.JobData;
 using Aldator.Connect.JobLibrary.Stock.StockTake;
 using Aldator.Connect.JobLibrary.TemplateProcessing;
 using Xunit;
+using StockRefresh = Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.Stock.OrderLinesSummary.Refresh;
 
 namespace Aldator.Tests
 {
@@ -150,6 +151,27 @@ namespace Aldator.Tests
             Assert.True(first < -1 && second < first);
             Assert.Equal("TMP" + (-second), IDManager.GetJobIDForServer(second));
             Assert.Equal("1001", IDManager.GetJobIDForServer(1001));
+        }
+
+        // A stock refresh (or a new order's reply) tells every screen that listens for it.
+        [Fact]
+        public void StockUpdateReachesEverySubscriber()
+        {
+            var told = new List<string>();
+            EventHandler<StockRefresh.StockUpdatedArgs> first = (s, e) => told.Add("first");
+            EventHandler<StockRefresh.StockUpdatedArgs> second = (s, e) => told.Add("second");
+            StockRefresh.AddStockHasBeenUpdatedMethod(first, "first");
+            StockRefresh.AddStockHasBeenUpdatedMethod(second, "second");
+            try
+            {
+                StockRefresh.ProcessStockHasBeenUpdated(this, new List<int> { 3007 });
+                Assert.Equal(new[] { "first", "second" }, told);
+            }
+            finally
+            {
+                StockRefresh.RemoveStockHasBeenUpdatedMethod(first);
+                StockRefresh.RemoveStockHasBeenUpdatedMethod(second);
+            }
         }
 
         // A stock-take line added on the handset and counted again is one row with the last count.

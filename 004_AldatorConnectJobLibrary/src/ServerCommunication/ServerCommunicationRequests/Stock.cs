@@ -1017,7 +1017,6 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                             foreach (EventHandler<StockUpdatedArgs> del in StockHasBeenUpdated.GetInvocationList())
                             {
                                 del(sender, args);
-                                break;
                             }
                         }
                     }
