@@ -174,6 +174,27 @@ namespace Aldator.Tests
             }
         }
 
+        // A screen that stops listening for the coming stock update leaves the others listening.
+        [Fact]
+        public void StockAboutToBeUpdatedKeepsOtherSubscribers()
+        {
+            var told = new List<string>();
+            EventHandler<StockRefresh.StockUpdatedArgs> leaving = (s, e) => told.Add("leaving");
+            EventHandler<StockRefresh.StockUpdatedArgs> staying = (s, e) => told.Add("staying");
+            StockRefresh.AddStockAboutToBeUpdatedMethod(leaving, "leaving");
+            StockRefresh.AddStockAboutToBeUpdatedMethod(staying, "staying");
+            try
+            {
+                StockRefresh.RemoveStockAboutToBeUpdatedMethod(leaving);
+                StockRefresh.ProcessStockAboutToBeUpdated(this, new List<int> { 3008 });
+                Assert.Equal(new[] { "staying" }, told);
+            }
+            finally
+            {
+                StockRefresh.RemoveStockAboutToBeUpdatedMethod(staying);
+            }
+        }
+
         // A stock-take line added on the handset and counted again is one row with the last count.
         [Fact]
         public void StockTakeItemSavedTwiceIsOneRow()

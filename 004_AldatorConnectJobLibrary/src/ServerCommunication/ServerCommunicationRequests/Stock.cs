@@ -1078,10 +1078,6 @@ namespace Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequ
                     if (StockAboutToBeUpdated != null)
                     {
                         StockAboutToBeUpdated -= handler;
-                        // The whole event is set to null after the removal, so every other
-                        // StockAboutToBeUpdated subscriber is dropped as well as the one passed
-                        // in.
-                        StockAboutToBeUpdated = null;
                     }
                 }
 
