@@ -213,6 +213,17 @@ namespace Aldator.Tests
             Assert.Equal(2f, Assert.Single(saved).QtyData.CountedQty);
         }
 
+        // A customer control whose label position is "hidden" is not shown.
+        [Fact]
+        public void HiddenCustomerControlIsNotShown()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<customer><name>Customer</name><labelposition>hidden</labelposition></customer>");
+            var customer = new TemplateCustomer(new TemplatePage(null));
+            customer.LoadTemplateXML(doc.DocumentElement, AppStorage.GetAppStorageInstance());
+            Assert.False(customer.Visible);
+        }
+
         // A template query whose SQL compares with <, > or <> beside a control's <name> runs with
         // that control's value and fills the control fed by the query.
         [Theory]

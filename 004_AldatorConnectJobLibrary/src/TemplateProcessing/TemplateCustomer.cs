@@ -220,11 +220,6 @@ namespace Aldator.Connect.JobLibrary.TemplateProcessing
                             }
                     }
                 }
-
-                // This always sets the control visible, so a "hidden" labelposition read above has
-                // no effect on Visible, although DisplayButton stays false.
-                this.Visible = true;
-                
             }
             catch (Exception e)
             {
