@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Aldator.Tests.Jobs
@@ -278,6 +279,32 @@ namespace Aldator.Tests.Jobs
         }
 
         /// <summary>
+        /// A depot item reserved for the user (stock not used, outcome pendingtransfer) shows under Pick Up
+        /// and is collected from the depot: STOCK|TRANSFER|DEPOTCOLLECT (on a phone of its own: the item ends in its van).
+        /// </summary>
+        [Fact]
+        public void ReservedDepotItemIsCollected()
+        {
+            using (var phone = new PhoneSession(m_device.Server))
+            {
+                phone.SetUpAndLogIn("alice");
+                phone.WaitUntilSynced();
+                PhoneSql(phone.PhoneFolder, "INSERT INTO stocknotused (JobID, JobNo, JobDescription, OrderNo, LineNo, CollectionRef, ProductCode, ProductDescription, supplier, QtyNotUsed, QtyPickedUp, QtyKept, QtyScrapped, QtyToReturn, ClientID, outcome, location) " +
+                                            "VALUES (0, '', '', '7100', 1, '', 'FILT01', 'Magnetic system filter', 'HEATCO', 0, 1, 0, 0, 0, 'd7100', 'pendingtransfer', 'DEPOT')");
+                phone.Send("tap Stock");
+                string screen = phone.Send("tap Pick Up");
+                phone.Send("pick List " + Row(screen, "Reserved at depot Leeds depot | 1 * Magnetic system filter"));
+                screen = phone.Send("tap confirmBtn");
+                Assert.Contains("Please confirm that you are picking these 1 item up from Leeds depot", screen);
+                int log = m_device.Server.Log.Length;
+                screen = phone.Send("dialog Collecting Items");
+                Assert.DoesNotContain("Reserved at depot", screen);
+                m_device.Server.WaitForLog("alice stock|transfer|depotcollect|", log);
+                Assert.Matches("<itemscollected>\\s*<clientid>d7100</clientid>", m_device.Server.Store("received"));
+            }
+        }
+
+        /// <summary>
         /// One Office Stock: the office's return and receipt confirmed, a write-off asked for
         /// and its stock returned, and who holds a part.
         /// </summary>
@@ -537,6 +564,21 @@ namespace Aldator.Tests.Jobs
             }
             m_device.Phone.WaitFor(aPad);
             m_device.Phone.Send("draw " + aPad + points);
+        }
+
+        /// <summary>Runs SQL on the phone's system database.</summary>
+        private static void PhoneSql(string aPhoneFolder, string aSql)
+        {
+            string db = Path.Combine(aPhoneFolder, "sdcard", "Aldator", "Connect For Android", "Database", "system.db");
+            using (var connection = new SqliteConnection("Data Source=" + db + ";Version=3;"))
+            {
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = aSql;
+                    command.ExecuteNonQuery();
+                }
+            }
         }
 
         /// <summary>The panic screen closes on two Back presses in a row.</summary>

@@ -672,6 +672,7 @@ namespace Aldator.ConnectMobile4.Stock.Collection
                 m_parts.RemoveNonPickUpItems();
 
                 m_depotItems = new PartNotUsedList();
+                m_depotItems.PopulateFromDBDepotReservedOnly();
 
                 // The menu is rebuilt before filtering so the supplier list covers all suppliers,
                 // not just the filtered ones.
