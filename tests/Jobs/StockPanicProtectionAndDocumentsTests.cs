@@ -399,9 +399,19 @@ namespace Aldator.Tests.Jobs
                 m_device.Phone.Send("menu Synchronise");
                 screen = m_device.Phone.WaitFor("'Transfer In'");
                 Assert.Contains("Stock To Pick Up - 1 of 22mm isolating valve are ready to pick up from Bob Baker", screen);
+                string levels = m_device.Phone.Send("menu View Levels");
+                m_device.Phone.Send("back");
+                int valves = int.Parse(Regex.Match(levels, "\\(VALV22\\) \\| (\\d+)\\.0 present").Groups[1].Value);
+                // A receipt whose message cannot be queued leaves the level as it was, to be confirmed again.
+                PhoneSql(m_device.Phone.PhoneFolder, "CREATE TRIGGER fullqueue BEFORE INSERT ON queue WHEN NEW.description = 'OOStock Received' BEGIN SELECT RAISE(ABORT, 'disk full'); END");
+                m_device.Phone.Send("tap Transfer In");
+                Assert.Contains("toast: A problem occurred - please contact support", m_device.Phone.Send("tap StockReceiveOkButton"));
+                PhoneSql(m_device.Phone.PhoneFolder, "DROP TRIGGER fullqueue");
                 screen = m_device.Phone.Send("tap Transfer In");
                 Assert.Contains("Please confirm that you have received 1 of 22mm isolating valve from Bob Baker", screen);
                 m_device.Phone.SendAndWaitFor("tap StockReceiveOkButton", "toast: The item has been marked as received");
+                Assert.Contains("(VALV22) | " + (valves + 1) + ".0 present", m_device.Phone.Send("menu View Levels"));
+                m_device.Phone.Send("back");
                 m_device.Phone.Home();
                 m_device.Sync();
                 ServerLogs("alice oostock|availability|received|", log);

@@ -72,13 +72,14 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Receive
                 {
                     l.Qty += m_itemToReceive.Qty;
                 }
-                l.Save();
 
                 var request = new Aldator.Connect.JobLibrary.ServerCommunication.ServerCommunicationRequests.OOStock.Availability.Received(
                     m_itemToReceive.ID, m_itemToReceive.Donor, m_itemToReceive.Code, m_itemToReceive.Description, m_itemToReceive.Qty);
                 request.SendMessageViaFilePort("OOStock Received");
-                // The pending item is cleared only after the level is saved and the message
-                // queued, so a failure earlier leaves it in place to confirm again.
+                // The level is saved only once the message is queued, and the pending item is
+                // cleared only after both, so a failure earlier leaves the level as it was and the
+                // item in place to confirm again.
+                l.Save();
                 OOStockTransferInItem.Clear();
                 OOStockHelpers.DismissStockTransferingNotification();
                 BaseHttpFuncs.SynchronizeWithServer();
