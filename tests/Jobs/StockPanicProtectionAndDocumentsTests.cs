@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -391,7 +392,15 @@ namespace Aldator.Tests.Jobs
                 screen = bob.Send("tap StockDonateOkButton");
                 Assert.Contains("to Alice Archer", screen);
                 int log = m_device.Server.Log.Length;
+                // Cancelled while the offer is on its way (the server held, as a slow network holds
+                // the reply), the offer stays until its ID is back, as an abort needs it.
+                Signal(m_device.Server, "STOP");
                 bob.Send("dialog Yes");
+                bob.Send("wait 1000");
+                bob.Send("tap StockDonateOkButton");
+                screen = bob.Send("dialog Yes");
+                Signal(m_device.Server, "CONT");
+                Assert.Contains("toast: The request is being sent to the server. Please try again in a moment.", screen);
                 ServerLogs("bob oostock|availability|donate|", log);
                 bob.WaitFor("You have until");
 
@@ -587,6 +596,19 @@ namespace Aldator.Tests.Jobs
                 {
                     command.CommandText = aSql;
                     command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>Sends the server stand-in's process a signal: STOP holds it, CONT lets it go on.</summary>
+        private static void Signal(ServerProcess aServer, string aSignal)
+        {
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                string commandLine = File.Exists(process + "/cmdline") ? File.ReadAllText(process + "/cmdline") : "";
+                if (commandLine.Contains(aServer.StoreFolder))
+                {
+                    Process.Start("kill", "-" + aSignal + " " + Path.GetFileName(process)).WaitForExit();
                 }
             }
         }

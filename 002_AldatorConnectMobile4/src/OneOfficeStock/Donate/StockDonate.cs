@@ -129,7 +129,14 @@ namespace Aldator.ConnectMobile4.OneOfficeStock.Donate
         {
             // With no ID the server has not acknowledged the offer yet, so it is withdrawn by
             // deleting the queued message, matched on the same description given when sending it.
+            // While a sync runs the message may be with the server already, and the ID its reply
+            // brings is needed for an abort, so the offer stays pending until the sync ends.
             // With an ID, an abort has to be sent to the server.
+            if (m_currentItem.ID == null && BaseHttpFuncs.IsSyncThreadRunning())
+            {
+                Toast.MakeText(this, "The request is being sent to the server. Please try again in a moment.", ToastLength.Long).Show();
+                return;
+            }
             if (m_currentItem.ID == null)
             {
                 var sql = "DELETE from queue WHERE description = 'Sending stock transfer out'";
