@@ -217,6 +217,14 @@ namespace Aldator.Tests.Jobs
             Phone.Send("menu New photo");
             Phone.Send("dialog " + photo);
             Phone.WaitFor("[0] Added on", 10);
+            // A clip recorded and then discarded leaves nothing to lose: back leaves without asking.
+            Phone.Send("menu New");
+            Phone.Send("menu New audio");
+            Phone.Send("tap microphone");
+            Phone.Send("tap microphone");
+            Phone.Send("tap microphoneRetake");
+            Phone.Send("dialog Yes");
+            Assert.Equal("AttachmentsListView", PhoneSession.Activity(Phone.Send("back")));
             Phone.Send("back");
 
             Phone.Send("tap Job Data");

@@ -366,6 +366,9 @@ namespace Aldator.ConnectMobile4.Multimedia
 				File.Delete(m_path);
 			}
 
+			m_hasFileBeenRecorded = false;
+			m_playButton.Enabled = false;
+
 			// Reverses DisplayDecisionButtons so a new clip can be recorded to the same path.
 			m_parentRLayout.RemoveView(m_decisionLLayout);
 			m_parentRLayout.AddView(m_imgButton);
