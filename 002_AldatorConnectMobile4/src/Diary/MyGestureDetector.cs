@@ -249,7 +249,8 @@ namespace Aldator.ConnectMobile4.Diary
 		/// </summary>
 		public override bool OnDown(MotionEvent e)
 		{
-			m_onDownMotionEvent = e;
+			// Android recycles the event once OnDown returns, so CheckForScrollEvent reads a copy.
+			m_onDownMotionEvent = MotionEvent.Obtain(e);
 			m_onDownDT = DateTime.Now;
 			(new Thread(new ThreadStart(CheckForScrollEvent))).Start();
 			Log.WriteLog("MyGestureDetector - OnDown", ELogType.DEBUG);

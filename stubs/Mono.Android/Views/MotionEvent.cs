@@ -21,6 +21,12 @@ namespace Android.Views
             m_history = history ?? new List<Tuple<float, float>>();
         }
 
+        /// <summary>A copy of the event, which the caller may keep after the event is handled.</summary>
+        public static MotionEvent Obtain(MotionEvent other)
+        {
+            return new MotionEvent(other.Action, other.m_x, other.m_y, other.RawX, other.RawY, new List<Tuple<float, float>>(other.m_history));
+        }
+
         public MotionEventActions Action { get; set; }
 
         public float RawX { get; private set; }
