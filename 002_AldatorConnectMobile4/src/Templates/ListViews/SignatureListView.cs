@@ -197,14 +197,6 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
                     var signee = m_templateSignature.Signees[m_clickedIndex];
                     signee.EnteredDT = TConverting.GetCurrentDT();
 
-                    // Check for an existing attachment and dele if neccessary
-                    if (signee.Attachment != null)
-                    {
-                        // The old attachment and its file are removed before the new data is read,
-                        // so they are gone even if the later steps fail and return.
-                        DeleteOldSignature(signee.Attachment);
-                    }
-
                     SignatureProcess sigProcess;
 
                     if (!JobTemplateForm.GetSigDataFromIntent(this, data, out sigProcess))
@@ -221,6 +213,14 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
 
                     Attachment att = ConvertSignatureToAttachment(sig);
                     att.ControlName = m_sigCtrlName;
+
+                    // Check for an existing attachment and dele if neccessary
+                    if (signee.Attachment != null)
+                    {
+                        // The old attachment and its file are removed only once the new signature
+                        // has been read and saved, so a failed step above keeps the old one.
+                        DeleteOldSignature(signee.Attachment);
+                    }
 
                     signee.Data = sig;
                     signee.Attachment = att;
