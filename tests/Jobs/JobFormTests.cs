@@ -55,6 +55,19 @@ namespace Aldator.Tests.Jobs
             Phone.Send("type SigneeNameTab_m_editTextSigneeName John Smith");
             Assert.Contains("[0] Customer (John Smith) signed at", Phone.Send("tap SigneeNameTab_btnGetSigneeNameFinish"));
             Phone.Send("back");
+            // Signed again once the job is opened anew: only the new signature goes with the job.
+            Phone.Send("back");
+            Phone.Send("tap 13:00 - 14:30\\nRepair ACM-1002\\nNo hot water");
+            Phone.WaitFor("menu: Done", 20);
+            WaitForNoDialog();
+            Phone.Send("tap Sign off");
+            Phone.Send("tap " + Regex.Match(Phone.Send("tap Signatures"), "\\[0\\] (Customer [^\\n]*)").Groups[1].Value);
+            Phone.Send("dialog Yes");
+            Phone.Send("draw SigneeTab_LinearLayoutMain " + SIGNATURE);
+            Phone.Send("tap SigneeTab_btnOk");
+            Phone.Send("type SigneeNameTab_m_editTextSigneeName John Smith");
+            Phone.Send("tap SigneeNameTab_btnGetSigneeNameFinish");
+            Phone.Send("back");
 
             Phone.JobMenu("Add Note");
             Phone.Send("type editText Customer wants a quote for a new boiler");
@@ -78,6 +91,7 @@ namespace Aldator.Tests.Jobs
             Assert.Equal("Diverter valve stuck", (string)data.Element("fault"));
             Assert.Equal("Fixed", (string)data.Element("status"));
             Assert.Equal("John Smith", (string)data.Element("signatures").Element("item").Element("enteredname"));
+            Assert.Single(done.Element("signaturecontrols").Elements("signature"));
             Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + "T13:00:00", (string)done.Element("periods").Element("period").Element("scheduleddt"));
             Assert.NotNull(entry.Element("history").Element("jobcosting"));
         }

@@ -256,6 +256,13 @@ namespace Aldator.ConnectMobile4.Templates.ListViews
         private void DeleteOldSignature(Attachment attachment)
         {
             AttachmentsDBManager.DeleteAttachmentsAndFiles(new System.Collections.Generic.List<Attachment>() { attachment });
+
+            // A job opened again holds its saved attachment rows, and saving the job writes them
+            // back, so the old signature leaves that list as well.
+            if (m_jobID != -1)
+            {
+                JobTemplateForm.DataList.GetDataForGivenJob(m_jobID, true).LoadedJob.Attachments.RemoveByFileName(attachment.FileName);
+            }
         }
 
         /// <summary>
