@@ -153,45 +153,30 @@ namespace Aldator.Tests
             Assert.Equal("1001", IDManager.GetJobIDForServer(1001));
         }
 
-        // A stock refresh (or a new order's reply) tells every screen that listens for it.
+        // A stock refresh (or a new order's reply) tells every screen that listens for it, and a
+        // screen that stops listening for the coming update leaves the others listening.
         [Fact]
-        public void StockUpdateReachesEverySubscriber()
+        public void StockUpdatesReachEveryListeningScreen()
         {
             var told = new List<string>();
             EventHandler<StockRefresh.StockUpdatedArgs> first = (s, e) => told.Add("first");
             EventHandler<StockRefresh.StockUpdatedArgs> second = (s, e) => told.Add("second");
             StockRefresh.AddStockHasBeenUpdatedMethod(first, "first");
             StockRefresh.AddStockHasBeenUpdatedMethod(second, "second");
+            StockRefresh.AddStockAboutToBeUpdatedMethod(first, "first");
+            StockRefresh.AddStockAboutToBeUpdatedMethod(second, "second");
             try
             {
                 StockRefresh.ProcessStockHasBeenUpdated(this, new List<int> { 3007 });
-                Assert.Equal(new[] { "first", "second" }, told);
+                StockRefresh.RemoveStockAboutToBeUpdatedMethod(first);
+                StockRefresh.ProcessStockAboutToBeUpdated(this, new List<int> { 3008 });
+                Assert.Equal(new[] { "first", "second", "second" }, told);
             }
             finally
             {
                 StockRefresh.RemoveStockHasBeenUpdatedMethod(first);
                 StockRefresh.RemoveStockHasBeenUpdatedMethod(second);
-            }
-        }
-
-        // A screen that stops listening for the coming stock update leaves the others listening.
-        [Fact]
-        public void StockAboutToBeUpdatedKeepsOtherSubscribers()
-        {
-            var told = new List<string>();
-            EventHandler<StockRefresh.StockUpdatedArgs> leaving = (s, e) => told.Add("leaving");
-            EventHandler<StockRefresh.StockUpdatedArgs> staying = (s, e) => told.Add("staying");
-            StockRefresh.AddStockAboutToBeUpdatedMethod(leaving, "leaving");
-            StockRefresh.AddStockAboutToBeUpdatedMethod(staying, "staying");
-            try
-            {
-                StockRefresh.RemoveStockAboutToBeUpdatedMethod(leaving);
-                StockRefresh.ProcessStockAboutToBeUpdated(this, new List<int> { 3008 });
-                Assert.Equal(new[] { "staying" }, told);
-            }
-            finally
-            {
-                StockRefresh.RemoveStockAboutToBeUpdatedMethod(staying);
+                StockRefresh.RemoveStockAboutToBeUpdatedMethod(second);
             }
         }
 
